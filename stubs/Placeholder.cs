@@ -1,0 +1,1 @@
+// Stand-in project placeholder; removed once the stand-in holds its first type.
