@@ -1,1 +1,0 @@
-// Stand-in project placeholder; removed once the stand-in holds its first type.
