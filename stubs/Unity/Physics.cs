@@ -29,7 +29,7 @@ namespace UnityEngine
 
         static BoxCollider groundCollider;
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -30f, 0f);
 
         // Stand-in only: the ground's collider, a thin box under y = 0 on the world layer, made on first use.
         public static Collider ground {
