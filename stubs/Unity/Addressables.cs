@@ -6,10 +6,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
-namespace UnityEngine.AddressableAssets
-{
-    public static class Addressables
-    {
+namespace UnityEngine.AddressableAssets {
+    public static class Addressables {
         static readonly Dictionary<object, Object> registry = new Dictionary<object, Object>();
 
         public static void Register(object key, Object asset) => registry[key] = asset;
@@ -23,14 +21,12 @@ namespace UnityEngine.AddressableAssets
         }
     }
 
-    public class InvalidKeyException : Exception
-    {
+    public class InvalidKeyException : Exception {
         public InvalidKeyException(object key, Type type)
             : base("No Location found for Key=" + key + ", Type=" + type) { }
     }
 
-    public class AssetReference
-    {
+    public class AssetReference {
         public AssetReference() { }
 
         public AssetReference(string guid) {
@@ -42,23 +38,19 @@ namespace UnityEngine.AddressableAssets
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(AssetGUID);
     }
 
-    public class AssetReferenceT<TObject> : AssetReference where TObject : Object
-    {
+    public class AssetReferenceT<TObject> : AssetReference where TObject : Object {
         public AssetReferenceT(string guid) : base(guid) { }
     }
 
-    public class AssetReferenceGameObject : AssetReferenceT<GameObject>
-    {
+    public class AssetReferenceGameObject : AssetReferenceT<GameObject> {
         public AssetReferenceGameObject(string guid) : base(guid) { }
     }
 }
 
-namespace UnityEngine.ResourceManagement.AsyncOperations
-{
+namespace UnityEngine.ResourceManagement.AsyncOperations {
     public enum AsyncOperationStatus { None, Succeeded, Failed }
 
-    public struct AsyncOperationHandle<TObject>
-    {
+    public struct AsyncOperationHandle<TObject> {
         readonly Exception failure;
 
         internal AsyncOperationHandle(TObject result, Exception failure) {

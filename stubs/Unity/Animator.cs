@@ -14,10 +14,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine
-{
-    public struct AnimatorStateInfo
-    {
+namespace UnityEngine {
+    public struct AnimatorStateInfo {
         internal string layerName, stateName;
 
         public float normalizedTime { get; internal set; }
@@ -27,13 +25,11 @@ namespace UnityEngine
         public bool IsName(string name) => stateName != null && (name == stateName || name == layerName + "." + stateName);
     }
 
-    public struct AnimatorTransitionInfo
-    {
+    public struct AnimatorTransitionInfo {
         public float normalizedTime { get; internal set; }
     }
 
-    public class Animator : Behaviour
-    {
+    public class Animator : Behaviour {
         public string[] layers = { "Base Layer" };
         public float[] weights;
         public string[] states = new string[0];
@@ -43,8 +39,7 @@ namespace UnityEngine
         [NonSerialized] Layer[] run;
         [NonSerialized] Dictionary<int, float> parameters;
 
-        sealed class Layer
-        {
+        sealed class Layer {
             internal float weight;
             internal string state, next;
             internal float norm, nextNorm;

@@ -39,10 +39,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
-namespace UnityEngine
-{
-    public class AssetBundle : Object
-    {
+namespace UnityEngine {
+    public class AssetBundle : Object {
         readonly List<Object> assets = new List<Object>();
 
         // Null when the file is missing, as in Unity.
@@ -62,8 +60,7 @@ namespace UnityEngine
         public Object LoadAsset(string name, Type type) =>
             assets.FirstOrDefault(a => type.IsInstanceOfType(a) && string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
 
-        sealed class Line
-        {
+        sealed class Line {
             internal int number, depth;
             internal string text;
             internal readonly List<Line> children = new List<Line>();
@@ -71,8 +68,7 @@ namespace UnityEngine
             internal string rest => text.Length > word.Length ? text.Substring(word.Length + 1).Trim() : "";
         }
 
-        sealed class Reader
-        {
+        sealed class Reader {
             const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
             readonly AssetBundle bundle;

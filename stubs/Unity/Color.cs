@@ -3,10 +3,8 @@
 using System;
 using System.Globalization;
 
-namespace UnityEngine
-{
-    public struct Color : IEquatable<Color>
-    {
+namespace UnityEngine {
+    public struct Color : IEquatable<Color> {
         public float r;
         public float g;
         public float b;
@@ -47,8 +45,7 @@ namespace UnityEngine
             "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
-    public struct Color32
-    {
+    public struct Color32 {
         public byte r;
         public byte g;
         public byte b;
@@ -63,24 +60,21 @@ namespace UnityEngine
 
     public enum GradientMode { Blend, Fixed }
 
-    public struct GradientColorKey
-    {
+    public struct GradientColorKey {
         public Color color;
         public float time;
 
         public GradientColorKey(Color col, float time) { color = col; this.time = time; }
     }
 
-    public struct GradientAlphaKey
-    {
+    public struct GradientAlphaKey {
         public float alpha;
         public float time;
 
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    public class Gradient
-    {
+    public class Gradient {
         public GradientColorKey[] colorKeys { get; set; } =
             { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys { get; set; } =
@@ -120,8 +114,7 @@ namespace UnityEngine
         }
     }
 
-    public struct Keyframe
-    {
+    public struct Keyframe {
         public float time;
         public float value;
         public float inTangent;
@@ -137,8 +130,7 @@ namespace UnityEngine
         }
     }
 
-    public class AnimationCurve
-    {
+    public class AnimationCurve {
         public AnimationCurve(params Keyframe[] keys) {
             this.keys = keys;
         }

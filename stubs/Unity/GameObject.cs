@@ -9,12 +9,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine
-{
+namespace UnityEngine {
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
-    public sealed class GameObject : Object
-    {
+    public sealed class GameObject : Object {
         // While above zero (a copy being built), activation changes send no messages.
         internal static int suspended;
         internal readonly List<Component> components = new List<Component>();
@@ -155,8 +153,7 @@ namespace UnityEngine
         }
     }
 
-    public class Component : Object
-    {
+    public class Component : Object {
         internal GameObject owner;
         // The component's own lifecycle, not copied with it.
         internal bool awoken, live, started, dying;
@@ -197,8 +194,7 @@ namespace UnityEngine
         internal virtual void Finish() => destroyed = true;
     }
 
-    public class Behaviour : Component
-    {
+    public class Behaviour : Component {
         bool m_Enabled = true;
 
         public bool enabled {
@@ -213,8 +209,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled => m_Enabled && owner.activeInHierarchy;
     }
 
-    public class MonoBehaviour : Behaviour
-    {
+    public class MonoBehaviour : Behaviour {
         public MonoBehaviour() {
             EngineLoop.behaviours.Add(this);
         }
@@ -249,8 +244,7 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
+    public sealed class RequireComponent : Attribute {
         public Type m_Type0;
 
         public RequireComponent(Type requiredComponent) {

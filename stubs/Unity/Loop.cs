@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace UnityEngine
-{
-    public class Time
-    {
+namespace UnityEngine {
+    public class Time {
         internal static double now, fixedNow;
         internal static float frameDelta;
         internal static bool inFixedStep;
@@ -24,8 +22,7 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DefaultExecutionOrder : Attribute
-    {
+    public sealed class DefaultExecutionOrder : Attribute {
         public DefaultExecutionOrder(int order) {
             this.order = order;
         }
@@ -39,8 +36,7 @@ namespace UnityEngine
     // Each pass takes the running (enabled, active, in the scene) MonoBehaviours by [DefaultExecutionOrder],
     // then by creation. Due Destroy calls take effect after each fixed step and at the end of the frame.
     // An exception in a message is reported to Console.Error and kept in errors, and the frame goes on.
-    public static class EngineLoop
-    {
+    public static class EngineLoop {
         public static event Action onFixedUpdate;
         public static event Action onUpdate;
         public static readonly List<Exception> errors = new List<Exception>();
@@ -112,8 +108,7 @@ namespace UnityEngine
     }
 
     // The messages a MonoBehaviour type implements (private, parameterless, any declaring class).
-    internal sealed class Messages
-    {
+    internal sealed class Messages {
         static readonly Dictionary<Type, Messages> known = new Dictionary<Type, Messages>();
 
         internal MethodInfo awake, onEnable, start, fixedUpdate, update, lateUpdate, onRenderObject, onDisable, onDestroy;

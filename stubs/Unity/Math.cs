@@ -3,10 +3,8 @@
 using System;
 using System.Globalization;
 
-namespace UnityEngine
-{
-    public struct Vector2 : IEquatable<Vector2>
-    {
+namespace UnityEngine {
+    public struct Vector2 : IEquatable<Vector2> {
         public float x;
         public float y;
 
@@ -47,8 +45,7 @@ namespace UnityEngine
         public override string ToString() => "(" + Mathf.Format(x) + ", " + Mathf.Format(y) + ")";
     }
 
-    public struct Vector3 : IEquatable<Vector3>
-    {
+    public struct Vector3 : IEquatable<Vector3> {
         public float x;
         public float y;
         public float z;
@@ -110,8 +107,7 @@ namespace UnityEngine
             "(" + Mathf.Format(x) + ", " + Mathf.Format(y) + ", " + Mathf.Format(z) + ")";
     }
 
-    public struct Vector4 : IEquatable<Vector4>
-    {
+    public struct Vector4 : IEquatable<Vector4> {
         public float x;
         public float y;
         public float z;
@@ -127,8 +123,7 @@ namespace UnityEngine
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
     }
 
-    public struct Quaternion : IEquatable<Quaternion>
-    {
+    public struct Quaternion : IEquatable<Quaternion> {
         public float x;
         public float y;
         public float z;
@@ -234,8 +229,7 @@ namespace UnityEngine
     }
 
     // Fields are named m<row><column>, as Unity names them.
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
-    {
+    public struct Matrix4x4 : IEquatable<Matrix4x4> {
         public float m00, m10, m20, m30;
         public float m01, m11, m21, m31;
         public float m02, m12, m22, m32;
@@ -315,8 +309,7 @@ namespace UnityEngine
             ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
     }
 
-    public struct Mathf
-    {
+    public struct Mathf {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
@@ -390,8 +383,7 @@ namespace UnityEngine
         internal static string Format(float f) => f.ToString("F2", CultureInfo.InvariantCulture);
     }
 
-    public struct Bounds : IEquatable<Bounds>
-    {
+    public struct Bounds : IEquatable<Bounds> {
         Vector3 m_Center;
         Vector3 m_Extents;
 
@@ -444,8 +436,7 @@ namespace UnityEngine
         public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
     }
 
-    public struct Rect
-    {
+    public struct Rect {
         public Rect(float x, float y, float width, float height) {
             this.x = x;
             this.y = y;
@@ -459,8 +450,7 @@ namespace UnityEngine
         public float height { get; set; }
     }
 
-    public struct Ray
-    {
+    public struct Ray {
         Vector3 m_Direction;
 
         public Ray(Vector3 origin, Vector3 direction) {
@@ -474,8 +464,7 @@ namespace UnityEngine
     }
 
     // Seeded, so runs repeat; InitState reseeds as in Unity.
-    public static class Random
-    {
+    public static class Random {
         static System.Random rng = new System.Random(0);
 
         public static void InitState(int seed) => rng = new System.Random(seed);

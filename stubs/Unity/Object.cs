@@ -13,17 +13,14 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace UnityEngine
-{
+namespace UnityEngine {
     [Flags]
-    public enum HideFlags
-    {
+    public enum HideFlags {
         None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
         DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61,
     }
 
-    public class Object
-    {
+    public class Object {
         static int lastId;
         // Every object not yet destroyed, in creation order.
         internal static readonly List<Object> all = new List<Object>();
@@ -222,21 +219,18 @@ namespace UnityEngine
             return plain[type] = result;
         }
 
-        sealed class ByReference : IEqualityComparer<Object>
-        {
+        sealed class ByReference : IEqualityComparer<Object> {
             public bool Equals(Object a, Object b) => ReferenceEquals(a, b);
             public int GetHashCode(Object o) => RuntimeHelpers.GetHashCode(o);
         }
     }
 
-    public class ScriptableObject : Object
-    {
+    public class ScriptableObject : Object {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
-    public sealed class Resources
-    {
+    public sealed class Resources {
         // Every loaded object of the type: scene objects, prefabs and assets alike.
         public static T[] FindObjectsOfTypeAll<T>() where T : Object {
             var found = new List<T>();

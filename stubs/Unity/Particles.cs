@@ -9,8 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-namespace UnityEngine
-{
+namespace UnityEngine {
     public enum ParticleSystemCullingMode { Automatic, PauseAndCatchup, Pause, AlwaysSimulate }
 
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
@@ -38,8 +37,7 @@ namespace UnityEngine
     public enum ParticleSystemAnimationRowMode { Custom, Random, MeshIndex }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
-    public sealed class ParticleSystem : Component
-    {
+    public sealed class ParticleSystem : Component {
         // Module settings by "module.property"; unset ones answer Unity's defaults.
         readonly Dictionary<string, object> settings = new Dictionary<string, object>();
         [NonSerialized] int count;
@@ -101,8 +99,7 @@ namespace UnityEngine
             if (main.playOnAwake) Play(false);
         }
 
-        public struct MinMaxCurve
-        {
+        public struct MinMaxCurve {
             public MinMaxCurve(float constant) : this() {
                 constantMax = constant;
             }
@@ -155,8 +152,7 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
-        public struct MinMaxGradient
-        {
+        public struct MinMaxGradient {
             public MinMaxGradient(Color color) : this() {
                 colorMax = color;
             }
@@ -189,8 +185,7 @@ namespace UnityEngine
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
-        public struct Burst
-        {
+        public struct Burst {
             public Burst(float _time, short _count) : this() {
                 time = _time;
                 count = _count;
@@ -202,8 +197,7 @@ namespace UnityEngine
             public int cycleCount { get; set; }
         }
 
-        public struct EmitParams
-        {
+        public struct EmitParams {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float startSize { get; set; }
@@ -212,8 +206,7 @@ namespace UnityEngine
             public bool applyShapeToPosition { get; set; }
         }
 
-        public struct MainModule
-        {
+        public struct MainModule {
             const string M = "main";
             readonly ParticleSystem ps;
 
@@ -243,8 +236,7 @@ namespace UnityEngine
             public float startSizeZMultiplier { get => startSizeZ.scalar; set => startSizeZ = startSizeZ.WithScalar(value); }
         }
 
-        public struct EmissionModule
-        {
+        public struct EmissionModule {
             const string M = "emission";
             readonly ParticleSystem ps;
 
@@ -257,8 +249,7 @@ namespace UnityEngine
             public void SetBursts(Burst[] bursts) => ps.Set(M, (Burst[])bursts.Clone(), "bursts");
         }
 
-        public struct ShapeModule
-        {
+        public struct ShapeModule {
             const string M = "shape";
             readonly ParticleSystem ps;
 
@@ -278,8 +269,7 @@ namespace UnityEngine
             public ParticleSystemMeshShapeType meshShapeType { get => ps.Get(M, ParticleSystemMeshShapeType.Vertex); set => ps.Set(M, value); }
         }
 
-        public struct ColorOverLifetimeModule
-        {
+        public struct ColorOverLifetimeModule {
             const string M = "colorOverLifetime";
             readonly ParticleSystem ps;
 
@@ -289,8 +279,7 @@ namespace UnityEngine
             public MinMaxGradient color { get => ps.Get(M, new MinMaxGradient(Color.white)); set => ps.Set(M, value); }
         }
 
-        public struct SizeOverLifetimeModule
-        {
+        public struct SizeOverLifetimeModule {
             const string M = "sizeOverLifetime";
             readonly ParticleSystem ps;
 
@@ -300,8 +289,7 @@ namespace UnityEngine
             public MinMaxCurve size { get => ps.Get(M, new MinMaxCurve(1f)); set => ps.Set(M, value); }
         }
 
-        public struct VelocityOverLifetimeModule
-        {
+        public struct VelocityOverLifetimeModule {
             const string M = "velocityOverLifetime";
             readonly ParticleSystem ps;
 
@@ -314,8 +302,7 @@ namespace UnityEngine
             public MinMaxCurve z { get => ps.Get(M, new MinMaxCurve(0f)); set => ps.Set(M, value); }
         }
 
-        public struct LimitVelocityOverLifetimeModule
-        {
+        public struct LimitVelocityOverLifetimeModule {
             const string M = "limitVelocityOverLifetime";
             readonly ParticleSystem ps;
 
@@ -328,8 +315,7 @@ namespace UnityEngine
             public bool multiplyDragByParticleVelocity { get => ps.Get(M, false); set => ps.Set(M, value); }
         }
 
-        public struct NoiseModule
-        {
+        public struct NoiseModule {
             const string M = "noise";
             readonly ParticleSystem ps;
 
@@ -342,8 +328,7 @@ namespace UnityEngine
             public MinMaxCurve strength { get => ps.Get(M, new MinMaxCurve(1f)); set => ps.Set(M, value); }
         }
 
-        public struct RotationOverLifetimeModule
-        {
+        public struct RotationOverLifetimeModule {
             const string M = "rotationOverLifetime";
             readonly ParticleSystem ps;
 
@@ -353,8 +338,7 @@ namespace UnityEngine
             public MinMaxCurve z { get => ps.Get(M, new MinMaxCurve(0f)); set => ps.Set(M, value); }
         }
 
-        public struct TextureSheetAnimationModule
-        {
+        public struct TextureSheetAnimationModule {
             const string M = "textureSheetAnimation";
             readonly ParticleSystem ps;
 
@@ -377,8 +361,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class ParticleSystemRenderer : Renderer
-    {
+    public sealed class ParticleSystemRenderer : Renderer {
         public ParticleSystemRenderMode renderMode { get; set; }
         public ParticleSystemSortMode sortMode { get; set; }
         public Mesh mesh { get; set; }

@@ -1,19 +1,16 @@
 // Stand-in for the Unity engine (UnityEngine.Physics, RaycastHit, LayerMask, colliders, Rigidbody): one flat
 // ground at y = 0 on the world layer (Physics.worldLayer) that rays meet, for the mod's calls; not the engine.
-namespace UnityEngine
-{
+namespace UnityEngine {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public struct LayerMask
-    {
+    public struct LayerMask {
         public int value { get; set; }
 
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
     }
 
-    public struct RaycastHit
-    {
+    public struct RaycastHit {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
@@ -21,8 +18,7 @@ namespace UnityEngine
         public Transform transform => collider ? collider.transform : null;
     }
 
-    public class Physics
-    {
+    public class Physics {
         public const int DefaultRaycastLayers = ~(1 << 2);
         // Stand-in only: the layer of the ground (the game's world layer).
         public const int worldLayer = 11;
@@ -62,8 +58,7 @@ namespace UnityEngine
         }
     }
 
-    public class Collider : Component
-    {
+    public class Collider : Component {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -74,24 +69,21 @@ namespace UnityEngine
         internal virtual Bounds LocalBounds() => new Bounds(Vector3.zero, Vector3.zero);
     }
 
-    public class BoxCollider : Collider
-    {
+    public class BoxCollider : Collider {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         internal override Bounds LocalBounds() => new Bounds(center, size);
     }
 
-    public class SphereCollider : Collider
-    {
+    public class SphereCollider : Collider {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
         internal override Bounds LocalBounds() => new Bounds(center, Vector3.one * (2f * radius));
     }
 
-    public class CapsuleCollider : Collider
-    {
+    public class CapsuleCollider : Collider {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
@@ -108,8 +100,7 @@ namespace UnityEngine
         }
     }
 
-    public class Rigidbody : Component
-    {
+    public class Rigidbody : Component {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;

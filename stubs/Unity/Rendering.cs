@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Rendering;
 
-namespace UnityEngine.Rendering
-{
-    public enum BlendMode
-    {
+namespace UnityEngine.Rendering {
+    public enum BlendMode {
         Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha,
         SrcAlphaSaturate, OneMinusSrcAlpha,
     }
@@ -22,8 +20,7 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
 
-namespace UnityEngine
-{
+namespace UnityEngine {
     public enum LightType { Spot, Directional, Point, Area }
 
     public enum LightShadows { None, Hard, Soft }
@@ -34,8 +31,7 @@ namespace UnityEngine
 
     // Shaders are found by any name (the game has whatever shader the mod asks for). A shader knows the
     // property names set on any material that uses it, which is what HasProperty answers from.
-    public sealed class Shader : Object
-    {
+    public sealed class Shader : Object {
         static readonly Dictionary<string, Shader> byName = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         internal readonly HashSet<string> properties = new HashSet<string>();
@@ -51,8 +47,7 @@ namespace UnityEngine
         }
     }
 
-    public class Material : Object
-    {
+    public class Material : Object {
         static Material defaultMaterial;
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -108,8 +103,7 @@ namespace UnityEngine
         internal override Object CopyAsset() => new Material(this);
     }
 
-    public sealed class MaterialPropertyBlock
-    {
+    public sealed class MaterialPropertyBlock {
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
         public void SetColor(int nameID, Color value) => values[nameID] = value;
@@ -122,8 +116,7 @@ namespace UnityEngine
         public void Clear() => values.Clear();
     }
 
-    public class Renderer : Component
-    {
+    public class Renderer : Component {
         Material[] m_Materials = new Material[0];
         Dictionary<int, object> block = new Dictionary<int, object>();
         bool ownMaterial;
@@ -176,8 +169,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
+    public class SkinnedMeshRenderer : Renderer {
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public Mesh sharedMesh { get; set; }
@@ -185,8 +177,7 @@ namespace UnityEngine
         internal override Mesh DrawnMesh() => sharedMesh;
     }
 
-    public sealed class LineRenderer : Renderer
-    {
+    public sealed class LineRenderer : Renderer {
         Vector3[] positions = new Vector3[0];
 
         public int positionCount {
@@ -204,8 +195,7 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions) => this.positions = (Vector3[])positions.Clone();
     }
 
-    public sealed class TrailRenderer : Renderer
-    {
+    public sealed class TrailRenderer : Renderer {
         public LineAlignment alignment { get; set; }
         public Gradient colorGradient { get; set; } = new Gradient();
         public bool emitting { get; set; } = true;
@@ -216,8 +206,7 @@ namespace UnityEngine
         public float widthMultiplier { get; set; } = 1f;
     }
 
-    public sealed class MeshFilter : Component
-    {
+    public sealed class MeshFilter : Component {
         bool ownMesh;
 
         public Mesh sharedMesh { get; set; }
@@ -238,8 +227,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Mesh : Object
-    {
+    public sealed class Mesh : Object {
         static Mesh sphere;
         Vector3[] m_Vertices = new Vector3[0];
         Vector3[] m_Normals = new Vector3[0];
@@ -307,8 +295,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Light : Behaviour
-    {
+    public sealed class Light : Behaviour {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
@@ -316,8 +303,7 @@ namespace UnityEngine
         public LightShadows shadows { get; set; }
     }
 
-    public sealed class Camera : Behaviour
-    {
+    public sealed class Camera : Behaviour {
         // The first running, enabled camera in the scene (Unity's is the one tagged MainCamera).
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
 
@@ -327,8 +313,7 @@ namespace UnityEngine
     }
 
     // Immediate-mode drawing draws nothing here.
-    public sealed class GL
-    {
+    public sealed class GL {
         public const int LINES = 1;
         public const int TRIANGLES = 4;
         public const int QUADS = 7;

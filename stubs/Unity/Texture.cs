@@ -2,16 +2,14 @@
 // their pixels on the CPU, PNG decoded with StbImageSharp, for the mod's calls; not the engine.
 using StbImageSharp;
 
-namespace UnityEngine
-{
+namespace UnityEngine {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public enum FilterMode { Point, Bilinear, Trilinear }
 
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
-    public class Texture : Object
-    {
+    public class Texture : Object {
         public int width { get; set; }
         public int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
@@ -19,8 +17,7 @@ namespace UnityEngine
     }
 
     // Pixels run row by row from the bottom left, as in Unity.
-    public sealed class Texture2D : Texture
-    {
+    public sealed class Texture2D : Texture {
         static Texture2D white;
         Color[] pixels;
 
@@ -69,8 +66,7 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
-    public sealed class Sprite : Object
-    {
+    public sealed class Sprite : Object {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
@@ -81,8 +77,7 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
     }
 
-    public static class ImageConversion
-    {
+    public static class ImageConversion {
         // Decodes a PNG (or another format StbImageSharp reads) into the texture, resizing it.
         public static bool LoadImage(this Texture2D tex, byte[] data) {
             ImageResult image;

@@ -3,12 +3,10 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace UnityEngine
-{
+namespace UnityEngine {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
-    {
+    public class Transform : Component, IEnumerable {
         Vector3 m_LocalPosition;
         Quaternion m_LocalRotation = Quaternion.identity;
         Vector3 m_LocalScale = Vector3.one;
