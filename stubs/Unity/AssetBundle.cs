@@ -18,9 +18,10 @@
 //     component <TypeName>                 AddComponent by type name (full or simple, any loaded assembly)
 //       <member> = <value>                 a field or property, set by reflection
 //   Under any other asset (and a Material), `<member> = <value>` lines set its members too (e.g. a
-//   Mesh's vertices and triangles; its bounds are then recalculated).
+//   Mesh's bounds and bindposes, or its vertices and triangles, from which the bounds are then recalculated).
 // Values are parsed by the member's type: numbers, true/false, enum names, strings (the rest of the
-// line), Vector2/3/4, Quaternion (as euler x y z) and Color (r g b [a]) as numbers separated by spaces;
+// line), Vector2/3/4, Quaternion (as euler x y z), Color (r g b [a]), Bounds (centre x y z, size x y z) and
+// Matrix4x4 (16 numbers, row by row: m00 m01 m02 m03 m10 ...) as numbers separated by spaces;
 // null; a Shader by its name; a Material/Sprite/Texture/Mesh/GameObject asset by its asset name; a
 // Transform, GameObject or Component inside the same prefab by its path from the prefab root
 // (`Armature/hips/chest`, `.` the root) - a GameObject is looked for there first, then among the assets;
@@ -273,6 +274,17 @@ namespace UnityEngine {
                     if (type == typeof(Vector4)) return new Vector4(At(0), At(1), At(2), At(3));
                     if (type == typeof(Quaternion)) return Quaternion.Euler(At(0), At(1), At(2));
                     return new Color(At(0), At(1), At(2), At(3));
+                }
+                if (type == typeof(Bounds)) {
+                    float[] n = Numbers(text, line);
+                    if (n.Length != 6) throw Bad(line, "expected a Bounds as 6 numbers");
+                    return new Bounds(new Vector3(n[0], n[1], n[2]), new Vector3(n[3], n[4], n[5]));
+                }
+                if (type == typeof(Matrix4x4)) {
+                    float[] n = Numbers(text, line);
+                    if (n.Length != 16) throw Bad(line, "expected a Matrix4x4 as 16 numbers");
+                    return new Matrix4x4(new Vector4(n[0], n[4], n[8], n[12]), new Vector4(n[1], n[5], n[9], n[13]),
+                        new Vector4(n[2], n[6], n[10], n[14]), new Vector4(n[3], n[7], n[11], n[15]));
                 }
                 if (typeof(Object).IsAssignableFrom(type)) return Reference(text, type, root, line);
                 if (text.StartsWith("{") && text.EndsWith("}")) {
