@@ -119,7 +119,7 @@ namespace UnityEngine {
     public class Renderer : Component {
         Material[] m_Materials = new Material[0];
         Dictionary<int, object> block = new Dictionary<int, object>();
-        bool ownMaterial;
+        [System.NonSerialized] bool ownMaterial;
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
@@ -207,7 +207,7 @@ namespace UnityEngine {
     }
 
     public sealed class MeshFilter : Component {
-        bool ownMesh;
+        [System.NonSerialized] bool ownMesh;
 
         public Mesh sharedMesh { get; set; }
 
