@@ -121,7 +121,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
             if (animator && swordArmIndex >= 0)
             {
-                animator.SetLayerWeight(swordArmIndex, weapon is ElementalistWeapon.ConflagrantSword or ElementalistWeapon.ConflagrantAxe ? 1f : 0f);
+                animator.SetLayerWeight(swordArmIndex, weapon is ElementalistWeapon.InfernalSword or ElementalistWeapon.ConflagrantAxe ? 1f : 0f);
             }
 
             if (animator && axeArmsIndex >= 0)

@@ -1,10 +1,8 @@
 using EntityStates;
-using EntityStates.ElementalistMod.Axe;
 using R2API;
 using RoR2;
 using RoR2.Skills;
 using ElementalistMod.Modules;
-using ElementalistMod.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 

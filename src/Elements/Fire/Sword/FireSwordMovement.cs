@@ -167,7 +167,7 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
                 if (CarriesMomentum)
                 {
                     // Momentum is captured from the dash velocity before Sail is applied.
-                    MomentumCarry.Begin(characterBody, characterMotor.velocity);
+                    MomentumCarry.Begin(characterBody, characterMotor.velocity, MomentumCarry.defaultDuration);
                 }
                 if (Sails)
                 {

@@ -5,7 +5,6 @@ using RoR2.Skills;
 using R2API;
 using ElementalistMod.Modules;
 using ElementalistMod.Modules.Characters;
-using ElementalistMod.Modules.States;
 using ElementalistMod.Survivors.Elementalist.Components;
 using EntityStates;
 using UnityEngine;
