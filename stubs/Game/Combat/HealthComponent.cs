@@ -131,7 +131,7 @@ namespace RoR2 {
             if (!canBeStunned || !targetStateMachine) {
                 return;
             }
-            targetStateMachine.SetInterruptState(new EntityStates.StunState { stunDuration = duration }, EntityStates.InterruptPriority.Stun);
+            targetStateMachine.SetInterruptState(new EntityStates.StunState { stunDuration = duration }, EntityStates.InterruptPriority.Pain);
             foreach (EntityStateMachine machine in idleStateMachine) {
                 if (machine) {
                     machine.SetNextState(new EntityStates.Idle());
