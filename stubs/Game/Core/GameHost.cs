@@ -1,0 +1,126 @@
+// Stand-in only: the host's side of the game, for the example and the tests (RoR2.GameHost): the content load, a
+// run on a flat stage with one local player, spawning monsters, the player's input and the passing of time. Not
+// part of the game's API.
+using System;
+using System.Linq;
+using RoR2.ContentManagement;
+using UnityEngine;
+
+namespace RoR2 {
+    public static class GameHost {
+        private static bool contentLoaded;
+        private static CharacterMaster playerMaster;
+        private static readonly bool[] held = new bool[6];
+        private static Vector3? aimPoint;
+        private static Vector3 move;
+
+        public static LocalUser localUser { get; private set; }
+
+        // The game's content load: vanilla content, then every provider's pack; once.
+        public static void LoadContent() {
+            if (contentLoaded) {
+                return;
+            }
+            contentLoaded = true;
+            ContentManager.LoadContent(VanillaAssets.BuildPack());
+            VanillaAssets.ApplyStaticFields();
+        }
+
+        // Starts a run on the flat stage with the local player as the named survivor's body (default: the first
+        // modded survivor), built from the profile's loadout.
+        public static void StartRun(string survivorBodyName = null) {
+            LoadContent();
+            if (localUser == null) {
+                var profile = new UserProfile();
+                localUser = new LocalUser { userProfile = profile };
+                var networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
+                networkUser.localUser = localUser;
+                networkUser.networkLoadout.SetLoadout(profile.loadout);
+                localUser.currentNetworkUser = networkUser;
+                var camera = new GameObject("CameraRig");
+                localUser.cameraRigController = camera.AddComponent<CameraRigController>();
+                localUser.cameraRigController.sceneCam = camera.AddComponent<Camera>();
+                LocalUserManager.AddUser(localUser);
+            }
+            SurvivorDef[] survivors = SurvivorCatalog.allSurvivorDefs.ToArray();
+            SurvivorDef survivor = survivorBodyName != null
+                ? survivors.FirstOrDefault(def => def.bodyPrefab && def.bodyPrefab.name == survivorBodyName)
+                : survivors.Skip(VanillaAssets.survivorCount).FirstOrDefault() ?? survivors.FirstOrDefault();
+            if (!survivor) {
+                throw new ArgumentException("No survivor " + (survivorBodyName ?? "loaded"));
+            }
+            if (playerMaster) {
+                UnityEngine.Object.Destroy(playerMaster.GetBodyObject());
+                UnityEngine.Object.Destroy(playerMaster.gameObject);
+            }
+            playerMaster = new GameObject("PlayerMaster").AddComponent<CharacterMaster>();
+            playerMaster.bodyPrefab = survivor.bodyPrefab;
+            playerMaster.teamIndex = TeamIndex.Player;
+            localUser.cachedMaster = playerMaster;
+            if (Run.instance) {
+                UnityEngine.Object.Destroy(Run.instance.gameObject);
+            }
+            new GameObject("Run").AddComponent<Run>().Begin();
+            SpawnPlayer();
+        }
+
+        // (Re)spawns the local player's body at the stage's start with the profile's current loadout.
+        public static CharacterBody SpawnPlayer() {
+            playerMaster.SetLoadoutServer(localUser.userProfile.loadout);
+            CharacterBody body = playerMaster.SpawnBody(Vector3.zero, Quaternion.identity);
+            ApplyInput();
+            return body;
+        }
+
+        // What the game does when it spawns a monster: the named master with its body at position.
+        public static CharacterMaster SpawnMaster(string masterName, Vector3 position) {
+            GameObject prefab = MasterCatalog.FindMasterPrefab(masterName);
+            if (!prefab) {
+                throw new ArgumentException("No master " + masterName);
+            }
+            return new MasterSummon { masterPrefab = prefab, position = position }.Perform();
+        }
+
+        // The player aims at this point from wherever the body is.
+        public static void SetAim(Vector3 point) {
+            aimPoint = point;
+            ApplyInput();
+        }
+
+        // The movement input, in world x and z.
+        public static void SetMove(float x, float z) {
+            move = new Vector3(x, 0f, z);
+            ApplyInput();
+        }
+
+        // button: primary, secondary, utility, special, jump or sprint; held until released.
+        public static void Press(string button) {
+            held[(int)ButtonOf(button)] = true;
+            ApplyInput();
+        }
+
+        public static void Release(string button) {
+            held[(int)ButtonOf(button)] = false;
+            ApplyInput();
+        }
+
+        public static void Step(float seconds) {
+            EngineLoop.Run(seconds);
+        }
+
+        private static InputBankTest.Button ButtonOf(string button) {
+            return (InputBankTest.Button)Enum.Parse(typeof(InputBankTest.Button), button, true);
+        }
+
+        private static void ApplyInput() {
+            CharacterBody body = playerMaster ? playerMaster.GetBody() : null;
+            InputBankTest bank = body ? body.inputBank : null;
+            if (!bank) {
+                return;
+            }
+            Array.Copy(held, bank.held, held.Length);
+            bank.moveVector = move;
+            bank.aimPoint = aimPoint;
+        }
+    }
+}
