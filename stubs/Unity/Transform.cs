@@ -51,6 +51,7 @@ namespace UnityEngine {
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays) {
+            if (ReferenceEquals(parent, parentTransform)) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             bool wasRunning = gameObject.running;
