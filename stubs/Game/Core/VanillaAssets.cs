@@ -130,8 +130,8 @@ namespace RoR2 {
             return effect;
         }
 
-        // A projectile flying straight at speed, its ghost a small glowing mesh; it hurts one target on impact,
-        // or explodes when explodes is set.
+        // A projectile flying at speed, its ghost a small glowing mesh with sparks; it hurts one target on impact,
+        // or, when explodes is set, falls and explodes.
         private static GameObject Projectile(string name, float speed, GameObject impactEffect, bool explodes) {
             GameObject ghost = GameObject.CreatePrefab(name + "Ghost");
             ghost.AddComponent<ProjectileGhostController>();
@@ -142,6 +142,12 @@ namespace RoR2 {
             GameObject glow = new GameObject("Light");
             glow.transform.SetParent(ghost.transform, false);
             glow.AddComponent<Light>();
+            GameObject sparks = new GameObject("Sparks");
+            sparks.transform.SetParent(ghost.transform, false);
+            ParticleSystem system = sparks.AddComponent<ParticleSystem>();
+            ParticleSystem.ColorOverLifetimeModule colorOverLifetime = system.colorOverLifetime;
+            colorOverLifetime.enabled = true;
+            sparks.GetComponent<ParticleSystemRenderer>().sharedMaterial = Overlay("mat" + name + "Sparks", Shader.Find("Hopoo Games/FX/Cloud Remap"), Color.white);
 
             GameObject projectile = GameObject.CreatePrefab(name);
             projectile.AddComponent<TeamFilter>();
@@ -154,6 +160,8 @@ namespace RoR2 {
             simple.lifetime = 5f;
             projectile.AddComponent<SphereCollider>().radius = 0.3f;
             if (explodes) {
+                // Thrown: it falls.
+                projectile.AddComponent<Rigidbody>().useGravity = true;
                 ProjectileImpactExplosion explosion = projectile.AddComponent<ProjectileImpactExplosion>();
                 explosion.impactEffect = impactEffect;
                 explosion.blastRadius = 8f;

@@ -142,7 +142,7 @@ namespace EntityStates {
 
     public class BaseState : EntityState {
         protected float damageStat;
-        protected float attackSpeedStat;
+        protected float attackSpeedStat = 1f;
         protected float critStat;
         protected float moveSpeedStat;
 
