@@ -147,9 +147,6 @@ namespace RoR2 {
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position + Vector3.up * coreHeight;
         public Vector3 footPosition => transform.position;
 
-        // Stand-in only: the buffs the body has now, with their counts (for the host's status).
-        internal IEnumerable<KeyValuePair<BuffDef, int>> buffCounts => buffs;
-
         private void Awake() {
             GiveHurtBoxes();
             RecalculateStats();

@@ -15,9 +15,6 @@ namespace RoR2 {
         public GameObject prefab;
         public EffectIndex index = EffectIndex.Invalid;
 
-        public EffectDef() {
-        }
-
         public EffectDef(GameObject prefab) {
             this.prefab = prefab;
         }

@@ -14,7 +14,7 @@ namespace RoR2 {
 
         public Collider collider => GetComponent<Collider>();
 
-        internal TeamIndex teamIndex => healthComponent && healthComponent.body ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
+        internal TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
 
         // The hurtboxes an attack of this team can hit now: enabled colliders of living enemies.
         internal static List<HurtBox> Targets(TeamIndex attackerTeam) {
