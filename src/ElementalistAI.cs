@@ -4,19 +4,23 @@ using RoR2;
 using RoR2.CharacterAI;
 using UnityEngine;
 
-namespace ElementalistMod.Survivors.Elementalist {
+namespace ElementalistMod.Survivors.Elementalist
+{
     /// <summary>
     /// The AI master that plays the Elementalist when no player does. Its drivers fit the
     /// default loadout, the Infernal Sword: close in and swing, with the other skills as they
     /// come ready.
     /// </summary>
-    public static class ElementalistAI {
-        public static void Init(GameObject bodyPrefab, string masterName) {
+    public static class ElementalistAI
+    {
+        public static void Init(GameObject bodyPrefab, string masterName)
+        {
             GameObject master = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/CommandoMonsterMaster"), masterName);
             master.GetComponent<CharacterMaster>().bodyPrefab = bodyPrefab;
 
             // Commando's drivers go, so only the ones below pick the skills.
-            foreach (AISkillDriver driver in master.GetComponents<AISkillDriver>()) {
+            foreach (AISkillDriver driver in master.GetComponents<AISkillDriver>())
+            {
                 Object.DestroyImmediate(driver);
             }
 
@@ -30,7 +34,8 @@ namespace ElementalistMod.Survivors.Elementalist {
             Content.AddMasterPrefab(master);
         }
 
-        private static void AddDriver(GameObject master, string customName, SkillSlot skillSlot, float minDistance, float maxDistance) {
+        private static void AddDriver(GameObject master, string customName, SkillSlot skillSlot, float minDistance, float maxDistance)
+        {
             AISkillDriver driver = master.AddComponent<AISkillDriver>();
             driver.customName = customName;
             driver.skillSlot = skillSlot;

@@ -1,8 +1,10 @@
-namespace ElementalistMod.Survivors.Elementalist {
+namespace ElementalistMod.Survivors.Elementalist
+{
     /// <summary>
     /// The elements, indexing the 4-entry glow colour arrays: orange, blue, brown and purple.
     /// </summary>
-    public enum ElementalistElement {
+    public enum ElementalistElement
+    {
         Fire = 0,
         Water = 1,
         Earth = 2,

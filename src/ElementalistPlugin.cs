@@ -2,7 +2,8 @@ using BepInEx;
 using ElementalistMod.Modules;
 using ElementalistMod.Survivors.Elementalist;
 
-namespace ElementalistMod {
+namespace ElementalistMod
+{
     /// <summary>
     /// The mod's entry point. Everything else hangs off the survivor's Initialize, which must run
     /// exactly once: its Inits subscribe global handlers, and a second run would stack them.
@@ -12,7 +13,8 @@ namespace ElementalistMod {
     [BepInDependency("com.bepis.r2api.damagetype")]
     [BepInDependency("com.bepis.r2api.recalculatestats")]
     [BepInPlugin(MODUID, MODNAME, MODVERSION)]
-    public class ElementalistPlugin : BaseUnityPlugin {
+    public class ElementalistPlugin : BaseUnityPlugin
+    {
         public const string MODUID = "com.ElementalistMod.Elementalist";
         public const string MODNAME = "ElementalistMod";
         public const string MODVERSION = "1.0.0";
@@ -22,7 +24,8 @@ namespace ElementalistMod {
         /// </summary>
         public static ElementalistPlugin instance;
 
-        private void Awake() {
+        private void Awake()
+        {
             instance = this;
             Log.Init(Logger);
             // ElementalistDebug binds its entry during the survivor's setup, so the config is
@@ -36,7 +39,8 @@ namespace ElementalistMod {
             new ContentPacks().Initialize();
         }
 
-        private void Update() {
+        private void Update()
+        {
             // The debug keys' entry is bound during Initialize, which Awake has run by now.
             ElementalistDebug.Update();
         }

@@ -1,14 +1,17 @@
 using BepInEx.Logging;
 
-namespace ElementalistMod {
+namespace ElementalistMod
+{
     /// <summary>
     /// The mod's log, written through the plug-in's logger. The plug-in hands the logger over first
     /// thing in Awake, before the survivor's setup logs anything.
     /// </summary>
-    internal static class Log {
+    internal static class Log
+    {
         private static ManualLogSource logSource;
 
-        internal static void Init(ManualLogSource source) {
+        internal static void Init(ManualLogSource source)
+        {
             logSource = source;
         }
 

@@ -2,14 +2,16 @@ using ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword;
 using RoR2;
 using UnityEngine;
 
-namespace ElementalistMod.Survivors.Elementalist.Components {
+namespace ElementalistMod.Survivors.Elementalist.Components
+{
     /// <summary>
     /// The fiery aura of Solar Flare, also worn by Overheated Systems and Superheated Executioner:
     /// burning spikes off the shoulders and flames rising round the body. It runs on every
     /// instance and lasts while the body has the buff it was begun with; begun without one, it
     /// lasts as long as the empower window Solar Flare grants as it leaves it.
     /// </summary>
-    public class SolarFlareAura : MonoBehaviour {
+    public class SolarFlareAura : MonoBehaviour
+    {
         /// <summary>
         /// Buffs reach other players a little after the aura starts, so it waits this long for
         /// the buff before going out for lack of it.
@@ -28,10 +30,13 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         /// <summary>
         /// A second call for the same buff restarts the running aura instead of adding another.
         /// </summary>
-        public static SolarFlareAura Begin(CharacterBody body, Transform model, float particleSize, BuffDef buff) {
+        public static SolarFlareAura Begin(CharacterBody body, Transform model, float particleSize, BuffDef buff)
+        {
             if (!body) return null;
-            foreach (SolarFlareAura running in body.GetComponents<SolarFlareAura>()) {
-                if (running.buff == buff && !running.ended) {
+            foreach (SolarFlareAura running in body.GetComponents<SolarFlareAura>())
+            {
+                if (running.buff == buff && !running.ended)
+                {
                     running.age = 0f;
                     return running;
                 }
@@ -46,7 +51,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         }
 
         // Flames of particleSize rising off the body; without the fire material there are none.
-        private ParticleSystem Flames(Transform holder, float particleSize) {
+        private ParticleSystem Flames(Transform holder, float particleSize)
+        {
             Material fire = ElementalistModel.FireMaterial;
             if (!fire) return null;
 
@@ -68,7 +74,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             return system;
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             age += Time.fixedDeltaTime;
             bool lasts = buff
                 ? age < buffGrace || body.HasBuff(buff)
@@ -76,13 +83,16 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             if (!lasts) End();
         }
 
-        private void End() {
+        private void End()
+        {
             if (ended) return;
             ended = true;
-            foreach (GameObject spike in spikes) {
+            foreach (GameObject spike in spikes)
+            {
                 if (spike) Destroy(spike);
             }
-            if (flames) {
+            if (flames)
+            {
                 // Flames already rising burn out where they are.
                 flames.Stop(true, ParticleSystemStopBehavior.StopEmitting);
                 Destroy(flames.gameObject, flameLife);
@@ -91,7 +101,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         }
 
         // The body may go first, taking the aura with it.
-        private void OnDestroy() {
+        private void OnDestroy()
+        {
             End();
         }
     }

@@ -3,13 +3,15 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-namespace ElementalistMod.Survivors.Elementalist.Components {
+namespace ElementalistMod.Survivors.Elementalist.Components
+{
     /// <summary>
     /// Thermal Vent's burst: a glowing ring that races out along the ground to the vent's radius,
     /// throwing flames off its edge under a flash of light. Also the particle-system helper the
     /// mod's fire effects are built from.
     /// </summary>
-    public static class ThermalVentSphere {
+    public static class ThermalVentSphere
+    {
         // How long each flame thrown off the ring lives.
         private const float flameLife = 0.4f;
 
@@ -17,7 +19,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         /// The effect prefab. It is spawned with the radius as its EffectData scale, and removes
         /// itself once the last flame has died.
         /// </summary>
-        public static GameObject Create(Material fire, Material wave, float radius, float waveTime, float light, float thickness, float height, float glow, Color color, float flames, float flameSize) {
+        public static GameObject Create(Material fire, Material wave, float radius, float waveTime, float light, float thickness, float height, float glow, Color color, float flames, float flameSize)
+        {
             GameObject source = new GameObject("ElementalistThermalVentEffect");
             GameObject effect = PrefabAPI.InstantiateClone(source, "ElementalistThermalVentEffect", false);
             Object.Destroy(source);
@@ -72,7 +75,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         /// rate a second while it plays; everything else comes from Emit. Size and colour over
         /// lifetime are on, the colour following colorOverLifetime.
         /// </summary>
-        public static ParticleSystem Particles(GameObject parent, string name, Material material, float lifetime, float startSize, Gradient colorOverLifetime, int maxParticles, int burst = 0, float rate = 0f) {
+        public static ParticleSystem Particles(GameObject parent, string name, Material material, float lifetime, float startSize, Gradient colorOverLifetime, int maxParticles, int burst = 0, float rate = 0f)
+        {
             GameObject holder = new GameObject(name);
             holder.transform.SetParent(parent.transform, false);
             ParticleSystem system = holder.AddComponent<ParticleSystem>();
@@ -116,7 +120,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         /// Runs one spawned burst: the ring eases out to the radius over waveTime, fading as it
         /// goes, while flames are thrown up and out off its edge and the light dies down.
         /// </summary>
-        public class Wave : MonoBehaviour {
+        public class Wave : MonoBehaviour
+        {
             private const int stations = 48;
             private static readonly int emPower = Shader.PropertyToID("_EmPower");
 
@@ -138,7 +143,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             private float age;
             private float flameDebt;
 
-            private void Start() {
+            private void Start()
+            {
                 EffectComponent effectComponent = GetComponent<EffectComponent>();
                 float scale = effectComponent && effectComponent.effectData != null ? effectComponent.effectData.scale : 0f;
                 spawnRadius = scale > 0f ? scale : radius;
@@ -153,14 +159,16 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
                 block = new MaterialPropertyBlock();
             }
 
-            private void Update() {
+            private void Update()
+            {
                 age += Time.deltaTime;
                 float k = Mathf.Clamp01(age / waveTime);
                 // Fast at first, slowing as it reaches the radius.
                 float reach = spawnRadius * (1f - (1f - k) * (1f - k));
 
                 ring.enabled = k < 1f;
-                if (k < 1f) {
+                if (k < 1f)
+                {
                     Shape(reach);
                     mesh.vertices = vertices;
                     mesh.RecalculateBounds();
@@ -171,10 +179,12 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
                     flameDebt += flameRate * Time.deltaTime;
                     int count = (int)flameDebt;
                     flameDebt -= count;
-                    for (int i = 0; i < count; i++) {
+                    for (int i = 0; i < count; i++)
+                    {
                         float angle = Random.Range(0f, 2f * Mathf.PI);
                         Vector3 outward = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
-                        flames.Emit(new ParticleSystem.EmitParams {
+                        flames.Emit(new ParticleSystem.EmitParams
+                        {
                             applyShapeToPosition = false,
                             position = transform.position + outward * reach + Vector3.up * Random.Range(0f, height),
                             velocity = outward * Random.Range(1f, 4f) + Vector3.up * Random.Range(1f, 3f)
@@ -189,8 +199,10 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
 
             // Each station around the ring is a diamond: inner and outer edge on the ground
             // plane, top and bottom halfway between, thickness wide and height tall.
-            private void Shape(float reach) {
-                for (int i = 0; i < stations; i++) {
+            private void Shape(float reach)
+            {
+                for (int i = 0; i < stations; i++)
+                {
                     float angle = 2f * Mathf.PI * i / stations;
                     Vector3 outward = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
                     Vector3 outer = outward * reach;
@@ -204,12 +216,15 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             }
 
             // Four quads between each station and the next, closing round to the first.
-            private static int[] Triangles() {
+            private static int[] Triangles()
+            {
                 int[] triangles = new int[stations * 4 * 6];
                 int n = 0;
-                for (int i = 0; i < stations; i++) {
+                for (int i = 0; i < stations; i++)
+                {
                     int next = (i + 1) % stations;
-                    for (int k = 0; k < 4; k++) {
+                    for (int k = 0; k < 4; k++)
+                    {
                         int a = i * 4 + k, b = i * 4 + (k + 1) % 4, c = next * 4 + k, d = next * 4 + (k + 1) % 4;
                         triangles[n++] = a;
                         triangles[n++] = c;

@@ -4,12 +4,14 @@ using RoR2;
 using RoR2.Skills;
 using UnityEngine;
 
-namespace ElementalistMod.Modules {
+namespace ElementalistMod.Modules
+{
     /// <summary>
     /// Collects everything the mod registers while it initialises. ContentPacks hands the lists
     /// to the game when it loads its content, which also assigns every index.
     /// </summary>
-    public static class Content {
+    public static class Content
+    {
         internal static List<GameObject> bodyPrefabs = new List<GameObject>();
         internal static List<GameObject> masterPrefabs = new List<GameObject>();
         internal static List<GameObject> projectilePrefabs = new List<GameObject>();
@@ -29,7 +31,8 @@ namespace ElementalistMod.Modules {
         public static void AddSkillFamily(SkillFamily skillFamily) => skillFamilies.Add(skillFamily);
         public static void AddEntityState(Type entityState) => entityStates.Add(entityState);
 
-        public static EffectDef CreateAndAddEffectDef(GameObject effectPrefab) {
+        public static EffectDef CreateAndAddEffectDef(GameObject effectPrefab)
+        {
             EffectDef effectDef = new EffectDef(effectPrefab);
             effectDefs.Add(effectDef);
             return effectDef;
@@ -38,14 +41,16 @@ namespace ElementalistMod.Modules {
         /// <summary>
         /// Exactly one parameter: it is also passed as a Converter&lt;string, NetworkSoundEventDef&gt;.
         /// </summary>
-        public static NetworkSoundEventDef CreateAndAddNetworkSoundEventDef(string eventName) {
+        public static NetworkSoundEventDef CreateAndAddNetworkSoundEventDef(string eventName)
+        {
             NetworkSoundEventDef soundEventDef = ScriptableObject.CreateInstance<NetworkSoundEventDef>();
             soundEventDef.eventName = eventName;
             networkSoundEventDefs.Add(soundEventDef);
             return soundEventDef;
         }
 
-        public static BuffDef CreateAndAddBuff(string buffName, Sprite buffIcon, Color buffColor, bool canStack, bool isDebuff) {
+        public static BuffDef CreateAndAddBuff(string buffName, Sprite buffIcon, Color buffColor, bool canStack, bool isDebuff)
+        {
             BuffDef buffDef = ScriptableObject.CreateInstance<BuffDef>();
             buffDef.name = buffName;
             buffDef.buffColor = buffColor;

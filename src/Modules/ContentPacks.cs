@@ -1,24 +1,29 @@
 using System.Collections;
 using RoR2.ContentManagement;
 
-namespace ElementalistMod.Modules {
+namespace ElementalistMod.Modules
+{
     /// <summary>
     /// Hands what Content collected to the game as this mod's content pack.
     /// </summary>
-    internal class ContentPacks : IContentPackProvider {
+    internal class ContentPacks : IContentPackProvider
+    {
         private readonly ContentPack contentPack = new ContentPack();
 
         public string identifier => ElementalistPlugin.MODUID;
 
-        public void Initialize() {
+        public void Initialize()
+        {
             ContentManager.collectContentPackProviders += AddContentPackProvider;
         }
 
-        private void AddContentPackProvider(ContentManager.AddContentPackProviderDelegate addContentPackProvider) {
+        private void AddContentPackProvider(ContentManager.AddContentPackProviderDelegate addContentPackProvider)
+        {
             addContentPackProvider(this);
         }
 
-        public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args) {
+        public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
+        {
             // Read here rather than at Initialize, so anything registered in between is included.
             contentPack.identifier = identifier;
             contentPack.bodyPrefabs.Add(Content.bodyPrefabs.ToArray());
@@ -34,12 +39,14 @@ namespace ElementalistMod.Modules {
             yield break;
         }
 
-        public IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args) {
+        public IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args)
+        {
             ContentPack.Copy(contentPack, args.output);
             yield break;
         }
 
-        public IEnumerator FinalizeAsync(FinalizeAsyncArgs args) {
+        public IEnumerator FinalizeAsync(FinalizeAsyncArgs args)
+        {
             yield break;
         }
     }

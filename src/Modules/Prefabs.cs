@@ -5,18 +5,23 @@ using EntityStates;
 using RoR2;
 using UnityEngine;
 
-namespace ElementalistMod.Modules {
-    public static class Prefabs {
+namespace ElementalistMod.Modules
+{
+    public static class Prefabs
+    {
         /// <summary>
         /// A named HitBoxGroup on the model, with a HitBox on each named ChildLocator child; skill
         /// states find the group again by its name.
         /// </summary>
-        public static void SetupHitBoxGroup(GameObject modelPrefab, string hitBoxGroupName, params string[] hitboxChildNames) {
+        public static void SetupHitBoxGroup(GameObject modelPrefab, string hitBoxGroupName, params string[] hitboxChildNames)
+        {
             ChildLocator childLocator = modelPrefab.GetComponent<ChildLocator>();
             List<HitBox> hitBoxes = new List<HitBox>();
-            foreach (string childName in hitboxChildNames) {
+            foreach (string childName in hitboxChildNames)
+            {
                 Transform hitBoxTransform = childLocator.FindChild(childName);
-                if (!hitBoxTransform) {
+                if (!hitBoxTransform)
+                {
                     Log.Error($"No {childName} in the model; the {hitBoxGroupName} hitbox group lacks it");
                     continue;
                 }
@@ -32,8 +37,10 @@ namespace ElementalistMod.Modules {
         /// Removes the cloned body's machines, and every reference the death, stun and network
         /// components hold to them; the adds below fill those back in.
         /// </summary>
-        public static void ClearEntityStateMachines(GameObject bodyPrefab) {
-            foreach (EntityStateMachine machine in bodyPrefab.GetComponents<EntityStateMachine>()) {
+        public static void ClearEntityStateMachines(GameObject bodyPrefab)
+        {
+            foreach (EntityStateMachine machine in bodyPrefab.GetComponents<EntityStateMachine>())
+            {
                 UnityEngine.Object.DestroyImmediate(machine);
             }
 
@@ -50,7 +57,8 @@ namespace ElementalistMod.Modules {
         /// <summary>
         /// The body's own machine: death and stuns act on it.
         /// </summary>
-        public static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType) {
+        public static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
+        {
             EntityStateMachine machine = AddMachine(bodyPrefab, machineName, mainStateType, initialStateType);
 
             CharacterDeathBehavior deathBehavior = bodyPrefab.GetComponent<CharacterDeathBehavior>();
@@ -63,7 +71,8 @@ namespace ElementalistMod.Modules {
         /// <summary>
         /// An idle machine for skills to run on, set back to idle on death and stuns.
         /// </summary>
-        public static void AddEntityStateMachine(GameObject bodyPrefab, string machineName) {
+        public static void AddEntityStateMachine(GameObject bodyPrefab, string machineName)
+        {
             EntityStateMachine machine = AddMachine(bodyPrefab, machineName, typeof(Idle), typeof(Idle));
 
             CharacterDeathBehavior deathBehavior = bodyPrefab.GetComponent<CharacterDeathBehavior>();
@@ -73,7 +82,8 @@ namespace ElementalistMod.Modules {
             if (setStateOnHurt) setStateOnHurt.idleStateMachine = setStateOnHurt.idleStateMachine.Append(machine).ToArray();
         }
 
-        private static EntityStateMachine AddMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType) {
+        private static EntityStateMachine AddMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
+        {
             EntityStateMachine machine = bodyPrefab.AddComponent<EntityStateMachine>();
             machine.customName = machineName;
             machine.mainStateType = new SerializableEntityStateType(mainStateType);

@@ -4,15 +4,19 @@ using RoR2;
 using RoR2.Skills;
 using UnityEngine;
 
-namespace ElementalistMod.Modules {
+namespace ElementalistMod.Modules
+{
     /// <summary>
     /// Builds the body's GenericSkills with their families and the skill defs. Every family and def
     /// made here is registered as content, since the callers register none themselves.
     /// </summary>
-    public static class Skills {
-        public static void ClearGenericSkills(GameObject bodyPrefab) {
+    public static class Skills
+    {
+        public static void ClearGenericSkills(GameObject bodyPrefab)
+        {
             // At once rather than at the frame's end, so the skills added next are the only ones.
-            foreach (GenericSkill skill in bodyPrefab.GetComponents<GenericSkill>()) {
+            foreach (GenericSkill skill in bodyPrefab.GetComponents<GenericSkill>())
+            {
                 UnityEngine.Object.DestroyImmediate(skill);
             }
         }
@@ -21,11 +25,13 @@ namespace ElementalistMod.Modules {
         /// A skill bound to the SkillLocator's slot, which is where the Add*Skills helpers and
         /// the loadout's overrides find it.
         /// </summary>
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject targetPrefab, SkillSlot skillSlot, bool hidden) {
+        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject targetPrefab, SkillSlot skillSlot, bool hidden)
+        {
             SkillLocator skillLocator = targetPrefab.GetComponent<SkillLocator>();
             // Named after the slot: the loadout indexes every GenericSkill by its name.
             GenericSkill skill = CreateGenericSkillWithSkillFamily(targetPrefab, skillSlot.ToString(), targetPrefab.name + skillSlot + "Family", hidden);
-            switch (skillSlot) {
+            switch (skillSlot)
+            {
                 case SkillSlot.Primary: skillLocator.primary = skill; break;
                 case SkillSlot.Secondary: skillLocator.secondary = skill; break;
                 case SkillSlot.Utility: skillLocator.utility = skill; break;
@@ -38,7 +44,8 @@ namespace ElementalistMod.Modules {
         /// A named row bound to no slot; rows are matched by skillName, and the family takes
         /// familyName. The family starts with no variants.
         /// </summary>
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject targetPrefab, string genericSkillName, string familyName, bool hidden) {
+        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject targetPrefab, string genericSkillName, string familyName, bool hidden)
+        {
             SkillFamily family = ScriptableObject.CreateInstance<SkillFamily>();
             family.name = familyName;
             family.variants = new SkillFamily.Variant[0];
@@ -60,8 +67,10 @@ namespace ElementalistMod.Modules {
         /// <summary>
         /// Appends the defs as variants, in order; the first variant is the family's default.
         /// </summary>
-        public static void AddSkillsToFamily(SkillFamily skillFamily, params SkillDef[] skillDefs) {
-            foreach (SkillDef skillDef in skillDefs) {
+        public static void AddSkillsToFamily(SkillFamily skillFamily, params SkillDef[] skillDefs)
+        {
+            foreach (SkillDef skillDef in skillDefs)
+            {
                 Array.Resize(ref skillFamily.variants, skillFamily.variants.Length + 1);
                 skillFamily.variants[skillFamily.variants.Length - 1] = new SkillFamily.Variant { skillDef = skillDef };
             }
@@ -69,7 +78,8 @@ namespace ElementalistMod.Modules {
 
         public static SkillDef CreateSkillDef(SkillDefInfo skillDefInfo) => CreateSkillDef<SkillDef>(skillDefInfo);
 
-        public static T CreateSkillDef<T>(SkillDefInfo skillDefInfo) where T : SkillDef {
+        public static T CreateSkillDef<T>(SkillDefInfo skillDefInfo) where T : SkillDef
+        {
             T skillDef = ScriptableObject.CreateInstance<T>();
 
             skillDef.skillName = skillDefInfo.skillName;
@@ -104,7 +114,8 @@ namespace ElementalistMod.Modules {
     /// What a skill def is built from. Unset fields keep a one-stock skill that spends its stock,
     /// so a def given only a cooldown still recharges.
     /// </summary>
-    public class SkillDefInfo {
+    public class SkillDefInfo
+    {
         public string skillName;
         public string skillNameToken;
         public string skillDescriptionToken;
@@ -133,7 +144,8 @@ namespace ElementalistMod.Modules {
         /// A primary: no cooldown and no stock spent, so holding the key swings or fires again as
         /// soon as the state lets it. An agile one does not cancel sprinting.
         /// </summary>
-        public SkillDefInfo(string skillName, string skillNameToken, string skillDescriptionToken, Sprite skillIcon, SerializableEntityStateType activationState, string activationStateMachineName, bool agile) {
+        public SkillDefInfo(string skillName, string skillNameToken, string skillDescriptionToken, Sprite skillIcon, SerializableEntityStateType activationState, string activationStateMachineName, bool agile)
+        {
             this.skillName = skillName;
             this.skillNameToken = skillNameToken;
             this.skillDescriptionToken = skillDescriptionToken;

@@ -1,13 +1,16 @@
 using RoR2;
 using UnityEngine;
 
-namespace ElementalistMod.Modules {
-    public static class Skins {
+namespace ElementalistMod.Modules
+{
+    public static class Skins
+    {
         /// <summary>
         /// The skin's name doubles as its name token. A null unlockable leaves it always
         /// available.
         /// </summary>
-        public static SkinDef CreateSkinDef(string skinName, Sprite skinIcon, CharacterModel.RendererInfo[] defaultRendererInfos, GameObject root, UnlockableDef unlockableDef) {
+        public static SkinDef CreateSkinDef(string skinName, Sprite skinIcon, CharacterModel.RendererInfo[] defaultRendererInfos, GameObject root, UnlockableDef unlockableDef)
+        {
             SkinDef skinDef = ScriptableObject.CreateInstance<SkinDef>();
             skinDef.name = skinName;
             skinDef.nameToken = skinName;

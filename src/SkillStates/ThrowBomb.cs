@@ -3,12 +3,14 @@ using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
 
-namespace ElementalistMod.Survivors.Elementalist.SkillStates {
+namespace ElementalistMod.Survivors.Elementalist.SkillStates
+{
     /// <summary>
     /// The Bomb special, on the "Weapon2" machine: a lobbed bomb along the aim that explodes on
     /// impact.
     /// </summary>
-    public class ThrowBomb : BaseSkillState {
+    public class ThrowBomb : BaseSkillState
+    {
         /// <summary>
         /// Not const: the description reads it once, at Init.
         /// </summary>
@@ -21,31 +23,37 @@ namespace ElementalistMod.Survivors.Elementalist.SkillStates {
         private float duration;
         private bool hasThrown;
 
-        public override void OnEnter() {
+        public override void OnEnter()
+        {
             base.OnEnter();
             duration = baseDuration / attackSpeedStat;
             StartAimMode(2f, false);
             PlayAnimation("Gesture, Override", "ThrowBomb", "ThrowBomb.playbackRate", duration);
         }
 
-        public override void FixedUpdate() {
+        public override void FixedUpdate()
+        {
             base.FixedUpdate();
 
-            if (!hasThrown && fixedAge >= duration * throwPercentTime) {
+            if (!hasThrown && fixedAge >= duration * throwPercentTime)
+            {
                 hasThrown = true;
                 Throw();
             }
 
-            if (isAuthority && fixedAge >= duration) {
+            if (isAuthority && fixedAge >= duration)
+            {
                 outer.SetNextStateToMain();
             }
         }
 
-        private void Throw() {
+        private void Throw()
+        {
             // Only the authority throws, so there is one bomb however many instances run this.
             if (!isAuthority) return;
             Ray aimRay = GetAimRay();
-            ProjectileManager.instance.FireProjectile(new FireProjectileInfo {
+            ProjectileManager.instance.FireProjectile(new FireProjectileInfo
+            {
                 projectilePrefab = ElementalistAssets.bombProjectilePrefab,
                 position = aimRay.origin,
                 rotation = Util.QuaternionSafeLookRotation(aimRay.direction),
@@ -56,7 +64,8 @@ namespace ElementalistMod.Survivors.Elementalist.SkillStates {
             });
         }
 
-        public override InterruptPriority GetMinimumInterruptPriority() {
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
             // The other skills on "Weapon2" can't cut the throw short.
             return InterruptPriority.PrioritySkill;
         }

@@ -4,13 +4,15 @@ using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace ElementalistMod.Modules.BaseStates {
+namespace ElementalistMod.Modules.BaseStates
+{
     /// <summary>
     /// The swing every sword and axe attack builds on. Subclasses set the fields below and call
     /// base.OnEnter last; from there one OverlapAttack hits during the window between
     /// attackStartPercentTime and attackEndPercentTime of the duration, which attack speed shortens.
     /// </summary>
-    public abstract class BaseMeleeAttack : BaseSkillState, SteppedSkillDef.IStepSetter {
+    public abstract class BaseMeleeAttack : BaseSkillState, SteppedSkillDef.IStepSetter
+    {
         /// <summary>
         /// The combo step, set from the stepped skill def before OnEnter.
         /// </summary>
@@ -58,13 +60,15 @@ namespace ElementalistMod.Modules.BaseStates {
         private Vector3 storedVelocity;
         private float storedPlaybackRate;
 
-        public override void OnEnter() {
+        public override void OnEnter()
+        {
             base.OnEnter();
             duration = baseDuration / attackSpeedStat;
             animator = GetModelAnimator();
             StartAimMode(0.5f + duration, false);
 
-            attack = new OverlapAttack {
+            attack = new OverlapAttack
+            {
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
@@ -83,47 +87,57 @@ namespace ElementalistMod.Modules.BaseStates {
             PlayAttackAnimation();
         }
 
-        protected virtual void PlayAttackAnimation() {
+        protected virtual void PlayAttackAnimation()
+        {
         }
 
         /// <summary>
         /// Called once on the built attack, before it first fires.
         /// </summary>
-        protected virtual void ModifyOverlapAttack(OverlapAttack overlapAttack) {
+        protected virtual void ModifyOverlapAttack(OverlapAttack overlapAttack)
+        {
         }
 
-        protected virtual void PlaySwingEffect() {
+        protected virtual void PlaySwingEffect()
+        {
             if (swingEffectPrefab) EffectManager.SimpleMuzzleFlash(swingEffectPrefab, gameObject, muzzleString, false);
         }
 
-        public override void FixedUpdate() {
+        public override void FixedUpdate()
+        {
             base.FixedUpdate();
 
             hitPauseTimer -= Time.fixedDeltaTime;
             if (inHitPause && hitPauseTimer <= 0f) RemoveHitStop();
 
-            if (inHitPause) {
+            if (inHitPause)
+            {
                 // Frozen in place, pose and all, until the hit stop ends.
                 if (characterMotor) characterMotor.velocity = Vector3.zero;
                 if (animator) animator.SetFloat(playbackRateParam, 0f);
             }
-            else {
+            else
+            {
                 stopwatch += Time.fixedDeltaTime;
             }
 
             // A window shorter than a step still fires once.
-            if (stopwatch >= duration * attackStartPercentTime && (stopwatch <= duration * attackEndPercentTime || !hasFired)) {
+            if (stopwatch >= duration * attackStartPercentTime && (stopwatch <= duration * attackEndPercentTime || !hasFired))
+            {
                 FireAttack();
             }
 
-            if (stopwatch >= duration && isAuthority) {
+            if (stopwatch >= duration && isAuthority)
+            {
                 outer.SetNextStateToMain();
             }
         }
 
-        private void FireAttack() {
+        private void FireAttack()
+        {
             // The swing itself plays on every instance; only the authority hits.
-            if (!hasFired) {
+            if (!hasFired)
+            {
                 hasFired = true;
                 Util.PlayAttackSpeedSound(swingSoundString, gameObject, attackSpeedStat);
                 PlaySwingEffect();
@@ -131,22 +145,26 @@ namespace ElementalistMod.Modules.BaseStates {
             }
 
             // The attack hits each target once, however often it fires.
-            if (isAuthority && attack.Fire()) {
+            if (isAuthority && attack.Fire())
+            {
                 OnHitEnemyAuthority();
             }
         }
 
-        private void OnHitEnemyAuthority() {
+        private void OnHitEnemyAuthority()
+        {
             Util.PlaySound(hitSoundString, gameObject);
 
             // One hop per swing, to keep the user aloft while swinging in the air.
-            if (!hasHopped && characterMotor && !characterMotor.isGrounded && hitHopVelocity > 0f) {
+            if (!hasHopped && characterMotor && !characterMotor.isGrounded && hitHopVelocity > 0f)
+            {
                 Vector3 velocity = characterMotor.velocity;
                 characterMotor.velocity = new Vector3(velocity.x, Mathf.Max(velocity.y, hitHopVelocity), velocity.z);
                 hasHopped = true;
             }
 
-            if (!inHitPause && hitStopDuration > 0f) {
+            if (!inHitPause && hitStopDuration > 0f)
+            {
                 storedVelocity = characterMotor ? characterMotor.velocity : Vector3.zero;
                 storedPlaybackRate = animator ? animator.GetFloat(playbackRateParam) : 1f;
                 hitPauseTimer = hitStopDuration / attackSpeedStat;
@@ -154,32 +172,38 @@ namespace ElementalistMod.Modules.BaseStates {
             }
         }
 
-        private void RemoveHitStop() {
+        private void RemoveHitStop()
+        {
             if (characterMotor) characterMotor.velocity = storedVelocity;
             if (animator) animator.SetFloat(playbackRateParam, storedPlaybackRate);
             inHitPause = false;
         }
 
-        public override void OnExit() {
+        public override void OnExit()
+        {
             if (inHitPause) RemoveHitStop();
             base.OnExit();
         }
 
-        public override InterruptPriority GetMinimumInterruptPriority() {
+        public override InterruptPriority GetMinimumInterruptPriority()
+        {
             return stopwatch >= duration * earlyExitPercentTime ? InterruptPriority.Any : InterruptPriority.Skill;
         }
 
-        public void SetStep(int i) {
+        public void SetStep(int i)
+        {
             swingIndex = i;
         }
 
         // Remote copies need the step too: it picks their swing's animation and side.
-        public override void OnSerialize(NetworkWriter writer) {
+        public override void OnSerialize(NetworkWriter writer)
+        {
             base.OnSerialize(writer);
             writer.Write(swingIndex);
         }
 
-        public override void OnDeserialize(NetworkReader reader) {
+        public override void OnDeserialize(NetworkReader reader)
+        {
             base.OnDeserialize(reader);
             swingIndex = reader.ReadInt32();
         }

@@ -1,11 +1,13 @@
 using UnityEngine;
 
-namespace ElementalistMod.Modules.Characters {
+namespace ElementalistMod.Modules.Characters
+{
     /// <summary>
     /// The body's identity and base stats. Level growth follows the game's survivors: +30% of
     /// the base health, +20% of the base regen and damage per level.
     /// </summary>
-    public class BodyInfo {
+    public class BodyInfo
+    {
         public string bodyName;
         public string bodyNameToken;
         public string subtitleNameToken;

@@ -3,13 +3,15 @@ using R2API;
 using RoR2;
 using UnityEngine;
 
-namespace ElementalistMod.Modules.Characters {
+namespace ElementalistMod.Modules.Characters
+{
     /// <summary>
     /// A character built on a copy of the game's Commando body, wearing the model from the mod's
     /// bundle. The subclass adds its state machines, skills, skins and master itself, after its
     /// own model steps, so InitializeCharacter here builds and registers only the body.
     /// </summary>
-    public abstract class CharacterBase<T> where T : CharacterBase<T> {
+    public abstract class CharacterBase<T> where T : CharacterBase<T>
+    {
         /// <summary>
         /// Null until Initialize runs.
         /// </summary>
@@ -31,13 +33,15 @@ namespace ElementalistMod.Modules.Characters {
         /// <summary>
         /// The bundle is loaded first: bodyInfo and customRendererInfos read it.
         /// </summary>
-        public virtual void Initialize() {
+        public virtual void Initialize()
+        {
             instance = this as T;
             assetBundle = Asset.LoadAssetBundle(assetBundleName);
             InitializeCharacter();
         }
 
-        public virtual void InitializeCharacter() {
+        public virtual void InitializeCharacter()
+        {
             // bodyInfo may build a new object and reload its assets on every read, so it is read
             // once.
             BodyInfo info = bodyInfo;
@@ -57,7 +61,8 @@ namespace ElementalistMod.Modules.Characters {
         public abstract void InitializeSkins();
         public abstract void InitializeCharacterMaster();
 
-        private static void SetStats(CharacterBody body, BodyInfo info) {
+        private static void SetStats(CharacterBody body, BodyInfo info)
+        {
             body.baseNameToken = info.bodyNameToken;
             body.subtitleNameToken = info.subtitleNameToken;
             body.portraitIcon = info.characterPortrait;
@@ -89,7 +94,8 @@ namespace ElementalistMod.Modules.Characters {
         /// Puts a copy of the bundle's model under the body's model base in place of Commando's.
         /// The old model's hurtboxes move over, so the body can still be hit.
         /// </summary>
-        private GameObject ReplaceModel(ModelLocator modelLocator, GameObject modelAsset) {
+        private GameObject ReplaceModel(ModelLocator modelLocator, GameObject modelAsset)
+        {
             GameObject model = PrefabAPI.InstantiateClone(modelAsset, modelPrefabName, false);
             model.transform.SetParent(modelLocator.modelBaseTransform, false);
 
@@ -98,7 +104,8 @@ namespace ElementalistMod.Modules.Characters {
             HurtBoxGroup hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
             hurtBoxGroup.hurtBoxes = oldHurtBoxes.hurtBoxes;
             hurtBoxGroup.mainHurtBox = oldHurtBoxes.mainHurtBox;
-            foreach (HurtBox hurtBox in hurtBoxGroup.hurtBoxes) {
+            foreach (HurtBox hurtBox in hurtBoxGroup.hurtBoxes)
+            {
                 hurtBox.transform.SetParent(model.transform, true);
                 hurtBox.hurtBoxGroup = hurtBoxGroup;
             }
@@ -112,21 +119,25 @@ namespace ElementalistMod.Modules.Characters {
         /// A CharacterModel drawing the renderers customRendererInfos names, found through the
         /// model's ChildLocator. A given material replaces the renderer's own.
         /// </summary>
-        protected CharacterModel AddCharacterModel(GameObject model) {
+        protected CharacterModel AddCharacterModel(GameObject model)
+        {
             CharacterModel characterModel = model.AddComponent<CharacterModel>();
             ChildLocator childLocator = model.GetComponentInChildren<ChildLocator>();
 
             CustomRendererInfo[] infos = customRendererInfos;
             List<CharacterModel.RendererInfo> rendererInfos = new List<CharacterModel.RendererInfo>();
-            foreach (CustomRendererInfo info in infos) {
+            foreach (CustomRendererInfo info in infos)
+            {
                 Transform child = childLocator.FindChild(info.childName);
                 Renderer renderer = child ? child.GetComponent<Renderer>() : null;
-                if (!renderer) {
+                if (!renderer)
+                {
                     Log.Error($"No {info.childName} renderer in {model.name}; it is left out of its renderers");
                     continue;
                 }
                 if (info.material) renderer.sharedMaterial = info.material;
-                rendererInfos.Add(new CharacterModel.RendererInfo {
+                rendererInfos.Add(new CharacterModel.RendererInfo
+                {
                     renderer = renderer,
                     defaultMaterial = renderer.sharedMaterial,
                     defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,

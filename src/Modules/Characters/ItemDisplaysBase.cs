@@ -1,7 +1,9 @@
-namespace ElementalistMod.Modules.Characters {
+namespace ElementalistMod.Modules.Characters
+{
     /// <summary>
     /// Item display rules for the body; the Elementalist has none.
     /// </summary>
-    public abstract class ItemDisplaysBase {
+    public abstract class ItemDisplaysBase
+    {
     }
 }

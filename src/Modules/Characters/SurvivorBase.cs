@@ -2,12 +2,14 @@ using R2API;
 using RoR2;
 using UnityEngine;
 
-namespace ElementalistMod.Modules.Characters {
+namespace ElementalistMod.Modules.Characters
+{
     /// <summary>
     /// A character players can pick: its body also gets a character-select display and a
     /// SurvivorDef with the survivor's tokens, both registered.
     /// </summary>
-    public abstract class SurvivorBase<T> : CharacterBase<T> where T : SurvivorBase<T> {
+    public abstract class SurvivorBase<T> : CharacterBase<T> where T : SurvivorBase<T>
+    {
         public abstract string masterName { get; }
         public abstract string displayPrefabName { get; }
         public abstract string survivorTokenPrefix { get; }
@@ -15,7 +17,8 @@ namespace ElementalistMod.Modules.Characters {
 
         public abstract GameObject displayPrefab { get; protected set; }
 
-        public override void InitializeCharacter() {
+        public override void InitializeCharacter()
+        {
             base.InitializeCharacter();
 
             displayPrefab = PrefabAPI.InstantiateClone(assetBundle.LoadAsset<GameObject>(displayPrefabName), bodyName.Replace("Body", "Display"), false);
