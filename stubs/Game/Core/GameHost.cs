@@ -1,9 +1,13 @@
 // Stand-in only: the host's side of the game, for the example and the tests (RoR2.GameHost): the content load, a
-// run on a flat stage with one local player, spawning monsters, the player's input and the passing of time. Not
-// part of the game's API.
+// run on a flat stage with one local player, spawning monsters, the player's input and the passing of time, and
+// the menus a player opens (loadout choice and panel, character-select strip, logbook). Not part of the game's API.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using RoR2.ContentManagement;
+using RoR2.Skills;
+using RoR2.UI;
+using RoR2.UI.LogBook;
 using UnityEngine;
 
 namespace RoR2 {
@@ -13,6 +17,7 @@ namespace RoR2 {
         private static readonly bool[] held = new bool[6];
         private static Vector3? aimPoint;
         private static Vector3 move;
+        private static LoadoutPanelController loadoutPanel;
 
         public static LocalUser localUser { get; private set; }
 
@@ -106,6 +111,69 @@ namespace RoR2 {
 
         public static void Step(float seconds) {
             EngineLoop.Run(seconds);
+        }
+
+        private static BodyIndex playerBodyIndex => BodyCatalog.FindBodyIndex(playerMaster.bodyPrefab);
+
+        // The player's survivor's rows (GenericSkills), as the loadout indexes them.
+        private static GenericSkill[] playerRows => BodyCatalog.GetBodyPrefabSkillSlots(playerBodyIndex);
+
+        // As the loadout panel does: in the player's survivor's row named rowName, chooses the variant whose skill is
+        // named skillName in the profile's loadout. False when no such row or variant.
+        public static bool SetSkillVariant(string rowName, string skillName)
+        {
+            int slot = Array.FindIndex(playerRows, row => row.skillName == rowName);
+            int variant = slot < 0 ? -1 : Array.FindIndex(playerRows[slot].skillFamily.variants, v => v.skillDef && v.skillDef.skillName == skillName);
+            if (variant < 0)
+            {
+                return false;
+            }
+            var loadout = new Loadout();
+            localUser.userProfile.CopyLoadout(loadout);
+            loadout.bodyLoadoutManager.SetSkillVariant(playerBodyIndex, slot, (uint)variant);
+            localUser.userProfile.SetLoadout(loadout);
+            return true;
+        }
+
+        // The skill chosen in the profile's loadout for the player's survivor's row named rowName; null if no such row.
+        public static SkillDef GetSkillVariant(string rowName)
+        {
+            int slot = Array.FindIndex(playerRows, row => row.skillName == rowName);
+            return slot < 0 ? null
+                : playerRows[slot].skillFamily.variants[localUser.userProfile.loadout.bodyLoadoutManager.GetSkillVariant(playerBodyIndex, slot)].skillDef;
+        }
+
+        // Opens the (one) loadout panel on the player's survivor for the profile; its rows are built by Rebuild.
+        public static LoadoutPanelController OpenLoadoutPanel()
+        {
+            if (!loadoutPanel)
+            {
+                loadoutPanel = new GameObject("LoadoutPanel", typeof(RectTransform)).AddComponent<LoadoutPanelController>();
+            }
+            loadoutPanel.SetDisplayData(new LoadoutPanelController.DisplayData
+            {
+                userProfile = localUser.userProfile,
+                bodyIndex = playerBodyIndex
+            });
+            return loadoutPanel;
+        }
+
+        // The character-select skill strip of the player's survivor with the profile's loadout.
+        public static List<CharacterSelectController.StripDisplayData> BuildSkillStrip()
+        {
+            var strip = new List<CharacterSelectController.StripDisplayData>();
+            var bodyInfo = new CharacterSelectController.BodyInfo(playerBodyIndex);
+            var select = new GameObject("CharacterSelect").AddComponent<CharacterSelectController>();
+            select.BuildSkillStripDisplayData(localUser.userProfile.loadout, ref bodyInfo, strip);
+            UnityEngine.Object.Destroy(select.gameObject);
+            return strip;
+        }
+
+        // The logbook status of the player's survivor for the profile.
+        public static EntryStatus GetLogbookStatus()
+        {
+            Entry entry = LogBookController.BuildSurvivorEntries().First(e => e.extraData is CharacterBody body && body.bodyIndex == playerBodyIndex);
+            return LogBookController.GetSurvivorStatus(ref entry, localUser.userProfile);
         }
 
         private static InputBankTest.Button ButtonOf(string button) {

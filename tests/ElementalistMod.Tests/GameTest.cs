@@ -1,0 +1,94 @@
+// The tests' shared start: the game started once, as the example starts it, and the few helpers the job tests use.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BepInEx.Bootstrap;
+using RoR2;
+using UnityEngine;
+using Xunit;
+
+// The engine and the game are global, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ElementalistMod.Tests
+{
+    public abstract class GameTest : IDisposable
+    {
+        private readonly List<CharacterMaster> spawned = new List<CharacterMaster>();
+
+        // Once per process: the plug-in loaded from the DLL beside the tests as the loader does, the content load
+        // and a run with the local player's Elementalist.
+        static GameTest()
+        {
+            Chainloader.LoadPlugin(Path.Combine(AppContext.BaseDirectory, "ElementalistMod.dll"));
+            GameHost.LoadContent();
+            GameHost.StartRun();
+        }
+
+        protected static CharacterBody Player => GameHost.localUser.cachedBody;
+
+        // A monster of the named master with its body's feet at (x, y, z); removed when the test ends.
+        protected CharacterBody Spawn(string masterName, float x, float y, float z)
+        {
+            CharacterMaster master = GameHost.SpawnMaster(masterName, new Vector3(x, y, z));
+            spawned.Add(master);
+            return master.GetBody();
+        }
+
+        // Respawns the player from the default loadout with this weapon and these (row, skill name) choices, where
+        // a row is a GenericSkill name, then waits out the 0.5 s spawn state so the body is in its main state.
+        protected static CharacterBody Respawn(string weapon, params (string row, string skill)[] choices)
+        {
+            GameHost.localUser.userProfile.SetLoadout(new Loadout());
+            Assert.True(GameHost.SetSkillVariant("ElementalistWeapon", "Elementalist" + weapon));
+            foreach ((string row, string skill) in choices)
+            {
+                Assert.True(GameHost.SetSkillVariant(row, skill), row + " " + skill);
+            }
+            CharacterBody body = GameHost.SpawnPlayer();
+            Step(0.6f);
+            return body;
+        }
+
+        protected static void Step(float seconds)
+        {
+            GameHost.Step(seconds);
+        }
+
+        // The lines printed while act runs: the mod's log lines and chat messages.
+        protected static string[] Capture(Action act)
+        {
+            TextWriter console = Console.Out;
+            var captured = new StringWriter();
+            Console.SetOut(captured);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return captured.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        // Removes what the test spawned, lets go of the buttons, and fails the test on an error the frames caught.
+        public void Dispose()
+        {
+            foreach (CharacterMaster master in spawned)
+            {
+                UnityEngine.Object.Destroy(master.GetBodyObject());
+                UnityEngine.Object.Destroy(master.gameObject);
+            }
+            foreach (string button in new[] { "primary", "secondary", "utility", "special", "jump", "sprint" })
+            {
+                GameHost.Release(button);
+            }
+            GameHost.SetMove(0f, 0f);
+            Step(0.02f);
+            Exception[] errors = EngineLoop.errors.ToArray();
+            EngineLoop.errors.Clear();
+            Assert.Empty(errors);
+        }
+    }
+}
