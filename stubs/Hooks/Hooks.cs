@@ -5,13 +5,18 @@
 using System;
 using System.Collections.Generic;
 
-namespace On {
-    internal static class HookChain {
+namespace On
+{
+    internal static class HookChain
+    {
         // The original wrapped by every hook in the event, first subscribed innermost.
         internal static TOrig Wrap<TOrig, THook>(TOrig orig, THook hooks, Func<THook, TOrig, TOrig> bind)
-            where TOrig : Delegate where THook : Delegate {
-            if (hooks != null) {
-                foreach (Delegate hook in hooks.GetInvocationList()) {
+            where TOrig : Delegate where THook : Delegate
+        {
+            if (hooks != null)
+            {
+                foreach (Delegate hook in hooks.GetInvocationList())
+                {
                     orig = bind((THook)hook, orig);
                 }
             }
@@ -20,8 +25,10 @@ namespace On {
     }
 }
 
-namespace On.RoR2 {
-    public static class HealthComponent {
+namespace On.RoR2
+{
+    public static class HealthComponent
+    {
         public delegate void orig_TakeDamageProcess(global::RoR2.HealthComponent self, global::RoR2.DamageInfo damageInfo);
         public delegate void hook_TakeDamageProcess(orig_TakeDamageProcess orig, global::RoR2.HealthComponent self, global::RoR2.DamageInfo damageInfo);
 
@@ -31,7 +38,8 @@ namespace On.RoR2 {
             HookChain.Wrap(orig, TakeDamageProcess, (hook, next) => (s, d) => hook(next, s, d))(self, damageInfo);
     }
 
-    public static class CharacterBody {
+    public static class CharacterBody
+    {
         public delegate void orig_UpdateAllTemporaryVisualEffects(global::RoR2.CharacterBody self);
         public delegate void hook_UpdateAllTemporaryVisualEffects(orig_UpdateAllTemporaryVisualEffects orig, global::RoR2.CharacterBody self);
 
@@ -41,7 +49,8 @@ namespace On.RoR2 {
             HookChain.Wrap(orig, UpdateAllTemporaryVisualEffects, (hook, next) => s => hook(next, s))(self);
     }
 
-    public static class CharacterModel {
+    public static class CharacterModel
+    {
         public delegate void orig_UpdateOverlays(global::RoR2.CharacterModel self);
         public delegate void hook_UpdateOverlays(orig_UpdateOverlays orig, global::RoR2.CharacterModel self);
 
@@ -52,10 +61,12 @@ namespace On.RoR2 {
     }
 }
 
-namespace On.RoR2.UI {
+namespace On.RoR2.UI
+{
     using CharacterSelect = global::RoR2.UI.CharacterSelectController;
 
-    public static class LoadoutPanelController {
+    public static class LoadoutPanelController
+    {
         public delegate void orig_Rebuild(global::RoR2.UI.LoadoutPanelController self);
         public delegate void hook_Rebuild(orig_Rebuild orig, global::RoR2.UI.LoadoutPanelController self);
 
@@ -65,7 +76,8 @@ namespace On.RoR2.UI {
             HookChain.Wrap(orig, Rebuild, (hook, next) => s => hook(next, s))(self);
     }
 
-    public static class CharacterSelectController {
+    public static class CharacterSelectController
+    {
         public delegate void orig_BuildSkillStripDisplayData(CharacterSelect self, global::RoR2.Loadout loadout, ref CharacterSelect.BodyInfo bodyInfo, List<CharacterSelect.StripDisplayData> dest);
         public delegate void hook_BuildSkillStripDisplayData(orig_BuildSkillStripDisplayData orig, CharacterSelect self, global::RoR2.Loadout loadout, ref CharacterSelect.BodyInfo bodyInfo, List<CharacterSelect.StripDisplayData> dest);
 
@@ -77,10 +89,12 @@ namespace On.RoR2.UI {
     }
 }
 
-namespace On.RoR2.UI.LogBook {
+namespace On.RoR2.UI.LogBook
+{
     using global::RoR2.UI.LogBook;
 
-    public static class LogBookController {
+    public static class LogBookController
+    {
         public delegate EntryStatus orig_GetSurvivorStatus(ref Entry entry, global::RoR2.UserProfile viewerProfile);
         public delegate EntryStatus hook_GetSurvivorStatus(orig_GetSurvivorStatus orig, ref Entry entry, global::RoR2.UserProfile viewerProfile);
 
@@ -91,8 +105,10 @@ namespace On.RoR2.UI.LogBook {
     }
 }
 
-namespace On.EntityStates {
-    public static class GenericCharacterMain {
+namespace On.EntityStates
+{
+    public static class GenericCharacterMain
+    {
         public delegate void orig_ApplyJumpVelocity(global::RoR2.CharacterMotor characterMotor, global::RoR2.CharacterBody characterBody, float horizontalBonus, float verticalBonus, bool vault);
         public delegate void hook_ApplyJumpVelocity(orig_ApplyJumpVelocity orig, global::RoR2.CharacterMotor characterMotor, global::RoR2.CharacterBody characterBody, float horizontalBonus, float verticalBonus, bool vault);
 

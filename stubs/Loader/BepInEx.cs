@@ -12,10 +12,13 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
 
-namespace BepInEx {
+namespace BepInEx
+{
     [AttributeUsage(AttributeTargets.Class)]
-    public class BepInPlugin : Attribute {
-        public BepInPlugin(string GUID, string Name, string Version) {
+    public class BepInPlugin : Attribute
+    {
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
             this.GUID = GUID;
             this.Name = Name;
             this.Version = new Version(Version);
@@ -27,14 +30,17 @@ namespace BepInEx {
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute {
+    public class BepInDependency : Attribute
+    {
         [Flags]
-        public enum DependencyFlags {
+        public enum DependencyFlags
+        {
             HardDependency = 1,
             SoftDependency = 2,
         }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) {
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
+        {
             this.DependencyGUID = DependencyGUID;
             this.Flags = Flags;
         }
@@ -43,17 +49,20 @@ namespace BepInEx {
         public DependencyFlags Flags { get; }
     }
 
-    public class PluginInfo {
+    public class PluginInfo
+    {
         public BepInPlugin Metadata { get; internal set; }
         public string Location { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 
-    public abstract class BaseUnityPlugin : MonoBehaviour {
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
         // The plug-in being made by the loader: its constructor takes it, as the loader's does.
         internal static PluginInfo loading;
 
-        protected BaseUnityPlugin() {
+        protected BaseUnityPlugin()
+        {
             Info = loading ?? new PluginInfo { Metadata = GetType().GetCustomAttribute<BepInPlugin>() };
             Info.Instance = this;
             string guid = Info.Metadata?.GUID ?? GetType().FullName;
@@ -67,11 +76,14 @@ namespace BepInEx {
     }
 }
 
-namespace BepInEx.Bootstrap {
-    public static class Chainloader {
+namespace BepInEx.Bootstrap
+{
+    public static class Chainloader
+    {
         // Loads the DLL (or takes it when already loaded) and starts its plug-in: a GameObject with the plug-in
         // component, whose Awake runs at once.
-        public static BaseUnityPlugin LoadPlugin(string dllPath) {
+        public static BaseUnityPlugin LoadPlugin(string dllPath)
+        {
             string full = Path.GetFullPath(dllPath);
             string name = AssemblyName.GetAssemblyName(full).Name;
             Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name)
@@ -82,17 +94,22 @@ namespace BepInEx.Bootstrap {
             var holder = new GameObject(metadata.GUID);
             UnityEngine.Object.DontDestroyOnLoad(holder);
             BaseUnityPlugin.loading = new PluginInfo { Metadata = metadata, Location = full };
-            try {
+            try
+            {
                 return (BaseUnityPlugin)holder.AddComponent(type);
-            } finally {
+            }
+            finally
+            {
                 BaseUnityPlugin.loading = null;
             }
         }
     }
 }
 
-namespace BepInEx.Logging {
-    public enum LogLevel {
+namespace BepInEx.Logging
+{
+    public enum LogLevel
+    {
         None = 0,
         Fatal = 1,
         Error = 2,
@@ -103,14 +120,17 @@ namespace BepInEx.Logging {
         All = 63,
     }
 
-    public class ManualLogSource {
-        public ManualLogSource(string sourceName) {
+    public class ManualLogSource
+    {
+        public ManualLogSource(string sourceName)
+        {
             SourceName = sourceName;
         }
 
         public string SourceName { get; }
 
-        public void Log(LogLevel level, object data) {
+        public void Log(LogLevel level, object data)
+        {
             Console.Out.WriteLine($"[{level,-7}: {SourceName}] {data}");
         }
 

@@ -10,8 +10,10 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
-namespace BepInEx.Configuration {
-    public abstract class ConfigEntryBase {
+namespace BepInEx.Configuration
+{
+    public abstract class ConfigEntryBase
+    {
         internal string section;
         internal string key;
         internal string description;
@@ -21,18 +23,22 @@ namespace BepInEx.Configuration {
         internal abstract object BoxedValue { get; }
     }
 
-    public sealed class ConfigEntry<T> : ConfigEntryBase {
+    public sealed class ConfigEntry<T> : ConfigEntryBase
+    {
         private readonly ConfigFile file;
         private T value;
 
-        internal ConfigEntry(ConfigFile file, T value) {
+        internal ConfigEntry(ConfigFile file, T value)
+        {
             this.file = file;
             this.value = value;
         }
 
-        public T Value {
+        public T Value
+        {
             get => value;
-            set {
+            set
+            {
                 this.value = value;
                 file.Save();
             }
@@ -41,69 +47,97 @@ namespace BepInEx.Configuration {
         internal override object BoxedValue => value;
     }
 
-    public class ConfigFile {
+    public class ConfigFile
+    {
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
         // What the file said, by "section\nkey", for entries not bound yet.
         private readonly Dictionary<string, string> read = new Dictionary<string, string>();
 
-        public ConfigFile(string configPath, bool saveOnInit) {
+        public ConfigFile(string configPath, bool saveOnInit)
+        {
             ConfigFilePath = configPath;
-            if (File.Exists(configPath)) {
+            if (File.Exists(configPath))
+            {
                 string section = "";
-                foreach (string raw in File.ReadAllLines(configPath)) {
+                foreach (string raw in File.ReadAllLines(configPath))
+                {
                     string line = raw.Trim();
                     int equals = line.IndexOf('=');
-                    if (line.StartsWith("[") && line.EndsWith("]")) {
+                    if (line.StartsWith("[") && line.EndsWith("]"))
+                    {
                         section = line.Substring(1, line.Length - 2).Trim();
-                    } else if (line.Length > 0 && !line.StartsWith("#") && equals > 0) {
+                    }
+                    else if (line.Length > 0 && !line.StartsWith("#") && equals > 0)
+                    {
                         read[section + "\n" + line.Substring(0, equals).Trim()] = line.Substring(equals + 1).Trim();
                     }
                 }
-            } else if (saveOnInit) {
+            }
+            else if (saveOnInit)
+            {
                 Save();
             }
         }
 
         public string ConfigFilePath { get; }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) {
-            foreach (ConfigEntryBase old in entries) {
-                if (old.section == section && old.key == key) {
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
+        {
+            foreach (ConfigEntryBase old in entries)
+            {
+                if (old.section == section && old.key == key)
+                {
                     return (ConfigEntry<T>)old;
                 }
             }
             T value = defaultValue;
-            if (read.TryGetValue(section + "\n" + key, out string text)) {
-                try {
+            if (read.TryGetValue(section + "\n" + key, out string text))
+            {
+                try
+                {
                     value = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text);
-                } catch (Exception) {
+                }
+                catch (Exception)
+                {
                     value = defaultValue;
                 }
             }
-            var entry = new ConfigEntry<T>(this, value) {
-                section = section, key = key, description = description, defaultValue = defaultValue, settingType = typeof(T),
+            var entry = new ConfigEntry<T>(this, value)
+            {
+                section = section,
+                key = key,
+                description = description,
+                defaultValue = defaultValue,
+                settingType = typeof(T),
             };
             entries.Add(entry);
             Save();
             return entry;
         }
 
-        internal void Save() {
+        internal void Save()
+        {
             var text = new StringBuilder();
             var sections = new List<string>();
-            foreach (ConfigEntryBase entry in entries) {
-                if (!sections.Contains(entry.section)) {
+            foreach (ConfigEntryBase entry in entries)
+            {
+                if (!sections.Contains(entry.section))
+                {
                     sections.Add(entry.section);
                 }
             }
             sections.Sort(StringComparer.Ordinal);
-            foreach (string section in sections) {
+            foreach (string section in sections)
+            {
                 text.Append('[').Append(section).Append("]\n\n");
-                foreach (ConfigEntryBase entry in entries) {
-                    if (entry.section != section) {
+                foreach (ConfigEntryBase entry in entries)
+                {
+                    if (entry.section != section)
+                    {
                         continue;
                     }
-                    if (!string.IsNullOrEmpty(entry.description)) {
+                    if (!string.IsNullOrEmpty(entry.description))
+                    {
                         text.Append("## ").Append(entry.description.Replace("\n", "\n## ")).Append('\n');
                     }
                     text.Append("# Setting type: ").Append(entry.settingType.Name).Append('\n');
@@ -115,8 +149,10 @@ namespace BepInEx.Configuration {
             File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
-        private static string Write(object value) {
-            if (value is bool flag) {
+        private static string Write(object value)
+        {
+            if (value is bool flag)
+            {
                 return flag ? "true" : "false";
             }
             return Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -6,14 +6,17 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
-namespace UnityEngine.AddressableAssets {
-    public static class Addressables {
+namespace UnityEngine.AddressableAssets
+{
+    public static class Addressables
+    {
         static readonly Dictionary<object, Object> registry = new Dictionary<object, Object>();
 
         public static void Register(object key, Object asset) => registry[key] = asset;
 
         // An AssetReference is loaded by its RuntimeKey.
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) {
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
+        {
             if (key is AssetReference reference) key = reference.RuntimeKey;
             return registry.TryGetValue(key, out Object asset) && asset is TObject found
                 ? new AsyncOperationHandle<TObject>(found, null)
@@ -21,15 +24,18 @@ namespace UnityEngine.AddressableAssets {
         }
     }
 
-    public class InvalidKeyException : Exception {
+    public class InvalidKeyException : Exception
+    {
         public InvalidKeyException(object key, Type type)
             : base("No Location found for Key=" + key + ", Type=" + type) { }
     }
 
-    public class AssetReference {
+    public class AssetReference
+    {
         public AssetReference() { }
 
-        public AssetReference(string guid) {
+        public AssetReference(string guid)
+        {
             AssetGUID = guid;
         }
 
@@ -38,22 +44,27 @@ namespace UnityEngine.AddressableAssets {
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(AssetGUID);
     }
 
-    public class AssetReferenceT<TObject> : AssetReference where TObject : Object {
+    public class AssetReferenceT<TObject> : AssetReference where TObject : Object
+    {
         public AssetReferenceT(string guid) : base(guid) { }
     }
 
-    public class AssetReferenceGameObject : AssetReferenceT<GameObject> {
+    public class AssetReferenceGameObject : AssetReferenceT<GameObject>
+    {
         public AssetReferenceGameObject(string guid) : base(guid) { }
     }
 }
 
-namespace UnityEngine.ResourceManagement.AsyncOperations {
+namespace UnityEngine.ResourceManagement.AsyncOperations
+{
     public enum AsyncOperationStatus { None, Succeeded, Failed }
 
-    public struct AsyncOperationHandle<TObject> {
+    public struct AsyncOperationHandle<TObject>
+    {
         readonly Exception failure;
 
-        internal AsyncOperationHandle(TObject result, Exception failure) {
+        internal AsyncOperationHandle(TObject result, Exception failure)
+        {
             Result = result;
             this.failure = failure;
         }

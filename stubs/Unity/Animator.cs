@@ -14,8 +14,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine {
-    public struct AnimatorStateInfo {
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
         internal string layerName, stateName;
 
         public float normalizedTime { get; internal set; }
@@ -25,11 +27,13 @@ namespace UnityEngine {
         public bool IsName(string name) => stateName != null && (name == stateName || name == layerName + "." + stateName);
     }
 
-    public struct AnimatorTransitionInfo {
+    public struct AnimatorTransitionInfo
+    {
         public float normalizedTime { get; internal set; }
     }
 
-    public class Animator : Behaviour {
+    public class Animator : Behaviour
+    {
         public string[] layers = { "Base Layer" };
         public float[] weights;
         public string[] states = new string[0];
@@ -39,7 +43,8 @@ namespace UnityEngine {
         [NonSerialized] Layer[] run;
         [NonSerialized] Dictionary<int, float> parameters;
 
-        sealed class Layer {
+        sealed class Layer
+        {
             internal float weight;
             internal string state, next;
             internal float norm, nextNorm;
@@ -48,21 +53,26 @@ namespace UnityEngine {
             internal readonly HashSet<int> known = new HashSet<int>();
         }
 
-        public static int StringToHash(string name) {
-            unchecked {
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
                 uint h = 2166136261;
                 foreach (char c in name) h = (h ^ c) * 16777619;
                 return (int)h;
             }
         }
 
-        Layer[] Layers() {
+        Layer[] Layers()
+        {
             if (run != null) return run;
             parameters = new Dictionary<int, float>();
             run = new Layer[layers.Length];
-            for (int i = 0; i < layers.Length; i++) {
+            for (int i = 0; i < layers.Length; i++)
+            {
                 var layer = run[i] = new Layer { weight = weights != null && i < weights.Length ? weights[i] : i == 0 ? 1f : 0f };
-                foreach (string s in states.Where(s => s.StartsWith(layers[i] + "."))) {
+                foreach (string s in states.Where(s => s.StartsWith(layers[i] + ".")))
+                {
                     string state = s.Substring(layers[i].Length + 1);
                     layer.known.Add(StringToHash(state));
                     if (layer.state == null) layer.state = state;
@@ -72,9 +82,11 @@ namespace UnityEngine {
             return run;
         }
 
-        Layer At(int layerIndex) {
+        Layer At(int layerIndex)
+        {
             Layer layer = Layers()[layerIndex];
-            if (layer.next != null && Time.time >= layer.fadeStart + layer.fadeLength) {
+            if (layer.next != null && Time.time >= layer.fadeStart + layer.fadeLength)
+            {
                 layer.state = layer.next;
                 layer.norm = layer.nextNorm;
                 layer.since = layer.nextSince;
@@ -83,7 +95,8 @@ namespace UnityEngine {
             return layer;
         }
 
-        float Rate(string state) {
+        float Rate(string state)
+        {
             string entry = stateSpeeds.FirstOrDefault(s => s.StartsWith(state + "="));
             return m_Speed * (entry == null ? 1f : GetFloat(entry.Substring(state.Length + 1)));
         }
@@ -91,8 +104,10 @@ namespace UnityEngine {
         float Norm(string state, float norm, double since) => norm + (float)(Time.time - since) * Rate(state);
 
         // Speeds change from now on: each layer's times are taken up to now first.
-        void Rebase() {
-            for (int i = 0; i < Layers().Length; i++) {
+        void Rebase()
+        {
+            for (int i = 0; i < Layers().Length; i++)
+            {
                 Layer layer = At(i);
                 if (layer.state != null) layer.norm = Norm(layer.state, layer.norm, layer.since);
                 if (layer.next != null) layer.nextNorm = Norm(layer.next, layer.nextNorm, layer.nextSince);
@@ -100,9 +115,11 @@ namespace UnityEngine {
             }
         }
 
-        public float speed {
+        public float speed
+        {
             get => m_Speed;
-            set {
+            set
+            {
                 Rebase();
                 m_Speed = value;
             }
@@ -114,14 +131,16 @@ namespace UnityEngine {
         public float GetLayerWeight(int layerIndex) => Layers()[layerIndex].weight;
         public void SetLayerWeight(int layerIndex, float weight) => Layers()[layerIndex].weight = weight;
 
-        public float GetFloat(int id) {
+        public float GetFloat(int id)
+        {
             Layers();
             return parameters.TryGetValue(id, out float v) ? v : 0f;
         }
 
         public float GetFloat(string name) => GetFloat(StringToHash(name));
 
-        public void SetFloat(int id, float value) {
+        public void SetFloat(int id, float value)
+        {
             Rebase();
             parameters[id] = value;
         }
@@ -137,13 +156,15 @@ namespace UnityEngine {
         public bool HasState(int layerIndex, int stateID) => Layers()[layerIndex].known.Contains(stateID);
 
         // Without a layer, the first layer that lists the state (else the base layer).
-        int LayerFor(string stateName, int layer) {
+        int LayerFor(string stateName, int layer)
+        {
             if (layer >= 0) return layer;
             int found = Array.FindIndex(Layers(), l => l.known.Contains(StringToHash(stateName)));
             return Math.Max(found, 0);
         }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) {
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
             Layer l = At(LayerFor(stateName, layer));
             bool same = l.next == null && l.state == stateName;
             float norm = float.IsNegativeInfinity(normalizedTime) ? same ? Norm(l.state, l.norm, l.since) : 0f : normalizedTime;
@@ -160,10 +181,12 @@ namespace UnityEngine {
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) =>
             Fade(stateName, fixedTransitionDuration, layer, fixedTimeOffset);
 
-        void Fade(string stateName, float seconds, int layer, float offset) {
+        void Fade(string stateName, float seconds, int layer, float offset)
+        {
             Layer l = At(LayerFor(stateName, layer));
             l.known.Add(StringToHash(stateName));
-            if (seconds <= 0f) {
+            if (seconds <= 0f)
+            {
                 Play(stateName, layer, offset);
                 return;
             }
@@ -175,21 +198,26 @@ namespace UnityEngine {
 
         public bool IsInTransition(int layerIndex) => At(layerIndex).next != null;
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
             Layer l = At(layerIndex);
-            return new AnimatorStateInfo {
-                layerName = layers[layerIndex], stateName = l.state,
+            return new AnimatorStateInfo
+            {
+                layerName = layers[layerIndex],
+                stateName = l.state,
                 normalizedTime = l.state == null ? 0f : Norm(l.state, l.norm, l.since),
             };
         }
 
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) {
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+        {
             Layer l = At(layerIndex);
             if (l.next == null) return default;
             return new AnimatorStateInfo { layerName = layers[layerIndex], stateName = l.next, normalizedTime = Norm(l.next, l.nextNorm, l.nextSince) };
         }
 
-        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) {
+        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
+        {
             Layer l = At(layerIndex);
             return l.next == null ? default : new AnimatorTransitionInfo { normalizedTime = (float)(Time.time - l.fadeStart) / l.fadeLength };
         }

@@ -40,13 +40,17 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
-namespace UnityEngine {
-    public class AssetBundle : Object {
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
         readonly List<Object> assets = new List<Object>();
 
         // Null when the file is missing, as in Unity.
-        public static AssetBundle LoadFromFile(string path) {
-            if (!File.Exists(path)) {
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path))
+            {
                 Console.Error.WriteLine("Unable to open archive file: " + path);
                 return null;
             }
@@ -61,7 +65,8 @@ namespace UnityEngine {
         public Object LoadAsset(string name, Type type) =>
             assets.FirstOrDefault(a => type.IsInstanceOfType(a) && string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
 
-        sealed class Line {
+        sealed class Line
+        {
             internal int number, depth;
             internal string text;
             internal readonly List<Line> children = new List<Line>();
@@ -69,7 +74,8 @@ namespace UnityEngine {
             internal string rest => text.Length > word.Length ? text.Substring(word.Length + 1).Trim() : "";
         }
 
-        sealed class Reader {
+        sealed class Reader
+        {
             const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
             readonly AssetBundle bundle;
@@ -77,17 +83,20 @@ namespace UnityEngine {
             // Member settings wait for every asset and object to exist.
             readonly List<Action> later = new List<Action>();
 
-            internal Reader(AssetBundle bundle, string path) {
+            internal Reader(AssetBundle bundle, string path)
+            {
                 this.bundle = bundle;
                 this.path = path;
             }
 
-            internal void Read() {
+            internal void Read()
+            {
                 var top = new Line { depth = -1 };
                 var open = new Stack<Line>();
                 open.Push(top);
                 string[] text = File.ReadAllLines(path);
-                for (int i = 0; i < text.Length; i++) {
+                for (int i = 0; i < text.Length; i++)
+                {
                     string trimmed = text[i].Trim();
                     if (trimmed.Length == 0 || trimmed.StartsWith("#")) continue;
                     var line = new Line { number = i + 1, depth = (text[i].Length - text[i].TrimStart(' ').Length) / 2, text = trimmed };
@@ -97,19 +106,22 @@ namespace UnityEngine {
                 }
                 foreach (Line line in top.children) Asset(line);
                 foreach (Action set in later) set();
-                foreach (Mesh mesh in bundle.assets.OfType<Mesh>()) {
+                foreach (Mesh mesh in bundle.assets.OfType<Mesh>())
+                {
                     if (mesh.vertexCount > 0) mesh.RecalculateBounds();
                 }
             }
 
             Exception Bad(Line line, string why) => new FormatException(path + ":" + line.number + ": " + why + ": " + line.text);
 
-            void Asset(Line line) {
+            void Asset(Line line)
+            {
                 string[] parts = line.text.Split(new[] { ' ' }, 3);
                 if (parts.Length < 3 || parts[0] != "asset") throw Bad(line, "expected `asset <Kind> <name>`");
                 string name = parts[2];
                 Object asset;
-                switch (parts[1]) {
+                switch (parts[1])
+                {
                     case "GameObject":
                         var prefab = GameObject.CreatePrefab(name);
                         Build(prefab, line.children, prefab);
@@ -139,16 +151,20 @@ namespace UnityEngine {
                 bundle.assets.Add(asset);
             }
 
-            static Texture2D White(string name) {
+            static Texture2D White(string name)
+            {
                 var texture = new Texture2D(1, 1) { name = name };
                 texture.SetPixel(0, 0, Color.white);
                 return texture;
             }
 
-            void MaterialLines(Material material, List<Line> lines) {
-                foreach (Line line in lines) {
+            void MaterialLines(Material material, List<Line> lines)
+            {
+                foreach (Line line in lines)
+                {
                     string[] p = line.rest.Split(new[] { ' ' }, 2);
-                    switch (line.word) {
+                    switch (line.word)
+                    {
                         case "shader":
                             break;
                         case "color":
@@ -167,9 +183,12 @@ namespace UnityEngine {
                 }
             }
 
-            void Build(GameObject go, List<Line> lines, GameObject root) {
-                foreach (Line line in lines) {
-                    switch (line.word) {
+            void Build(GameObject go, List<Line> lines, GameObject root)
+            {
+                foreach (Line line in lines)
+                {
+                    switch (line.word)
+                    {
                         case "object":
                             var child = new GameObject(line.rest);
                             child.transform.SetParent(go.transform, false);
@@ -199,39 +218,50 @@ namespace UnityEngine {
                 }
             }
 
-            static Type FindType(string name) {
+            static Type FindType(string name)
+            {
                 if (types.TryGetValue(name, out Type known)) return known;
                 IEnumerable<Type> all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types).Where(typeof(Component).IsAssignableFrom).ToList();
                 return types[name] = all.FirstOrDefault(t => t.FullName == name) ?? all.FirstOrDefault(t => t.Name == name);
             }
 
-            static IEnumerable<Type> Types(Assembly assembly) {
-                try {
+            static IEnumerable<Type> Types(Assembly assembly)
+            {
+                try
+                {
                     return assembly.GetTypes();
-                } catch (ReflectionTypeLoadException e) {
+                }
+                catch (ReflectionTypeLoadException e)
+                {
                     return e.Types.Where(t => t != null);
                 }
             }
 
-            void SetMembers(object target, List<Line> lines, GameObject root) {
+            void SetMembers(object target, List<Line> lines, GameObject root)
+            {
                 foreach (Line line in lines) SetMember(target, line, root);
             }
 
-            void SetMember(object target, Line line, GameObject root) {
+            void SetMember(object target, Line line, GameObject root)
+            {
                 int eq = line.text.IndexOf('=');
                 if (eq < 0) throw Bad(line, "expected `<member> = <value>`");
                 Set(target, line.text.Substring(0, eq).Trim(), line.text.Substring(eq + 1).Trim(), root, line);
             }
 
-            void Set(object target, string member, string text, GameObject root, Line line) {
-                for (Type t = target.GetType(); t != null; t = t.BaseType) {
+            void Set(object target, string member, string text, GameObject root, Line line)
+            {
+                for (Type t = target.GetType(); t != null; t = t.BaseType)
+                {
                     FieldInfo f = t.GetField(member, Members);
-                    if (f != null) {
+                    if (f != null)
+                    {
                         f.SetValue(target, Value(text, f.FieldType, root, line));
                         return;
                     }
                     PropertyInfo p = t.GetProperty(member, Members);
-                    if (p != null && p.CanWrite) {
+                    if (p != null && p.CanWrite)
+                    {
                         p.SetValue(target, Value(text, p.PropertyType, root, line));
                         return;
                     }
@@ -239,20 +269,26 @@ namespace UnityEngine {
                 throw Bad(line, "no member " + member + " on " + target.GetType().Name);
             }
 
-            float[] Numbers(string text, Line line) {
-                try {
+            float[] Numbers(string text, Line line)
+            {
+                try
+                {
                     return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-                } catch (FormatException) {
+                }
+                catch (FormatException)
+                {
                     throw Bad(line, "expected numbers");
                 }
             }
 
-            object Value(string text, Type type, GameObject root, Line line) {
+            object Value(string text, Type type, GameObject root, Line line)
+            {
                 text = text.Trim();
                 Type element = type.IsArray ? type.GetElementType()
                     : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-                if (element != null) {
+                if (element != null)
+                {
                     var items = text.Length == 0 ? new string[0] : text.Split(new[] { " ; " }, StringSplitOptions.None);
                     Array array = Array.CreateInstance(element, items.Length);
                     for (int i = 0; i < items.Length; i++) array.SetValue(Value(items[i], element, root, line), i);
@@ -266,7 +302,8 @@ namespace UnityEngine {
                 if (type.IsEnum) return Enum.Parse(type, text, true);
                 if (type == typeof(bool)) return bool.Parse(text);
                 if (type.IsPrimitive) return Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
-                if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Quaternion) || type == typeof(Color)) {
+                if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Quaternion) || type == typeof(Color))
+                {
                     float[] n = Numbers(text, line);
                     float At(int i) => i < n.Length ? n[i] : type == typeof(Color) && i == 3 ? 1f : 0f;
                     if (type == typeof(Vector2)) return new Vector2(At(0), At(1));
@@ -275,21 +312,25 @@ namespace UnityEngine {
                     if (type == typeof(Quaternion)) return Quaternion.Euler(At(0), At(1), At(2));
                     return new Color(At(0), At(1), At(2), At(3));
                 }
-                if (type == typeof(Bounds)) {
+                if (type == typeof(Bounds))
+                {
                     float[] n = Numbers(text, line);
                     if (n.Length != 6) throw Bad(line, "expected a Bounds as 6 numbers");
                     return new Bounds(new Vector3(n[0], n[1], n[2]), new Vector3(n[3], n[4], n[5]));
                 }
-                if (type == typeof(Matrix4x4)) {
+                if (type == typeof(Matrix4x4))
+                {
                     float[] n = Numbers(text, line);
                     if (n.Length != 16) throw Bad(line, "expected a Matrix4x4 as 16 numbers");
                     return new Matrix4x4(new Vector4(n[0], n[4], n[8], n[12]), new Vector4(n[1], n[5], n[9], n[13]),
                         new Vector4(n[2], n[6], n[10], n[14]), new Vector4(n[3], n[7], n[11], n[15]));
                 }
                 if (typeof(Object).IsAssignableFrom(type)) return Reference(text, type, root, line);
-                if (text.StartsWith("{") && text.EndsWith("}")) {
+                if (text.StartsWith("{") && text.EndsWith("}"))
+                {
                     object value = Activator.CreateInstance(type);
-                    foreach (string pair in Regex.Split(text.Substring(1, text.Length - 2), @",\s*(?=\w+\s*=)")) {
+                    foreach (string pair in Regex.Split(text.Substring(1, text.Length - 2), @",\s*(?=\w+\s*=)"))
+                    {
                         int eq = pair.IndexOf('=');
                         if (eq < 0) throw Bad(line, "expected field=value in " + text);
                         Set(value, pair.Substring(0, eq).Trim(), pair.Substring(eq + 1), root, line);
@@ -299,9 +340,11 @@ namespace UnityEngine {
                 throw Bad(line, "can't read a " + type.Name + " from " + text);
             }
 
-            object Reference(string text, Type type, GameObject root, Line line) {
+            object Reference(string text, Type type, GameObject root, Line line)
+            {
                 if (type == typeof(Shader)) return Shader.Find(text);
-                if (root && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) {
+                if (root && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+                {
                     Transform at = text == "." ? root.transform : root.transform.Find(text);
                     if (at && type == typeof(GameObject)) return at.gameObject;
                     if (at) return at.GetComponent(type) ?? throw Bad(line, "no " + type.Name + " on " + text);

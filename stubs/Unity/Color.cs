@@ -3,8 +3,10 @@
 using System;
 using System.Globalization;
 
-namespace UnityEngine {
-    public struct Color : IEquatable<Color> {
+namespace UnityEngine
+{
+    public struct Color : IEquatable<Color>
+    {
         public float r;
         public float g;
         public float b;
@@ -22,7 +24,8 @@ namespace UnityEngine {
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
 
-        public static Color Lerp(Color a, Color b, float t) {
+        public static Color Lerp(Color a, Color b, float t)
+        {
             t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
@@ -45,7 +48,8 @@ namespace UnityEngine {
             "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
-    public struct Color32 {
+    public struct Color32
+    {
         public byte r;
         public byte g;
         public byte b;
@@ -60,35 +64,41 @@ namespace UnityEngine {
 
     public enum GradientMode { Blend, Fixed }
 
-    public struct GradientColorKey {
+    public struct GradientColorKey
+    {
         public Color color;
         public float time;
 
         public GradientColorKey(Color col, float time) { color = col; this.time = time; }
     }
 
-    public struct GradientAlphaKey {
+    public struct GradientAlphaKey
+    {
         public float alpha;
         public float time;
 
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    public class Gradient {
+    public class Gradient
+    {
         public GradientColorKey[] colorKeys { get; set; } =
             { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys { get; set; } =
             { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode { get; set; }
 
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) {
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+        {
             this.colorKeys = colorKeys;
             this.alphaKeys = alphaKeys;
         }
 
-        public Color Evaluate(float time) {
+        public Color Evaluate(float time)
+        {
             Color c = Color.white;
-            if (colorKeys.Length > 0) {
+            if (colorKeys.Length > 0)
+            {
                 Vector4 v = Blend(colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, time);
                 c = new Color(v.x, v.y, v.z);
             }
@@ -97,12 +107,14 @@ namespace UnityEngine {
         }
 
         // The keys are taken in time order, as Unity keeps them sorted.
-        Vector4 Blend(int count, Func<int, float> timeOf, Func<int, Vector4> valueOf, float t) {
+        Vector4 Blend(int count, Func<int, float> timeOf, Func<int, Vector4> valueOf, float t)
+        {
             int[] order = new int[count];
             for (int i = 0; i < count; i++) order[i] = i;
             Array.Sort(order, (p, q) => timeOf(p).CompareTo(timeOf(q)));
             if (t <= timeOf(order[0])) return valueOf(order[0]);
-            for (int k = 1; k < count; k++) {
+            for (int k = 1; k < count; k++)
+            {
                 float t0 = timeOf(order[k - 1]), t1 = timeOf(order[k]);
                 if (t > t1) continue;
                 if (mode == GradientMode.Fixed) return valueOf(order[k]);
@@ -114,7 +126,8 @@ namespace UnityEngine {
         }
     }
 
-    public struct Keyframe {
+    public struct Keyframe
+    {
         public float time;
         public float value;
         public float inTangent;
@@ -122,7 +135,8 @@ namespace UnityEngine {
 
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent) {
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
             this.time = time;
             this.value = value;
             this.inTangent = inTangent;
@@ -130,8 +144,10 @@ namespace UnityEngine {
         }
     }
 
-    public class AnimationCurve {
-        public AnimationCurve(params Keyframe[] keys) {
+    public class AnimationCurve
+    {
+        public AnimationCurve(params Keyframe[] keys)
+        {
             this.keys = keys;
         }
 
@@ -142,10 +158,12 @@ namespace UnityEngine {
             new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 
         // Hermite between neighbouring keys by their tangents; clamped outside the keys.
-        public float Evaluate(float time) {
+        public float Evaluate(float time)
+        {
             if (keys.Length == 0) return 0f;
             if (time <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++) {
+            for (int i = 1; i < keys.Length; i++)
+            {
                 Keyframe k0 = keys[i - 1], k1 = keys[i];
                 if (time > k1.time) continue;
                 float dt = k1.time - k0.time;

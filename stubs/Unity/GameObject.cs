@@ -9,10 +9,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine {
+namespace UnityEngine
+{
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
-    public sealed class GameObject : Object {
+    public sealed class GameObject : Object
+    {
         // While above zero (a copy being built), activation changes send no messages.
         internal static int suspended;
         internal readonly List<Component> components = new List<Component>();
@@ -23,12 +25,14 @@ namespace UnityEngine {
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) {
+        public GameObject(string name)
+        {
             this.name = name;
             Attach(new Transform());
         }
 
-        public GameObject(string name, params Type[] components) : this(name) {
+        public GameObject(string name, params Type[] components) : this(name)
+        {
             foreach (Type type in components) AddComponent(type);
         }
 
@@ -45,26 +49,30 @@ namespace UnityEngine {
         public bool isPrefab => t.root.gameObject.prefab;
         internal bool running => !dying && activeSelfField && (t.parentTransform is null ? !prefab : t.parentTransform.gameObject.running);
 
-        public void SetActive(bool value) {
+        public void SetActive(bool value)
+        {
             if (activeSelfField == value) return;
             activeSelfField = value;
             Sync();
         }
 
-        internal void Sync() {
+        internal void Sync()
+        {
             if (suspended > 0 || destroyed) return;
             foreach (Component c in components.ToArray()) c.Sync();
             foreach (Transform child in t.children.ToArray()) child.gameObject.Sync();
         }
 
-        internal void Attach(Component c) {
+        internal void Attach(Component c)
+        {
             c.owner = this;
             if (c is Transform transform) t = transform;
             components.Add(c);
         }
 
         // The transform becomes a RectTransform (as UI components make it), keeping pose and children.
-        internal RectTransform UseRectTransform() {
+        internal RectTransform UseRectTransform()
+        {
             if (t is RectTransform rect) return rect;
             var old = t;
             rect = new RectTransform { owner = this };
@@ -77,8 +85,10 @@ namespace UnityEngine {
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(Type componentType) {
-            foreach (RequireComponent need in componentType.GetCustomAttributes(typeof(RequireComponent), true)) {
+        public Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent need in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
                 if (need.m_Type0 == typeof(RectTransform)) UseRectTransform();
                 else if (GetComponent(need.m_Type0) is null) AddComponent(need.m_Type0);
             }
@@ -88,8 +98,10 @@ namespace UnityEngine {
             return c;
         }
 
-        public T GetComponent<T>() {
-            foreach (Component c in components) {
+        public T GetComponent<T>()
+        {
+            foreach (Component c in components)
+            {
                 if (c is T found) return found;
             }
             return default;
@@ -97,7 +109,8 @@ namespace UnityEngine {
 
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
-        public bool TryGetComponent<T>(out T component) {
+        public bool TryGetComponent<T>(out T component)
+        {
             component = GetComponent<T>();
             return component != null;
         }
@@ -111,8 +124,10 @@ namespace UnityEngine {
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
-        public T GetComponentInParent<T>(bool includeInactive) {
-            for (Transform at = t; at; at = at.parent) {
+        public T GetComponentInParent<T>(bool includeInactive)
+        {
+            for (Transform at = t; at; at = at.parent)
+            {
                 if (!includeInactive && !at.gameObject.activeInHierarchy) continue;
                 T found = at.gameObject.GetComponent<T>();
                 if (found != null) return found;
@@ -121,16 +136,19 @@ namespace UnityEngine {
         }
 
         // This object and its descendants, depth first, as Unity searches them; inactive ones only when asked.
-        internal IEnumerable<GameObject> Tree(bool includeInactive) {
+        internal IEnumerable<GameObject> Tree(bool includeInactive)
+        {
             if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
-            foreach (Transform child in t.children.ToArray()) {
+            foreach (Transform child in t.children.ToArray())
+            {
                 foreach (GameObject g in child.gameObject.Tree(includeInactive)) yield return g;
             }
         }
 
         // Only the sphere is called for: a unit-diameter ball with a mesh, a renderer and a collider.
-        public static GameObject CreatePrimitive(PrimitiveType type) {
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
             var g = new GameObject(type.ToString());
             g.AddComponent<MeshFilter>().sharedMesh = Mesh.Sphere;
             g.AddComponent<MeshRenderer>().sharedMaterial = Material.Default;
@@ -138,7 +156,8 @@ namespace UnityEngine {
             return g;
         }
 
-        internal override void DestroyNow() {
+        internal override void DestroyNow()
+        {
             dying = true;
             Sync();
             Finish();
@@ -146,14 +165,16 @@ namespace UnityEngine {
             t.parentTransform = null;
         }
 
-        void Finish() {
+        void Finish()
+        {
             foreach (Component c in components.ToArray()) c.Finish();
             foreach (Transform child in t.children.ToArray()) child.gameObject.Finish();
             destroyed = true;
         }
     }
 
-    public class Component : Object {
+    public class Component : Object
+    {
         internal GameObject owner;
         // The component's own lifecycle, not copied with it.
         internal bool awoken, live, started, dying;
@@ -164,7 +185,8 @@ namespace UnityEngine {
 
         internal override string GetName() => owner is null ? base.GetName() : owner.name;
 
-        internal override void SetName(string value) {
+        internal override void SetName(string value)
+        {
             if (owner is null) base.SetName(value);
             else owner.name = value;
         }
@@ -183,7 +205,8 @@ namespace UnityEngine {
         // Brings the component's messages in line with whether it runs now.
         internal virtual void Sync() { }
 
-        internal override void DestroyNow() {
+        internal override void DestroyNow()
+        {
             if (this is Transform) return;
             dying = true;
             Sync();
@@ -194,12 +217,15 @@ namespace UnityEngine {
         internal virtual void Finish() => destroyed = true;
     }
 
-    public class Behaviour : Component {
+    public class Behaviour : Component
+    {
         bool m_Enabled = true;
 
-        public bool enabled {
+        public bool enabled
+        {
             get => m_Enabled;
-            set {
+            set
+            {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
                 Sync();
@@ -209,16 +235,20 @@ namespace UnityEngine {
         public bool isActiveAndEnabled => m_Enabled && owner.activeInHierarchy;
     }
 
-    public class MonoBehaviour : Behaviour {
-        public MonoBehaviour() {
+    public class MonoBehaviour : Behaviour
+    {
+        public MonoBehaviour()
+        {
             EngineLoop.behaviours.Add(this);
         }
 
         internal Messages messages => Messages.Of(GetType());
 
-        internal override void Sync() {
+        internal override void Sync()
+        {
             if (GameObject.suspended > 0 || destroyed) return;
-            if (!awoken && !dying && owner.running) {
+            if (!awoken && !dying && owner.running)
+            {
                 awoken = true;
                 Send(messages.awake);
             }
@@ -228,26 +258,33 @@ namespace UnityEngine {
             Send(on ? messages.onEnable : messages.onDisable);
         }
 
-        internal override void Finish() {
+        internal override void Finish()
+        {
             if (awoken && !destroyed) Send(messages.onDestroy);
             base.Finish();
         }
 
-        internal void Send(System.Reflection.MethodInfo message) {
+        internal void Send(System.Reflection.MethodInfo message)
+        {
             if (message is null) return;
-            try {
+            try
+            {
                 message.Invoke(this, null);
-            } catch (System.Reflection.TargetInvocationException e) {
+            }
+            catch (System.Reflection.TargetInvocationException e)
+            {
                 EngineLoop.Report(e.InnerException);
             }
         }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute {
+    public sealed class RequireComponent : Attribute
+    {
         public Type m_Type0;
 
-        public RequireComponent(Type requiredComponent) {
+        public RequireComponent(Type requiredComponent)
+        {
             m_Type0 = requiredComponent;
         }
     }

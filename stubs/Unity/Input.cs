@@ -3,8 +3,10 @@
 // next frame only.
 using System.Collections.Generic;
 
-namespace UnityEngine {
-    public enum KeyCode {
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
         None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
@@ -12,7 +14,8 @@ namespace UnityEngine {
         LeftShift = 304, LeftControl = 306, Mouse0 = 323, Mouse1, Mouse2,
     }
 
-    public class Input {
+    public class Input
+    {
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 
@@ -22,7 +25,8 @@ namespace UnityEngine {
         public static void PressKey(KeyCode key) => pressed.Add(key);
 
         // At the start of each frame: the keys pressed since the last one are down for this one.
-        internal static void NextFrame() {
+        internal static void NextFrame()
+        {
             down.Clear();
             down.UnionWith(pressed);
             pressed.Clear();

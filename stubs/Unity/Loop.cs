@@ -6,8 +6,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace UnityEngine {
-    public class Time {
+namespace UnityEngine
+{
+    public class Time
+    {
         internal static double now, fixedNow;
         internal static float frameDelta;
         internal static bool inFixedStep;
@@ -22,8 +24,10 @@ namespace UnityEngine {
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DefaultExecutionOrder : Attribute {
-        public DefaultExecutionOrder(int order) {
+    public sealed class DefaultExecutionOrder : Attribute
+    {
+        public DefaultExecutionOrder(int order)
+        {
             this.order = order;
         }
 
@@ -36,7 +40,8 @@ namespace UnityEngine {
     // Each pass takes the running (enabled, active, in the scene) MonoBehaviours by [DefaultExecutionOrder],
     // then by creation. Due Destroy calls take effect after each fixed step and at the end of the frame.
     // An exception in a message is reported to Console.Error and kept in errors, and the frame goes on.
-    public static class EngineLoop {
+    public static class EngineLoop
+    {
         public static event Action onFixedUpdate;
         public static event Action onUpdate;
         public static readonly List<Exception> errors = new List<Exception>();
@@ -44,19 +49,24 @@ namespace UnityEngine {
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<(Object target, float due)> destroys = new List<(Object, float)>();
 
-        public static void Frame(float deltaTime = 1f / 60f) {
+        public static void Frame(float deltaTime = 1f / 60f)
+        {
             Time.frameDelta = deltaTime;
             Time.now += deltaTime;
             Time.frameCount++;
             Input.NextFrame();
-            while (Time.fixedNow + Time.fixedDeltaTime <= Time.now + 1e-6) {
+            while (Time.fixedNow + Time.fixedDeltaTime <= Time.now + 1e-6)
+            {
                 Time.fixedNow += Time.fixedDeltaTime;
                 Time.inFixedStep = true;
-                try {
+                try
+                {
                     Pass(m => m.fixedUpdate);
                     Raise(onFixedUpdate);
                     EndDestroys();
-                } finally {
+                }
+                finally
+                {
                     Time.inFixedStep = false;
                 }
             }
@@ -69,63 +79,84 @@ namespace UnityEngine {
             Object.all.RemoveAll(o => o.destroyed);
         }
 
-        public static void Run(float seconds) {
+        public static void Run(float seconds)
+        {
             double end = Time.now + seconds;
             while (end - Time.now > 1e-6) Frame((float)Math.Min(1.0 / 60.0, end - Time.now));
         }
 
-        static void Pass(Func<Messages, MethodInfo> message) {
+        static void Pass(Func<Messages, MethodInfo> message)
+        {
             List<MonoBehaviour> running = behaviours.Where(b => b.live).OrderBy(b => b.messages.order).ToList();
-            foreach (MonoBehaviour b in running) {
+            foreach (MonoBehaviour b in running)
+            {
                 if (b.started || !b.live) continue;
                 b.started = true;
                 b.Send(b.messages.start);
             }
-            foreach (MonoBehaviour b in running) {
+            foreach (MonoBehaviour b in running)
+            {
                 if (b.live && b.started) b.Send(message(b.messages));
             }
         }
 
-        static void Raise(Action handlers) {
-            try {
+        static void Raise(Action handlers)
+        {
+            try
+            {
                 handlers?.Invoke();
-            } catch (Exception e) {
+            }
+            catch (Exception e)
+            {
                 Report(e);
             }
         }
 
-        static void EndDestroys() {
+        static void EndDestroys()
+        {
             float now = Time.time;
             var due = destroys.Where(d => d.due <= now).ToList();
             destroys.RemoveAll(d => d.due <= now);
             foreach (var d in due) Object.DestroyImmediate(d.target);
         }
 
-        internal static void Report(Exception e) {
+        internal static void Report(Exception e)
+        {
             errors.Add(e);
             Console.Error.WriteLine(e);
         }
     }
 
     // The messages a MonoBehaviour type implements (private, parameterless, any declaring class).
-    internal sealed class Messages {
+    internal sealed class Messages
+    {
         static readonly Dictionary<Type, Messages> known = new Dictionary<Type, Messages>();
 
         internal MethodInfo awake, onEnable, start, fixedUpdate, update, lateUpdate, onRenderObject, onDisable, onDestroy;
         internal int order;
 
-        internal static Messages Of(Type type) {
+        internal static Messages Of(Type type)
+        {
             if (known.TryGetValue(type, out Messages m)) return m;
-            return known[type] = new Messages {
-                awake = Find(type, "Awake"), onEnable = Find(type, "OnEnable"), start = Find(type, "Start"),
-                fixedUpdate = Find(type, "FixedUpdate"), update = Find(type, "Update"), lateUpdate = Find(type, "LateUpdate"),
-                onRenderObject = Find(type, "OnRenderObject"), onDisable = Find(type, "OnDisable"), onDestroy = Find(type, "OnDestroy"),
+            return known[type] = new Messages
+            {
+                awake = Find(type, "Awake"),
+                onEnable = Find(type, "OnEnable"),
+                start = Find(type, "Start"),
+                fixedUpdate = Find(type, "FixedUpdate"),
+                update = Find(type, "Update"),
+                lateUpdate = Find(type, "LateUpdate"),
+                onRenderObject = Find(type, "OnRenderObject"),
+                onDisable = Find(type, "OnDisable"),
+                onDestroy = Find(type, "OnDestroy"),
                 order = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0,
             };
         }
 
-        static MethodInfo Find(Type type, string name) {
-            for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType) {
+        static MethodInfo Find(Type type, string name)
+        {
+            for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+            {
                 MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
                     null, Type.EmptyTypes, null);
                 if (m != null) return m;

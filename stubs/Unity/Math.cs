@@ -3,8 +3,10 @@
 using System;
 using System.Globalization;
 
-namespace UnityEngine {
-    public struct Vector2 : IEquatable<Vector2> {
+namespace UnityEngine
+{
+    public struct Vector2 : IEquatable<Vector2>
+    {
         public float x;
         public float y;
 
@@ -17,8 +19,10 @@ namespace UnityEngine {
 
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-        public Vector2 normalized {
-            get {
+        public Vector2 normalized
+        {
+            get
+            {
                 float m = magnitude;
                 return m > 1e-5f ? this / m : zero;
             }
@@ -45,7 +49,8 @@ namespace UnityEngine {
         public override string ToString() => "(" + Mathf.Format(x) + ", " + Mathf.Format(y) + ")";
     }
 
-    public struct Vector3 : IEquatable<Vector3> {
+    public struct Vector3 : IEquatable<Vector3>
+    {
         public float x;
         public float y;
         public float z;
@@ -64,8 +69,10 @@ namespace UnityEngine {
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-        public Vector3 normalized {
-            get {
+        public Vector3 normalized
+        {
+            get
+            {
                 float m = magnitude;
                 return m > 1e-5f ? this / m : zero;
             }
@@ -79,14 +86,16 @@ namespace UnityEngine {
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Project(Vector3 v, Vector3 onNormal) {
+        public static Vector3 Project(Vector3 v, Vector3 onNormal)
+        {
             float sqr = onNormal.sqrMagnitude;
             return sqr < 1e-15f ? zero : onNormal * (Dot(v, onNormal) / sqr);
         }
         public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) => v - Project(v, planeNormal);
         public static Vector3 ClampMagnitude(Vector3 v, float maxLength) =>
             v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
-        public static float Angle(Vector3 from, Vector3 to) {
+        public static float Angle(Vector3 from, Vector3 to)
+        {
             float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
             return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
         }
@@ -107,7 +116,8 @@ namespace UnityEngine {
             "(" + Mathf.Format(x) + ", " + Mathf.Format(y) + ", " + Mathf.Format(z) + ")";
     }
 
-    public struct Vector4 : IEquatable<Vector4> {
+    public struct Vector4 : IEquatable<Vector4>
+    {
         public float x;
         public float y;
         public float z;
@@ -123,7 +133,8 @@ namespace UnityEngine {
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
     }
 
-    public struct Quaternion : IEquatable<Quaternion> {
+    public struct Quaternion : IEquatable<Quaternion>
+    {
         public float x;
         public float y;
         public float z;
@@ -133,7 +144,8 @@ namespace UnityEngine {
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis) {
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
             axis = axis.normalized;
             if (axis.sqrMagnitude == 0f) return identity;
             float half = angle * Mathf.Deg2Rad * 0.5f;
@@ -146,14 +158,16 @@ namespace UnityEngine {
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
-        public static Quaternion Inverse(Quaternion q) {
+        public static Quaternion Inverse(Quaternion q)
+        {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
             return n < 1e-12f ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) {
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
             forward = forward.normalized;
             if (forward.sqrMagnitude == 0f) return identity;
             Vector3 right = Vector3.Cross(upwards, forward);
@@ -162,12 +176,14 @@ namespace UnityEngine {
             return FromAxes(right, Vector3.Cross(forward, right), forward);
         }
 
-        public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
+        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
+        {
             from = from.normalized;
             to = to.normalized;
             float d = Vector3.Dot(from, to);
             if (d >= 1f - 1e-6f) return identity;
-            if (d <= -1f + 1e-6f) {
+            if (d <= -1f + 1e-6f)
+            {
                 Vector3 axis = Vector3.Cross(Vector3.right, from);
                 if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, from);
                 return AngleAxis(180f, axis);
@@ -178,17 +194,21 @@ namespace UnityEngine {
         }
 
         // The rotation whose matrix has these orthonormal columns.
-        internal static Quaternion FromAxes(Vector3 c0, Vector3 c1, Vector3 c2) {
+        internal static Quaternion FromAxes(Vector3 c0, Vector3 c1, Vector3 c2)
+        {
             float trace = c0.x + c1.y + c2.z;
-            if (trace > 0f) {
+            if (trace > 0f)
+            {
                 float s = (float)Math.Sqrt(trace + 1f) * 2f;
                 return new Quaternion((c1.z - c2.y) / s, (c2.x - c0.z) / s, (c0.y - c1.x) / s, 0.25f * s);
             }
-            if (c0.x > c1.y && c0.x > c2.z) {
+            if (c0.x > c1.y && c0.x > c2.z)
+            {
                 float s = (float)Math.Sqrt(1f + c0.x - c1.y - c2.z) * 2f;
                 return new Quaternion(0.25f * s, (c1.x + c0.y) / s, (c2.x + c0.z) / s, (c1.z - c2.y) / s);
             }
-            if (c1.y > c2.z) {
+            if (c1.y > c2.z)
+            {
                 float s = (float)Math.Sqrt(1f + c1.y - c0.x - c2.z) * 2f;
                 return new Quaternion((c1.x + c0.y) / s, 0.25f * s, (c2.y + c1.z) / s, (c2.x - c0.z) / s);
             }
@@ -196,7 +216,8 @@ namespace UnityEngine {
             return new Quaternion((c2.x + c0.z) / t, (c2.y + c1.z) / t, 0.25f * t, (c0.y - c1.x) / t);
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis) {
+        public void ToAngleAxis(out float angle, out Vector3 axis)
+        {
             float n = (float)Math.Sqrt(x * x + y * y + z * z + w * w);
             float qw = Mathf.Clamp(n > 0f ? w / n : 1f, -1f, 1f);
             angle = 2f * (float)Math.Acos(qw) * Mathf.Rad2Deg;
@@ -210,7 +231,8 @@ namespace UnityEngine {
             a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
             a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 
-        public static Vector3 operator *(Quaternion q, Vector3 v) {
+        public static Vector3 operator *(Quaternion q, Vector3 v)
+        {
             float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
             float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
             float xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
@@ -229,13 +251,15 @@ namespace UnityEngine {
     }
 
     // Fields are named m<row><column>, as Unity names them.
-    public struct Matrix4x4 : IEquatable<Matrix4x4> {
+    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    {
         public float m00, m10, m20, m30;
         public float m01, m11, m21, m31;
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 c0, Vector4 c1, Vector4 c2, Vector4 c3) {
+        public Matrix4x4(Vector4 c0, Vector4 c1, Vector4 c2, Vector4 c3)
+        {
             m00 = c0.x; m10 = c0.y; m20 = c0.z; m30 = c0.w;
             m01 = c1.x; m11 = c1.y; m21 = c1.z; m31 = c1.w;
             m02 = c2.x; m12 = c2.y; m22 = c2.z; m32 = c2.w;
@@ -245,13 +269,15 @@ namespace UnityEngine {
         public static Matrix4x4 identity =>
             new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1));
 
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
             Vector3 c0 = q * Vector3.right * s.x, c1 = q * Vector3.up * s.y, c2 = q * Vector3.forward * s.z;
             return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f),
                 new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
         }
 
-        public Vector4 GetColumn(int index) => index switch {
+        public Vector4 GetColumn(int index) => index switch
+        {
             0 => new Vector4(m00, m10, m20, m30),
             1 => new Vector4(m01, m11, m21, m31),
             2 => new Vector4(m02, m12, m22, m32),
@@ -265,16 +291,25 @@ namespace UnityEngine {
 
         // The matrices here are affine (transforms, bind poses), so the inverse is that of the 3x3 part
         // and the translation; a singular matrix gives the zero matrix, as in Unity.
-        public Matrix4x4 inverse {
-            get {
+        public Matrix4x4 inverse
+        {
+            get
+            {
                 float c00 = m11 * m22 - m12 * m21, c01 = m02 * m21 - m01 * m22, c02 = m01 * m12 - m02 * m11;
                 float det = m00 * c00 + m10 * c01 + m20 * c02;
                 if (Math.Abs(det) < 1e-20f) return default;
                 float k = 1f / det;
-                var r = new Matrix4x4 {
-                    m00 = c00 * k, m01 = c01 * k, m02 = c02 * k,
-                    m10 = (m12 * m20 - m10 * m22) * k, m11 = (m00 * m22 - m02 * m20) * k, m12 = (m02 * m10 - m00 * m12) * k,
-                    m20 = (m10 * m21 - m11 * m20) * k, m21 = (m01 * m20 - m00 * m21) * k, m22 = (m00 * m11 - m01 * m10) * k,
+                var r = new Matrix4x4
+                {
+                    m00 = c00 * k,
+                    m01 = c01 * k,
+                    m02 = c02 * k,
+                    m10 = (m12 * m20 - m10 * m22) * k,
+                    m11 = (m00 * m22 - m02 * m20) * k,
+                    m12 = (m02 * m10 - m00 * m12) * k,
+                    m20 = (m10 * m21 - m11 * m20) * k,
+                    m21 = (m01 * m20 - m00 * m21) * k,
+                    m22 = (m00 * m11 - m01 * m10) * k,
                     m33 = 1f,
                 };
                 Vector3 t = r.MultiplyVector(new Vector3(m03, m13, m23));
@@ -293,7 +328,8 @@ namespace UnityEngine {
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) {
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
             Vector4 Col(Vector4 c) => new Vector4(
                 a.m00 * c.x + a.m01 * c.y + a.m02 * c.z + a.m03 * c.w,
                 a.m10 * c.x + a.m11 * c.y + a.m12 * c.z + a.m13 * c.w,
@@ -309,7 +345,8 @@ namespace UnityEngine {
             ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
     }
 
-    public struct Mathf {
+    public struct Mathf
+    {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
@@ -333,7 +370,8 @@ namespace UnityEngine {
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Max(params float[] values) {
+        public static float Max(params float[] values)
+        {
             if (values.Length == 0) return 0f;
             float m = values[0];
             foreach (float v in values) if (v > m) m = v;
@@ -357,7 +395,8 @@ namespace UnityEngine {
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 
         // Gradient noise on the integer lattice, mapped to [0, 1] like Unity's.
-        public static float PerlinNoise(float x, float y) {
+        public static float PerlinNoise(float x, float y)
+        {
             int x0 = FloorToInt(x), y0 = FloorToInt(y);
             float fx = x - x0, fy = y - y0;
             float u = Fade(fx), v = Fade(fy);
@@ -368,14 +407,23 @@ namespace UnityEngine {
 
         static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
         static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        static float Grad(int ix, int iy, float dx, float dy) {
-            unchecked {
+        static float Grad(int ix, int iy, float dx, float dy)
+        {
+            unchecked
+            {
                 int h = ix * 374761393 + iy * 668265263;
                 h = (h ^ (h >> 13)) * 1274126177;
                 h ^= h >> 16;
-                return (h & 7) switch {
-                    0 => dx + dy, 1 => dx - dy, 2 => -dx + dy, 3 => -dx - dy,
-                    4 => dx, 5 => -dx, 6 => dy, _ => -dy,
+                return (h & 7) switch
+                {
+                    0 => dx + dy,
+                    1 => dx - dy,
+                    2 => -dx + dy,
+                    3 => -dx - dy,
+                    4 => dx,
+                    5 => -dx,
+                    6 => dy,
+                    _ => -dy,
                 };
             }
         }
@@ -383,11 +431,13 @@ namespace UnityEngine {
         internal static string Format(float f) => f.ToString("F2", CultureInfo.InvariantCulture);
     }
 
-    public struct Bounds : IEquatable<Bounds> {
+    public struct Bounds : IEquatable<Bounds>
+    {
         Vector3 m_Center;
         Vector3 m_Extents;
 
-        public Bounds(Vector3 center, Vector3 size) {
+        public Bounds(Vector3 center, Vector3 size)
+        {
             m_Center = center;
             m_Extents = size * 0.5f;
         }
@@ -398,34 +448,40 @@ namespace UnityEngine {
         public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
         public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
 
-        public void SetMinMax(Vector3 min, Vector3 max) {
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
             m_Extents = (max - min) * 0.5f;
             m_Center = min + m_Extents;
         }
 
-        public void Encapsulate(Vector3 point) {
+        public void Encapsulate(Vector3 point)
+        {
             Vector3 lo = min, hi = max;
             SetMinMax(new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
                 new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
         }
 
-        public void Encapsulate(Bounds bounds) {
+        public void Encapsulate(Bounds bounds)
+        {
             Encapsulate(bounds.min);
             Encapsulate(bounds.max);
         }
 
         // The box around this one's corners moved by the matrix.
-        internal Bounds Transformed(Matrix4x4 m) {
+        internal Bounds Transformed(Matrix4x4 m)
+        {
             var world = new Bounds(m.MultiplyPoint3x4(m_Center), Vector3.zero);
             Vector3 e = m_Extents;
-            for (int i = 0; i < 8; i++) {
+            for (int i = 0; i < 8; i++)
+            {
                 var corner = new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
                 world.Encapsulate(m.MultiplyPoint3x4(m_Center + corner));
             }
             return world;
         }
 
-        public bool Contains(Vector3 p) {
+        public bool Contains(Vector3 p)
+        {
             Vector3 lo = min, hi = max;
             return p.x >= lo.x && p.y >= lo.y && p.z >= lo.z && p.x <= hi.x && p.y <= hi.y && p.z <= hi.z;
         }
@@ -436,8 +492,10 @@ namespace UnityEngine {
         public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
     }
 
-    public struct Rect {
-        public Rect(float x, float y, float width, float height) {
+    public struct Rect
+    {
+        public Rect(float x, float y, float width, float height)
+        {
             this.x = x;
             this.y = y;
             this.width = width;
@@ -450,10 +508,12 @@ namespace UnityEngine {
         public float height { get; set; }
     }
 
-    public struct Ray {
+    public struct Ray
+    {
         Vector3 m_Direction;
 
-        public Ray(Vector3 origin, Vector3 direction) {
+        public Ray(Vector3 origin, Vector3 direction)
+        {
             this.origin = origin;
             m_Direction = direction.normalized;
         }
@@ -464,7 +524,8 @@ namespace UnityEngine {
     }
 
     // Seeded, so runs repeat; InitState reseeds as in Unity.
-    public static class Random {
+    public static class Random
+    {
         static System.Random rng = new System.Random(0);
 
         public static void InitState(int seed) => rng = new System.Random(seed);
@@ -473,27 +534,36 @@ namespace UnityEngine {
         public static int Range(int minInclusive, int maxExclusive) =>
             maxExclusive > minInclusive ? rng.Next(minInclusive, maxExclusive) : minInclusive;
 
-        public static Vector3 insideUnitSphere {
-            get {
-                while (true) {
+        public static Vector3 insideUnitSphere
+        {
+            get
+            {
+                while (true)
+                {
                     var p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
                     if (p.sqrMagnitude <= 1f) return p;
                 }
             }
         }
 
-        public static Vector3 onUnitSphere {
-            get {
-                while (true) {
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                while (true)
+                {
                     Vector3 p = insideUnitSphere;
                     if (p.sqrMagnitude > 1e-4f) return p.normalized;
                 }
             }
         }
 
-        public static Vector2 insideUnitCircle {
-            get {
-                while (true) {
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                while (true)
+                {
                     var p = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
                     if (p.sqrMagnitude <= 1f) return p;
                 }

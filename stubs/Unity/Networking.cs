@@ -4,23 +4,28 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace UnityEngine.Networking {
-    public sealed class NetworkServer {
+namespace UnityEngine.Networking
+{
+    public sealed class NetworkServer
+    {
         public static bool active => true;
 
         // The game spawns networked objects through this; here they are already in the scene.
         public static void Spawn(GameObject obj) { }
     }
 
-    public class NetworkClient {
+    public class NetworkClient
+    {
         public static bool active => true;
     }
 
-    public class NetworkWriter {
+    public class NetworkWriter
+    {
         readonly MemoryStream stream = new MemoryStream();
         readonly BinaryWriter writer;
 
-        public NetworkWriter() {
+        public NetworkWriter()
+        {
             writer = new BinaryWriter(stream);
         }
 
@@ -29,7 +34,8 @@ namespace UnityEngine.Networking {
         public void Write(bool value) => writer.Write(value);
         public void Write(string value) => writer.Write(value);
 
-        public void Write(Vector3 value) {
+        public void Write(Vector3 value)
+        {
             writer.Write(value.x);
             writer.Write(value.y);
             writer.Write(value.z);
@@ -38,10 +44,12 @@ namespace UnityEngine.Networking {
         public byte[] ToArray() => stream.ToArray();
     }
 
-    public class NetworkReader {
+    public class NetworkReader
+    {
         readonly BinaryReader reader;
 
-        public NetworkReader(byte[] buffer) {
+        public NetworkReader(byte[] buffer)
+        {
             reader = new BinaryReader(new MemoryStream(buffer));
         }
 
@@ -54,7 +62,8 @@ namespace UnityEngine.Networking {
         public Vector3 ReadVector3() => new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
     }
 
-    public class NetworkIdentity : MonoBehaviour {
+    public class NetworkIdentity : MonoBehaviour
+    {
         public bool hasAuthority => true;
         public bool isServer => true;
         public bool isClient => true;
@@ -63,7 +72,8 @@ namespace UnityEngine.Networking {
 
     // The server has authority over everything. Stand-in only: localPlayer is the local player's object,
     // which the game stand-in sets.
-    public class NetworkBehaviour : MonoBehaviour {
+    public class NetworkBehaviour : MonoBehaviour
+    {
         public static GameObject localPlayer;
 
         public bool hasAuthority => true;

@@ -13,14 +13,17 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace UnityEngine {
+namespace UnityEngine
+{
     [Flags]
-    public enum HideFlags {
+    public enum HideFlags
+    {
         None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
         DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61,
     }
 
-    public class Object {
+    public class Object
+    {
         static int lastId;
         // Every object not yet destroyed, in creation order.
         internal static readonly List<Object> all = new List<Object>();
@@ -29,11 +32,13 @@ namespace UnityEngine {
         internal bool destroyed;
         string objectName = "";
 
-        public Object() {
+        public Object()
+        {
             Register();
         }
 
-        void Register() {
+        void Register()
+        {
             id = ++lastId;
             all.Add(this);
         }
@@ -58,11 +63,13 @@ namespace UnityEngine {
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
-        public static void Destroy(Object obj, float t) {
+        public static void Destroy(Object obj, float t)
+        {
             if (!IsNull(obj)) EngineLoop.destroys.Add((obj, Time.time + t));
         }
 
-        public static void DestroyImmediate(Object obj) {
+        public static void DestroyImmediate(Object obj)
+        {
             if (!IsNull(obj)) obj.DestroyNow();
         }
 
@@ -72,9 +79,11 @@ namespace UnityEngine {
         public static void DontDestroyOnLoad(Object target) { }
 
         // The live components of type T on active GameObjects in the scene (not prefabs).
-        public static T[] FindObjectsOfType<T>() where T : Object {
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
             var found = new List<T>();
-            foreach (Object o in all) {
+            foreach (Object o in all)
+            {
                 if (o is T t && !o.destroyed && o is Component c && c.gameObject.running) found.Add(t);
             }
             return found.ToArray();
@@ -91,7 +100,8 @@ namespace UnityEngine {
             Copy(original, t => t.SetPositionAndRotation(position, rotation), false, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            Copy(original, t => {
+            Copy(original, t =>
+            {
                 t.SetParent(parent, false);
                 t.SetPositionAndRotation(position, rotation);
             }, false, null);
@@ -100,10 +110,12 @@ namespace UnityEngine {
         // that is itself a prefab, kept out of the scene, so no Awake or OnEnable runs on it.
         public static GameObject CloneForPrefab(GameObject original, string name) => Copy(original, null, true, name);
 
-        static T Copy<T>(T original, Action<Transform> place, bool prefab, string name) where T : Object {
+        static T Copy<T>(T original, Action<Transform> place, bool prefab, string name) where T : Object
+        {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original is Component component ? component.gameObject : original as GameObject;
-            if (source is null) {
+            if (source is null)
+            {
                 Object asset = original.CopyAsset();
                 asset.name = original.name + "(Clone)";
                 return (T)asset;
@@ -111,15 +123,19 @@ namespace UnityEngine {
             var map = new Dictionary<Object, Object>(new ByReference());
             GameObject copy;
             GameObject.suspended++;
-            try {
+            try
+            {
                 copy = CopyTree(source, null, map);
-                foreach (KeyValuePair<Object, Object> pair in map) {
+                foreach (KeyValuePair<Object, Object> pair in map)
+                {
                     if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
                 }
                 copy.prefab = prefab;
                 copy.name = name ?? source.name + "(Clone)";
                 place?.Invoke(copy.transform);
-            } finally {
+            }
+            finally
+            {
                 GameObject.suspended--;
             }
             copy.Sync();
@@ -127,11 +143,14 @@ namespace UnityEngine {
         }
 
         // A memberwise copy of an asset (mesh, material, ...), with its own arrays and collections.
-        internal virtual Object CopyAsset() {
+        internal virtual Object CopyAsset()
+        {
             var copy = (Object)MemberwiseClone();
             copy.Register();
-            for (Type t = GetType(); t != typeof(Object); t = t.BaseType) {
-                foreach (FieldInfo f in t.GetFields(Declared)) {
+            for (Type t = GetType(); t != typeof(Object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Declared))
+                {
                     if (Copied(f)) f.SetValue(copy, CopyValue(f.GetValue(this), null));
                 }
             }
@@ -140,7 +159,8 @@ namespace UnityEngine {
 
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map) {
+        static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
+        {
             var copy = new GameObject(source.name) { layer = source.layer, activeSelfField = source.activeSelf, tag = source.tag };
             Transform from = source.transform, to = copy.transform;
             if (from is RectTransform) to = copy.UseRectTransform();
@@ -150,7 +170,8 @@ namespace UnityEngine {
             to.localPosition = from.localPosition;
             to.localRotation = from.localRotation;
             to.localScale = from.localScale;
-            foreach (Component c in source.components) {
+            foreach (Component c in source.components)
+            {
                 if (c is Transform) continue;
                 var made = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.Attach(made);
@@ -162,10 +183,13 @@ namespace UnityEngine {
 
         // The component's fields, from its own type up to (not including) Component, or Transform for
         // transforms, whose pose and children the tree copy has set.
-        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map) {
+        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        {
             Type stop = from is Transform ? typeof(Transform) : typeof(Component);
-            for (Type t = from.GetType(); t != stop; t = t.BaseType) {
-                foreach (FieldInfo f in t.GetFields(Declared)) {
+            for (Type t = from.GetType(); t != stop; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Declared))
+                {
                     if (Copied(f)) f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
             }
@@ -173,33 +197,39 @@ namespace UnityEngine {
 
         static bool Copied(FieldInfo f) => !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 
-        static object CopyValue(object value, Dictionary<Object, Object> map) {
-            switch (value) {
+        static object CopyValue(object value, Dictionary<Object, Object> map)
+        {
+            switch (value)
+            {
                 case null:
                     return null;
                 case Object o:
                     return map != null && map.TryGetValue(o, out Object mapped) ? mapped : o;
-                case Array array: {
-                    var copy = (Array)array.Clone();
-                    for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map), i);
-                    return copy;
-                }
-                case IList list when value.GetType().IsGenericType: {
-                    var copy = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (object item in list) copy.Add(CopyValue(item, map));
-                    return copy;
-                }
-                case IDictionary dictionary when value.GetType().IsGenericType: {
-                    var copy = (IDictionary)Activator.CreateInstance(value.GetType());
-                    foreach (DictionaryEntry e in dictionary) copy[CopyValue(e.Key, map)] = CopyValue(e.Value, map);
-                    return copy;
-                }
+                case Array array:
+                    {
+                        var copy = (Array)array.Clone();
+                        for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map), i);
+                        return copy;
+                    }
+                case IList list when value.GetType().IsGenericType:
+                    {
+                        var copy = (IList)Activator.CreateInstance(value.GetType());
+                        foreach (object item in list) copy.Add(CopyValue(item, map));
+                        return copy;
+                    }
+                case IDictionary dictionary when value.GetType().IsGenericType:
+                    {
+                        var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+                        foreach (DictionaryEntry e in dictionary) copy[CopyValue(e.Key, map)] = CopyValue(e.Value, map);
+                        return copy;
+                    }
             }
             Type type = value.GetType();
             if (!type.IsValueType || Plain(type)) return value;
             // A boxed copy, so a box shared with the original (in a list of objects) stays as it was.
             value = RuntimeHelpers.GetObjectValue(value);
-            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
                 if (!Plain(f.FieldType)) f.SetValue(value, CopyValue(f.GetValue(value), map));
             }
             return value;
@@ -208,33 +238,40 @@ namespace UnityEngine {
         static readonly Dictionary<Type, bool> plain = new Dictionary<Type, bool>();
 
         // Whether values of the type hold no references that a copy would have to point elsewhere.
-        static bool Plain(Type type) {
+        static bool Plain(Type type)
+        {
             if (type.IsPrimitive || type.IsEnum || type == typeof(string)) return true;
             if (!type.IsValueType) return false;
             if (plain.TryGetValue(type, out bool known)) return known;
             bool result = true;
-            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
                 result &= Plain(f.FieldType);
             }
             return plain[type] = result;
         }
 
-        sealed class ByReference : IEqualityComparer<Object> {
+        sealed class ByReference : IEqualityComparer<Object>
+        {
             public bool Equals(Object a, Object b) => ReferenceEquals(a, b);
             public int GetHashCode(Object o) => RuntimeHelpers.GetHashCode(o);
         }
     }
 
-    public class ScriptableObject : Object {
+    public class ScriptableObject : Object
+    {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
-    public sealed class Resources {
+    public sealed class Resources
+    {
         // Every loaded object of the type: scene objects, prefabs and assets alike.
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object {
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
             var found = new List<T>();
-            foreach (Object o in Object.all) {
+            foreach (Object o in Object.all)
+            {
                 if (o is T t && !o.destroyed) found.Add(t);
             }
             return found.ToArray();

@@ -9,7 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-namespace UnityEngine {
+namespace UnityEngine
+{
     public enum ParticleSystemCullingMode { Automatic, PauseAndCatchup, Pause, AlwaysSimulate }
 
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
@@ -37,7 +38,8 @@ namespace UnityEngine {
     public enum ParticleSystemAnimationRowMode { Custom, Random, MeshIndex }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
-    public sealed class ParticleSystem : Component {
+    public sealed class ParticleSystem : Component
+    {
         // Module settings by "module.property"; unset ones answer Unity's defaults.
         readonly Dictionary<string, object> settings = new Dictionary<string, object>();
         [NonSerialized] int count;
@@ -70,15 +72,18 @@ namespace UnityEngine {
 
         public void Play() => Play(true);
 
-        public void Play(bool withChildren) {
+        public void Play(bool withChildren)
+        {
             foreach (ParticleSystem ps in Systems(withChildren)) ps.playing = ps.emitting = true;
         }
 
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) {
-            foreach (ParticleSystem ps in Systems(withChildren)) {
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            foreach (ParticleSystem ps in Systems(withChildren))
+            {
                 ps.playing = ps.emitting = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.count = 0;
             }
@@ -86,37 +91,44 @@ namespace UnityEngine {
 
         public void Clear() => Clear(true);
 
-        public void Clear(bool withChildren) {
+        public void Clear(bool withChildren)
+        {
             foreach (ParticleSystem ps in Systems(withChildren)) ps.count = 0;
         }
 
         public void Emit(int count) => this.count = Math.Min(this.count + Math.Max(count, 0), main.maxParticles);
         public void Emit(EmitParams emitParams, int count) => Emit(count);
 
-        internal override void Sync() {
+        internal override void Sync()
+        {
             if (awoken || GameObject.suspended > 0 || !owner.running) return;
             awoken = true;
             if (main.playOnAwake) Play(false);
         }
 
-        public struct MinMaxCurve {
-            public MinMaxCurve(float constant) : this() {
+        public struct MinMaxCurve
+        {
+            public MinMaxCurve(float constant) : this()
+            {
                 constantMax = constant;
             }
 
-            public MinMaxCurve(float min, float max) : this() {
+            public MinMaxCurve(float min, float max) : this()
+            {
                 mode = ParticleSystemCurveMode.TwoConstants;
                 constantMin = min;
                 constantMax = max;
             }
 
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() {
+            public MinMaxCurve(float multiplier, AnimationCurve curve) : this()
+            {
                 mode = ParticleSystemCurveMode.Curve;
                 curveMultiplier = multiplier;
                 curveMax = curve;
             }
 
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this(multiplier, max) {
+            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this(multiplier, max)
+            {
                 mode = ParticleSystemCurveMode.TwoCurves;
                 curveMin = min;
             }
@@ -132,18 +144,22 @@ namespace UnityEngine {
 
             // What a module's ...Multiplier reads and writes: the curve's multiplier, or the constant
             // (both constants scaled together).
-            internal float scalar {
+            internal float scalar
+            {
                 get => mode is ParticleSystemCurveMode.Curve or ParticleSystemCurveMode.TwoCurves ? curveMultiplier : constantMax;
-                set {
+                set
+                {
                     if (mode is ParticleSystemCurveMode.Curve or ParticleSystemCurveMode.TwoCurves) curveMultiplier = value;
-                    else {
+                    else
+                    {
                         if (mode == ParticleSystemCurveMode.TwoConstants) constantMin = constantMax != 0f ? constantMin * value / constantMax : value;
                         constantMax = value;
                     }
                 }
             }
 
-            internal MinMaxCurve WithScalar(float value) {
+            internal MinMaxCurve WithScalar(float value)
+            {
                 MinMaxCurve c = this;
                 c.scalar = value;
                 return c;
@@ -152,23 +168,28 @@ namespace UnityEngine {
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
-        public struct MinMaxGradient {
-            public MinMaxGradient(Color color) : this() {
+        public struct MinMaxGradient
+        {
+            public MinMaxGradient(Color color) : this()
+            {
                 colorMax = color;
             }
 
-            public MinMaxGradient(Color min, Color max) : this() {
+            public MinMaxGradient(Color min, Color max) : this()
+            {
                 mode = ParticleSystemGradientMode.TwoColors;
                 colorMin = min;
                 colorMax = max;
             }
 
-            public MinMaxGradient(Gradient gradient) : this() {
+            public MinMaxGradient(Gradient gradient) : this()
+            {
                 mode = ParticleSystemGradientMode.Gradient;
                 gradientMax = gradient;
             }
 
-            public MinMaxGradient(Gradient min, Gradient max) : this(max) {
+            public MinMaxGradient(Gradient min, Gradient max) : this(max)
+            {
                 mode = ParticleSystemGradientMode.TwoGradients;
                 gradientMin = min;
             }
@@ -185,8 +206,10 @@ namespace UnityEngine {
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
-        public struct Burst {
-            public Burst(float _time, short _count) : this() {
+        public struct Burst
+        {
+            public Burst(float _time, short _count) : this()
+            {
                 time = _time;
                 count = _count;
                 cycleCount = 1;
@@ -197,7 +220,8 @@ namespace UnityEngine {
             public int cycleCount { get; set; }
         }
 
-        public struct EmitParams {
+        public struct EmitParams
+        {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float startSize { get; set; }
@@ -206,7 +230,8 @@ namespace UnityEngine {
             public bool applyShapeToPosition { get; set; }
         }
 
-        public struct MainModule {
+        public struct MainModule
+        {
             const string M = "main";
             readonly ParticleSystem ps;
 
@@ -236,7 +261,8 @@ namespace UnityEngine {
             public float startSizeZMultiplier { get => startSizeZ.scalar; set => startSizeZ = startSizeZ.WithScalar(value); }
         }
 
-        public struct EmissionModule {
+        public struct EmissionModule
+        {
             const string M = "emission";
             readonly ParticleSystem ps;
 
@@ -249,7 +275,8 @@ namespace UnityEngine {
             public void SetBursts(Burst[] bursts) => ps.Set(M, (Burst[])bursts.Clone(), "bursts");
         }
 
-        public struct ShapeModule {
+        public struct ShapeModule
+        {
             const string M = "shape";
             readonly ParticleSystem ps;
 
@@ -269,7 +296,8 @@ namespace UnityEngine {
             public ParticleSystemMeshShapeType meshShapeType { get => ps.Get(M, ParticleSystemMeshShapeType.Vertex); set => ps.Set(M, value); }
         }
 
-        public struct ColorOverLifetimeModule {
+        public struct ColorOverLifetimeModule
+        {
             const string M = "colorOverLifetime";
             readonly ParticleSystem ps;
 
@@ -279,7 +307,8 @@ namespace UnityEngine {
             public MinMaxGradient color { get => ps.Get(M, new MinMaxGradient(Color.white)); set => ps.Set(M, value); }
         }
 
-        public struct SizeOverLifetimeModule {
+        public struct SizeOverLifetimeModule
+        {
             const string M = "sizeOverLifetime";
             readonly ParticleSystem ps;
 
@@ -289,7 +318,8 @@ namespace UnityEngine {
             public MinMaxCurve size { get => ps.Get(M, new MinMaxCurve(1f)); set => ps.Set(M, value); }
         }
 
-        public struct VelocityOverLifetimeModule {
+        public struct VelocityOverLifetimeModule
+        {
             const string M = "velocityOverLifetime";
             readonly ParticleSystem ps;
 
@@ -302,7 +332,8 @@ namespace UnityEngine {
             public MinMaxCurve z { get => ps.Get(M, new MinMaxCurve(0f)); set => ps.Set(M, value); }
         }
 
-        public struct LimitVelocityOverLifetimeModule {
+        public struct LimitVelocityOverLifetimeModule
+        {
             const string M = "limitVelocityOverLifetime";
             readonly ParticleSystem ps;
 
@@ -315,7 +346,8 @@ namespace UnityEngine {
             public bool multiplyDragByParticleVelocity { get => ps.Get(M, false); set => ps.Set(M, value); }
         }
 
-        public struct NoiseModule {
+        public struct NoiseModule
+        {
             const string M = "noise";
             readonly ParticleSystem ps;
 
@@ -328,7 +360,8 @@ namespace UnityEngine {
             public MinMaxCurve strength { get => ps.Get(M, new MinMaxCurve(1f)); set => ps.Set(M, value); }
         }
 
-        public struct RotationOverLifetimeModule {
+        public struct RotationOverLifetimeModule
+        {
             const string M = "rotationOverLifetime";
             readonly ParticleSystem ps;
 
@@ -338,7 +371,8 @@ namespace UnityEngine {
             public MinMaxCurve z { get => ps.Get(M, new MinMaxCurve(0f)); set => ps.Set(M, value); }
         }
 
-        public struct TextureSheetAnimationModule {
+        public struct TextureSheetAnimationModule
+        {
             const string M = "textureSheetAnimation";
             readonly ParticleSystem ps;
 
@@ -361,7 +395,8 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class ParticleSystemRenderer : Renderer {
+    public sealed class ParticleSystemRenderer : Renderer
+    {
         public ParticleSystemRenderMode renderMode { get; set; }
         public ParticleSystemSortMode sortMode { get; set; }
         public Mesh mesh { get; set; }

@@ -1,16 +1,19 @@
 // Stand-in for the Unity engine (UnityEngine.Physics, RaycastHit, LayerMask, colliders, Rigidbody): one flat
 // ground at y = 0 on the world layer (Physics.worldLayer) that rays meet, for the mod's calls; not the engine.
-namespace UnityEngine {
+namespace UnityEngine
+{
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public struct LayerMask {
+    public struct LayerMask
+    {
         public int value { get; set; }
 
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
     }
 
-    public struct RaycastHit {
+    public struct RaycastHit
+    {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
@@ -18,7 +21,8 @@ namespace UnityEngine {
         public Transform transform => collider ? collider.transform : null;
     }
 
-    public class Physics {
+    public class Physics
+    {
         public const int DefaultRaycastLayers = ~(1 << 2);
         // Stand-in only: the layer of the ground (the game's world layer).
         public const int worldLayer = 11;
@@ -28,9 +32,12 @@ namespace UnityEngine {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -30f, 0f);
 
         // Stand-in only: the ground's collider, a thin box under y = 0 on the world layer, made on first use.
-        public static Collider ground {
-            get {
-                if (!groundCollider) {
+        public static Collider ground
+        {
+            get
+            {
+                if (!groundCollider)
+                {
                     var g = new GameObject("Ground") { layer = worldLayer };
                     groundCollider = g.AddComponent<BoxCollider>();
                     groundCollider.center = new Vector3(0f, -0.5f, 0f);
@@ -47,7 +54,8 @@ namespace UnityEngine {
         // Meets the ground from above only: a ray starting under it is inside it, and Unity's rays don't hit
         // a collider they start in.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
             hitInfo = default;
             direction = direction.normalized;
             if ((layerMask & (1 << worldLayer)) == 0 || direction.y >= 0f || origin.y < 0f) return false;
@@ -58,7 +66,8 @@ namespace UnityEngine {
         }
     }
 
-    public class Collider : Component {
+    public class Collider : Component
+    {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -69,28 +78,32 @@ namespace UnityEngine {
         internal virtual Bounds LocalBounds() => new Bounds(Vector3.zero, Vector3.zero);
     }
 
-    public class BoxCollider : Collider {
+    public class BoxCollider : Collider
+    {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         internal override Bounds LocalBounds() => new Bounds(center, size);
     }
 
-    public class SphereCollider : Collider {
+    public class SphereCollider : Collider
+    {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
         internal override Bounds LocalBounds() => new Bounds(center, Vector3.one * (2f * radius));
     }
 
-    public class CapsuleCollider : Collider {
+    public class CapsuleCollider : Collider
+    {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         // The axis the capsule runs along: 0 x, 1 y, 2 z.
         public int direction { get; set; } = 1;
 
-        internal override Bounds LocalBounds() {
+        internal override Bounds LocalBounds()
+        {
             Vector3 size = Vector3.one * (2f * radius);
             float length = Mathf.Max(height, 2f * radius);
             if (direction == 0) size.x = length;
@@ -100,7 +113,8 @@ namespace UnityEngine {
         }
     }
 
-    public class Rigidbody : Component {
+    public class Rigidbody : Component
+    {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;

@@ -5,8 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Rendering;
 
-namespace UnityEngine.Rendering {
-    public enum BlendMode {
+namespace UnityEngine.Rendering
+{
+    public enum BlendMode
+    {
         Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha,
         SrcAlphaSaturate, OneMinusSrcAlpha,
     }
@@ -20,7 +22,8 @@ namespace UnityEngine.Rendering {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
 
-namespace UnityEngine {
+namespace UnityEngine
+{
     public enum LightType { Spot, Directional, Point, Area }
 
     public enum LightShadows { None, Hard, Soft }
@@ -31,23 +34,27 @@ namespace UnityEngine {
 
     // Shaders are found by any name (the game has whatever shader the mod asks for). A shader knows the
     // property names set on any material that uses it, which is what HasProperty answers from.
-    public sealed class Shader : Object {
+    public sealed class Shader : Object
+    {
         static readonly Dictionary<string, Shader> byName = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         internal readonly HashSet<string> properties = new HashSet<string>();
 
-        public static Shader Find(string name) {
+        public static Shader Find(string name)
+        {
             if (!byName.TryGetValue(name, out Shader shader) || !shader) byName[name] = shader = new Shader { name = name };
             return shader;
         }
 
-        public static int PropertyToID(string name) {
+        public static int PropertyToID(string name)
+        {
             if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
             return id;
         }
     }
 
-    public class Material : Object {
+    public class Material : Object
+    {
         static Material defaultMaterial;
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -55,11 +62,13 @@ namespace UnityEngine {
         readonly HashSet<string> keywords = new HashSet<string>();
         Shader m_Shader;
 
-        public Material(Shader shader) {
+        public Material(Shader shader)
+        {
             m_Shader = shader;
         }
 
-        public Material(Material source) {
+        public Material(Material source)
+        {
             name = source.name;
             m_Shader = source.m_Shader;
             renderQueue = source.renderQueue;
@@ -95,7 +104,8 @@ namespace UnityEngine {
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public bool SetPass(int pass) => true;
 
-        string Known(string name) {
+        string Known(string name)
+        {
             if (m_Shader) m_Shader.properties.Add(name);
             return name;
         }
@@ -103,7 +113,8 @@ namespace UnityEngine {
         internal override Object CopyAsset() => new Material(this);
     }
 
-    public sealed class MaterialPropertyBlock {
+    public sealed class MaterialPropertyBlock
+    {
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
         public void SetColor(int nameID, Color value) => values[nameID] = value;
@@ -116,7 +127,8 @@ namespace UnityEngine {
         public void Clear() => values.Clear();
     }
 
-    public class Renderer : Component {
+    public class Renderer : Component
+    {
         Material[] m_Materials = new Material[0];
         Dictionary<int, object> block = new Dictionary<int, object>();
         [System.NonSerialized] bool ownMaterial;
@@ -125,9 +137,11 @@ namespace UnityEngine {
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 
-        public Material sharedMaterial {
+        public Material sharedMaterial
+        {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
-            set {
+            set
+            {
                 if (m_Materials.Length == 0) m_Materials = new Material[1];
                 m_Materials[0] = value;
             }
@@ -136,22 +150,27 @@ namespace UnityEngine {
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
 
         // As in Unity, reading material gives this renderer its own copy of the shared one.
-        public Material material {
-            get {
+        public Material material
+        {
+            get
+            {
                 Material shared = sharedMaterial;
                 if (!ownMaterial && shared) sharedMaterial = new Material(shared) { name = shared.name + " (Instance)" };
                 ownMaterial = true;
                 return sharedMaterial;
             }
-            set {
+            set
+            {
                 sharedMaterial = value;
                 ownMaterial = true;
             }
         }
 
         // The world box of the mesh drawn, or a point at the renderer when there is none.
-        public Bounds bounds {
-            get {
+        public Bounds bounds
+        {
+            get
+            {
                 Mesh mesh = DrawnMesh();
                 return mesh ? mesh.bounds.Transformed(transform.localToWorldMatrix) : new Bounds(transform.position, Vector3.zero);
             }
@@ -159,7 +178,8 @@ namespace UnityEngine {
 
         internal virtual Mesh DrawnMesh() => GetComponent<MeshFilter>()?.sharedMesh;
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties) {
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
             properties.values.Clear();
             foreach (var p in block) properties.values[p.Key] = p.Value;
         }
@@ -169,7 +189,8 @@ namespace UnityEngine {
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer {
+    public class SkinnedMeshRenderer : Renderer
+    {
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public Mesh sharedMesh { get; set; }
@@ -177,10 +198,12 @@ namespace UnityEngine {
         internal override Mesh DrawnMesh() => sharedMesh;
     }
 
-    public sealed class LineRenderer : Renderer {
+    public sealed class LineRenderer : Renderer
+    {
         Vector3[] positions = new Vector3[0];
 
-        public int positionCount {
+        public int positionCount
+        {
             get => positions.Length;
             set => System.Array.Resize(ref positions, value);
         }
@@ -195,7 +218,8 @@ namespace UnityEngine {
         public void SetPositions(Vector3[] positions) => this.positions = (Vector3[])positions.Clone();
     }
 
-    public sealed class TrailRenderer : Renderer {
+    public sealed class TrailRenderer : Renderer
+    {
         public LineAlignment alignment { get; set; }
         public Gradient colorGradient { get; set; } = new Gradient();
         public bool emitting { get; set; } = true;
@@ -206,28 +230,34 @@ namespace UnityEngine {
         public float widthMultiplier { get; set; } = 1f;
     }
 
-    public sealed class MeshFilter : Component {
+    public sealed class MeshFilter : Component
+    {
         [System.NonSerialized] bool ownMesh;
 
         public Mesh sharedMesh { get; set; }
 
         // As in Unity, reading mesh gives this filter its own copy of the shared one.
-        public Mesh mesh {
-            get {
-                if (!ownMesh && sharedMesh) {
+        public Mesh mesh
+        {
+            get
+            {
+                if (!ownMesh && sharedMesh)
+                {
                     sharedMesh = Instantiate(sharedMesh);
                     ownMesh = true;
                 }
                 return sharedMesh;
             }
-            set {
+            set
+            {
                 sharedMesh = value;
                 ownMesh = true;
             }
         }
     }
 
-    public sealed class Mesh : Object {
+    public sealed class Mesh : Object
+    {
         static Mesh sphere;
         Vector3[] m_Vertices = new Vector3[0];
         Vector3[] m_Normals = new Vector3[0];
@@ -236,8 +266,10 @@ namespace UnityEngine {
         Matrix4x4[] m_Bindposes = new Matrix4x4[0];
 
         // The primitive sphere: an octahedron of diameter 1 stands in for Unity's ball.
-        internal static Mesh Sphere {
-            get {
+        internal static Mesh Sphere
+        {
+            get
+            {
                 if (sphere) return sphere;
                 sphere = new Mesh { name = "Sphere" };
                 sphere.vertices = new[] {
@@ -259,9 +291,11 @@ namespace UnityEngine {
         public Bounds bounds { get; set; }
 
         // Setting the triangles recalculates the bounds, as in Unity.
-        public int[] triangles {
+        public int[] triangles
+        {
             get => (int[])m_Triangles.Clone();
-            set {
+            set
+            {
                 m_Triangles = (int[])value.Clone();
                 RecalculateBounds();
             }
@@ -271,8 +305,10 @@ namespace UnityEngine {
 
         public void SetTriangles(List<int> triangles, int submesh) => this.triangles = triangles.ToArray();
 
-        public void RecalculateBounds() {
-            if (m_Vertices.Length == 0) {
+        public void RecalculateBounds()
+        {
+            if (m_Vertices.Length == 0)
+            {
                 bounds = default;
                 return;
             }
@@ -282,9 +318,11 @@ namespace UnityEngine {
         }
 
         // Each vertex's normal: the normalized sum of its triangles' face normals.
-        public void RecalculateNormals() {
+        public void RecalculateNormals()
+        {
             var sum = new Vector3[m_Vertices.Length];
-            for (int i = 0; i + 2 < m_Triangles.Length; i += 3) {
+            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
+            {
                 int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
                 Vector3 n = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
                 sum[a] += n;
@@ -295,7 +333,8 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class Light : Behaviour {
+    public sealed class Light : Behaviour
+    {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
@@ -303,7 +342,8 @@ namespace UnityEngine {
         public LightShadows shadows { get; set; }
     }
 
-    public sealed class Camera : Behaviour {
+    public sealed class Camera : Behaviour
+    {
         // The first running, enabled camera in the scene (Unity's is the one tagged MainCamera).
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
 
@@ -313,7 +353,8 @@ namespace UnityEngine {
     }
 
     // Immediate-mode drawing draws nothing here.
-    public sealed class GL {
+    public sealed class GL
+    {
         public const int LINES = 1;
         public const int TRIANGLES = 4;
         public const int QUADS = 7;

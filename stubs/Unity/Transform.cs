@@ -3,10 +3,12 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace UnityEngine {
+namespace UnityEngine
+{
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable {
+    public class Transform : Component, IEnumerable
+    {
         Vector3 m_LocalPosition;
         Quaternion m_LocalRotation = Quaternion.identity;
         Vector3 m_LocalScale = Vector3.one;
@@ -22,8 +24,10 @@ namespace UnityEngine {
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
-        public Matrix4x4 localToWorldMatrix {
-            get {
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
                 Matrix4x4 local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
                 return parentTransform is null ? local : parentTransform.localToWorldMatrix * local;
             }
@@ -31,12 +35,14 @@ namespace UnityEngine {
 
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public Vector3 position {
+        public Vector3 position
+        {
             get => parentTransform is null ? m_LocalPosition : parentTransform.TransformPoint(m_LocalPosition);
             set => m_LocalPosition = parentTransform is null ? value : parentTransform.InverseTransformPoint(value);
         }
 
-        public Quaternion rotation {
+        public Quaternion rotation
+        {
             get => parentTransform is null ? m_LocalRotation : parentTransform.rotation * m_LocalRotation;
             set => m_LocalRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
@@ -50,7 +56,8 @@ namespace UnityEngine {
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
-        public void SetParent(Transform parent, bool worldPositionStays) {
+        public void SetParent(Transform parent, bool worldPositionStays)
+        {
             if (ReferenceEquals(parent, parentTransform)) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
@@ -58,7 +65,8 @@ namespace UnityEngine {
             parentTransform?.children.Remove(this);
             parentTransform = parent;
             parent?.children.Add(this);
-            if (worldPositionStays) {
+            if (worldPositionStays)
+            {
                 position = pos;
                 rotation = rot;
                 Vector3 under = parent is null ? Vector3.one : parent.lossyScale;
@@ -69,7 +77,8 @@ namespace UnityEngine {
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) {
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
             this.position = position;
             this.rotation = rotation;
         }
@@ -81,30 +90,37 @@ namespace UnityEngine {
         public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
         public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo) {
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
             if (relativeTo == Space.Self) m_LocalRotation *= Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
 
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) {
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
+        {
             Quaternion q = Quaternion.Euler(xAngle, yAngle, zAngle);
             if (relativeTo == Space.Self) m_LocalRotation *= q;
             else rotation = q * rotation;
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle) {
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
         }
 
         // A child by name; a path of names separated by '/' goes down level by level.
-        public Transform Find(string n) {
+        public Transform Find(string n)
+        {
             Transform at = this;
-            foreach (string part in n.Split('/')) {
+            foreach (string part in n.Split('/'))
+            {
                 Transform next = null;
-                foreach (Transform child in at.children) {
-                    if (child.name == part) {
+                foreach (Transform child in at.children)
+                {
+                    if (child.name == part)
+                    {
                         next = child;
                         break;
                     }
@@ -115,12 +131,14 @@ namespace UnityEngine {
             return at;
         }
 
-        public IEnumerator GetEnumerator() {
+        public IEnumerator GetEnumerator()
+        {
             for (int i = 0; i < children.Count; i++) yield return children[i];
         }
 
         // Takes the place of another transform on its GameObject (see GameObject.UseRectTransform).
-        internal void TakeOver(Transform old) {
+        internal void TakeOver(Transform old)
+        {
             m_LocalPosition = old.m_LocalPosition;
             m_LocalRotation = old.m_LocalRotation;
             m_LocalScale = old.m_LocalScale;

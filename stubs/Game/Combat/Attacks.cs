@@ -4,8 +4,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace RoR2 {
-    public enum AttackerFiltering {
+namespace RoR2
+{
+    public enum AttackerFiltering
+    {
         Default,
         AlwaysHit,
         NeverHitSelf,
@@ -13,7 +15,8 @@ namespace RoR2 {
     }
 
     // Hits every enemy hurtbox inside one of its group's hit boxes, each body once per attack instance.
-    public class OverlapAttack {
+    public class OverlapAttack
+    {
         public GameObject attacker;
         public GameObject inflictor;
         public TeamIndex teamIndex = TeamIndex.None;
@@ -31,21 +34,26 @@ namespace RoR2 {
 
         private readonly List<HealthComponent> ignoredHealthComponentList = new List<HealthComponent>();
 
-        public bool Fire(List<HurtBox> hitResults = null) {
-            if (!hitBoxGroup || hitBoxGroup.hitBoxes == null) {
+        public bool Fire(List<HurtBox> hitResults = null)
+        {
+            if (!hitBoxGroup || hitBoxGroup.hitBoxes == null)
+            {
                 return false;
             }
             bool hit = false;
-            foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex)) {
+            foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex))
+            {
                 HealthComponent victim = hurtBox.healthComponent;
-                if (victim.gameObject == attacker || ignoredHealthComponentList.Contains(victim) || !Inside(hurtBox)) {
+                if (victim.gameObject == attacker || ignoredHealthComponentList.Contains(victim) || !Inside(hurtBox))
+                {
                     continue;
                 }
                 ignoredHealthComponentList.Add(victim);
                 Vector3 position = hurtBox.transform.position;
                 Vector3 away = attacker ? position - attacker.transform.position : Vector3.zero;
                 away.y = 0f;
-                var damageInfo = new DamageInfo {
+                var damageInfo = new DamageInfo
+                {
                     attacker = attacker,
                     inflictor = inflictor,
                     damage = damage,
@@ -57,7 +65,8 @@ namespace RoR2 {
                     damageColorIndex = damageColorIndex,
                     damageType = damageType,
                 };
-                if (hitEffectPrefab) {
+                if (hitEffectPrefab)
+                {
                     EffectManager.SimpleImpactEffect(hitEffectPrefab, position, -away.normalized, true);
                 }
                 EffectManager.SimpleSoundEffect(impactSound, position, true);
@@ -69,13 +78,17 @@ namespace RoR2 {
         }
 
         // Lets bodies already hit be hit again.
-        public void ResetIgnoredHealthComponents() {
+        public void ResetIgnoredHealthComponents()
+        {
             ignoredHealthComponentList.Clear();
         }
 
-        private bool Inside(HurtBox hurtBox) {
-            foreach (HitBox hitBox in hitBoxGroup.hitBoxes) {
-                if (hitBox && hitBox.gameObject.activeInHierarchy && hurtBox.Overlaps(hitBox)) {
+        private bool Inside(HurtBox hurtBox)
+        {
+            foreach (HitBox hitBox in hitBoxGroup.hitBoxes)
+            {
+                if (hitBox && hitBox.gameObject.activeInHierarchy && hurtBox.Overlaps(hitBox))
+                {
                     return true;
                 }
             }
@@ -84,14 +97,17 @@ namespace RoR2 {
     }
 
     // Hits every enemy body with a hurtbox within the radius, once, at its nearest hurtbox.
-    public class BlastAttack {
-        public enum FalloffModel {
+    public class BlastAttack
+    {
+        public enum FalloffModel
+        {
             None,
             Linear,
             SweetSpot,
         }
 
-        public struct Result {
+        public struct Result
+        {
             public int hitCount;
         }
 
@@ -111,28 +127,35 @@ namespace RoR2 {
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo damageType;
 
-        public Result Fire() {
+        public Result Fire()
+        {
             var nearest = new Dictionary<HealthComponent, (HurtBox box, float distance)>();
-            foreach (HurtBox hurtBox in HurtBox.instances) {
+            foreach (HurtBox hurtBox in HurtBox.instances)
+            {
                 HealthComponent victim = hurtBox.healthComponent;
                 Collider collider = hurtBox.collider;
-                if (!victim || !victim.alive || collider && !collider.enabled) {
+                if (!victim || !victim.alive || collider && !collider.enabled)
+                {
                     continue;
                 }
                 bool self = victim.gameObject == attacker;
                 bool enemy = hurtBox.teamIndex != teamIndex || teamIndex == TeamIndex.None;
-                if (self ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : !enemy && attackerFiltering != AttackerFiltering.AlwaysHit) {
+                if (self ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : !enemy && attackerFiltering != AttackerFiltering.AlwaysHit)
+                {
                     continue;
                 }
                 float distance = hurtBox.DistanceTo(position);
-                if (distance <= radius && (!nearest.TryGetValue(victim, out var best) || distance < best.distance)) {
+                if (distance <= radius && (!nearest.TryGetValue(victim, out var best) || distance < best.distance))
+                {
                     nearest[victim] = (hurtBox, distance);
                 }
             }
-            foreach (KeyValuePair<HealthComponent, (HurtBox box, float distance)> hit in nearest) {
+            foreach (KeyValuePair<HealthComponent, (HurtBox box, float distance)> hit in nearest)
+            {
                 float falloff = Falloff(radius > 0f ? hit.Value.distance / radius : 0f);
                 Vector3 point = hit.Value.box.transform.position;
-                var damageInfo = new DamageInfo {
+                var damageInfo = new DamageInfo
+                {
                     attacker = attacker,
                     inflictor = inflictor,
                     damage = baseDamage * falloff,
@@ -149,8 +172,10 @@ namespace RoR2 {
             return new Result { hitCount = nearest.Count };
         }
 
-        private float Falloff(float fraction) {
-            switch (falloffModel) {
+        private float Falloff(float fraction)
+        {
+            switch (falloffModel)
+            {
                 case FalloffModel.Linear:
                     return 1f - Mathf.Clamp01(fraction);
                 case FalloffModel.SweetSpot:
@@ -162,7 +187,8 @@ namespace RoR2 {
     }
 
     // Finds hurtboxes within a radius; the filters narrow the candidates.
-    public class SphereSearch {
+    public class SphereSearch
+    {
         public Vector3 origin;
         public float radius;
         public LayerMask mask;
@@ -170,18 +196,21 @@ namespace RoR2 {
 
         private List<HurtBox> candidates = new List<HurtBox>();
 
-        public SphereSearch RefreshCandidates() {
+        public SphereSearch RefreshCandidates()
+        {
             candidates = HurtBox.instances.FindAll(box => box.DistanceTo(origin) <= radius);
             return this;
         }
 
-        public SphereSearch FilterCandidatesByHurtBoxTeam(TeamMask mask) {
+        public SphereSearch FilterCandidatesByHurtBoxTeam(TeamMask mask)
+        {
             candidates.RemoveAll(box => !mask.HasTeam(box.teamIndex));
             return this;
         }
 
         // One hurtbox per body, the nearest.
-        public SphereSearch FilterCandidatesByDistinctHurtBoxEntities() {
+        public SphereSearch FilterCandidatesByDistinctHurtBoxEntities()
+        {
             candidates.Sort((a, b) => a.DistanceTo(origin).CompareTo(b.DistanceTo(origin)));
             var seen = new HashSet<HealthComponent>();
             candidates.RemoveAll(box => !seen.Add(box.healthComponent));
@@ -193,7 +222,8 @@ namespace RoR2 {
 
     // A trail of points laid where the object passes, each burning for pointLifetime; every damageUpdateInterval
     // each enemy body within radius of a point takes damagePerSecond × the interval, once.
-    public class DamageTrail : MonoBehaviour {
+    public class DamageTrail : MonoBehaviour
+    {
         public bool active = true;
         public new GameObject owner;
         public float damagePerSecond;
@@ -205,28 +235,36 @@ namespace RoR2 {
         private List<(Vector3 position, float time)> points = new List<(Vector3, float)>();
         private float damageTimer;
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             float now = Time.fixedTime;
             points.RemoveAll(p => now - p.time > pointLifetime);
-            if (active && (points.Count == 0 || (points[points.Count - 1].position - transform.position).sqrMagnitude > 0.25f * radius * radius)) {
+            if (active && (points.Count == 0 || (points[points.Count - 1].position - transform.position).sqrMagnitude > 0.25f * radius * radius))
+            {
                 points.Add((transform.position, now));
-            } else if (active) {
+            }
+            else if (active)
+            {
                 points[points.Count - 1] = (points[points.Count - 1].position, now);
             }
             damageTimer -= Time.fixedDeltaTime;
-            if (damageTimer > 0f) {
+            if (damageTimer > 0f)
+            {
                 return;
             }
             damageTimer += damageUpdateInterval;
             TeamIndex team = TeamComponent.GetObjectTeam(owner);
             var hit = new HashSet<HealthComponent>();
-            foreach (HurtBox hurtBox in HurtBox.Targets(team)) {
+            foreach (HurtBox hurtBox in HurtBox.Targets(team))
+            {
                 HealthComponent victim = hurtBox.healthComponent;
-                if (victim.gameObject == owner || hit.Contains(victim) || !points.Exists(p => hurtBox.DistanceTo(p.position) <= radius)) {
+                if (victim.gameObject == owner || hit.Contains(victim) || !points.Exists(p => hurtBox.DistanceTo(p.position) <= radius))
+                {
                     continue;
                 }
                 hit.Add(victim);
-                GlobalEventManager.Hit(victim, new DamageInfo {
+                GlobalEventManager.Hit(victim, new DamageInfo
+                {
                     attacker = owner,
                     inflictor = gameObject,
                     damage = damagePerSecond * damageUpdateInterval,

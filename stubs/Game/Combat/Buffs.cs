@@ -3,12 +3,15 @@
 // vanilla buffs are listed in RoR2Content.Buffs.all for it.
 using UnityEngine;
 
-namespace RoR2 {
-    public enum BuffIndex {
+namespace RoR2
+{
+    public enum BuffIndex
+    {
         None = -1,
     }
 
-    public class BuffDef : ScriptableObject {
+    public class BuffDef : ScriptableObject
+    {
         public Sprite iconSprite;
         public Color buffColor = Color.white;
         public bool canStack;
@@ -19,8 +22,10 @@ namespace RoR2 {
         public BuffIndex buffIndex { get; set; } = BuffIndex.None;
     }
 
-    public static class RoR2Content {
-        public static class Buffs {
+    public static class RoR2Content
+    {
+        public static class Buffs
+        {
             // Weak: -30 armour, -40% move speed and damage. Cripple: -20 armour, -50% move speed.
             public static BuffDef Weak = Make("Weak", true);
             public static BuffDef Cripple = Make("Cripple", true);
@@ -30,7 +35,8 @@ namespace RoR2 {
             // Stand-in only: every vanilla buff, for the catalog to register first.
             public static readonly BuffDef[] all = { Weak, Cripple, Cloak, CloakSpeed };
 
-            private static BuffDef Make(string name, bool isDebuff) {
+            private static BuffDef Make(string name, bool isDebuff)
+            {
                 BuffDef def = ScriptableObject.CreateInstance<BuffDef>();
                 def.name = name;
                 def.isDebuff = isDebuff;

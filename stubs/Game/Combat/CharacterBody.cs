@@ -11,20 +11,25 @@ using KinematicCharacterController;
 using R2API;
 using UnityEngine;
 
-namespace RoR2 {
-    public class CharacterBody : MonoBehaviour {
+namespace RoR2
+{
+    public class CharacterBody : MonoBehaviour
+    {
         [Flags]
-        public enum BodyFlags : uint {
+        public enum BodyFlags : uint
+        {
             None = 0,
             IgnoreFallDamage = 1,
             Mechanical = 2,
         }
 
-        public static class AssetReferences {
+        public static class AssetReferences
+        {
             public static GameObject weakTempEffectPrefab = MakeWeakEffect();
 
             // The game's Weak effect, plainly: a temporary visual effect with a particle system to show.
-            private static GameObject MakeWeakEffect() {
+            private static GameObject MakeWeakEffect()
+            {
                 GameObject prefab = GameObject.CreatePrefab("WeakCurseEffect");
                 var visual = new GameObject("Visual");
                 visual.transform.SetParent(prefab.transform, false);
@@ -34,7 +39,8 @@ namespace RoR2 {
             }
         }
 
-        private class TimedBuff {
+        private class TimedBuff
+        {
             public BuffDef buffDef;
             public float timer;
         }
@@ -84,7 +90,8 @@ namespace RoR2 {
 
         public static ReadOnlyCollection<CharacterBody> readOnlyInstancesList => instances.AsReadOnly();
 
-        public GameObject defaultCrosshairPrefab {
+        public GameObject defaultCrosshairPrefab
+        {
             get => _defaultCrosshairPrefab;
             set => _defaultCrosshairPrefab = value;
         }
@@ -103,10 +110,13 @@ namespace RoR2 {
         public float jumpPower { get; private set; }
         public int maxJumpCount { get; private set; }
 
-        public bool isSprinting {
+        public bool isSprinting
+        {
             get => sprinting;
-            set {
-                if (sprinting != value) {
+            set
+            {
+                if (sprinting != value)
+                {
                     sprinting = value;
                     statsDirty = true;
                 }
@@ -122,23 +132,29 @@ namespace RoR2 {
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
 
-        public HurtBoxGroup hurtBoxGroup {
-            get {
+        public HurtBoxGroup hurtBoxGroup
+        {
+            get
+            {
                 ModelLocator locator = modelLocator;
                 Transform model = locator ? locator.modelTransform : null;
                 return model ? model.GetComponent<HurtBoxGroup>() : GetComponent<HurtBoxGroup>();
             }
         }
 
-        public float radius {
-            get {
+        public float radius
+        {
+            get
+            {
                 KinematicCharacterMotor motor = GetComponent<KinematicCharacterMotor>();
                 return motor ? motor.CapsuleRadius : 0.5f;
             }
         }
 
-        private float coreHeight {
-            get {
+        private float coreHeight
+        {
+            get
+            {
                 KinematicCharacterMotor motor = GetComponent<KinematicCharacterMotor>();
                 return motor ? motor.CapsuleHeight * 0.5f : 1f;
             }
@@ -147,60 +163,74 @@ namespace RoR2 {
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position + Vector3.up * coreHeight;
         public Vector3 footPosition => transform.position;
 
-        private void Awake() {
+        private void Awake()
+        {
             GiveHurtBoxes();
             RecalculateStats();
         }
 
-        private void OnEnable() {
+        private void OnEnable()
+        {
             instances.Add(this);
         }
 
-        private void OnDisable() {
+        private void OnDisable()
+        {
             instances.Remove(this);
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             float dt = Time.fixedDeltaTime;
             aimTimer = Mathf.Max(0f, aimTimer - dt);
-            for (int i = timedBuffs.Count - 1; i >= 0; i--) {
+            for (int i = timedBuffs.Count - 1; i >= 0; i--)
+            {
                 TimedBuff timed = timedBuffs[i];
                 timed.timer -= dt;
-                if (timed.timer <= 0f) {
+                if (timed.timer <= 0f)
+                {
                     timedBuffs.RemoveAt(i);
                     RemoveBuff(timed.buffDef);
                 }
             }
-            if (statsDirty) {
+            if (statsDirty)
+            {
                 RecalculateStats();
             }
         }
 
-        private void GiveHurtBoxes() {
+        private void GiveHurtBoxes()
+        {
             ModelLocator locator = modelLocator;
             GameObject holder = locator && locator.modelTransform ? locator.modelTransform.gameObject : gameObject;
             HurtBoxGroup group = holder.GetComponent<HurtBoxGroup>();
-            if (!group) {
+            if (!group)
+            {
                 group = holder.AddComponent<HurtBoxGroup>();
             }
-            if (group.hurtBoxes == null || Array.TrueForAll(group.hurtBoxes, box => !box)) {
+            if (group.hurtBoxes == null || Array.TrueForAll(group.hurtBoxes, box => !box))
+            {
                 HurtBox main = MakeHurtBox("HurtBox", corePosition, radius, coreHeight * 2f);
                 HurtBox head = MakeHurtBox("WeakPoint", corePosition + Vector3.up * coreHeight * 0.75f, radius * 0.5f, 0f);
                 head.isSniperTarget = true;
                 group.hurtBoxes = new[] { main, head };
                 group.mainHurtBox = main;
             }
-            foreach (HurtBox box in group.hurtBoxes) {
-                if (box) {
+            foreach (HurtBox box in group.hurtBoxes)
+            {
+                if (box)
+                {
                     box.hurtBoxGroup = group;
-                    if (!box.healthComponent) {
+                    if (!box.healthComponent)
+                    {
                         box.healthComponent = healthComponent;
                     }
                 }
             }
         }
 
-        private HurtBox MakeHurtBox(string name, Vector3 position, float boxRadius, float height) {
+        private HurtBox MakeHurtBox(string name, Vector3 position, float boxRadius, float height)
+        {
             var box = new GameObject(name) { layer = LayerIndex.entityPrecise.intVal };
             box.transform.position = position;
             box.transform.SetParent(coreTransform ? coreTransform : transform, true);
@@ -210,11 +240,13 @@ namespace RoR2 {
             return box.AddComponent<HurtBox>();
         }
 
-        public void MarkAllStatsDirty() {
+        public void MarkAllStatsDirty()
+        {
             statsDirty = true;
         }
 
-        public void RecalculateStats() {
+        public void RecalculateStats()
+        {
             statsDirty = false;
             RecalculateStatsAPI.StatHookEventArgs args = RecalculateStatsAPI.Collect(this);
             float levels = level - 1f;
@@ -226,17 +258,20 @@ namespace RoR2 {
             damage = (baseDamage + levelDamage * levels) * (1f + args.damageMultAdd);
             attackSpeed = (baseAttackSpeed + levelAttackSpeed * levels) * (1f + args.attackSpeedMultAdd);
             float slow = 0f;
-            if (HasBuff(RoR2Content.Buffs.Weak)) {
+            if (HasBuff(RoR2Content.Buffs.Weak))
+            {
                 armor -= 30f;
                 slow += 0.4f;
                 damage *= 0.6f;
             }
-            if (HasBuff(RoR2Content.Buffs.Cripple)) {
+            if (HasBuff(RoR2Content.Buffs.Cripple))
+            {
                 armor -= 20f;
                 slow += 0.5f;
             }
             moveSpeed = (baseMoveSpeed + levelMoveSpeed * levels) * (1f + args.moveSpeedMultAdd) / (1f + slow);
-            if (sprinting) {
+            if (sprinting)
+            {
                 moveSpeed *= sprintingSpeedMultiplier;
             }
             acceleration = baseMoveSpeed > 0f ? baseAcceleration * moveSpeed / baseMoveSpeed : baseAcceleration;
@@ -244,10 +279,14 @@ namespace RoR2 {
             maxJumpCount = baseJumpCount;
 
             HealthComponent health = healthComponent;
-            if (health) {
-                if (!statsDone) {
+            if (health)
+            {
+                if (!statsDone)
+                {
                     health.health = maxHealth;
-                } else if (maxHealth > oldMaxHealth && health.alive) {
+                }
+                else if (maxHealth > oldMaxHealth && health.alive)
+                {
                     health.health += maxHealth - oldMaxHealth;
                 }
                 health.health = Mathf.Min(health.health, maxHealth);
@@ -256,16 +295,20 @@ namespace RoR2 {
             UpdateAllTemporaryVisualEffects();
         }
 
-        public void SetAimTimer(float duration) {
+        public void SetAimTimer(float duration)
+        {
             aimTimer = duration;
         }
 
-        public void AddSpreadBloom(float value) {
+        public void AddSpreadBloom(float value)
+        {
             spreadBloom = Mathf.Clamp01(spreadBloom + value);
         }
 
-        public void SetSpreadBloom(float value, bool canOnlyIncreaseBloom = true) {
-            if (!canOnlyIncreaseBloom || value > spreadBloom) {
+        public void SetSpreadBloom(float value, bool canOnlyIncreaseBloom = true)
+        {
+            if (!canOnlyIncreaseBloom || value > spreadBloom)
+            {
                 spreadBloom = Mathf.Clamp01(value);
             }
         }
@@ -274,41 +317,54 @@ namespace RoR2 {
 
         public bool HasBuff(BuffDef buffDef) => GetBuffCount(buffDef) > 0;
 
-        public void AddBuff(BuffDef buffDef) {
-            if (buffDef) {
+        public void AddBuff(BuffDef buffDef)
+        {
+            if (buffDef)
+            {
                 SetBuffCount(buffDef, buffDef.canStack ? GetBuffCount(buffDef) + 1 : 1);
             }
         }
 
-        public void RemoveBuff(BuffDef buffDef) {
+        public void RemoveBuff(BuffDef buffDef)
+        {
             SetBuffCount(buffDef, GetBuffCount(buffDef) - 1);
         }
 
-        public void SetBuffCount(BuffIndex buffType, int newCount) {
+        public void SetBuffCount(BuffIndex buffType, int newCount)
+        {
             SetBuffCount(BuffCatalog.GetBuffDef(buffType), newCount);
         }
 
-        private void SetBuffCount(BuffDef buffDef, int newCount) {
+        private void SetBuffCount(BuffDef buffDef, int newCount)
+        {
             newCount = Math.Max(0, newCount);
-            if (!buffDef || newCount == GetBuffCount(buffDef)) {
+            if (!buffDef || newCount == GetBuffCount(buffDef))
+            {
                 return;
             }
-            if (newCount == 0) {
+            if (newCount == 0)
+            {
                 buffs.Remove(buffDef);
-            } else {
+            }
+            else
+            {
                 buffs[buffDef] = newCount;
             }
             statsDirty = true;
         }
 
         // A stackable buff gets a stack of its own; a non-stackable one refreshes to the longer duration.
-        public void AddTimedBuff(BuffDef buffDef, float duration) {
-            if (!buffDef) {
+        public void AddTimedBuff(BuffDef buffDef, float duration)
+        {
+            if (!buffDef)
+            {
                 return;
             }
-            if (!buffDef.canStack) {
+            if (!buffDef.canStack)
+            {
                 TimedBuff old = timedBuffs.Find(t => t.buffDef == buffDef);
-                if (old != null) {
+                if (old != null)
+                {
                     old.timer = Mathf.Max(old.timer, duration);
                     return;
                 }
@@ -318,30 +374,39 @@ namespace RoR2 {
         }
 
         // Stand-in only (for Util.CleanseBody): removes every stack, timed or not, of the buffs that match.
-        internal void RemoveBuffsWhere(Predicate<BuffDef> match) {
+        internal void RemoveBuffsWhere(Predicate<BuffDef> match)
+        {
             timedBuffs.RemoveAll(t => match(t.buffDef));
-            foreach (BuffDef buffDef in new List<BuffDef>(buffs.Keys)) {
-                if (match(buffDef)) {
+            foreach (BuffDef buffDef in new List<BuffDef>(buffs.Keys))
+            {
+                if (match(buffDef))
+                {
                     SetBuffCount(buffDef, 0);
                 }
             }
         }
 
-        private void UpdateAllTemporaryVisualEffects() {
+        private void UpdateAllTemporaryVisualEffects()
+        {
             On.RoR2.CharacterBody.RunUpdateAllTemporaryVisualEffects(UpdateAllTemporaryVisualEffectsBody, this);
         }
 
-        private static void UpdateAllTemporaryVisualEffectsBody(CharacterBody self) {
+        private static void UpdateAllTemporaryVisualEffectsBody(CharacterBody self)
+        {
             self.UpdateSingleTemporaryVisualEffect(ref self.weakTempEffectInstance, AssetReferences.weakTempEffectPrefab, self.HasBuff(RoR2Content.Buffs.Weak));
         }
 
-        private void UpdateSingleTemporaryVisualEffect(ref TemporaryVisualEffect instance, GameObject prefab, bool active) {
-            if (active && !instance && prefab) {
+        private void UpdateSingleTemporaryVisualEffect(ref TemporaryVisualEffect instance, GameObject prefab, bool active)
+        {
+            if (active && !instance && prefab)
+            {
                 GameObject effect = Instantiate(prefab, corePosition, Quaternion.identity);
                 instance = effect.GetComponent<TemporaryVisualEffect>() ?? effect.AddComponent<TemporaryVisualEffect>();
                 instance.parentTransform = coreTransform ? coreTransform : transform;
                 instance.radius = radius;
-            } else if (!active && instance) {
+            }
+            else if (!active && instance)
+            {
                 Destroy(instance.gameObject);
                 instance = null;
             }
@@ -349,13 +414,16 @@ namespace RoR2 {
     }
 
     // A looping effect on a body while it has a buff; it follows the body and goes with it.
-    public class TemporaryVisualEffect : MonoBehaviour {
+    public class TemporaryVisualEffect : MonoBehaviour
+    {
         public Transform visualTransform;
         public Transform parentTransform;
         public float radius = 1f;
 
-        private void LateUpdate() {
-            if (!parentTransform) {
+        private void LateUpdate()
+        {
+            if (!parentTransform)
+            {
                 Destroy(gameObject);
                 return;
             }

@@ -6,9 +6,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace RoR2 {
+namespace RoR2
+{
     [Flags]
-    public enum DamageType : uint {
+    public enum DamageType : uint
+    {
         Generic = 0,
         NonLethal = 1,
         BypassArmor = 2,
@@ -18,12 +20,14 @@ namespace RoR2 {
     }
 
     [Flags]
-    public enum DamageTypeExtended : ulong {
+    public enum DamageTypeExtended : ulong
+    {
         Generic = 0,
     }
 
     [Flags]
-    public enum DamageSource : uint {
+    public enum DamageSource : uint
+    {
         NoneSpecified = 0,
         Primary = 1,
         Secondary = 2,
@@ -31,7 +35,8 @@ namespace RoR2 {
         Special = 8,
     }
 
-    public enum DamageColorIndex : byte {
+    public enum DamageColorIndex : byte
+    {
         Default,
         Bleed,
         Heal,
@@ -39,17 +44,20 @@ namespace RoR2 {
         WeakPoint,
     }
 
-    public struct ProcChainMask {
+    public struct ProcChainMask
+    {
     }
 
-    public struct DamageTypeCombo {
+    public struct DamageTypeCombo
+    {
         public DamageType damageType;
         public DamageTypeExtended damageTypeExtended;
         public DamageSource damageSource;
         // Stand-in only: the modded damage types (R2API.DamageAPI), one bit each.
         internal ulong moddedMask;
 
-        public DamageTypeCombo(DamageType damageTypePart, DamageTypeExtended damageTypeExtendedPart, DamageSource damageSource) {
+        public DamageTypeCombo(DamageType damageTypePart, DamageTypeExtended damageTypeExtendedPart, DamageSource damageSource)
+        {
             damageType = damageTypePart;
             damageTypeExtended = damageTypeExtendedPart;
             this.damageSource = damageSource;
@@ -65,10 +73,13 @@ namespace RoR2 {
             new DamageTypeCombo(damageType, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
 
         // e.g. "Stun1s, Secondary, modded 2 3": the flags, the source and the modded types' numbers.
-        public override string ToString() {
+        public override string ToString()
+        {
             var parts = new List<string> { damageType.ToString(), damageSource.ToString() };
-            for (int i = 0; i < 64; i++) {
-                if ((moddedMask & (1UL << i)) != 0) {
+            for (int i = 0; i < 64; i++)
+            {
+                if ((moddedMask & (1UL << i)) != 0)
+                {
                     parts.Add("modded " + i);
                 }
             }
@@ -76,7 +87,8 @@ namespace RoR2 {
         }
     }
 
-    public class DamageInfo {
+    public class DamageInfo
+    {
         public GameObject attacker;
         public GameObject inflictor;
         public float damage;
@@ -91,7 +103,8 @@ namespace RoR2 {
     }
 
     // One applied hit: who dealt it, to whom, and how much was dealt.
-    public class DamageReport {
+    public class DamageReport
+    {
         public DamageInfo damageInfo;
         public GameObject attacker;
         public CharacterBody attackerBody;
@@ -101,7 +114,8 @@ namespace RoR2 {
         public CharacterMaster victimMaster;
         public float damageDealt;
 
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt) {
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
+        {
             this.damageInfo = damageInfo;
             this.victim = victim;
             this.damageDealt = damageDealt;

@@ -6,21 +6,26 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace RoR2 {
-    public enum EffectIndex {
+namespace RoR2
+{
+    public enum EffectIndex
+    {
         Invalid = -1,
     }
 
-    public class EffectDef {
+    public class EffectDef
+    {
         public GameObject prefab;
         public EffectIndex index = EffectIndex.Invalid;
 
-        public EffectDef(GameObject prefab) {
+        public EffectDef(GameObject prefab)
+        {
             this.prefab = prefab;
         }
     }
 
-    public class EffectData {
+    public class EffectData
+    {
         public Vector3 origin;
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f;
@@ -31,31 +36,39 @@ namespace RoR2 {
         internal EffectData Clone() => (EffectData)MemberwiseClone();
     }
 
-    public static class EffectManager {
+    public static class EffectManager
+    {
         // A copy of the prefab at the data's origin and rotation; its EffectComponent gets a copy of the data,
         // is placed by it, and hears OnEffectComponentReset(true), as a pooled effect does when reused.
-        public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit) {
-            if (!effectPrefab || effectData == null) {
+        public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
+        {
+            if (!effectPrefab || effectData == null)
+            {
                 return;
             }
             GameObject effect = UnityEngine.Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
             EffectComponent component = effect.GetComponent<EffectComponent>();
-            if (component) {
+            if (component)
+            {
                 component.effectData = effectData.Clone();
                 component.Apply();
             }
         }
 
-        public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit) {
-            SpawnEffect(effectPrefab, new EffectData {
+        public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit)
+        {
+            SpawnEffect(effectPrefab, new EffectData
+            {
                 origin = hitPos,
                 rotation = normal == Vector3.zero ? Quaternion.identity : Util.QuaternionSafeLookRotation(normal),
             }, transmit);
         }
 
         // At the child of the object's model named muzzleName (the object itself when there is none).
-        public static void SimpleMuzzleFlash(GameObject effectPrefab, GameObject obj, string muzzleName, bool transmit) {
-            if (!obj) {
+        public static void SimpleMuzzleFlash(GameObject effectPrefab, GameObject obj, string muzzleName, bool transmit)
+        {
+            if (!obj)
+            {
                 return;
             }
             ModelLocator locator = obj.GetComponent<ModelLocator>();
@@ -65,11 +78,13 @@ namespace RoR2 {
             SpawnEffect(effectPrefab, new EffectData { origin = at.position, rotation = at.rotation, referencedTransform = muzzle }, transmit);
         }
 
-        public static void SimpleSoundEffect(NetworkSoundEventIndex soundEventIndex, Vector3 position, bool transmit) {
+        public static void SimpleSoundEffect(NetworkSoundEventIndex soundEventIndex, Vector3 position, bool transmit)
+        {
         }
     }
 
-    public class EffectComponent : MonoBehaviour {
+    public class EffectComponent : MonoBehaviour
+    {
         public EffectData effectData;
         public bool applyScale;
         public bool parentToReferencedTransform;
@@ -78,15 +93,19 @@ namespace RoR2 {
 
         public event Action<bool> OnEffectComponentReset;
 
-        internal void Apply() {
+        internal void Apply()
+        {
             Transform reference = effectData.referencedTransform;
-            if (reference && positionAtReferencedTransform) {
+            if (reference && positionAtReferencedTransform)
+            {
                 transform.SetPositionAndRotation(reference.position, reference.rotation);
             }
-            if (reference && parentToReferencedTransform) {
+            if (reference && parentToReferencedTransform)
+            {
                 transform.SetParent(reference, true);
             }
-            if (applyScale) {
+            if (applyScale)
+            {
                 transform.localScale = Vector3.one * effectData.scale;
             }
             Util.PlaySound(soundName, gameObject);
@@ -94,14 +113,17 @@ namespace RoR2 {
         }
     }
 
-    public class VFXAttributes : MonoBehaviour {
-        public enum VFXPriority {
+    public class VFXAttributes : MonoBehaviour
+    {
+        public enum VFXPriority
+        {
             Low,
             Medium,
             Always,
         }
 
-        public enum VFXIntensity {
+        public enum VFXIntensity
+        {
             Low,
             Medium,
             High,
@@ -112,20 +134,24 @@ namespace RoR2 {
     }
 
     // Destroys its object duration seconds after it starts running.
-    public class DestroyOnTimer : MonoBehaviour {
+    public class DestroyOnTimer : MonoBehaviour
+    {
         public float duration;
         private float age;
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             age += Time.fixedDeltaTime;
-            if (age > duration) {
+            if (age > duration)
+            {
                 Destroy(gameObject);
             }
         }
     }
 
     // A material laid over a character model for duration seconds (nothing draws it).
-    public class TemporaryOverlayInstance {
+    public class TemporaryOverlayInstance
+    {
         public float duration = 1f;
         public bool animateShaderAlpha;
         public AnimationCurve alphaCurve;
@@ -135,40 +161,48 @@ namespace RoR2 {
         internal CharacterModel characterModel;
         internal float stopwatch;
 
-        public void AddToCharacterModel(CharacterModel characterModel) {
+        public void AddToCharacterModel(CharacterModel characterModel)
+        {
             this.characterModel = characterModel;
         }
     }
 
-    public static class TemporaryOverlayManager {
+    public static class TemporaryOverlayManager
+    {
         private static readonly List<TemporaryOverlayInstance> overlays = new List<TemporaryOverlayInstance>();
 
-        static TemporaryOverlayManager() {
+        static TemporaryOverlayManager()
+        {
             EngineLoop.onUpdate += Tick;
         }
 
-        public static TemporaryOverlayInstance AddOverlay(GameObject owner) {
+        public static TemporaryOverlayInstance AddOverlay(GameObject owner)
+        {
             var overlay = new TemporaryOverlayInstance { owner = owner };
             overlays.Add(overlay);
             return overlay;
         }
 
-        private static void Tick() {
-            foreach (TemporaryOverlayInstance overlay in overlays) {
+        private static void Tick()
+        {
+            foreach (TemporaryOverlayInstance overlay in overlays)
+            {
                 overlay.stopwatch += Time.deltaTime;
             }
             overlays.RemoveAll(o => o.stopwatch >= o.duration || !o.owner);
         }
     }
 
-    public struct Wave {
+    public struct Wave
+    {
         public float amplitude;
         public float frequency;
         public float cycleOffset;
     }
 
     // Camera shake settings (no camera shakes).
-    public class ShakeEmitter : MonoBehaviour {
+    public class ShakeEmitter : MonoBehaviour
+    {
         public bool shakeOnStart;
         public Wave wave;
         public float duration;

@@ -7,8 +7,10 @@
 using System;
 using UnityEngine;
 
-namespace RoR2 {
-    public class HealthComponent : MonoBehaviour {
+namespace RoR2
+{
+    public class HealthComponent : MonoBehaviour
+    {
         public float health;
         public float barrier;
 
@@ -20,26 +22,33 @@ namespace RoR2 {
         public float combinedHealth => health + barrier;
         public float combinedHealthFraction => fullCombinedHealth > 0f ? combinedHealth / fullCombinedHealth : 0f;
 
-        private void FixedUpdate() {
-            if (!alive) {
+        private void FixedUpdate()
+        {
+            if (!alive)
+            {
                 return;
             }
             float dt = Time.fixedDeltaTime;
             CharacterBody self = body;
-            if (self && self.regen > 0f) {
+            if (self && self.regen > 0f)
+            {
                 health = Mathf.Min(fullHealth, health + self.regen * dt);
             }
             barrier = Mathf.Max(0f, barrier - fullBarrier / 30f * dt);
         }
 
-        public void AddBarrier(float value) {
-            if (alive) {
+        public void AddBarrier(float value)
+        {
+            if (alive)
+            {
                 barrier = Mathf.Min(fullBarrier, barrier + value);
             }
         }
 
-        public float Heal(float amount, ProcChainMask procChainMask, bool nonRegen = true) {
-            if (!alive || amount <= 0f) {
+        public float Heal(float amount, ProcChainMask procChainMask, bool nonRegen = true)
+        {
+            if (!alive || amount <= 0f)
+            {
                 return 0f;
             }
             float before = health;
@@ -47,23 +56,29 @@ namespace RoR2 {
             return health - before;
         }
 
-        public void TakeDamage(DamageInfo damageInfo) {
-            if (damageInfo != null && alive) {
+        public void TakeDamage(DamageInfo damageInfo)
+        {
+            if (damageInfo != null && alive)
+            {
                 On.RoR2.HealthComponent.RunTakeDamageProcess(TakeDamageProcessBody, this, damageInfo);
             }
         }
 
-        private static void TakeDamageProcessBody(HealthComponent self, DamageInfo damageInfo) {
-            if (!self.alive) {
+        private static void TakeDamageProcessBody(HealthComponent self, DamageInfo damageInfo)
+        {
+            if (!self.alive)
+            {
                 return;
             }
             CharacterBody victim = self.body;
             float damage = damageInfo.damage;
-            if (damageInfo.crit) {
+            if (damageInfo.crit)
+            {
                 damage *= 2f;
             }
             float armor = victim ? victim.armor : 0f;
-            if ((damageInfo.damageType.damageType & DamageType.BypassArmor) == 0) {
+            if ((damageInfo.damageType.damageType & DamageType.BypassArmor) == 0)
+            {
                 damage *= armor >= 0f ? 1f - armor / (armor + 100f) : 2f - 100f / (100f - armor);
             }
             damage = Mathf.Max(0f, damage);
@@ -72,22 +87,27 @@ namespace RoR2 {
             self.barrier -= absorbed;
             damage -= absorbed;
             self.health -= damage;
-            if ((damageInfo.damageType.damageType & DamageType.NonLethal) != 0) {
+            if ((damageInfo.damageType.damageType & DamageType.NonLethal) != 0)
+            {
                 self.health = Mathf.Max(1f, self.health);
             }
-            if (damageInfo.force != Vector3.zero && victim && victim.characterMotor) {
+            if (damageInfo.force != Vector3.zero && victim && victim.characterMotor)
+            {
                 victim.characterMotor.ApplyForce(damageInfo.force);
             }
             SetStateOnHurt stun = self.GetComponent<SetStateOnHurt>();
-            if (stun && self.alive && (damageInfo.damageType.damageType & DamageType.Stun1s) != 0) {
+            if (stun && self.alive && (damageInfo.damageType.damageType & DamageType.Stun1s) != 0)
+            {
                 stun.SetStun(1f);
             }
             var report = new DamageReport(damageInfo, self, dealt);
             GlobalEventManager.ServerDamageDealt(report);
-            if (!self.alive) {
+            if (!self.alive)
+            {
                 self.health = 0f;
                 CharacterDeathBehavior death = self.GetComponent<CharacterDeathBehavior>();
-                if (death) {
+                if (death)
+                {
                     death.OnDeath();
                 }
                 GlobalEventManager.OnCharacterDeath(report);
@@ -95,53 +115,66 @@ namespace RoR2 {
         }
     }
 
-    public class GlobalEventManager {
+    public class GlobalEventManager
+    {
         public static event Action<DamageReport> onServerDamageDealt;
         public static event Action<DamageReport> onCharacterDeathGlobal;
 
-        internal static void ServerDamageDealt(DamageReport report) {
+        internal static void ServerDamageDealt(DamageReport report)
+        {
             onServerDamageDealt?.Invoke(report);
         }
 
-        internal static void OnCharacterDeath(DamageReport report) {
+        internal static void OnCharacterDeath(DamageReport report)
+        {
             onCharacterDeathGlobal?.Invoke(report);
         }
 
         // Stand-in only: one attack's hit on a victim, with the on-hit effects of a hit that can proc.
-        internal static void Hit(HealthComponent victim, DamageInfo damageInfo) {
-            if (!victim || !victim.alive) {
+        internal static void Hit(HealthComponent victim, DamageInfo damageInfo)
+        {
+            if (!victim || !victim.alive)
+            {
                 return;
             }
             victim.TakeDamage(damageInfo);
             CharacterBody body = victim.body;
             if (!damageInfo.rejected && damageInfo.procCoefficient > 0f && body
-                && (damageInfo.damageType.damageType & DamageType.CrippleOnHit) != 0) {
+                && (damageInfo.damageType.damageType & DamageType.CrippleOnHit) != 0)
+            {
                 body.AddTimedBuff(RoR2Content.Buffs.Cripple, 3f);
             }
         }
     }
 
     // Puts the body's target machine into a stun, and its other machines idle, when a hit stuns it.
-    public class SetStateOnHurt : MonoBehaviour {
+    public class SetStateOnHurt : MonoBehaviour
+    {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
         public bool canBeStunned = true;
 
-        public void SetStun(float duration) {
-            if (!canBeStunned || !targetStateMachine) {
+        public void SetStun(float duration)
+        {
+            if (!canBeStunned || !targetStateMachine)
+            {
                 return;
             }
             targetStateMachine.SetInterruptState(new EntityStates.StunState { stunDuration = duration }, EntityStates.InterruptPriority.Pain);
-            foreach (EntityStateMachine machine in idleStateMachine) {
-                if (machine) {
+            foreach (EntityStateMachine machine in idleStateMachine)
+            {
+                if (machine)
+                {
                     machine.SetNextState(new EntityStates.Idle());
                 }
             }
         }
 
         // Ends a stun at once.
-        internal void Cleanse() {
-            if (targetStateMachine && targetStateMachine.state is EntityStates.StunState) {
+        internal void Cleanse()
+        {
+            if (targetStateMachine && targetStateMachine.state is EntityStates.StunState)
+            {
                 targetStateMachine.SetNextStateToMain();
             }
         }

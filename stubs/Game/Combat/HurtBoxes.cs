@@ -4,8 +4,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace RoR2 {
-    public class HurtBox : MonoBehaviour {
+namespace RoR2
+{
+    public class HurtBox : MonoBehaviour
+    {
         internal static readonly List<HurtBox> instances = new List<HurtBox>();
 
         public HealthComponent healthComponent;
@@ -17,11 +19,14 @@ namespace RoR2 {
         internal TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
 
         // The hurtboxes an attack of this team can hit now: enabled colliders of living enemies.
-        internal static List<HurtBox> Targets(TeamIndex attackerTeam) {
+        internal static List<HurtBox> Targets(TeamIndex attackerTeam)
+        {
             var found = new List<HurtBox>();
-            foreach (HurtBox box in instances) {
+            foreach (HurtBox box in instances)
+            {
                 Collider c = box.collider;
-                if (box.healthComponent && box.healthComponent.alive && (!c || c.enabled) && box.teamIndex != attackerTeam) {
+                if (box.healthComponent && box.healthComponent.alive && (!c || c.enabled) && box.teamIndex != attackerTeam)
+                {
                     found.Add(box);
                 }
             }
@@ -29,7 +34,8 @@ namespace RoR2 {
         }
 
         // The capsule's axis ends and radius in world space.
-        internal void Capsule(out Vector3 a, out Vector3 b, out float r) {
+        internal void Capsule(out Vector3 a, out Vector3 b, out float r)
+        {
             Transform t = transform;
             Vector3 scale = t.lossyScale;
             float size = Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
@@ -38,15 +44,20 @@ namespace RoR2 {
             float half = 0f;
             r = 0.5f;
             Vector3 axis = Vector3.up;
-            if (c is CapsuleCollider capsule) {
+            if (c is CapsuleCollider capsule)
+            {
                 center = capsule.center;
                 r = capsule.radius;
                 half = Mathf.Max(0f, capsule.height * 0.5f - capsule.radius);
                 axis = capsule.direction == 0 ? Vector3.right : capsule.direction == 2 ? Vector3.forward : Vector3.up;
-            } else if (c is SphereCollider sphere) {
+            }
+            else if (c is SphereCollider sphere)
+            {
                 center = sphere.center;
                 r = sphere.radius;
-            } else if (c is BoxCollider box) {
+            }
+            else if (c is BoxCollider box)
+            {
                 center = box.center;
                 r = Mathf.Min(Mathf.Min(box.size.x, box.size.y), box.size.z) * 0.5f;
             }
@@ -55,7 +66,8 @@ namespace RoR2 {
             r *= size;
         }
 
-        internal Vector3 ClosestAxisPoint(Vector3 point) {
+        internal Vector3 ClosestAxisPoint(Vector3 point)
+        {
             Capsule(out Vector3 a, out Vector3 b, out float r);
             Vector3 ab = b - a;
             float f = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(point - a, ab) / ab.sqrMagnitude) : 0f;
@@ -63,47 +75,58 @@ namespace RoR2 {
         }
 
         // How far the point is from the hurtbox's surface (0 inside).
-        internal float DistanceTo(Vector3 point) {
+        internal float DistanceTo(Vector3 point)
+        {
             Capsule(out _, out _, out float r);
             return Mathf.Max(0f, Vector3.Distance(point, ClosestAxisPoint(point)) - r);
         }
 
         // Whether the hurtbox reaches into the hit box's oriented unit box (tested along the capsule's axis).
-        internal bool Overlaps(HitBox hitBox) {
+        internal bool Overlaps(HitBox hitBox)
+        {
             Transform box = hitBox.transform;
             Capsule(out Vector3 a, out Vector3 b, out float r);
-            for (int i = 0; i <= 4; i++) {
+            for (int i = 0; i <= 4; i++)
+            {
                 Vector3 p = Vector3.Lerp(a, b, i / 4f);
                 Vector3 local = box.InverseTransformPoint(p);
                 Vector3 inside = new Vector3(Mathf.Clamp(local.x, -0.5f, 0.5f), Mathf.Clamp(local.y, -0.5f, 0.5f), Mathf.Clamp(local.z, -0.5f, 0.5f));
-                if (Vector3.Distance(box.TransformPoint(inside), p) <= r) {
+                if (Vector3.Distance(box.TransformPoint(inside), p) <= r)
+                {
                     return true;
                 }
             }
             return false;
         }
 
-        private void OnEnable() {
+        private void OnEnable()
+        {
             instances.Add(this);
         }
 
-        private void OnDisable() {
+        private void OnDisable()
+        {
             instances.Remove(this);
         }
     }
 
-    public class HurtBoxGroup : MonoBehaviour {
+    public class HurtBoxGroup : MonoBehaviour
+    {
         public HurtBox[] hurtBoxes = new HurtBox[0];
         public HurtBox mainHurtBox;
         private int deactivators;
 
         // Above zero, the hurtboxes are switched off: the body can't be hit.
-        public int hurtBoxesDeactivatorCounter {
+        public int hurtBoxesDeactivatorCounter
+        {
             get => deactivators;
-            set {
+            set
+            {
                 deactivators = value;
-                foreach (HurtBox box in hurtBoxes) {
-                    if (box) {
+                foreach (HurtBox box in hurtBoxes)
+                {
+                    if (box)
+                    {
                         box.gameObject.SetActive(deactivators <= 0);
                     }
                 }
@@ -111,10 +134,12 @@ namespace RoR2 {
         }
     }
 
-    public class HitBox : MonoBehaviour {
+    public class HitBox : MonoBehaviour
+    {
     }
 
-    public class HitBoxGroup : MonoBehaviour {
+    public class HitBoxGroup : MonoBehaviour
+    {
         public string groupName;
         public HitBox[] hitBoxes = new HitBox[0];
     }

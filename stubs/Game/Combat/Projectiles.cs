@@ -9,18 +9,22 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 
-namespace RoR2.Projectile {
-    public struct ProjectileImpactInfo {
+namespace RoR2.Projectile
+{
+    public struct ProjectileImpactInfo
+    {
         public Collider collider;
         public Vector3 estimatedPointOfImpact;
         public Vector3 estimatedImpactNormal;
     }
 
-    public interface IProjectileImpactBehavior {
+    public interface IProjectileImpactBehavior
+    {
         void OnProjectileImpact(ProjectileImpactInfo impactInfo);
     }
 
-    public struct FireProjectileInfo {
+    public struct FireProjectileInfo
+    {
         public GameObject projectilePrefab;
         public Vector3 position;
         public Quaternion rotation;
@@ -31,28 +35,34 @@ namespace RoR2.Projectile {
         public DamageTypeCombo? damageTypeOverride;
     }
 
-    public class ProjectileManager {
+    public class ProjectileManager
+    {
         public static ProjectileManager instance = new ProjectileManager();
 
         // A copy of the prefab with the owner, its team, the damage, crit and force. An override sets the damage
         // type's source; its flags and modded types are added to those the prefab carries.
-        public void FireProjectile(FireProjectileInfo fireProjectileInfo) {
+        public void FireProjectile(FireProjectileInfo fireProjectileInfo)
+        {
             GameObject projectile = Object.Instantiate(fireProjectileInfo.projectilePrefab, fireProjectileInfo.position, fireProjectileInfo.rotation);
             ProjectileController controller = projectile.GetComponent<ProjectileController>();
-            if (controller) {
+            if (controller)
+            {
                 controller.owner = fireProjectileInfo.owner;
             }
             TeamFilter team = projectile.GetComponent<TeamFilter>();
-            if (!team) {
+            if (!team)
+            {
                 team = projectile.AddComponent<TeamFilter>();
             }
             team.teamIndex = TeamComponent.GetObjectTeam(fireProjectileInfo.owner);
             ProjectileDamage damage = projectile.GetComponent<ProjectileDamage>();
-            if (damage) {
+            if (damage)
+            {
                 damage.damage = fireProjectileInfo.damage;
                 damage.force = fireProjectileInfo.force;
                 damage.crit = fireProjectileInfo.crit;
-                if (fireProjectileInfo.damageTypeOverride is DamageTypeCombo type) {
+                if (fireProjectileInfo.damageTypeOverride is DamageTypeCombo type)
+                {
                     DamageTypeCombo carried = damage.damageType;
                     type.damageType |= carried.damageType;
                     type.damageTypeExtended |= carried.damageTypeExtended;
@@ -63,7 +73,8 @@ namespace RoR2.Projectile {
         }
     }
 
-    public class ProjectileController : MonoBehaviour {
+    public class ProjectileController : MonoBehaviour
+    {
         public new GameObject owner;
         public float procCoefficient = 1f;
         public GameObject ghostPrefab;
@@ -77,9 +88,11 @@ namespace RoR2.Projectile {
 
         internal TeamIndex teamIndex => TeamComponent.GetObjectTeam(gameObject);
 
-        private void Start() {
+        private void Start()
+        {
             Util.PlaySound(startSound, gameObject);
-            if (ghostPrefab) {
+            if (ghostPrefab)
+            {
                 GameObject copy = Instantiate(ghostPrefab, transform.position, transform.rotation);
                 ghost = copy.GetComponent<ProjectileGhostController>() ?? copy.AddComponent<ProjectileGhostController>();
                 ghost.authorityTransform = transform;
@@ -87,19 +100,25 @@ namespace RoR2.Projectile {
         }
 
         // What the path from one position to the next meets: enemy hurtboxes, then the ground.
-        internal void Sweep(Vector3 from, Vector3 to) {
-            if (gameObject.layer != LayerIndex.projectileWorldOnly.intVal) {
+        internal void Sweep(Vector3 from, Vector3 to)
+        {
+            if (gameObject.layer != LayerIndex.projectileWorldOnly.intVal)
+            {
                 SphereCollider sphere = GetComponent<SphereCollider>();
                 float reach = sphere ? sphere.radius * transform.lossyScale.x : 0.1f;
                 int steps = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(from, to) / 0.25f));
-                foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex)) {
+                foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex))
+                {
                     Collider collider = hurtBox.collider;
-                    if (hurtBox.healthComponent.gameObject == owner || met.Contains(collider)) {
+                    if (hurtBox.healthComponent.gameObject == owner || met.Contains(collider))
+                    {
                         continue;
                     }
-                    for (int i = 0; i <= steps; i++) {
+                    for (int i = 0; i <= steps; i++)
+                    {
                         Vector3 point = Vector3.Lerp(from, to, (float)i / steps);
-                        if (hurtBox.DistanceTo(point) <= reach) {
+                        if (hurtBox.DistanceTo(point) <= reach)
+                        {
                             met.Add(collider);
                             Impact(collider, point, (point - hurtBox.ClosestAxisPoint(point)).normalized);
                             break;
@@ -107,23 +126,28 @@ namespace RoR2.Projectile {
                     }
                 }
             }
-            if (from.y > 0f && to.y <= 0f) {
+            if (from.y > 0f && to.y <= 0f)
+            {
                 Vector3 point = Vector3.Lerp(from, to, from.y / (from.y - to.y));
                 Impact(Physics.ground, point, Vector3.up);
             }
         }
 
-        private void Impact(Collider collider, Vector3 point, Vector3 normal) {
+        private void Impact(Collider collider, Vector3 point, Vector3 normal)
+        {
             var info = new ProjectileImpactInfo { collider = collider, estimatedPointOfImpact = point, estimatedImpactNormal = normal };
-            foreach (IProjectileImpactBehavior behavior in GetComponents<IProjectileImpactBehavior>()) {
+            foreach (IProjectileImpactBehavior behavior in GetComponents<IProjectileImpactBehavior>())
+            {
                 behavior.OnProjectileImpact(info);
             }
         }
 
         // Stand-in only: the damage a projectile's hit deals, from its ProjectileDamage.
-        internal DamageInfo MakeDamageInfo(float coefficient, Vector3 position) {
+        internal DamageInfo MakeDamageInfo(float coefficient, Vector3 position)
+        {
             ProjectileDamage damage = GetComponent<ProjectileDamage>();
-            return new DamageInfo {
+            return new DamageInfo
+            {
                 attacker = owner,
                 inflictor = gameObject,
                 damage = damage ? damage.damage * coefficient : 0f,
@@ -137,7 +161,8 @@ namespace RoR2.Projectile {
         }
     }
 
-    public class ProjectileDamage : MonoBehaviour {
+    public class ProjectileDamage : MonoBehaviour
+    {
         public float damage;
         public bool crit;
         public float force;
@@ -147,45 +172,56 @@ namespace RoR2.Projectile {
 
     // Flies forward at desiredForwardSpeed (falling instead when its Rigidbody uses gravity) and is destroyed
     // after lifetime seconds.
-    public class ProjectileSimple : MonoBehaviour {
+    public class ProjectileSimple : MonoBehaviour
+    {
         public float desiredForwardSpeed;
         public float lifetime = 5f;
 
         private float age;
         private Vector3 velocity;
 
-        private void Start() {
+        private void Start()
+        {
             velocity = transform.forward * desiredForwardSpeed;
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             float dt = Time.fixedDeltaTime;
             age += dt;
-            if (age > lifetime) {
+            if (age > lifetime)
+            {
                 Destroy(gameObject);
                 return;
             }
             ProjectileStickOnImpact stick = GetComponent<ProjectileStickOnImpact>();
-            if (stick && stick.stuck) {
+            if (stick && stick.stuck)
+            {
                 return;
             }
             Rigidbody body = GetComponent<Rigidbody>();
-            if (body && body.useGravity) {
+            if (body && body.useGravity)
+            {
                 velocity += Physics.gravity * dt;
-            } else {
+            }
+            else
+            {
                 velocity = transform.forward * desiredForwardSpeed;
             }
-            if (body) {
+            if (body)
+            {
                 body.velocity = velocity;
             }
             Vector3 from = transform.position;
             Vector3 to = from + velocity * dt;
             transform.position = to;
             ProjectileController controller = GetComponent<ProjectileController>();
-            if (controller) {
+            if (controller)
+            {
                 controller.Sweep(from, to);
             }
-            if (transform.position.y <= 0f && !(stick && stick.stuck)) {
+            if (transform.position.y <= 0f && !(stick && stick.stuck))
+            {
                 transform.position = new Vector3(transform.position.x, 0f, transform.position.z);
                 velocity.y = Mathf.Max(0f, velocity.y);
             }
@@ -193,37 +229,47 @@ namespace RoR2.Projectile {
     }
 
     // Damages the first enemy it meets; ends there, or on the world when destroyOnWorld.
-    public class ProjectileSingleTargetImpact : MonoBehaviour, IProjectileImpactBehavior {
+    public class ProjectileSingleTargetImpact : MonoBehaviour, IProjectileImpactBehavior
+    {
         public GameObject impactEffect;
         public bool destroyOnWorld;
         public bool destroyWhenNotAlive = true;
 
         private bool alive = true;
 
-        public void OnProjectileImpact(ProjectileImpactInfo impactInfo) {
-            if (!alive) {
+        public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
+        {
+            if (!alive)
+            {
                 return;
             }
             HurtBox hurtBox = impactInfo.collider ? impactInfo.collider.GetComponent<HurtBox>() : null;
-            if (hurtBox) {
+            if (hurtBox)
+            {
                 ProjectileController controller = GetComponent<ProjectileController>();
                 GlobalEventManager.Hit(hurtBox.healthComponent, controller.MakeDamageInfo(1f, impactInfo.estimatedPointOfImpact));
                 alive = false;
-            } else if (destroyOnWorld) {
+            }
+            else if (destroyOnWorld)
+            {
                 alive = false;
             }
-            if (!alive) {
-                if (impactEffect) {
+            if (!alive)
+            {
+                if (impactEffect)
+                {
                     EffectManager.SimpleImpactEffect(impactEffect, impactInfo.estimatedPointOfImpact, -transform.forward, true);
                 }
-                if (destroyWhenNotAlive) {
+                if (destroyWhenNotAlive)
+                {
                     Destroy(gameObject);
                 }
             }
         }
     }
 
-    public class ProjectileExplosion : MonoBehaviour {
+    public class ProjectileExplosion : MonoBehaviour
+    {
         public float blastRadius;
         public float blastDamageCoefficient = 1f;
         public float blastProcCoefficient = 1f;
@@ -231,13 +277,16 @@ namespace RoR2.Projectile {
         public GameObject explosionEffect;
 
         // The blast from the projectile's damage, its effect, and the projectile's end.
-        protected void Detonate() {
+        protected void Detonate()
+        {
             ProjectileController controller = GetComponent<ProjectileController>();
             DamageInfo hit = controller ? controller.MakeDamageInfo(blastDamageCoefficient, transform.position) : new DamageInfo();
-            if (explosionEffect) {
+            if (explosionEffect)
+            {
                 EffectManager.SpawnEffect(explosionEffect, new EffectData { origin = transform.position, scale = blastRadius }, true);
             }
-            new BlastAttack {
+            new BlastAttack
+            {
                 attacker = hit.attacker,
                 inflictor = gameObject,
                 teamIndex = TeamComponent.GetObjectTeam(gameObject),
@@ -257,7 +306,8 @@ namespace RoR2.Projectile {
 
     // Explodes on impact (an enemy when destroyOnEnemy, the world when destroyOnWorld), timerAfterImpact seconds
     // after an impact, or when its lifetime ends.
-    public class ProjectileImpactExplosion : ProjectileExplosion, IProjectileImpactBehavior {
+    public class ProjectileImpactExplosion : ProjectileExplosion, IProjectileImpactBehavior
+    {
         public bool destroyOnEnemy = true;
         public bool destroyOnWorld;
         public bool impactOnWorld = true;
@@ -272,38 +322,49 @@ namespace RoR2.Projectile {
         private float stopwatch;
         private float stopwatchAfterImpact;
 
-        public void OnProjectileImpact(ProjectileImpactInfo impactInfo) {
-            if (!alive || !impactInfo.collider) {
+        public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
+        {
+            if (!alive || !impactInfo.collider)
+            {
                 return;
             }
             bool enemy = impactInfo.collider.GetComponent<HurtBox>();
-            if (enemy ? destroyOnEnemy : destroyOnWorld) {
+            if (enemy ? destroyOnEnemy : destroyOnWorld)
+            {
                 alive = false;
             }
-            if (!hasImpact && (enemy || impactOnWorld)) {
+            if (!hasImpact && (enemy || impactOnWorld))
+            {
                 hasImpact = true;
-                if (impactEffect) {
+                if (impactEffect)
+                {
                     EffectManager.SimpleImpactEffect(impactEffect, impactInfo.estimatedPointOfImpact, impactInfo.estimatedImpactNormal, true);
                 }
             }
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             float dt = Time.fixedDeltaTime;
             stopwatch += dt;
-            if (timerAfterImpact && hasImpact) {
+            if (timerAfterImpact && hasImpact)
+            {
                 stopwatchAfterImpact += dt;
             }
-            if (lifetime > 0f && stopwatch >= lifetime) {
-                if (lifetimeExpiredSound) {
+            if (lifetime > 0f && stopwatch >= lifetime)
+            {
+                if (lifetimeExpiredSound)
+                {
                     EffectManager.SimpleSoundEffect(lifetimeExpiredSound.index, transform.position, true);
                 }
                 alive = false;
             }
-            if (timerAfterImpact && hasImpact && stopwatchAfterImpact >= lifetimeAfterImpact) {
+            if (timerAfterImpact && hasImpact && stopwatchAfterImpact >= lifetimeAfterImpact)
+            {
                 alive = false;
             }
-            if (!alive) {
+            if (!alive)
+            {
                 enabled = false;
                 Detonate();
             }
@@ -311,7 +372,8 @@ namespace RoR2.Projectile {
     }
 
     // Sticks to the hurtbox or the ground it meets (unless told to ignore it) and follows the hurtbox after.
-    public class ProjectileStickOnImpact : MonoBehaviour, IProjectileImpactBehavior {
+    public class ProjectileStickOnImpact : MonoBehaviour, IProjectileImpactBehavior
+    {
         public bool ignoreCharacters;
         public bool ignoreWorld;
         public bool alignNormals = true;
@@ -323,24 +385,30 @@ namespace RoR2.Projectile {
         public bool stuck { get; private set; }
         public CharacterBody stuckBody { get; private set; }
 
-        public void OnProjectileImpact(ProjectileImpactInfo impactInfo) {
-            if (stuck || !impactInfo.collider) {
+        public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
+        {
+            if (stuck || !impactInfo.collider)
+            {
                 return;
             }
             HurtBox hurtBox = impactInfo.collider.GetComponent<HurtBox>();
-            if (hurtBox ? ignoreCharacters : ignoreWorld) {
+            if (hurtBox ? ignoreCharacters : ignoreWorld)
+            {
                 return;
             }
             stuck = true;
             transform.position = impactInfo.estimatedPointOfImpact;
-            if (alignNormals && impactInfo.estimatedImpactNormal != Vector3.zero) {
+            if (alignNormals && impactInfo.estimatedImpactNormal != Vector3.zero)
+            {
                 transform.rotation = Util.QuaternionSafeLookRotation(impactInfo.estimatedImpactNormal);
             }
             Rigidbody body = GetComponent<Rigidbody>();
-            if (body) {
+            if (body)
+            {
                 body.velocity = Vector3.zero;
             }
-            if (hurtBox) {
+            if (hurtBox)
+            {
                 victim = hurtBox.transform;
                 stuckBody = hurtBox.healthComponent ? hurtBox.healthComponent.body : null;
                 localPosition = victim.InverseTransformPoint(transform.position);
@@ -348,8 +416,10 @@ namespace RoR2.Projectile {
             }
         }
 
-        private void FixedUpdate() {
-            if (victim) {
+        private void FixedUpdate()
+        {
+            if (victim)
+            {
                 transform.SetPositionAndRotation(victim.TransformPoint(localPosition), victim.rotation * localRotation);
             }
         }
@@ -357,7 +427,8 @@ namespace RoR2.Projectile {
 
     // Fires an overlap attack with the projectile's hit box group each fixed step; the bodies it hit can be hit
     // again every resetInterval seconds (never when negative).
-    public class ProjectileOverlapAttack : MonoBehaviour {
+    public class ProjectileOverlapAttack : MonoBehaviour
+    {
         public float damageCoefficient = 1f;
         public float overlapProcCoefficient = 1f;
         public GameObject impactEffect;
@@ -367,10 +438,12 @@ namespace RoR2.Projectile {
         private OverlapAttack attack;
         private float resetTimer;
 
-        private void Start() {
+        private void Start()
+        {
             ProjectileController controller = GetComponent<ProjectileController>();
             DamageInfo hit = controller ? controller.MakeDamageInfo(damageCoefficient, transform.position) : new DamageInfo();
-            attack = new OverlapAttack {
+            attack = new OverlapAttack
+            {
                 attacker = hit.attacker,
                 inflictor = gameObject,
                 teamIndex = TeamComponent.GetObjectTeam(gameObject),
@@ -386,13 +459,17 @@ namespace RoR2.Projectile {
             resetTimer = resetInterval;
         }
 
-        private void FixedUpdate() {
-            if (attack == null) {
+        private void FixedUpdate()
+        {
+            if (attack == null)
+            {
                 return;
             }
-            if (resetInterval >= 0f) {
+            if (resetInterval >= 0f)
+            {
                 resetTimer -= Time.fixedDeltaTime;
-                if (resetTimer <= 0f) {
+                if (resetTimer <= 0f)
+                {
                     resetTimer += resetInterval;
                     attack.ResetIgnoredHealthComponents();
                 }
@@ -402,11 +479,14 @@ namespace RoR2.Projectile {
     }
 
     // The projectile's look: follows its projectile and goes when it goes.
-    public class ProjectileGhostController : MonoBehaviour {
+    public class ProjectileGhostController : MonoBehaviour
+    {
         internal Transform authorityTransform;
 
-        private void LateUpdate() {
-            if (!authorityTransform) {
+        private void LateUpdate()
+        {
+            if (!authorityTransform)
+            {
                 Destroy(gameObject);
                 return;
             }

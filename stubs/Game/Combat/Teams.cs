@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 
-namespace RoR2 {
-    public enum TeamIndex : sbyte {
+namespace RoR2
+{
+    public enum TeamIndex : sbyte
+    {
         None = -1,
         Neutral,
         Player,
@@ -15,16 +17,20 @@ namespace RoR2 {
         Count,
     }
 
-    public struct TeamMask {
+    public struct TeamMask
+    {
         private int mask;
 
         public bool HasTeam(TeamIndex teamIndex) => teamIndex >= 0 && (mask & (1 << (int)teamIndex)) != 0;
 
         // Every team but the given one and Neutral.
-        public static TeamMask GetEnemyTeams(TeamIndex teamIndex) {
+        public static TeamMask GetEnemyTeams(TeamIndex teamIndex)
+        {
             var result = new TeamMask();
-            for (TeamIndex t = TeamIndex.Player; t < TeamIndex.Count; t++) {
-                if (t != teamIndex) {
+            for (TeamIndex t = TeamIndex.Player; t < TeamIndex.Count; t++)
+            {
+                if (t != teamIndex)
+                {
                     result.mask |= 1 << (int)t;
                 }
             }
@@ -32,7 +38,8 @@ namespace RoR2 {
         }
     }
 
-    public class TeamComponent : MonoBehaviour {
+    public class TeamComponent : MonoBehaviour
+    {
         private static readonly Dictionary<TeamIndex, List<TeamComponent>> members = new Dictionary<TeamIndex, List<TeamComponent>>();
 
         private TeamIndex _teamIndex = TeamIndex.None;
@@ -41,10 +48,13 @@ namespace RoR2 {
 
         public CharacterBody body => GetComponent<CharacterBody>();
 
-        public TeamIndex teamIndex {
+        public TeamIndex teamIndex
+        {
             get => _teamIndex;
-            set {
-                if (listed) {
+            set
+            {
+                if (listed)
+                {
                     Members(_teamIndex).Remove(this);
                     Members(value).Add(this);
                 }
@@ -55,37 +65,45 @@ namespace RoR2 {
         public static ReadOnlyCollection<TeamComponent> GetTeamMembers(TeamIndex teamIndex) => Members(teamIndex).AsReadOnly();
 
         // The team of a body or of anything with a TeamFilter; None otherwise.
-        internal static TeamIndex GetObjectTeam(GameObject gameObject) {
-            if (!gameObject) {
+        internal static TeamIndex GetObjectTeam(GameObject gameObject)
+        {
+            if (!gameObject)
+            {
                 return TeamIndex.None;
             }
             TeamComponent team = gameObject.GetComponent<TeamComponent>();
-            if (team) {
+            if (team)
+            {
                 return team.teamIndex;
             }
             TeamFilter filter = gameObject.GetComponent<TeamFilter>();
             return filter ? filter.teamIndex : TeamIndex.None;
         }
 
-        private static List<TeamComponent> Members(TeamIndex teamIndex) {
-            if (!members.TryGetValue(teamIndex, out List<TeamComponent> list)) {
+        private static List<TeamComponent> Members(TeamIndex teamIndex)
+        {
+            if (!members.TryGetValue(teamIndex, out List<TeamComponent> list))
+            {
                 members[teamIndex] = list = new List<TeamComponent>();
             }
             return list;
         }
 
-        private void OnEnable() {
+        private void OnEnable()
+        {
             listed = true;
             Members(_teamIndex).Add(this);
         }
 
-        private void OnDisable() {
+        private void OnDisable()
+        {
             listed = false;
             Members(_teamIndex).Remove(this);
         }
     }
 
-    public class TeamFilter : MonoBehaviour {
+    public class TeamFilter : MonoBehaviour
+    {
         public TeamIndex teamIndex { get; set; } = TeamIndex.None;
     }
 }

@@ -4,25 +4,30 @@
 using System;
 using UnityEngine;
 
-namespace RoR2 {
-    public enum NetworkSoundEventIndex {
+namespace RoR2
+{
+    public enum NetworkSoundEventIndex
+    {
         Invalid = -1,
     }
 
-    public class NetworkSoundEventDef : ScriptableObject {
+    public class NetworkSoundEventDef : ScriptableObject
+    {
         public string eventName;
 
         public NetworkSoundEventIndex index { get; set; } = NetworkSoundEventIndex.Invalid;
     }
 
     // The game's physics layers; world is the engine stand-in's ground layer.
-    public struct LayerIndex {
+    public struct LayerIndex
+    {
         public static readonly LayerIndex world = new LayerIndex(Physics.worldLayer);
         public static readonly LayerIndex projectile = new LayerIndex(14);
         public static readonly LayerIndex projectileWorldOnly = new LayerIndex(15);
         public static readonly LayerIndex entityPrecise = new LayerIndex(22);
 
-        private LayerIndex(int value) {
+        private LayerIndex(int value)
+        {
             intVal = value;
         }
 
@@ -30,7 +35,8 @@ namespace RoR2 {
         public LayerMask mask => 1 << intVal;
     }
 
-    public static class Util {
+    public static class Util
+    {
         private static uint lastSoundId;
 
         public static uint PlaySound(string soundString, GameObject gameObject) => ++lastSoundId;
@@ -45,13 +51,15 @@ namespace RoR2 {
 
         // Turns the aim by a random angle between minSpread and maxSpread degrees, in a random direction around
         // it, its yaw and pitch parts scaled, plus the bonus yaw and pitch.
-        public static Vector3 ApplySpread(Vector3 aimDirection, float minSpread, float maxSpread, float spreadYawScale, float spreadPitchScale, float bonusYaw = 0f, float bonusPitch = 0f) {
+        public static Vector3 ApplySpread(Vector3 aimDirection, float minSpread, float maxSpread, float spreadYawScale, float spreadPitchScale, float bonusYaw = 0f, float bonusPitch = 0f)
+        {
             float angle = UnityEngine.Random.Range(minSpread, maxSpread);
             float around = UnityEngine.Random.Range(0f, 2f * Mathf.PI);
             float yaw = angle * Mathf.Cos(around) * spreadYawScale + bonusYaw;
             float pitch = angle * Mathf.Sin(around) * spreadPitchScale + bonusPitch;
             Vector3 right = Vector3.Cross(Vector3.up, aimDirection);
-            if (right.sqrMagnitude < 1e-8f) {
+            if (right.sqrMagnitude < 1e-8f)
+            {
                 right = Vector3.right;
             }
             return Quaternion.AngleAxis(yaw, Vector3.up) * (Quaternion.AngleAxis(-pitch, right.normalized) * aimDirection);
@@ -59,20 +67,24 @@ namespace RoR2 {
 
         // Removes debuffs (the buffs marked isDebuff), other buffs, and a stun, as asked; there are no damage-over-
         // time effects, cooldown buffs or projectiles to clear.
-        public static void CleanseBody(CharacterBody characterBody, bool removeDebuffs, bool removeBuffs, bool removeCooldownBuffs, bool removeDots, bool removeStun, bool removeNearbyProjectiles) {
-            if (!characterBody) {
+        public static void CleanseBody(CharacterBody characterBody, bool removeDebuffs, bool removeBuffs, bool removeCooldownBuffs, bool removeDots, bool removeStun, bool removeNearbyProjectiles)
+        {
+            if (!characterBody)
+            {
                 return;
             }
             characterBody.RemoveBuffsWhere(buff => buff.isCooldown ? removeCooldownBuffs : buff.isDebuff ? removeDebuffs : removeBuffs);
             SetStateOnHurt stun = characterBody.GetComponent<SetStateOnHurt>();
-            if (removeStun && stun) {
+            if (removeStun && stun)
+            {
                 stun.Cleanse();
             }
         }
     }
 }
 
-public enum AkCurveInterpolation {
+public enum AkCurveInterpolation
+{
     AkCurveInterpolation_Log3,
     AkCurveInterpolation_Sine,
     AkCurveInterpolation_Log1,
@@ -80,21 +92,27 @@ public enum AkCurveInterpolation {
     AkCurveInterpolation_Linear,
 }
 
-public static class AkCallbackManager {
+public static class AkCallbackManager
+{
     public delegate void BankCallback(uint in_bankID, IntPtr in_InMemoryBankPtr, int in_eLoadResult, object in_Cookie);
 }
 
-public static class AkSoundEngine {
+public static class AkSoundEngine
+{
     public static bool IsInitialized() => true;
 
-    public static void StopPlayingID(uint in_playingID) {
+    public static void StopPlayingID(uint in_playingID)
+    {
     }
 
-    public static void StopPlayingID(uint in_playingID, int in_uTransitionDuration, AkCurveInterpolation in_eFadeCurve) {
+    public static void StopPlayingID(uint in_playingID, int in_uTransitionDuration, AkCurveInterpolation in_eFadeCurve)
+    {
     }
 }
 
-public static class AkBankManager {
-    public static void LoadBankAsync(string name, AkCallbackManager.BankCallback callback = null) {
+public static class AkBankManager
+{
+    public static void LoadBankAsync(string name, AkCallbackManager.BankCallback callback = null)
+    {
     }
 }

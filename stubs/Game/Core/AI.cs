@@ -4,23 +4,28 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace RoR2.CharacterAI {
-    public class AISkillDriver : MonoBehaviour {
-        public enum TargetType {
+namespace RoR2.CharacterAI
+{
+    public class AISkillDriver : MonoBehaviour
+    {
+        public enum TargetType
+        {
             CurrentEnemy,
             NearestFriendlyInSkillRange,
             CurrentLeader,
             Custom
         }
 
-        public enum MovementType {
+        public enum MovementType
+        {
             Stop,
             ChaseMoveTarget,
             StrafeMovetarget,
             FleeMoveTarget
         }
 
-        public enum AimType {
+        public enum AimType
+        {
             None,
             AtMoveTarget,
             AtCurrentEnemy,
@@ -28,7 +33,8 @@ namespace RoR2.CharacterAI {
             MoveDirection
         }
 
-        public enum ButtonPressType {
+        public enum ButtonPressType
+        {
             Hold,
             Abstain,
             TapContinuous
@@ -61,13 +67,16 @@ namespace RoR2.CharacterAI {
     }
 
     [DefaultExecutionOrder(-200)]
-    public class BaseAI : MonoBehaviour {
-        public class Target {
+    public class BaseAI : MonoBehaviour
+    {
+        public class Target
+        {
             public GameObject gameObject;
 
             public CharacterBody characterBody => gameObject ? gameObject.GetComponent<CharacterBody>() : null;
 
-            public void Reset() {
+            public void Reset()
+            {
                 gameObject = null;
             }
         }
@@ -80,39 +89,47 @@ namespace RoR2.CharacterAI {
         private bool tapDown;
         private Dictionary<AISkillDriver, int> timesSelected = new Dictionary<AISkillDriver, int>();
 
-        private void Awake() {
+        private void Awake()
+        {
             master = GetComponent<CharacterMaster>();
             currentEnemy = new Target();
             timesSelected = new Dictionary<AISkillDriver, int>();
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             CharacterBody body = master ? master.GetBody() : null;
             InputBankTest bank = body ? body.inputBank : null;
-            if (!bank) {
+            if (!bank)
+            {
                 return;
             }
             skillDrivers = GetComponents<AISkillDriver>();
-            if (!IsValidEnemy(body, currentEnemy.characterBody)) {
+            if (!IsValidEnemy(body, currentEnemy.characterBody))
+            {
                 currentEnemy.gameObject = FindNearestEnemy(body);
             }
             CharacterBody enemy = currentEnemy.characterBody;
             AISkillDriver driver = enemy ? SelectDriver(body, enemy) : null;
-            for (int i = 0; i < bank.held.Length; i++) {
+            for (int i = 0; i < bank.held.Length; i++)
+            {
                 bank.held[i] = false;
             }
             bank.moveVector = Vector3.zero;
-            if (!driver) {
+            if (!driver)
+            {
                 lastDriver = null;
                 return;
             }
-            if (driver != lastDriver) {
+            if (driver != lastDriver)
+            {
                 timesSelected[driver] = timesSelected.TryGetValue(driver, out int times) ? times + 1 : 1;
             }
             lastDriver = driver;
             Vector3 toEnemy = enemy.corePosition - body.corePosition;
             Vector3 flat = new Vector3(toEnemy.x, 0f, toEnemy.z).normalized;
-            switch (driver.movementType) {
+            switch (driver.movementType)
+            {
                 case AISkillDriver.MovementType.ChaseMoveTarget:
                     bank.moveVector = flat * driver.moveInputScale;
                     break;
@@ -123,13 +140,17 @@ namespace RoR2.CharacterAI {
                     bank.moveVector = Vector3.Cross(Vector3.up, flat) * driver.moveInputScale;
                     break;
             }
-            if (driver.aimType == AISkillDriver.AimType.MoveDirection && bank.moveVector != Vector3.zero) {
+            if (driver.aimType == AISkillDriver.AimType.MoveDirection && bank.moveVector != Vector3.zero)
+            {
                 bank.aimPoint = bank.aimOrigin + bank.moveVector;
-            } else if (driver.aimType != AISkillDriver.AimType.None) {
+            }
+            else if (driver.aimType != AISkillDriver.AimType.None)
+            {
                 bank.aimPoint = enemy.corePosition;
             }
             bank.held[(int)InputBankTest.Button.Sprint] = driver.shouldSprint;
-            if (driver.skillSlot != SkillSlot.None) {
+            if (driver.skillSlot != SkillSlot.None)
+            {
                 bool press = driver.buttonPressType == AISkillDriver.ButtonPressType.Hold
                     || (driver.buttonPressType == AISkillDriver.ButtonPressType.TapContinuous && (tapDown = !tapDown));
                 bank.held[(int)driver.skillSlot] = press;
@@ -137,28 +158,36 @@ namespace RoR2.CharacterAI {
         }
 
         // The first driver, in component order, whose conditions hold.
-        private AISkillDriver SelectDriver(CharacterBody body, CharacterBody enemy) {
+        private AISkillDriver SelectDriver(CharacterBody body, CharacterBody enemy)
+        {
             SkillLocator locator = body.GetComponent<SkillLocator>();
             float distance = Vector3.Distance(body.corePosition, enemy.corePosition);
-            foreach (AISkillDriver driver in skillDrivers) {
-                if (!driver || !driver.enabled) {
+            foreach (AISkillDriver driver in skillDrivers)
+            {
+                if (!driver || !driver.enabled)
+                {
                     continue;
                 }
                 GenericSkill skill = locator ? locator.GetSkill(driver.skillSlot) : null;
-                if (driver.skillSlot != SkillSlot.None && (!skill || (driver.requireSkillReady && !skill.IsReady()))) {
+                if (driver.skillSlot != SkillSlot.None && (!skill || (driver.requireSkillReady && !skill.IsReady())))
+                {
                     continue;
                 }
-                if (distance < driver.minDistance || distance > driver.maxDistance) {
+                if (distance < driver.minDistance || distance > driver.maxDistance)
+                {
                     continue;
                 }
                 if (!InRange(HealthFraction(body), driver.minUserHealthFraction, driver.maxUserHealthFraction)
-                    || !InRange(HealthFraction(enemy), driver.minTargetHealthFraction, driver.maxTargetHealthFraction)) {
+                    || !InRange(HealthFraction(enemy), driver.minTargetHealthFraction, driver.maxTargetHealthFraction))
+                {
                     continue;
                 }
-                if (driver.selectionRequiresOnGround && (!body.characterMotor || !body.characterMotor.isGrounded)) {
+                if (driver.selectionRequiresOnGround && (!body.characterMotor || !body.characterMotor.isGrounded))
+                {
                     continue;
                 }
-                if (driver != lastDriver && driver.maxTimesSelected >= 0 && timesSelected.TryGetValue(driver, out int times) && times >= driver.maxTimesSelected) {
+                if (driver != lastDriver && driver.maxTimesSelected >= 0 && timesSelected.TryGetValue(driver, out int times) && times >= driver.maxTimesSelected)
+                {
                     continue;
                 }
                 return driver;
@@ -166,33 +195,41 @@ namespace RoR2.CharacterAI {
             return null;
         }
 
-        private static bool InRange(float value, float min, float max) {
+        private static bool InRange(float value, float min, float max)
+        {
             return value >= min && value <= max;
         }
 
-        private static float HealthFraction(CharacterBody body) {
+        private static float HealthFraction(CharacterBody body)
+        {
             return body.healthComponent ? body.healthComponent.combinedHealthFraction : 1f;
         }
 
         // A living body of another team that is not cloaked.
-        private static bool IsValidEnemy(CharacterBody self, CharacterBody other) {
-            if (!other || other == self || !other.healthComponent || !other.healthComponent.alive) {
+        private static bool IsValidEnemy(CharacterBody self, CharacterBody other)
+        {
+            if (!other || other == self || !other.healthComponent || !other.healthComponent.alive)
+            {
                 return false;
             }
             TeamComponent mine = self.teamComponent;
             TeamComponent theirs = other.teamComponent;
-            if (!mine || !theirs || mine.teamIndex == theirs.teamIndex || theirs.teamIndex == TeamIndex.None) {
+            if (!mine || !theirs || mine.teamIndex == theirs.teamIndex || theirs.teamIndex == TeamIndex.None)
+            {
                 return false;
             }
             return !RoR2Content.Buffs.Cloak || !other.HasBuff(RoR2Content.Buffs.Cloak);
         }
 
-        private static GameObject FindNearestEnemy(CharacterBody self) {
+        private static GameObject FindNearestEnemy(CharacterBody self)
+        {
             CharacterBody best = null;
             float bestDistance = float.PositiveInfinity;
-            foreach (CharacterBody other in CharacterBody.readOnlyInstancesList) {
+            foreach (CharacterBody other in CharacterBody.readOnlyInstancesList)
+            {
                 float distance = (other.corePosition - self.corePosition).sqrMagnitude;
-                if (distance < bestDistance && IsValidEnemy(self, other)) {
+                if (distance < bestDistance && IsValidEnemy(self, other))
+                {
                     best = other;
                     bestDistance = distance;
                 }

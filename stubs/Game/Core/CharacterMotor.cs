@@ -4,57 +4,70 @@
 using KinematicCharacterController;
 using UnityEngine;
 
-namespace KinematicCharacterController {
-    public class KinematicCharacterMotor : MonoBehaviour {
+namespace KinematicCharacterController
+{
+    public class KinematicCharacterMotor : MonoBehaviour
+    {
         public float CapsuleHeight = 1.8f;
         public float CapsuleRadius = 0.5f;
 
         // While above zero the motor does not stick to the ground.
         internal float mustUngroundTime;
 
-        public void ForceUnground(float time = 0.1f) {
+        public void ForceUnground(float time = 0.1f)
+        {
             mustUngroundTime = time;
         }
 
-        public void SetPosition(Vector3 position, bool bypassInterpolation = true) {
+        public void SetPosition(Vector3 position, bool bypassInterpolation = true)
+        {
             transform.position = position;
         }
     }
 }
 
-namespace RoR2 {
-    public struct CharacterGravityParameters {
+namespace RoR2
+{
+    public struct CharacterGravityParameters
+    {
         public int environmentalAntiGravityGranterCount;
         public int channeledAntiGravityGranterCount;
 
-        public bool CheckShouldUseGravity() {
+        public bool CheckShouldUseGravity()
+        {
             return environmentalAntiGravityGranterCount <= 0 && channeledAntiGravityGranterCount <= 0;
         }
     }
 
-    public struct CharacterFlightParameters {
+    public struct CharacterFlightParameters
+    {
         public int channeledFlightGranterCount;
 
-        public bool CheckShouldUseFlight() {
+        public bool CheckShouldUseFlight()
+        {
             return channeledFlightGranterCount > 0;
         }
     }
 
-    public interface ICharacterGravityParameterProvider {
+    public interface ICharacterGravityParameterProvider
+    {
         CharacterGravityParameters gravityParameters { get; set; }
     }
 
-    public interface ICharacterFlightParameterProvider {
+    public interface ICharacterFlightParameterProvider
+    {
         CharacterFlightParameters flightParameters { get; set; }
     }
 
-    public class BaseCharacterController : MonoBehaviour {
+    public class BaseCharacterController : MonoBehaviour
+    {
         public KinematicCharacterMotor Motor => GetComponent<KinematicCharacterMotor>();
     }
 
     // Each fixed step: steers the velocity toward moveDirection at the body's speed (less in the air, none
     // while the air-control lock holds), applies gravity, moves the body and lands it on y = 0.
-    public class CharacterMotor : BaseCharacterController, ICharacterGravityParameterProvider, ICharacterFlightParameterProvider {
+    public class CharacterMotor : BaseCharacterController, ICharacterGravityParameterProvider, ICharacterFlightParameterProvider
+    {
         public Vector3 velocity;
         public Vector3 moveDirection;
         public float mass = 100f;
@@ -72,66 +85,84 @@ namespace RoR2 {
 
         private CharacterBody body;
 
-        private void Awake() {
+        private void Awake()
+        {
             body = GetComponent<CharacterBody>();
         }
 
-        public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false) {
-            if (mass <= 0f) {
+        public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
+        {
+            if (mass <= 0f)
+            {
                 return;
             }
             velocity += force / mass;
-            if (velocity.y > 0f && Motor) {
+            if (velocity.y > 0f && Motor)
+            {
                 Motor.ForceUnground();
             }
-            if (disableAirControlUntilCollision) {
+            if (disableAirControlUntilCollision)
+            {
                 this.disableAirControlUntilCollision = true;
             }
         }
 
-        private static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta) {
+        private static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
+        {
             Vector3 delta = target - current;
             float distance = delta.magnitude;
             return distance <= maxDelta || distance == 0f ? target : current + delta / distance * maxDelta;
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             float dt = Time.fixedDeltaTime;
             KinematicCharacterMotor motor = Motor;
             bool unground = motor && motor.mustUngroundTime > 0f;
-            if (unground) {
+            if (unground)
+            {
                 motor.mustUngroundTime -= dt;
             }
-            if (unground || velocity.y > 0f) {
+            if (unground || velocity.y > 0f)
+            {
                 isGrounded = false;
             }
 
             Vector3 target = moveDirection * (body ? body.moveSpeed : 0f);
             float acceleration = body ? body.acceleration : 0f;
-            if (isFlying) {
+            if (isFlying)
+            {
                 velocity = MoveTowards(velocity, target, acceleration * dt);
-            } else {
-                if (isGrounded || !disableAirControlUntilCollision) {
+            }
+            else
+            {
+                if (isGrounded || !disableAirControlUntilCollision)
+                {
                     Vector3 horizontal = new Vector3(velocity.x, 0f, velocity.z);
                     target.y = 0f;
                     horizontal = MoveTowards(horizontal, target, acceleration * (isGrounded ? 1f : airControl) * dt);
                     velocity = new Vector3(horizontal.x, velocity.y, horizontal.z);
                 }
-                if (useGravity && !isGrounded) {
+                if (useGravity && !isGrounded)
+                {
                     velocity.y += Physics.gravity.y * dt;
                 }
             }
 
             Vector3 position = transform.position + velocity * dt;
-            if (position.y <= 0f && velocity.y <= 0f) {
+            if (position.y <= 0f && velocity.y <= 0f)
+            {
                 position.y = 0f;
                 velocity.y = 0f;
-                if (!unground) {
+                if (!unground)
+                {
                     isGrounded = true;
                     disableAirControlUntilCollision = false;
                     jumpCount = 0;
                 }
-            } else if (position.y > 0.001f) {
+            }
+            else if (position.y > 0.001f)
+            {
                 isGrounded = false;
             }
             transform.position = position;
@@ -139,64 +170,82 @@ namespace RoR2 {
     }
 
     // Turns the model (targetTransform, else the model base) to face forward; moveVector is the wanted facing.
-    public class CharacterDirection : MonoBehaviour {
+    public class CharacterDirection : MonoBehaviour
+    {
         public Vector3 moveVector;
         public Transform targetTransform;
         public float yaw;
 
-        public Vector3 forward {
+        public Vector3 forward
+        {
             get => Quaternion.Euler(0f, yaw, 0f) * Vector3.forward;
-            set {
+            set
+            {
                 value.y = 0f;
-                if (value.sqrMagnitude > 1e-6f) {
+                if (value.sqrMagnitude > 1e-6f)
+                {
                     yaw = Mathf.Atan2(value.x, value.z) * Mathf.Rad2Deg;
                     Apply();
                 }
             }
         }
 
-        private void Awake() {
+        private void Awake()
+        {
             Vector3 facing = transform.rotation * Vector3.forward;
             yaw = Mathf.Atan2(facing.x, facing.z) * Mathf.Rad2Deg;
         }
 
-        private void FixedUpdate() {
-            if (moveVector != Vector3.zero) {
+        private void FixedUpdate()
+        {
+            if (moveVector != Vector3.zero)
+            {
                 forward = moveVector;
             }
         }
 
-        private void Apply() {
+        private void Apply()
+        {
             Transform target = targetTransform;
-            if (!target) {
+            if (!target)
+            {
                 ModelLocator locator = GetComponent<ModelLocator>();
                 target = locator ? locator.modelBaseTransform : null;
             }
-            if (target) {
+            if (target)
+            {
                 target.rotation = Quaternion.Euler(0f, yaw, 0f);
             }
         }
     }
 
     // The motor of rigidbody-driven bodies; only its rigidbody is read.
-    public class RigidbodyMotor : MonoBehaviour {
+    public class RigidbodyMotor : MonoBehaviour
+    {
         public Rigidbody rigid;
 
-        private void Awake() {
-            if (!rigid) {
+        private void Awake()
+        {
+            if (!rigid)
+            {
                 rigid = GetComponent<Rigidbody>();
             }
         }
     }
 
-    public static class TeleportHelper {
+    public static class TeleportHelper
+    {
         // Moves the body so its feet are at targetFootPosition.
-        public static void TeleportBody(CharacterBody body, Vector3 targetFootPosition) {
+        public static void TeleportBody(CharacterBody body, Vector3 targetFootPosition)
+        {
             Vector3 position = targetFootPosition + (body.transform.position - body.footPosition);
             CharacterMotor motor = body.characterMotor;
-            if (motor && motor.Motor) {
+            if (motor && motor.Motor)
+            {
                 motor.Motor.SetPosition(position);
-            } else {
+            }
+            else
+            {
                 body.transform.position = position;
             }
         }

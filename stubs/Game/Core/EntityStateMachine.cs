@@ -6,8 +6,10 @@ using System.Collections.Generic;
 using EntityStates;
 using UnityEngine;
 
-namespace RoR2 {
-    public class EntityStateMachine : MonoBehaviour {
+namespace RoR2
+{
+    public class EntityStateMachine : MonoBehaviour
+    {
         public string customName;
         public SerializableEntityStateType initialStateType;
         public SerializableEntityStateType mainStateType;
@@ -15,33 +17,41 @@ namespace RoR2 {
         public EntityState state { get; private set; }
         private EntityState nextState;
 
-        private void Awake() {
+        private void Awake()
+        {
             state = new Idle { outer = this };
         }
 
-        private void Start() {
-            if (nextState == null) {
+        private void Start()
+        {
+            if (nextState == null)
+            {
                 SetState(EntityStateCatalog.InstantiateState(initialStateType.stateType ?? typeof(Idle)));
             }
         }
 
-        private void FixedUpdate() {
-            if (nextState != null) {
+        private void FixedUpdate()
+        {
+            if (nextState != null)
+            {
                 SetState(nextState);
             }
             state.FixedUpdate();
         }
 
-        private void Update() {
+        private void Update()
+        {
             state.Update();
         }
 
-        private void OnDestroy() {
+        private void OnDestroy()
+        {
             state?.OnExit();
             state = null;
         }
 
-        public void SetState(EntityState newState) {
+        public void SetState(EntityState newState)
+        {
             nextState = null;
             newState.outer = this;
             EntityState old = state;
@@ -50,39 +60,49 @@ namespace RoR2 {
             newState.OnEnter();
         }
 
-        public void SetNextState(EntityState newNextState) {
+        public void SetNextState(EntityState newNextState)
+        {
             newNextState.outer = this;
             nextState = newNextState;
         }
 
-        public void SetNextStateToMain() {
+        public void SetNextStateToMain()
+        {
             SetNextState(EntityStateCatalog.InstantiateState(mainStateType.stateType ?? typeof(Idle)));
         }
 
-        public bool CanInterruptState(InterruptPriority interruptPriority) {
+        public bool CanInterruptState(InterruptPriority interruptPriority)
+        {
             return (nextState ?? state).GetMinimumInterruptPriority() <= interruptPriority;
         }
 
         // Sets the next state when the running one allows the priority.
-        public bool SetInterruptState(EntityState newNextState, InterruptPriority interruptPriority) {
-            if (!CanInterruptState(interruptPriority)) {
+        public bool SetInterruptState(EntityState newNextState, InterruptPriority interruptPriority)
+        {
+            if (!CanInterruptState(interruptPriority))
+            {
                 return false;
             }
             SetNextState(newNextState);
             return true;
         }
 
-        public bool HasPendingState() {
+        public bool HasPendingState()
+        {
             return nextState != null;
         }
 
-        public bool IsInMainState() {
+        public bool IsInMainState()
+        {
             return state != null && state.GetType() == mainStateType.stateType;
         }
 
-        public static EntityStateMachine FindByCustomName(GameObject gameObject, string customName) {
-            foreach (EntityStateMachine machine in gameObject.GetComponents<EntityStateMachine>()) {
-                if (machine.customName == customName) {
+        public static EntityStateMachine FindByCustomName(GameObject gameObject, string customName)
+        {
+            foreach (EntityStateMachine machine in gameObject.GetComponents<EntityStateMachine>())
+            {
+                if (machine.customName == customName)
+                {
                     return machine;
                 }
             }
@@ -91,43 +111,54 @@ namespace RoR2 {
     }
 
     // The machines a body syncs; nothing is sent here.
-    public class NetworkStateMachine : MonoBehaviour {
+    public class NetworkStateMachine : MonoBehaviour
+    {
         public EntityStateMachine[] stateMachines = Array.Empty<EntityStateMachine>();
     }
 
     // On death the listed machines stop: the death machine and the idle ones go Idle.
-    public class CharacterDeathBehavior : MonoBehaviour {
+    public class CharacterDeathBehavior : MonoBehaviour
+    {
         public EntityStateMachine deathStateMachine;
         public SerializableEntityStateType deathState;
         public EntityStateMachine[] idleStateMachine = Array.Empty<EntityStateMachine>();
 
-        public void OnDeath() {
-            foreach (EntityStateMachine machine in idleStateMachine) {
-                if (machine) {
+        public void OnDeath()
+        {
+            foreach (EntityStateMachine machine in idleStateMachine)
+            {
+                if (machine)
+                {
                     machine.SetNextState(new Idle());
                 }
             }
-            if (deathStateMachine) {
+            if (deathStateMachine)
+            {
                 deathStateMachine.SetNextState(EntityStateCatalog.InstantiateState(deathState.stateType ?? typeof(Idle)));
             }
         }
     }
 
     // The state types the content registers; states are made by their type.
-    public static class EntityStateCatalog {
+    public static class EntityStateCatalog
+    {
         private static readonly List<Type> stateTypes = new List<Type>();
 
-        internal static void Register(Type stateType) {
-            if (!stateTypes.Contains(stateType)) {
+        internal static void Register(Type stateType)
+        {
+            if (!stateTypes.Contains(stateType))
+            {
                 stateTypes.Add(stateType);
             }
         }
 
-        public static int GetStateIndex(Type stateType) {
+        public static int GetStateIndex(Type stateType)
+        {
             return stateTypes.IndexOf(stateType);
         }
 
-        public static EntityState InstantiateState(Type stateType) {
+        public static EntityState InstantiateState(Type stateType)
+        {
             return (EntityState)Activator.CreateInstance(stateType);
         }
     }

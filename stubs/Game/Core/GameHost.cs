@@ -10,8 +10,10 @@ using RoR2.UI;
 using RoR2.UI.LogBook;
 using UnityEngine;
 
-namespace RoR2 {
-    public static class GameHost {
+namespace RoR2
+{
+    public static class GameHost
+    {
         private static bool contentLoaded;
         private static CharacterMaster playerMaster;
         private static readonly bool[] held = new bool[6];
@@ -22,8 +24,10 @@ namespace RoR2 {
         public static LocalUser localUser { get; private set; }
 
         // The game's content load: vanilla content, then every provider's pack; once.
-        public static void LoadContent() {
-            if (contentLoaded) {
+        public static void LoadContent()
+        {
+            if (contentLoaded)
+            {
                 return;
             }
             contentLoaded = true;
@@ -33,9 +37,11 @@ namespace RoR2 {
 
         // Starts a run on the flat stage with the local player as the named survivor's body (default: the first
         // modded survivor), built from the profile's loadout.
-        public static void StartRun(string survivorBodyName = null) {
+        public static void StartRun(string survivorBodyName = null)
+        {
             LoadContent();
-            if (localUser == null) {
+            if (localUser == null)
+            {
                 var profile = new UserProfile();
                 localUser = new LocalUser { userProfile = profile };
                 var networkUser = new GameObject("NetworkUser").AddComponent<NetworkUser>();
@@ -51,10 +57,12 @@ namespace RoR2 {
             SurvivorDef survivor = survivorBodyName != null
                 ? survivors.FirstOrDefault(def => def.bodyPrefab && def.bodyPrefab.name == survivorBodyName)
                 : survivors.Skip(VanillaAssets.survivorCount).FirstOrDefault() ?? survivors.FirstOrDefault();
-            if (!survivor) {
+            if (!survivor)
+            {
                 throw new ArgumentException("No survivor " + (survivorBodyName ?? "loaded"));
             }
-            if (playerMaster) {
+            if (playerMaster)
+            {
                 UnityEngine.Object.Destroy(playerMaster.GetBodyObject());
                 UnityEngine.Object.Destroy(playerMaster.gameObject);
             }
@@ -62,7 +70,8 @@ namespace RoR2 {
             playerMaster.bodyPrefab = survivor.bodyPrefab;
             playerMaster.teamIndex = TeamIndex.Player;
             localUser.cachedMaster = playerMaster;
-            if (Run.instance) {
+            if (Run.instance)
+            {
                 UnityEngine.Object.Destroy(Run.instance.gameObject);
             }
             new GameObject("Run").AddComponent<Run>().Begin();
@@ -70,7 +79,8 @@ namespace RoR2 {
         }
 
         // (Re)spawns the local player's body at the stage's start with the profile's current loadout.
-        public static CharacterBody SpawnPlayer() {
+        public static CharacterBody SpawnPlayer()
+        {
             playerMaster.SetLoadoutServer(localUser.userProfile.loadout);
             CharacterBody body = playerMaster.SpawnBody(Vector3.zero, Quaternion.identity);
             ApplyInput();
@@ -78,38 +88,45 @@ namespace RoR2 {
         }
 
         // What the game does when it spawns a monster: the named master with its body at position.
-        public static CharacterMaster SpawnMaster(string masterName, Vector3 position) {
+        public static CharacterMaster SpawnMaster(string masterName, Vector3 position)
+        {
             GameObject prefab = MasterCatalog.FindMasterPrefab(masterName);
-            if (!prefab) {
+            if (!prefab)
+            {
                 throw new ArgumentException("No master " + masterName);
             }
             return new MasterSummon { masterPrefab = prefab, position = position }.Perform();
         }
 
         // The player aims at this point from wherever the body is.
-        public static void SetAim(Vector3 point) {
+        public static void SetAim(Vector3 point)
+        {
             aimPoint = point;
             ApplyInput();
         }
 
         // The movement input, in world x and z.
-        public static void SetMove(float x, float z) {
+        public static void SetMove(float x, float z)
+        {
             move = new Vector3(x, 0f, z);
             ApplyInput();
         }
 
         // button: primary, secondary, utility, special, jump or sprint; held until released.
-        public static void Press(string button) {
+        public static void Press(string button)
+        {
             held[(int)ButtonOf(button)] = true;
             ApplyInput();
         }
 
-        public static void Release(string button) {
+        public static void Release(string button)
+        {
             held[(int)ButtonOf(button)] = false;
             ApplyInput();
         }
 
-        public static void Step(float seconds) {
+        public static void Step(float seconds)
+        {
             EngineLoop.Run(seconds);
         }
 
@@ -176,14 +193,17 @@ namespace RoR2 {
             return LogBookController.GetSurvivorStatus(ref entry, localUser.userProfile);
         }
 
-        private static InputBankTest.Button ButtonOf(string button) {
+        private static InputBankTest.Button ButtonOf(string button)
+        {
             return (InputBankTest.Button)Enum.Parse(typeof(InputBankTest.Button), button, true);
         }
 
-        private static void ApplyInput() {
+        private static void ApplyInput()
+        {
             CharacterBody body = playerMaster ? playerMaster.GetBody() : null;
             InputBankTest bank = body ? body.inputBank : null;
-            if (!bank) {
+            if (!bank)
+            {
                 return;
             }
             Array.Copy(held, bank.held, held.Length);

@@ -4,24 +4,29 @@
 using System;
 using UnityEngine;
 
-namespace RoR2 {
+namespace RoR2
+{
     [DefaultExecutionOrder(-100)]
-    public class InputBankTest : MonoBehaviour {
-        public struct ButtonState {
+    public class InputBankTest : MonoBehaviour
+    {
+        public struct ButtonState
+        {
             public bool down;
             public bool wasDown;
 
             public bool justPressed => down && !wasDown;
             public bool justReleased => !down && wasDown;
 
-            public void PushState(bool newState) {
+            public void PushState(bool newState)
+            {
                 wasDown = down;
                 down = newState;
             }
         }
 
         // Stand-in only: the buttons a controller holds, in the order skill1..4, jump, sprint.
-        public enum Button {
+        public enum Button
+        {
             Primary,
             Secondary,
             Utility,
@@ -47,39 +52,47 @@ namespace RoR2 {
         private Vector3 _aimDirection = Vector3.forward;
         private CharacterBody body;
 
-        public Vector3 aimDirection {
+        public Vector3 aimDirection
+        {
             get => _aimDirection;
             set => _aimDirection = value.normalized;
         }
 
-        public Vector3 aimOrigin {
-            get {
-                if (body && body.aimOriginTransform) {
+        public Vector3 aimOrigin
+        {
+            get
+            {
+                if (body && body.aimOriginTransform)
+                {
                     return body.aimOriginTransform.position;
                 }
                 return body ? body.corePosition : transform.position;
             }
         }
 
-        private void Awake() {
+        private void Awake()
+        {
             body = GetComponent<CharacterBody>();
             held = new bool[6];
             aimDirection = transform.forward;
         }
 
-        private void FixedUpdate() {
+        private void FixedUpdate()
+        {
             skill1.PushState(held[0]);
             skill2.PushState(held[1]);
             skill3.PushState(held[2]);
             skill4.PushState(held[3]);
             jump.PushState(held[4]);
             sprint.PushState(held[5]);
-            if (aimPoint.HasValue && aimPoint.Value != aimOrigin) {
+            if (aimPoint.HasValue && aimPoint.Value != aimOrigin)
+            {
                 aimDirection = aimPoint.Value - aimOrigin;
             }
         }
 
-        public Ray GetAimRay() {
+        public Ray GetAimRay()
+        {
             return new Ray(aimOrigin, aimDirection);
         }
     }

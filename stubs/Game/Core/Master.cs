@@ -6,8 +6,10 @@ using RoR2.CharacterAI;
 using RoR2.Skills;
 using UnityEngine;
 
-namespace RoR2 {
-    public class CharacterMaster : MonoBehaviour {
+namespace RoR2
+{
+    public class CharacterMaster : MonoBehaviour
+    {
         private static readonly List<CharacterMaster> instances = new List<CharacterMaster>();
 
         public GameObject bodyPrefab;
@@ -17,7 +19,8 @@ namespace RoR2 {
 
         public Loadout loadout { get; private set; } = new Loadout();
 
-        public TeamIndex teamIndex {
+        public TeamIndex teamIndex
+        {
             get => _teamIndex;
             set => _teamIndex = value;
         }
@@ -26,47 +29,58 @@ namespace RoR2 {
 
         public static ReadOnlyCollection<CharacterMaster> readOnlyInstancesList => instances.AsReadOnly();
 
-        private void Awake() {
+        private void Awake()
+        {
             loadout = new Loadout();
         }
 
-        private void OnEnable() {
+        private void OnEnable()
+        {
             instances.Add(this);
         }
 
-        private void OnDisable() {
+        private void OnDisable()
+        {
             instances.Remove(this);
         }
 
-        public void SetLoadoutServer(Loadout newLoadout) {
+        public void SetLoadoutServer(Loadout newLoadout)
+        {
             newLoadout.Copy(loadout);
         }
 
-        public GameObject GetBodyObject() {
+        public GameObject GetBodyObject()
+        {
             return bodyInstanceObject ? bodyInstanceObject : null;
         }
 
-        public CharacterBody GetBody() {
+        public CharacterBody GetBody()
+        {
             return bodyInstanceObject ? bodyInstanceObject.GetComponent<CharacterBody>() : null;
         }
 
         // Replaces any body this master has with a new one from bodyPrefab, its feet at position.
-        public CharacterBody SpawnBody(Vector3 position, Quaternion rotation) {
-            if (bodyInstanceObject) {
+        public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
+        {
+            if (bodyInstanceObject)
+            {
                 Destroy(bodyInstanceObject);
             }
             bodyInstanceObject = Instantiate(bodyPrefab, position, rotation);
             CharacterBody body = bodyInstanceObject.GetComponent<CharacterBody>();
             body.master = this;
             TeamComponent team = bodyInstanceObject.GetComponent<TeamComponent>();
-            if (team) {
+            if (team)
+            {
                 team.teamIndex = teamIndex;
             }
             GenericSkill[] skills = bodyInstanceObject.GetComponents<GenericSkill>();
-            for (int i = 0; i < skills.Length; i++) {
+            for (int i = 0; i < skills.Length; i++)
+            {
                 SkillFamily family = skills[i].skillFamily;
                 uint variant = loadout.bodyLoadoutManager.GetSkillVariant(body.bodyIndex, i);
-                if (family && variant < family.variants.Length) {
+                if (family && variant < family.variants.Length)
+                {
                     skills[i].SetBaseSkill(family.variants[variant].skillDef);
                 }
             }
@@ -74,7 +88,8 @@ namespace RoR2 {
         }
     }
 
-    public class MasterSummon {
+    public class MasterSummon
+    {
         public GameObject masterPrefab;
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
@@ -82,12 +97,15 @@ namespace RoR2 {
         public bool ignoreTeamMemberLimit;
 
         // A new master from the prefab, on the given team, with its body at position.
-        public CharacterMaster Perform() {
-            if (!masterPrefab) {
+        public CharacterMaster Perform()
+        {
+            if (!masterPrefab)
+            {
                 return null;
             }
             CharacterMaster master = Object.Instantiate(masterPrefab).GetComponent<CharacterMaster>();
-            if (teamIndexOverride.HasValue) {
+            if (teamIndexOverride.HasValue)
+            {
                 master.teamIndex = teamIndexOverride.Value;
             }
             master.SpawnBody(position, rotation);

@@ -7,48 +7,60 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-public class ChildLocator : MonoBehaviour {
+public class ChildLocator : MonoBehaviour
+{
     [Serializable]
-    public struct NameTransformPair {
+    public struct NameTransformPair
+    {
         public string name;
         public Transform transform;
     }
 
     public NameTransformPair[] transformPairs = Array.Empty<NameTransformPair>();
 
-    public int FindChildIndex(string childName) {
-        for (int i = 0; i < transformPairs.Length; i++) {
-            if (transformPairs[i].name == childName) {
+    public int FindChildIndex(string childName)
+    {
+        for (int i = 0; i < transformPairs.Length; i++)
+        {
+            if (transformPairs[i].name == childName)
+            {
                 return i;
             }
         }
         return -1;
     }
 
-    public Transform FindChild(string childName) {
+    public Transform FindChild(string childName)
+    {
         return FindChild(FindChildIndex(childName));
     }
 
-    public Transform FindChild(int childIndex) {
+    public Transform FindChild(int childIndex)
+    {
         return childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
     }
 }
 
-namespace RoR2 {
-    public class ModelLocator : MonoBehaviour {
+namespace RoR2
+{
+    public class ModelLocator : MonoBehaviour
+    {
         private Transform _modelTransform;
         public Transform modelBaseTransform;
 
-        public Transform modelTransform {
+        public Transform modelTransform
+        {
             get => _modelTransform;
             set => _modelTransform = value;
         }
     }
 
     // Rebuilds its overlays (UpdateOverlays, through its hook) when forced or when its body's buffs change.
-    public class CharacterModel : MonoBehaviour {
+    public class CharacterModel : MonoBehaviour
+    {
         [Serializable]
-        public struct RendererInfo {
+        public struct RendererInfo
+        {
             public Renderer renderer;
             public Material defaultMaterial;
             public ShadowCastingMode defaultShadowCastingMode;
@@ -72,37 +84,47 @@ namespace RoR2 {
         [NonSerialized]
         private int buffsSeen = -1;
 
-        private void Awake() {
-            if (!body) {
+        private void Awake()
+        {
+            if (!body)
+            {
                 body = GetComponentInParent<CharacterBody>();
             }
         }
 
-        private void LateUpdate() {
+        private void LateUpdate()
+        {
             int buffs = BuffSignature();
-            if (forceUpdate || buffs != buffsSeen) {
+            if (forceUpdate || buffs != buffsSeen)
+            {
                 buffsSeen = buffs;
                 UpdateOverlays();
             }
         }
 
-        private int BuffSignature() {
+        private int BuffSignature()
+        {
             int signature = 17;
-            if (body) {
-                foreach (BuffDef buff in BuffCatalog.buffDefs) {
+            if (body)
+            {
+                foreach (BuffDef buff in BuffCatalog.buffDefs)
+                {
                     signature = signature * 31 + body.GetBuffCount(buff);
                 }
             }
             return signature;
         }
 
-        public void UpdateOverlays() {
+        public void UpdateOverlays()
+        {
             On.RoR2.CharacterModel.RunUpdateOverlays(UpdateOverlaysBody, this);
         }
 
-        private static void UpdateOverlaysBody(CharacterModel self) {
+        private static void UpdateOverlaysBody(CharacterModel self)
+        {
             var overlays = new List<Material>();
-            if (self.body && weakMaterial && self.body.HasBuff(RoR2Content.Buffs.Weak)) {
+            if (self.body && weakMaterial && self.body.HasBuff(RoR2Content.Buffs.Weak))
+            {
                 overlays.Add(weakMaterial);
             }
             self.currentOverlays = overlays.ToArray();
@@ -110,12 +132,14 @@ namespace RoR2 {
         }
     }
 
-    public class ModelSkinController : MonoBehaviour {
+    public class ModelSkinController : MonoBehaviour
+    {
         public SkinDef[] skins = Array.Empty<SkinDef>();
         public int currentSkinIndex = -1;
     }
 
-    public class SkinDef : ScriptableObject {
+    public class SkinDef : ScriptableObject
+    {
         public string nameToken;
         public Sprite icon;
         public GameObject rootObject;
@@ -123,7 +147,8 @@ namespace RoR2 {
         public UnlockableDef unlockableDef;
     }
 
-    public class UnlockableDef : ScriptableObject {
+    public class UnlockableDef : ScriptableObject
+    {
         public string cachedName;
         public string nameToken;
     }

@@ -11,31 +11,39 @@ using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 
-namespace RoR2 {
-    public static class LegacyResourcesAPI {
+namespace RoR2
+{
+    public static class LegacyResourcesAPI
+    {
         // The named asset when it is a T, else null.
-        public static T Load<T>(string path) where T : Object {
+        public static T Load<T>(string path) where T : Object
+        {
             VanillaAssets.Build();
             return VanillaAssets.assets.TryGetValue(path, out Object asset) ? asset as T : null;
         }
     }
 
-    internal static class VanillaAssets {
+    internal static class VanillaAssets
+    {
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         private static readonly ContentPack pack = new ContentPack { identifier = "RoR2.BaseContent" };
         private static bool built;
 
         internal static int survivorCount => pack.survivorDefs.Count;
 
-        internal static void Build() {
-            if (built) {
+        internal static void Build()
+        {
+            if (built)
+            {
                 return;
             }
             built = true;
-            foreach (BuffDef buff in RoR2Content.Buffs.all) {
+            foreach (BuffDef buff in RoR2Content.Buffs.all)
+            {
                 AddBuff(buff);
             }
-            foreach (string name in new[] { "OnFire", "ArmorBoost", "FullCrit", "AttackSpeedOnCrit", "Energized" }) {
+            foreach (string name in new[] { "OnFire", "ArmorBoost", "FullCrit", "AttackSpeedOnCrit", "Energized" })
+            {
                 BuffDef buff = ScriptableObject.CreateInstance<BuffDef>();
                 buff.name = name;
                 AddBuff(buff);
@@ -77,21 +85,25 @@ namespace RoR2 {
         internal static GameObject FirePistol2MuzzleFlash;
         internal static GameObject SmokeBomb;
 
-        internal static ContentPack BuildPack() {
+        internal static ContentPack BuildPack()
+        {
             Build();
             return pack;
         }
 
         // What the game's content load gives its static asset fields.
-        internal static void ApplyStaticFields() {
+        internal static void ApplyStaticFields()
+        {
             EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab = FirePistol2MuzzleFlash;
             EntityStates.Bandit2.StealthMode.smokeBombEffectPrefab = SmokeBomb;
             EntityStates.Toolbot.ToolbotDash.massThresholdForKnockback = 250f;
         }
 
         // A vanilla buff by its name under BuffDefs, with an icon.
-        private static void AddBuff(BuffDef buff) {
-            if (!buff.iconSprite) {
+        private static void AddBuff(BuffDef buff)
+        {
+            if (!buff.iconSprite)
+            {
                 buff.iconSprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
                 buff.iconSprite.name = "tex" + buff.name + "Icon";
             }
@@ -99,21 +111,24 @@ namespace RoR2 {
             pack.buffDefs.Add(new[] { buff });
         }
 
-        private static Material FireMaterial(string name, Shader shader) {
+        private static Material FireMaterial(string name, Shader shader)
+        {
             Material material = new Material(shader) { name = name };
             material.SetColor("_TintColor", new Color(1f, 0.5f, 0.1f, 1f));
             material.SetTexture("_RemapTex", new Texture2D(4, 1) { name = "texRampFire" });
             return material;
         }
 
-        private static Material Overlay(string name, Shader shader, Color tint) {
+        private static Material Overlay(string name, Shader shader, Color tint)
+        {
             Material material = new Material(shader) { name = name };
             material.SetColor("_TintColor", tint);
             return material;
         }
 
         // An effect: EffectComponent, a particle system with a billboard material, a timed end.
-        private static GameObject Effect(string name, string materialName, Shader shader) {
+        private static GameObject Effect(string name, string materialName, Shader shader)
+        {
             GameObject effect = GameObject.CreatePrefab(name);
             effect.AddComponent<EffectComponent>();
             effect.AddComponent<VFXAttributes>();
@@ -132,7 +147,8 @@ namespace RoR2 {
 
         // A projectile flying at speed, its ghost a small glowing mesh with sparks; it hurts one target on impact,
         // or, when explodes is set, falls and explodes.
-        private static GameObject Projectile(string name, float speed, GameObject impactEffect, bool explodes) {
+        private static GameObject Projectile(string name, float speed, GameObject impactEffect, bool explodes)
+        {
             GameObject ghost = GameObject.CreatePrefab(name + "Ghost");
             ghost.AddComponent<ProjectileGhostController>();
             GameObject mesh = GameObject.CreatePrimitive(PrimitiveType.Sphere);
@@ -159,7 +175,8 @@ namespace RoR2 {
             simple.desiredForwardSpeed = speed;
             simple.lifetime = 5f;
             projectile.AddComponent<SphereCollider>().radius = 0.3f;
-            if (explodes) {
+            if (explodes)
+            {
                 // Thrown: it falls.
                 projectile.AddComponent<Rigidbody>().useGravity = true;
                 ProjectileImpactExplosion explosion = projectile.AddComponent<ProjectileImpactExplosion>();
@@ -169,7 +186,9 @@ namespace RoR2 {
                 explosion.destroyOnEnemy = true;
                 explosion.destroyOnWorld = true;
                 explosion.lifetime = 5f;
-            } else {
+            }
+            else
+            {
                 ProjectileSingleTargetImpact impact = projectile.AddComponent<ProjectileSingleTargetImpact>();
                 impact.impactEffect = impactEffect;
                 impact.destroyOnWorld = true;
@@ -182,7 +201,8 @@ namespace RoR2 {
 
         // A plain body: stats, health, team, motor, direction, input, four one-variant skills, the "Body" and
         // "Weapon" machines, a model under "ModelBase" with a CharacterModel and a HurtBoxGroup.
-        private static GameObject Body(string name, float maxHealth, float damage, float armor, float moveSpeed, int jumpCount, float mass) {
+        private static GameObject Body(string name, float maxHealth, float damage, float armor, float moveSpeed, int jumpCount, float mass)
+        {
             GameObject prefab = GameObject.CreatePrefab(name);
             GameObject modelBase = Child(prefab, "ModelBase", Vector3.zero);
             GameObject model = Child(modelBase, "mdl" + name, Vector3.zero);
@@ -243,14 +263,16 @@ namespace RoR2 {
             return prefab;
         }
 
-        private static GameObject Child(GameObject parent, string name, Vector3 localPosition) {
+        private static GameObject Child(GameObject parent, string name, Vector3 localPosition)
+        {
             GameObject child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
             child.transform.localPosition = localPosition;
             return child;
         }
 
-        private static EntityStateMachine Machine(GameObject prefab, string name, System.Type initial, System.Type main) {
+        private static EntityStateMachine Machine(GameObject prefab, string name, System.Type initial, System.Type main)
+        {
             EntityStateMachine machine = prefab.AddComponent<EntityStateMachine>();
             machine.customName = name;
             machine.initialStateType = new SerializableEntityStateType(initial);
@@ -259,7 +281,8 @@ namespace RoR2 {
         }
 
         // A skill slot whose one variant starts the idle state on "Weapon".
-        private static GenericSkill Skill(GameObject prefab, string name, SkillSlot slot, float cooldown) {
+        private static GenericSkill Skill(GameObject prefab, string name, SkillSlot slot, float cooldown)
+        {
             SkillDef def = ScriptableObject.CreateInstance<SkillDef>();
             def.name = def.skillName = name;
             def.skillNameToken = name.ToUpperInvariant() + "_NAME";
@@ -279,7 +302,8 @@ namespace RoR2 {
             return skill;
         }
 
-        private static void Survivor(GameObject bodyPrefab, string name) {
+        private static void Survivor(GameObject bodyPrefab, string name)
+        {
             SurvivorDef survivor = ScriptableObject.CreateInstance<SurvivorDef>();
             survivor.name = survivor.cachedName = name;
             survivor.bodyPrefab = bodyPrefab;
@@ -290,7 +314,8 @@ namespace RoR2 {
 
         // A master of the Monster team for the body, with an AI whose one driver moves as given and, with a
         // skill slot, holds that skill at its enemy.
-        private static void Master(string name, GameObject bodyPrefab, AISkillDriver.MovementType movement, SkillSlot slot) {
+        private static void Master(string name, GameObject bodyPrefab, AISkillDriver.MovementType movement, SkillSlot slot)
+        {
             GameObject prefab = GameObject.CreatePrefab(name);
             CharacterMaster master = prefab.AddComponent<CharacterMaster>();
             master.bodyPrefab = bodyPrefab;

@@ -7,8 +7,10 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace EntityStates {
-    public enum InterruptPriority {
+namespace EntityStates
+{
+    public enum InterruptPriority
+    {
         Any,
         Skill,
         PrioritySkill,
@@ -19,8 +21,10 @@ namespace EntityStates {
         Death
     }
 
-    public struct SerializableEntityStateType {
-        public SerializableEntityStateType(Type stateType) {
+    public struct SerializableEntityStateType
+    {
+        public SerializableEntityStateType(Type stateType)
+        {
             this.stateType = stateType;
         }
 
@@ -28,11 +32,13 @@ namespace EntityStates {
     }
 
     // What a skill tells the state it starts, so the state knows which key holds it.
-    public interface ISkillState {
+    public interface ISkillState
+    {
         GenericSkill activatorSkillSlot { get; set; }
     }
 
-    public class EntityState {
+    public class EntityState
+    {
         public EntityStateMachine outer;
 
         public float fixedAge { get; protected set; }
@@ -51,88 +57,111 @@ namespace EntityStates {
         protected HealthComponent healthComponent => outer.GetComponent<HealthComponent>();
         protected Rigidbody rigidbody => outer.GetComponent<Rigidbody>();
 
-        public virtual void OnEnter() {
+        public virtual void OnEnter()
+        {
         }
 
-        public virtual void OnExit() {
+        public virtual void OnExit()
+        {
         }
 
-        public virtual void Update() {
+        public virtual void Update()
+        {
             age += Time.deltaTime;
         }
 
-        public virtual void FixedUpdate() {
+        public virtual void FixedUpdate()
+        {
             fixedAge += Time.fixedDeltaTime;
         }
 
-        public virtual void OnSerialize(NetworkWriter writer) {
+        public virtual void OnSerialize(NetworkWriter writer)
+        {
         }
 
-        public virtual void OnDeserialize(NetworkReader reader) {
+        public virtual void OnDeserialize(NetworkReader reader)
+        {
         }
 
-        public virtual InterruptPriority GetMinimumInterruptPriority() {
+        public virtual InterruptPriority GetMinimumInterruptPriority()
+        {
             return InterruptPriority.Any;
         }
 
-        protected Transform GetModelTransform() {
+        protected Transform GetModelTransform()
+        {
             ModelLocator locator = modelLocator;
             return locator ? locator.modelTransform : null;
         }
 
-        protected Animator GetModelAnimator() {
+        protected Animator GetModelAnimator()
+        {
             Transform model = GetModelTransform();
             return model ? model.GetComponent<Animator>() : null;
         }
 
-        protected TeamIndex GetTeam() {
+        protected TeamIndex GetTeam()
+        {
             TeamComponent team = outer.GetComponent<TeamComponent>();
             return team ? team.teamIndex : TeamIndex.None;
         }
 
-        protected void PlayAnimation(string layerName, string animationStateName) {
+        protected void PlayAnimation(string layerName, string animationStateName)
+        {
             Animator animator = GetModelAnimator();
             int layer = animator ? animator.GetLayerIndex(layerName) : -1;
-            if (layer >= 0) {
+            if (layer >= 0)
+            {
                 animator.Play(animationStateName, layer, 0f);
             }
         }
 
         // Plays the state from its start and sets the rate parameter so the clip fits duration.
-        protected void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration = 0f) {
+        protected void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration = 0f)
+        {
             Animator animator = GetModelAnimator();
             int layer = animator ? animator.GetLayerIndex(layerName) : -1;
-            if (layer < 0 || duration <= 0f) {
+            if (layer < 0 || duration <= 0f)
+            {
                 return;
             }
-            if (crossfadeDuration > 0f) {
+            if (crossfadeDuration > 0f)
+            {
                 animator.CrossFadeInFixedTime(animationStateName, crossfadeDuration, layer);
-            } else {
+            }
+            else
+            {
                 animator.Play(animationStateName, layer, 0f);
             }
             SetPlaybackRate(animator, layer, playbackRateParam, duration);
         }
 
-        protected void PlayCrossfade(string layerName, string animationStateName, float crossfadeDuration) {
+        protected void PlayCrossfade(string layerName, string animationStateName, float crossfadeDuration)
+        {
             Animator animator = GetModelAnimator();
             int layer = animator ? animator.GetLayerIndex(layerName) : -1;
-            if (layer >= 0) {
+            if (layer >= 0)
+            {
                 animator.CrossFadeInFixedTime(animationStateName, crossfadeDuration, layer);
             }
         }
 
-        protected void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration) {
+        protected void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration)
+        {
             Animator animator = GetModelAnimator();
             int layer = animator ? animator.GetLayerIndex(layerName) : -1;
-            if (layer < 0 || duration <= 0f) {
+            if (layer < 0 || duration <= 0f)
+            {
                 return;
             }
             animator.CrossFadeInFixedTime(animationStateName, crossfadeDuration, layer);
             SetPlaybackRate(animator, layer, playbackRateParam, duration);
         }
 
-        private static void SetPlaybackRate(Animator animator, int layer, string playbackRateParam, float duration) {
-            if (string.IsNullOrEmpty(playbackRateParam)) {
+        private static void SetPlaybackRate(Animator animator, int layer, string playbackRateParam, float duration)
+        {
+            if (string.IsNullOrEmpty(playbackRateParam))
+            {
                 return;
             }
             float length = animator.GetCurrentAnimatorStateInfo(layer).length;
@@ -140,16 +169,19 @@ namespace EntityStates {
         }
     }
 
-    public class BaseState : EntityState {
+    public class BaseState : EntityState
+    {
         protected float damageStat;
         protected float attackSpeedStat = 1f;
         protected float critStat;
         protected float moveSpeedStat;
 
-        public override void OnEnter() {
+        public override void OnEnter()
+        {
             base.OnEnter();
             CharacterBody body = characterBody;
-            if (body) {
+            if (body)
+            {
                 damageStat = body.damage;
                 attackSpeedStat = body.attackSpeed;
                 critStat = body.crit;
@@ -157,41 +189,53 @@ namespace EntityStates {
             }
         }
 
-        protected Ray GetAimRay() {
+        protected Ray GetAimRay()
+        {
             InputBankTest bank = inputBank;
             return bank ? bank.GetAimRay() : new Ray(transform.position, transform.forward);
         }
 
-        protected void StartAimMode(float duration = 2f, bool snap = false) {
+        protected void StartAimMode(float duration = 2f, bool snap = false)
+        {
             StartAimMode(GetAimRay(), duration, snap);
         }
 
         // Turns the body to the aim and keeps it aiming for duration.
-        protected void StartAimMode(Ray aimRay, float duration = 2f, bool snap = false) {
+        protected void StartAimMode(Ray aimRay, float duration = 2f, bool snap = false)
+        {
             CharacterDirection direction = characterDirection;
-            if (direction && aimRay.direction != Vector3.zero) {
-                if (snap) {
+            if (direction && aimRay.direction != Vector3.zero)
+            {
+                if (snap)
+                {
                     direction.forward = aimRay.direction;
-                } else {
+                }
+                else
+                {
                     direction.moveVector = aimRay.direction;
                 }
             }
-            if (characterBody) {
+            if (characterBody)
+            {
                 characterBody.SetAimTimer(duration);
             }
         }
 
-        protected HitBoxGroup FindHitBoxGroup(string groupName) {
+        protected HitBoxGroup FindHitBoxGroup(string groupName)
+        {
             Transform model = GetModelTransform();
             return model ? model.GetComponents<HitBoxGroup>().FirstOrDefault(group => group.groupName == groupName) : null;
         }
 
-        protected bool RollCrit() {
+        protected bool RollCrit()
+        {
             return characterBody && Util.CheckRoll(critStat, characterBody.master);
         }
 
-        protected void SmallHop(CharacterMotor characterMotor, float smallHopVelocity) {
-            if (!characterMotor) {
+        protected void SmallHop(CharacterMotor characterMotor, float smallHopVelocity)
+        {
+            if (!characterMotor)
+            {
                 return;
             }
             characterMotor.Motor.ForceUnground();
@@ -200,21 +244,26 @@ namespace EntityStates {
         }
 
         // Camera kick only; there is no camera.
-        protected void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax) {
+        protected void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax)
+        {
         }
     }
 
-    public class BaseSkillState : BaseState, ISkillState {
+    public class BaseSkillState : BaseState, ISkillState
+    {
         public GenericSkill activatorSkillSlot { get; set; }
 
         // Whether the key of the skill slot that started this state is held.
-        protected bool IsKeyDownAuthority() {
+        protected bool IsKeyDownAuthority()
+        {
             SkillLocator locator = skillLocator;
             InputBankTest bank = inputBank;
-            if (!locator || !bank) {
+            if (!locator || !bank)
+            {
                 return false;
             }
-            switch (locator.FindSkillSlot(activatorSkillSlot)) {
+            switch (locator.FindSkillSlot(activatorSkillSlot))
+            {
                 case SkillSlot.Primary:
                     return bank.skill1.down;
                 case SkillSlot.Secondary:

@@ -5,8 +5,10 @@ using System.Collections.Generic;
 using RoR2.Skills;
 using UnityEngine;
 
-namespace RoR2 {
-    public enum SkillSlot {
+namespace RoR2
+{
+    public enum SkillSlot
+    {
         None = -1,
         Primary,
         Secondary,
@@ -14,8 +16,10 @@ namespace RoR2 {
         Special
     }
 
-    public class GenericSkill : MonoBehaviour {
-        public enum SkillOverridePriority {
+    public class GenericSkill : MonoBehaviour
+    {
+        public enum SkillOverridePriority
+        {
             Default,
             Loadout,
             Upgrade,
@@ -24,7 +28,8 @@ namespace RoR2 {
             Network
         }
 
-        private struct SkillOverride {
+        private struct SkillOverride
+        {
             public object source;
             public SkillDef skillDef;
             public SkillOverridePriority priority;
@@ -50,7 +55,8 @@ namespace RoR2 {
 
         private List<SkillOverride> overrides = new List<SkillOverride>();
 
-        private void Awake() {
+        private void Awake()
+        {
             characterBody = GetComponent<CharacterBody>();
             overrides = new List<SkillOverride>();
             // A copy of a prefab comes with the prefab's values; the skill is assigned afresh.
@@ -60,44 +66,55 @@ namespace RoR2 {
             RecalculateSkillDef();
         }
 
-        private void FixedUpdate() {
-            if (skillDef) {
+        private void FixedUpdate()
+        {
+            if (skillDef)
+            {
                 skillDef.OnFixedUpdate(this, Time.fixedDeltaTime);
             }
         }
 
         // The loadout's choice for this slot.
-        public void SetBaseSkill(SkillDef newBaseSkill) {
+        public void SetBaseSkill(SkillDef newBaseSkill)
+        {
             baseSkill = newBaseSkill;
             RecalculateSkillDef();
         }
 
-        public void SetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority) {
-            if (FindOverride(source, skillDef, priority) < 0) {
+        public void SetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
+        {
+            if (FindOverride(source, skillDef, priority) < 0)
+            {
                 overrides.Add(new SkillOverride { source = source, skillDef = skillDef, priority = priority });
                 RecalculateSkillDef();
             }
         }
 
-        public void UnsetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority) {
+        public void UnsetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
+        {
             int index = FindOverride(source, skillDef, priority);
-            if (index >= 0) {
+            if (index >= 0)
+            {
                 overrides.RemoveAt(index);
                 RecalculateSkillDef();
             }
         }
 
-        private int FindOverride(object source, SkillDef skillDef, SkillOverridePriority priority) {
+        private int FindOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
+        {
             return overrides.FindIndex(o => o.source == source && o.skillDef == skillDef && o.priority == priority);
         }
 
         // The highest-priority override (the earliest among equals), else the base skill.
-        private void RecalculateSkillDef() {
+        private void RecalculateSkillDef()
+        {
             SkillDef wanted = baseSkill;
             SkillOverridePriority best = SkillOverridePriority.Default;
             bool found = false;
-            foreach (SkillOverride o in overrides) {
-                if (!found || o.priority > best) {
+            foreach (SkillOverride o in overrides)
+            {
+                if (!found || o.priority > best)
+                {
                     wanted = o.skillDef;
                     best = o.priority;
                     found = true;
@@ -106,11 +123,14 @@ namespace RoR2 {
             AssignSkill(wanted);
         }
 
-        private void AssignSkill(SkillDef newSkillDef) {
-            if (skillDef == newSkillDef) {
+        private void AssignSkill(SkillDef newSkillDef)
+        {
+            if (skillDef == newSkillDef)
+            {
                 return;
             }
-            if (skillDef) {
+            if (skillDef)
+            {
                 skillDef.OnUnassigned(this);
             }
             skillInstanceData = null;
@@ -118,39 +138,48 @@ namespace RoR2 {
             stateMachine = skillDef ? EntityStateMachine.FindByCustomName(gameObject, skillDef.activationStateMachineName) : null;
             maxStock = skillDef ? skillDef.baseMaxStock : 0;
             rechargeStopwatch = 0f;
-            if (skillDef) {
+            if (skillDef)
+            {
                 skillInstanceData = skillDef.OnAssigned(this);
             }
             stock = skillDef && skillDef.fullRestockOnAssign ? maxStock : Math.Min(stock, maxStock);
         }
 
         // Counts toward the next stock while short of the maximum.
-        public void RunRecharge(float dt) {
-            if (!skillDef || stock >= maxStock) {
+        public void RunRecharge(float dt)
+        {
+            if (!skillDef || stock >= maxStock)
+            {
                 rechargeStopwatch = 0f;
                 return;
             }
             if (skillDef.beginSkillCooldownOnSkillEnd && stateMachine && stateMachine.state != null
-                && stateMachine.state.GetType() == skillDef.activationState.stateType) {
+                && stateMachine.state.GetType() == skillDef.activationState.stateType)
+            {
                 return;
             }
             rechargeStopwatch += dt;
-            if (rechargeStopwatch >= finalRechargeInterval) {
+            if (rechargeStopwatch >= finalRechargeInterval)
+            {
                 rechargeStopwatch -= finalRechargeInterval;
                 stock = Math.Min(stock + skillDef.rechargeStock, maxStock);
             }
         }
 
-        public bool IsReady() {
+        public bool IsReady()
+        {
             return skillDef && skillDef.IsReady(this);
         }
 
-        public bool CanExecute() {
+        public bool CanExecute()
+        {
             return skillDef && skillDef.CanExecute(this);
         }
 
-        public bool ExecuteIfReady() {
-            if (!CanExecute()) {
+        public bool ExecuteIfReady()
+        {
+            if (!CanExecute())
+            {
                 return false;
             }
             skillDef.OnExecute(this);
@@ -158,9 +187,11 @@ namespace RoR2 {
         }
     }
 
-    public class SkillLocator : MonoBehaviour {
+    public class SkillLocator : MonoBehaviour
+    {
         [Serializable]
-        public struct PassiveSkill {
+        public struct PassiveSkill
+        {
             public bool enabled;
             public string skillNameToken;
             public string skillDescriptionToken;
@@ -176,17 +207,22 @@ namespace RoR2 {
 
         public GenericSkill[] allSkills => GetComponents<GenericSkill>();
 
-        public GenericSkill FindSkill(string skillName) {
-            foreach (GenericSkill skill in allSkills) {
-                if (skill.skillName == skillName) {
+        public GenericSkill FindSkill(string skillName)
+        {
+            foreach (GenericSkill skill in allSkills)
+            {
+                if (skill.skillName == skillName)
+                {
                     return skill;
                 }
             }
             return null;
         }
 
-        public GenericSkill GetSkill(SkillSlot skillSlot) {
-            switch (skillSlot) {
+        public GenericSkill GetSkill(SkillSlot skillSlot)
+        {
+            switch (skillSlot)
+            {
                 case SkillSlot.Primary:
                     return primary;
                 case SkillSlot.Secondary:
@@ -200,17 +236,22 @@ namespace RoR2 {
             }
         }
 
-        public SkillSlot FindSkillSlot(GenericSkill skillComponent) {
-            if (!skillComponent) {
+        public SkillSlot FindSkillSlot(GenericSkill skillComponent)
+        {
+            if (!skillComponent)
+            {
                 return SkillSlot.None;
             }
-            if (skillComponent == primary) {
+            if (skillComponent == primary)
+            {
                 return SkillSlot.Primary;
             }
-            if (skillComponent == secondary) {
+            if (skillComponent == secondary)
+            {
                 return SkillSlot.Secondary;
             }
-            if (skillComponent == utility) {
+            if (skillComponent == utility)
+            {
                 return SkillSlot.Utility;
             }
             return skillComponent == special ? SkillSlot.Special : SkillSlot.None;

@@ -4,9 +4,12 @@ using System.Collections.Generic;
 using EntityStates;
 using UnityEngine;
 
-namespace RoR2.Skills {
-    public class SkillDef : ScriptableObject {
-        public class BaseSkillInstanceData {
+namespace RoR2.Skills
+{
+    public class SkillDef : ScriptableObject
+    {
+        public class BaseSkillInstanceData
+        {
         }
 
         public string skillName;
@@ -34,52 +37,66 @@ namespace RoR2.Skills {
 
         public int skillIndex { get; set; } = -1;
 
-        public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) {
+        public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot)
+        {
             return null;
         }
 
-        public virtual void OnUnassigned(GenericSkill skillSlot) {
+        public virtual void OnUnassigned(GenericSkill skillSlot)
+        {
         }
 
         // Each fixed step: recharge, and the sprint rules while this skill's state runs.
-        public virtual void OnFixedUpdate(GenericSkill skillSlot, float deltaTime) {
+        public virtual void OnFixedUpdate(GenericSkill skillSlot, float deltaTime)
+        {
             skillSlot.RunRecharge(deltaTime);
             EntityStateMachine machine = skillSlot.stateMachine;
             CharacterBody body = skillSlot.characterBody;
-            if (machine && body && machine.state != null && machine.state.GetType() == activationState.stateType) {
-                if (forceSprintDuringState) {
+            if (machine && body && machine.state != null && machine.state.GetType() == activationState.stateType)
+            {
+                if (forceSprintDuringState)
+                {
                     body.isSprinting = true;
-                } else if (canceledFromSprinting && body.isSprinting) {
+                }
+                else if (canceledFromSprinting && body.isSprinting)
+                {
                     machine.SetNextStateToMain();
                 }
             }
         }
 
-        public virtual bool IsReady(GenericSkill skillSlot) {
+        public virtual bool IsReady(GenericSkill skillSlot)
+        {
             return skillSlot.stock >= requiredStock;
         }
 
-        public virtual bool CanExecute(GenericSkill skillSlot) {
+        public virtual bool CanExecute(GenericSkill skillSlot)
+        {
             EntityStateMachine machine = skillSlot.stateMachine;
             return IsReady(skillSlot) && machine && !machine.HasPendingState() && machine.CanInterruptState(interruptPriority);
         }
 
-        public virtual EntityState InstantiateNextState(GenericSkill skillSlot) {
+        public virtual EntityState InstantiateNextState(GenericSkill skillSlot)
+        {
             EntityState state = EntityStateCatalog.InstantiateState(activationState.stateType);
-            if (state is ISkillState skillState) {
+            if (state is ISkillState skillState)
+            {
                 skillState.activatorSkillSlot = skillSlot;
             }
             return state;
         }
 
         // Starts the state on the slot's machine and spends the stock.
-        public virtual void OnExecute(GenericSkill skillSlot) {
+        public virtual void OnExecute(GenericSkill skillSlot)
+        {
             skillSlot.stateMachine.SetInterruptState(InstantiateNextState(skillSlot), interruptPriority);
-            if (cancelSprintingOnActivation && skillSlot.characterBody) {
+            if (cancelSprintingOnActivation && skillSlot.characterBody)
+            {
                 skillSlot.characterBody.isSprinting = false;
             }
             skillSlot.stock -= stockToConsume;
-            if (resetCooldownTimerOnUse) {
+            if (resetCooldownTimerOnUse)
+            {
                 skillSlot.rechargeStopwatch = 0f;
             }
         }
@@ -87,12 +104,15 @@ namespace RoR2.Skills {
 
     // A skill whose state is told its step (0 .. stepCount-1); the step advances on each use and goes back to 0
     // after stepGraceDuration seconds of the skill standing ready unused.
-    public class SteppedSkillDef : SkillDef {
-        public interface IStepSetter {
+    public class SteppedSkillDef : SkillDef
+    {
+        public interface IStepSetter
+        {
             void SetStep(int i);
         }
 
-        public class InstanceData : BaseSkillInstanceData {
+        public class InstanceData : BaseSkillInstanceData
+        {
             public int step;
             public float stepResetTimer;
         }
@@ -100,34 +120,43 @@ namespace RoR2.Skills {
         public int stepCount = 2;
         public float stepGraceDuration = 0.1f;
 
-        public override BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) {
+        public override BaseSkillInstanceData OnAssigned(GenericSkill skillSlot)
+        {
             return new InstanceData();
         }
 
-        public override void OnFixedUpdate(GenericSkill skillSlot, float deltaTime) {
+        public override void OnFixedUpdate(GenericSkill skillSlot, float deltaTime)
+        {
             base.OnFixedUpdate(skillSlot, deltaTime);
-            if (!(skillSlot.skillInstanceData is InstanceData data)) {
+            if (!(skillSlot.skillInstanceData is InstanceData data))
+            {
                 return;
             }
             data.stepResetTimer = CanExecute(skillSlot) ? data.stepResetTimer + deltaTime : 0f;
-            if (data.stepResetTimer > stepGraceDuration) {
+            if (data.stepResetTimer > stepGraceDuration)
+            {
                 data.step = 0;
             }
         }
 
-        public override EntityState InstantiateNextState(GenericSkill skillSlot) {
+        public override EntityState InstantiateNextState(GenericSkill skillSlot)
+        {
             EntityState state = base.InstantiateNextState(skillSlot);
-            if (state is IStepSetter setter && skillSlot.skillInstanceData is InstanceData data) {
+            if (state is IStepSetter setter && skillSlot.skillInstanceData is InstanceData data)
+            {
                 setter.SetStep(data.step);
             }
             return state;
         }
 
-        public override void OnExecute(GenericSkill skillSlot) {
+        public override void OnExecute(GenericSkill skillSlot)
+        {
             base.OnExecute(skillSlot);
-            if (skillSlot.skillInstanceData is InstanceData data) {
+            if (skillSlot.skillInstanceData is InstanceData data)
+            {
                 data.step++;
-                if (data.step >= stepCount) {
+                if (data.step >= stepCount)
+                {
                     data.step = 0;
                 }
                 data.stepResetTimer = 0f;
@@ -135,8 +164,10 @@ namespace RoR2.Skills {
         }
     }
 
-    public class SkillFamily : ScriptableObject {
-        public struct Variant {
+    public class SkillFamily : ScriptableObject
+    {
+        public struct Variant
+        {
             public SkillDef skillDef;
             public UnlockableDef unlockableDef;
             public ViewablesCatalog.Node viewableNode;
@@ -151,43 +182,54 @@ namespace RoR2.Skills {
     }
 
     // Every skill def and family of the loaded content, indexed.
-    public static class SkillCatalog {
+    public static class SkillCatalog
+    {
         private static readonly List<SkillDef> skillDefs = new List<SkillDef>();
         private static readonly List<SkillFamily> skillFamilies = new List<SkillFamily>();
 
         public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
 
-        internal static void Add(SkillDef skillDef) {
-            if (skillDef && !skillDefs.Contains(skillDef)) {
+        internal static void Add(SkillDef skillDef)
+        {
+            if (skillDef && !skillDefs.Contains(skillDef))
+            {
                 skillDef.skillIndex = skillDefs.Count;
                 skillDefs.Add(skillDef);
             }
         }
 
-        internal static void Add(SkillFamily skillFamily) {
-            if (skillFamily && !skillFamilies.Contains(skillFamily)) {
+        internal static void Add(SkillFamily skillFamily)
+        {
+            if (skillFamily && !skillFamilies.Contains(skillFamily))
+            {
                 skillFamily.catalogIndex = skillFamilies.Count;
                 skillFamilies.Add(skillFamily);
             }
         }
 
-        public static SkillDef GetSkillDef(int skillDefIndex) {
+        public static SkillDef GetSkillDef(int skillDefIndex)
+        {
             return skillDefIndex >= 0 && skillDefIndex < skillDefs.Count ? skillDefs[skillDefIndex] : null;
         }
 
-        public static int FindSkillIndexByName(string skillName) {
+        public static int FindSkillIndexByName(string skillName)
+        {
             return skillDefs.FindIndex(def => def.skillName == skillName);
         }
     }
 }
 
-namespace RoR2 {
+namespace RoR2
+{
     // Only its Node, the loadout's "seen it" entry of a variant.
-    public static class ViewablesCatalog {
-        public class Node {
+    public static class ViewablesCatalog
+    {
+        public class Node
+        {
             public readonly string name;
 
-            public Node(string name, bool isFolder, Node parent = null) {
+            public Node(string name, bool isFolder, Node parent = null)
+            {
                 this.name = name;
             }
         }
