@@ -72,6 +72,12 @@ static void Play(string[] word)
             break;
         case "logbook":
             Console.WriteLine("  " + GameHost.GetLogbookStatus());
+            GameObject logbookModel = GameHost.ShowLogbookModel();
+            Console.WriteLine("  model shows: " + Shown(logbookModel.transform));
+            UnityEngine.Object.Destroy(logbookModel);
+            break;
+        case "lobby":
+            GameHost.ShowLobbyDisplay();
             break;
         case "spawn":
             GameHost.SpawnPlayer();
@@ -130,10 +136,23 @@ static void Status()
         Console.WriteLine($"  {Name(body)}: health {body.healthComponent.health:0.#}/{body.maxHealth:0.#} at {body.transform.position} velocity {velocity} buffs [{buffs}]");
     }
     CharacterBody player = LocalUserManager.GetFirstLocalUser().cachedBody;
+    Console.WriteLine("  model shows: " + Shown(player.modelLocator.modelTransform));
+    if (GameHost.lobbyDisplay)
+    {
+        Console.WriteLine("  lobby display shows: " + Shown(GameHost.lobbyDisplay.transform));
+    }
     foreach (GenericSkill skill in new[] { player.skillLocator.primary, player.skillLocator.secondary, player.skillLocator.utility, player.skillLocator.special })
     {
         Console.WriteLine($"  {skill.skillName}: {skill.skillDef.skillName} stock {skill.stock}/{skill.maxStock} cooldown {skill.cooldownRemaining:0.##}");
     }
+}
+
+// The model's gun, orb and weapons that are shown.
+static string Shown(Transform model)
+{
+    ChildLocator locator = model.GetComponentInChildren<ChildLocator>();
+    return string.Join(", ", new[] { "GunModel", "Orb", "SwordModel", "AxeModel", "CrossbowModel" }
+        .Where(part => locator.FindChild(part) && locator.FindChild(part).gameObject.activeInHierarchy));
 }
 
 static string Name(CharacterBody body) => body ? body.name.Replace("(Clone)", "") : "nobody";

@@ -1,6 +1,7 @@
 // Stand-in only: the host's side of the game, for the example and the tests (RoR2.GameHost): the content load, a
 // run on a flat stage with one local player, spawning monsters, the player's input and the passing of time, and
-// the menus a player opens (loadout choice and panel, character-select strip, logbook). Not part of the game's API.
+// the menus a player opens (loadout choice and panel, character-select strip and lobby display, logbook and its
+// model). Not part of the game's API.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +23,9 @@ namespace RoR2
         private static LoadoutPanelController loadoutPanel;
 
         public static LocalUser localUser { get; private set; }
+
+        // The display shown in the lobby, if any.
+        public static GameObject lobbyDisplay { get; private set; }
 
         // The game's content load: vanilla content, then every provider's pack; once.
         public static void LoadContent()
@@ -191,6 +195,28 @@ namespace RoR2
         {
             Entry entry = LogBookController.BuildSurvivorEntries().First(e => e.extraData is CharacterBody body && body.bodyIndex == playerBodyIndex);
             return LogBookController.GetSurvivorStatus(ref entry, localUser.userProfile);
+        }
+
+        // As the character-select lobby does: the player's survivor's display prefab shown on a mannequin slot that the
+        // local user owns (the last one replaced).
+        public static GameObject ShowLobbyDisplay()
+        {
+            if (lobbyDisplay)
+            {
+                UnityEngine.Object.DestroyImmediate(lobbyDisplay.transform.parent.gameObject);
+            }
+            var slot = new GameObject("SurvivorMannequinSlot");
+            slot.AddComponent<SurvivorMannequins.SurvivorMannequinSlotController>().networkUser = localUser.currentNetworkUser;
+            SurvivorDef survivor = SurvivorCatalog.allSurvivorDefs.First(def => def.bodyPrefab == playerMaster.bodyPrefab);
+            lobbyDisplay = UnityEngine.Object.Instantiate(survivor.displayPrefab, slot.transform.position, slot.transform.rotation, slot.transform);
+            return lobbyDisplay;
+        }
+
+        // As the logbook's model panel does: the player's survivor's model on its own, with no parent.
+        public static GameObject ShowLogbookModel()
+        {
+            Transform model = playerMaster.bodyPrefab.GetComponent<ModelLocator>().modelTransform;
+            return UnityEngine.Object.Instantiate(model.gameObject, Vector3.zero, Quaternion.identity);
         }
 
         private static InputBankTest.Button ButtonOf(string button)
