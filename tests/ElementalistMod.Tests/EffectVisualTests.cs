@@ -1,0 +1,147 @@
+using System.Linq;
+using ElementalistMod.Survivors.Elementalist;
+using ElementalistMod.Survivors.Elementalist.Components;
+using ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword;
+using RoR2;
+using UnityEngine;
+using Xunit;
+
+namespace ElementalistMod.Tests
+{
+    // V13–V27: the skills' effects, used through the start and read as they run.
+    public class EffectVisualTests : GameTest
+    {
+        private const string Sword = "ElementalistInfernalSword";
+
+        // The live (running) objects whose names start with name, oldest first.
+        private static GameObject[] Live(string name)
+        {
+            return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(o => o.name.StartsWith(name)).ToArray();
+        }
+
+        private static void Tap(string button, float seconds)
+        {
+            GameHost.Press(button);
+            Step(1f / 30f);
+            GameHost.Release(button);
+            Step(seconds);
+        }
+
+        // V13: Burning Blade's arc in fire colours with a one-shot flame burst over the trail; the upright swings
+        // rolled ±90° and shrunk to 0.6.
+        [Fact]
+        public void V13_SwingEffects_FlameArcAndUprightSwings()
+        {
+            Respawn("InfernalSword", (Sword + "Primary", "ElementalistBurningBlade"), (Sword + "Secondary", "ElementalistSearingUppercut"));
+            GameHost.SetAim(new Vector3(0f, 1f, 5f));
+            Tap("primary", 0.2f);
+            GameObject arc = Live("ElementalistBurningBladeSwingEffect").Single();
+            ParticleSystem trail = arc.transform.Find("SwingTrail").GetComponent<ParticleSystem>();
+            Assert.Equal(new Color(1f, 0.6f, 0.15f), trail.main.startColor.color);
+            Assert.Equal(0.1f, trail.colorOverLifetime.color.gradient.Evaluate(1f).g, 4);
+            ParticleSystem flames = trail.transform.Find("BurningBladeFlames").GetComponent<ParticleSystem>();
+            Assert.Equal((200, 1, false), (flames.main.maxParticles, flames.emission.burstCount, flames.main.loop));
+            Assert.Equal(0.27f, flames.main.startLifetime.constantMin, 4);
+            Assert.Equal(0.585f, flames.main.startLifetime.constantMax, 4);
+            Assert.Equal(0.21f, flames.main.startSize.constantMin, 4);
+            Assert.Equal(0.49f, flames.main.startSize.constantMax, 4);
+            Assert.Equal(1.2f, flames.velocityOverLifetime.y.constantMax, 4);
+            Step(1f);
+
+            Tap("secondary", 0.1f);
+            Transform upright = Live("ElementalistUppercutSwingEffect").Single().transform.Find("Upright");
+            // Rolled about its forward: +90° turns its up to -x, -90° to +x.
+            Assert.Equal(1f, (upright.localRotation * Vector3.up).x, 4);
+            Assert.Equal(0.6f, upright.Find("SwingTrail").GetComponent<ParticleSystem>().main.startSize.constant, 4);
+            Assert.Equal(0.6f, upright.Find("SwingTrail/BurningBladeFlames").GetComponent<ParticleSystem>().shape.scale.x, 4);
+            Assert.Equal(-1f, (ElementalistAssets.flourishCleaveSwingEffect.transform.Find("Upright").localRotation * Vector3.up).x, 4);
+            Step(2f);
+        }
+
+        // V14: the fire burst sized by its radius (Incinerating Vault's 8 m): counts ×8/3.5, sizes, light, shake, and
+        // gone after 1.4 s.
+        [Fact]
+        public void V14_FireBurst_ScaledByRadius()
+        {
+            Respawn("ConflagrantAxe", ("ElementalistConflagrantAxeUtility", "ElementalistIncineratingVault"));
+            Tap("utility", 0.05f);
+            FireBurst burst = Object.FindObjectsOfType<FireBurst>().Single();
+            Assert.Equal((160, 69), (burst.flames.particleCount, burst.embers.particleCount));
+            Assert.Equal(3.6f, burst.flames.main.startSize.constantMax, 4);
+            Assert.Equal(9.6f, burst.flash.main.startSize.constantMax, 4);
+            Light light = burst.GetComponentInChildren<Light>();
+            Assert.Equal(20f, light.range, 4);
+            Assert.InRange(light.intensity, 3f, 6f);
+            ShakeEmitter shake = burst.GetComponent<ShakeEmitter>();
+            Assert.Equal((30f, 0.3f), (shake.radius, shake.duration));
+            Step(0.5f);
+            Assert.False(light.enabled);
+            Step(1f);
+            Assert.False(burst);
+        }
+
+        // V15: the rune drawn in over 0.2 s at the top of the leap, laid 0.04 m over the ground at 6 m, glowing 3 and
+        // hidden after 2.8 s; the landing's rune whole at once, 0.06 m up, flaring from 9.
+        [Fact]
+        public void V15_InscriptionRune_DrawnGlowingBurningOut()
+        {
+            Respawn("InfernalSword", (Sword + "Secondary", "ElementalistIgnitedInscription"));
+            Tap("secondary", 0f);
+            while (Live("ElementalistInscriptionEffect").Length == 0)
+            {
+                Step(1f / 60f);
+            }
+            GameObject rune = Live("ElementalistInscriptionEffect")[0];
+            Assert.Equal(6f, rune.transform.localScale.x);
+            MeshFilter strokes = rune.GetComponentInChildren<MeshFilter>();
+            MeshRenderer renderer = rune.GetComponentInChildren<MeshRenderer>();
+            int all = FireSwordSkills.inscriptionEffect.GetComponentInChildren<MeshFilter>().sharedMesh.triangles.Length;
+            Assert.Equal(0, all % 6);
+            Step(0.1f);
+            Assert.InRange(strokes.mesh.triangles.Length, 1, all - 1);
+            Assert.All(strokes.mesh.vertices, v => Assert.Equal(0.04f, strokes.transform.TransformPoint(v).y, 3));
+            Step(0.2f);
+            Assert.Equal(all, strokes.mesh.triangles.Length);
+            var block = new MaterialPropertyBlock();
+            renderer.GetPropertyBlock(block);
+            Assert.Equal(3f, block.GetFloat(Shader.PropertyToID("_EmPower")));
+
+            GameObject landing = Live("ElementalistInscriptionEffect").Last();
+            Assert.NotSame(rune, landing);
+            MeshFilter landed = landing.GetComponentInChildren<MeshFilter>();
+            Assert.Equal(all, landed.mesh.triangles.Length);
+            Assert.Equal(0.06f, landed.transform.TransformPoint(landed.mesh.vertices[0]).y, 3);
+            landing.GetComponentInChildren<MeshRenderer>().GetPropertyBlock(block);
+            Assert.InRange(block.GetFloat(Shader.PropertyToID("_EmPower")), 3.1f, 9f);
+
+            Step(2.2f);
+            renderer.GetPropertyBlock(block);
+            Assert.InRange(block.GetFloat(Shader.PropertyToID("_EmPower")), 0.01f, 2.9f);
+            Assert.True(block.GetColor(Shader.PropertyToID("_Color")).r < 1f);
+            Step(0.4f);
+            Assert.False(renderer.enabled);
+            Step(0.3f);
+            Assert.False(rune);
+        }
+
+        // V16: the Thermal Vent ring racing out to 15 m in 0.35 s with 2500 flames/s and a light of 8, then gone.
+        [Fact]
+        public void V16_ThermalVentBurst()
+        {
+            Respawn("InfernalSword", (Sword + "Secondary", "ElementalistThermalVent"));
+            Tap("secondary", 0.1f);
+            ThermalVentSphere.Wave wave = Object.FindObjectsOfType<ThermalVentSphere.Wave>().Single();
+            Vector3[] ring = wave.ring.GetComponent<MeshFilter>().sharedMesh.vertices;
+            Assert.Equal(192, ring.Length);
+            Assert.InRange(ring[0].magnitude, 5f, 14.9f);
+            Assert.InRange(wave.flames.particleCount, 200, 400);
+            Assert.InRange(wave.flash.intensity, 0.1f, 8f);
+            Step(0.3f);
+            Assert.False(wave.ring.enabled);
+            Assert.False(wave.flash.enabled);
+            Assert.Equal(15f, wave.ring.GetComponent<MeshFilter>().sharedMesh.bounds.extents.x, 1);
+            Step(1f);
+            Assert.False(wave);
+        }
+    }
+}
