@@ -359,11 +359,16 @@ namespace UnityEngine
         public const int TRIANGLES = 4;
         public const int QUADS = 7;
 
+        // Nothing is drawn; the vertices of the last batch begun are kept with their colours, so the host can see
+        // what would be.
+        public static readonly List<(Vector3 position, Color color)> vertices = new List<(Vector3, Color)>();
+        static Color color = UnityEngine.Color.white;
+
         public static void PushMatrix() { }
         public static void PopMatrix() { }
-        public static void Begin(int mode) { }
+        public static void Begin(int mode) => vertices.Clear();
         public static void End() { }
-        public static void Color(Color c) { }
-        public static void Vertex(Vector3 v) { }
+        public static void Color(Color c) => color = c;
+        public static void Vertex(Vector3 v) => vertices.Add((v, color));
     }
 }
