@@ -127,7 +127,7 @@ static void Status()
     {
         string buffs = string.Join(", ", BuffCatalog.buffDefs.Where(def => body.HasBuff(def)).Select(def => $"{def.name} x{body.GetBuffCount(def)}"));
         Vector3 velocity = body.characterMotor ? body.characterMotor.velocity : Vector3.zero;
-        Console.WriteLine($"  {Name(body)}: health {body.healthComponent.health:0.#}/{body.maxHealth:0.#} at {body.transform.position} velocity {velocity} buffs [{buffs}]");
+        Console.WriteLine($"  {Name(body)}: health {body.healthComponent.health:0.#}/{body.maxHealth:0.#}{(body.healthComponent.barrier > 0f ? $" barrier {body.healthComponent.barrier:0.#}" : "")} at {body.transform.position} velocity {velocity} buffs [{buffs}]");
     }
     CharacterBody player = LocalUserManager.GetFirstLocalUser().cachedBody;
     foreach (GenericSkill skill in new[] { player.skillLocator.primary, player.skillLocator.secondary, player.skillLocator.utility, player.skillLocator.special })
