@@ -34,6 +34,31 @@ namespace ElementalistMod.Tests
             GameHost.Release(button);
         }
 
+        // The damage reports dealt while the button is tapped and the seconds pass.
+        private static List<DamageReport> TapHits(string button, float seconds)
+        {
+            return Hits(() =>
+            {
+                Tap(button);
+                Step(seconds);
+            });
+        }
+
+        // A Golem 2 m ahead, aimed at.
+        private CharacterBody GolemAhead()
+        {
+            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2f);
+            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            return golem;
+        }
+
+        // Golems this far ahead, the aim along them.
+        private (CharacterBody, CharacterBody) GolemsAt(float near, float far)
+        {
+            GameHost.SetAim(new Vector3(0f, 1f, 5f));
+            return (Spawn("GolemMaster", 0f, 0f, near), Spawn("GolemMaster", 0f, 0f, far));
+        }
+
         // The damage reports dealt while act runs.
         private static List<DamageReport> Hits(Action act)
         {
@@ -62,14 +87,9 @@ namespace ElementalistMod.Tests
         public void J30_IgnitingChop_GrowsWithTheTargetsBurn()
         {
             Axe();
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2f);
-            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            CharacterBody golem = GolemAhead();
             ElementalistBurn.Apply(golem, null, 4);
-            List<DamageReport> hits = On(Hits(() =>
-            {
-                Tap("primary");
-                Step(1.1f);
-            }), golem);
+            List<DamageReport> hits = On(TapHits("primary", 1.1f), golem);
             DamageReport hit = Assert.Single(hits);
             // 250% plus 4 × 25% = 350% of 12.
             Assert.Equal(42f * GolemArmor, hit.damageDealt, 3);
@@ -81,8 +101,7 @@ namespace ElementalistMod.Tests
         public void J31_BlisteringCleave_CloseHitsMoreAndCritsGiveBarrier()
         {
             Axe(("ElementalistConflagrantAxePrimary", "ElementalistBlisteringCleave"));
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2f);
-            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            CharacterBody golem = GolemAhead();
             ElementalistDebug.alwaysCrit = true;
             Player.RecalculateStats();
             float barrier = -1f;
@@ -124,10 +143,9 @@ namespace ElementalistMod.Tests
         public void J32_FlaringRend_WideArcAndBurnOnNonCrits()
         {
             Axe(("ElementalistConflagrantAxePrimary", "ElementalistFlaringRend"));
-            CharacterBody ahead = Spawn("GolemMaster", 0f, 0f, 2f);
+            CharacterBody ahead = GolemAhead();
             // Beside the sword's reach (its box is 2.5 m wide), inside the doubled one.
             CharacterBody beside = Spawn("GolemMaster", 2f, 0f, 1.5f);
-            GameHost.SetAim(new Vector3(0f, 1f, 3f));
             List<DamageReport> hits = Hits(() =>
             {
                 GameHost.Press("primary");
@@ -147,8 +165,7 @@ namespace ElementalistMod.Tests
         public void J33_BlazingGuillotine_CripplingSmashHeldAgainstPrimary()
         {
             Axe();
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2f);
-            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            CharacterBody golem = GolemAhead();
             List<DamageReport> hits = On(Hits(() =>
             {
                 Tap("secondary");
@@ -175,13 +192,8 @@ namespace ElementalistMod.Tests
         public void J34_DeflagratingStrike_WeakensForFiveSeconds()
         {
             Axe(("ElementalistConflagrantAxeSecondary", "ElementalistDeflagratingStrike"));
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2f);
-            GameHost.SetAim(new Vector3(0f, 1f, 3f));
-            List<DamageReport> hits = On(Hits(() =>
-            {
-                Tap("secondary");
-                Step(0.5f);
-            }), golem);
+            CharacterBody golem = GolemAhead();
+            List<DamageReport> hits = On(TapHits("secondary", 0.5f), golem);
             DamageReport hit = Assert.Single(hits);
             Assert.Equal(48f * GolemArmor, hit.damageDealt, 3);
             Assert.Equal(DamageSource.Secondary, hit.damageInfo.damageType.damageSource);
@@ -201,15 +213,9 @@ namespace ElementalistMod.Tests
         {
             Axe(("ElementalistConflagrantAxeSecondary", "ElementalistMagmaCleft"));
             // The blast's centre is 3 m ahead of the feet: 2 m from the first, 6 m from the second.
-            CharacterBody near = Spawn("GolemMaster", 0f, 0f, 5f);
-            CharacterBody far = Spawn("GolemMaster", 0f, 0f, 9f);
-            GameHost.SetAim(new Vector3(0f, 1f, 5f));
+            (CharacterBody near, CharacterBody far) = GolemsAt(5f, 9f);
             int cracks = UnityEngine.Object.FindObjectsOfType<FireAxeVisuals.CleftRock>().Length;
-            List<DamageReport> hits = Hits(() =>
-            {
-                Tap("secondary");
-                Step(0.5f);
-            });
+            List<DamageReport> hits = TapHits("secondary", 0.5f);
             DamageReport hit = Assert.Single(On(hits, near));
             Assert.Equal(72f * GolemArmor, hit.damageDealt, 3);
             Assert.Equal(DamageSource.Secondary, hit.damageInfo.damageType.damageSource);
@@ -245,11 +251,7 @@ namespace ElementalistMod.Tests
 
             CharacterBody golem = Spawn("GolemMaster", 0f, 0f, Player.transform.position.z + 4f);
             Player.skillLocator.utility.stock = 1;
-            hits = Hits(() =>
-            {
-                Tap("utility");
-                Step(0.2f);
-            });
+            hits = TapHits("utility", 0.2f);
             Assert.Single(On(hits, golem));
             Assert.IsNotType<FieryCharge>(EntityStateMachine.FindByCustomName(Player.gameObject, "Body").state);
             Assert.True(Player.characterMotor.velocity.z < 0f);
@@ -260,14 +262,8 @@ namespace ElementalistMod.Tests
         public void J37_IncineratingVault_BlastsAndLaunchesUp()
         {
             Axe(("ElementalistConflagrantAxeUtility", "ElementalistIncineratingVault"));
-            CharacterBody near = Spawn("GolemMaster", 0f, 0f, 4f);
-            CharacterBody far = Spawn("GolemMaster", 0f, 0f, 12f);
-            GameHost.SetAim(new Vector3(0f, 1f, 5f));
-            List<DamageReport> hits = Hits(() =>
-            {
-                Tap("utility");
-                Step(0.1f);
-            });
+            (CharacterBody near, CharacterBody far) = GolemsAt(4f, 12f);
+            List<DamageReport> hits = TapHits("utility", 0.1f);
             DamageReport hit = Assert.Single(On(hits, near));
             Assert.Equal(24f * GolemArmor, hit.damageDealt, 3);
             Assert.Equal(DamageSource.Utility, hit.damageInfo.damageType.damageSource);
@@ -283,19 +279,14 @@ namespace ElementalistMod.Tests
         public void J38_SuperheatedExecutioner_DoublesHitsOnLowHealthTargets()
         {
             Axe(("ElementalistConflagrantAxeUtility", "ElementalistSuperheatedExecutioner"));
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2f);
-            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            CharacterBody golem = GolemAhead();
             golem.healthComponent.health = 100f;
             Tap("utility");
             Step(0.2f);
             Assert.True(Player.HasBuff(FireAxeSkills.executionerBuff));
             Assert.Equal(10.5f, Player.moveSpeed, 3);
             Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<FireAxeVisuals.ExecutionerSkull>());
-            List<DamageReport> hits = On(Hits(() =>
-            {
-                Tap("primary");
-                Step(1f);
-            }), golem);
+            List<DamageReport> hits = On(TapHits("primary", 1f), golem);
             DamageReport hit = Assert.Single(hits);
             // Below 25% (120 of 480): 250% doubled.
             Assert.Equal(60f * GolemArmor, hit.damageDealt, 3);
