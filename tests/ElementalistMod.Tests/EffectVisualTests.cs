@@ -143,5 +143,109 @@ namespace ElementalistMod.Tests
             Step(1f);
             Assert.False(wave);
         }
+
+        // V17: the wave ghost's 150° arc mesh, 125 flames at once then 500/s, embers, its light; hidden in the hitbox view.
+        [Fact]
+        public void V17_BlazingWaveGhost_ArcFlamesLightHiddenInHitboxView()
+        {
+            Respawn("InfernalSword", (Sword + "Primary", "ElementalistBlazingBlast"));
+            GameHost.SetAim(new Vector3(0f, 1f, 20f));
+            BlazingWaveGhost ghost = null;
+            GameHost.Press("primary");
+            for (int i = 0; i < 120 && !ghost; i++)
+            {
+                Step(1f / 60f);
+                ghost = Object.FindObjectsOfType<BlazingWaveGhost>().FirstOrDefault();
+            }
+            GameHost.Release("primary");
+            Assert.NotNull(ghost);
+            Mesh mesh = ghost.GetComponentInChildren<MeshFilter>().sharedMesh;
+            Assert.Equal((164, 960), (mesh.vertexCount, mesh.triangles.Length));
+            Assert.Equal(150f, ghost.arc);
+            Assert.Equal((238, 110), (ghost.flames.main.maxParticles, ghost.embers.main.maxParticles));
+            Assert.InRange(ghost.flames.particleCount, 125, 134);
+            Step(0.1f);
+            Assert.InRange(ghost.flames.particleCount, 170, 184);
+            Assert.InRange(ghost.embers.particleCount, 5, 7);
+            Light light = ghost.GetComponentInChildren<Light>();
+            Assert.Equal((7.5f, 3f, true), (light.range, light.intensity, light.enabled));
+            ElementalistHitboxView.Toggle();
+            try
+            {
+                Step(1f / 60f);
+                Assert.False(light.enabled);
+                Assert.All(ghost.GetComponentsInChildren<Renderer>(true), r => Assert.False(r.enabled));
+            }
+            finally
+            {
+                ElementalistHitboxView.Toggle();
+            }
+            Step(1f / 60f);
+            Assert.True(light.enabled);
+        }
+
+        // V18: the glow overlay for the dash and its linger; three fire trails on the core, 0.6 m × {1, 0.6, 0.25},
+        // whiter toward the middle, opaque to 65 %; left behind on exit and gone 0.45 s later.
+        [Fact]
+        public void V18_CombustingDash_GlowAndStreak()
+        {
+            CharacterBody body = Respawn("InfernalSword", (Sword + "Utility", "ElementalistCombustingDash"));
+            Tap("utility", 0.05f);
+            var overlays = (System.Collections.IList)typeof(TemporaryOverlayManager)
+                .GetField("overlays", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            TemporaryOverlayInstance glow = overlays.Cast<TemporaryOverlayInstance>().Last();
+            Assert.Same(ElementalistModel.ElementGlowMaterial, glow.originalMaterial);
+            Assert.Equal(0.35f, glow.duration, 4);
+            // The body has no core transform, so the streak rides its root.
+            Transform streak = body.transform.Find("ElementalistCombustingDashStreak");
+            TrailRenderer[] trails = streak.GetComponentsInChildren<TrailRenderer>();
+            Assert.Equal(new[] { 0.6f, 0.36f, 0.15f }, trails.Select(t => (float)System.Math.Round(t.widthMultiplier, 4)));
+            Assert.Equal(new Color(1f, 0.4f, 0.08f), trails[0].colorGradient.Evaluate(0f));
+            Assert.Equal(0.356f, trails[1].colorGradient.Evaluate(0f).b, 4);
+            Assert.Equal(0.448f, trails[2].colorGradient.Evaluate(1f).b, 3);
+            Assert.Equal((1f, 0f, 0.35f), (trails[2].colorGradient.Evaluate(0.65f).a, trails[2].colorGradient.Evaluate(1f).a, trails[2].time));
+            Step(0.3f);
+            Assert.Null(streak.parent);
+            Assert.All(trails, t => Assert.False(t.emitting));
+            Step(0.5f);
+            Assert.False(streak);
+        }
+
+        // V19: Solar Flare's orb form hides the model, lights an orb of 0.3 m with two moons 1 m out wheeling at 720°/s;
+        // on leaving it the model comes back and the flame aura with its two shoulder spikes burns for the 2 s window.
+        [Fact]
+        public void V19_SolarFlare_OrbFormAndAura()
+        {
+            CharacterBody body = Respawn("InfernalSword", (Sword + "Utility", "ElementalistSolarFlare"));
+            Transform model = body.modelLocator.modelTransform;
+            Renderer[] shown = model.GetComponentsInChildren<Renderer>().Where(r => r.enabled).ToArray();
+            Tap("utility", 0.05f);
+            Assert.Equal(1, model.GetComponent<CharacterModel>().invisibilityCount);
+            Assert.All(shown, r => Assert.False(r.enabled));
+            Transform orb = body.transform.Find("ElementalistSolarFlareOrb");
+            Assert.Equal((8f, 6f), (orb.GetComponentInChildren<Light>().range, orb.GetComponentInChildren<Light>().intensity));
+            Assert.Equal(160f, orb.Find("Flames").GetComponent<ParticleSystem>().emission.rateOverTime.constant);
+            Transform moon = orb.Find("Orbit0/Moon");
+            Vector3 before = moon.position - orb.position;
+            Assert.Equal(1f, before.magnitude, 3);
+            Assert.Equal(56f, moon.Find("Flames").GetComponent<ParticleSystem>().emission.rateOverTime.constant, 3);
+            Step(0.25f);
+            // Half a turn in a quarter second.
+            Assert.Equal(-1f, Vector3.Dot(before, moon.position - orb.position), 2);
+
+            Step(1f);
+            Assert.False(orb);
+            Assert.Equal(0, model.GetComponent<CharacterModel>().invisibilityCount);
+            Assert.All(shown, r => Assert.True(r.enabled));
+            SolarFlareAura aura = body.GetComponent<SolarFlareAura>();
+            Assert.NotNull(aura);
+            Transform[] spikes = model.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("AuraSpike.")).ToArray();
+            Assert.Equal(new[] { "AuraSpike.l", "AuraSpike.r" }, spikes.Select(t => t.name));
+            Assert.All(spikes, t => Assert.Equal("chest", t.parent.name));
+            Assert.True(spikes[0].forward.y > 0.7f && spikes[0].forward.x < 0f && spikes[0].forward.z < 0f);
+            Step(2f);
+            Assert.False(aura);
+            Assert.All(spikes, t => Assert.False(t));
+        }
     }
 }
