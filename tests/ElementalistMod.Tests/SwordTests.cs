@@ -222,18 +222,20 @@ namespace ElementalistMod.Tests
             List<DamageReport> hits = Hits(() =>
             {
                 Tap("secondary");
+                Step(0.05f);
                 rise.Add(Player.characterMotor.velocity.y);
                 noFallDamage = (Player.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
                 Step(1.5f);
             });
-            Assert.InRange(rise[0], 15f * Mathf.Sqrt(2f) - 1f, 15f * Mathf.Sqrt(2f));
+            // jumpPower 15 × √2, less the first steps of gravity.
+            Assert.InRange(rise[0], 15f * Mathf.Sqrt(2f) - 2.5f, 15f * Mathf.Sqrt(2f));
             Assert.True(noFallDamage);
             DamageReport hit = Assert.Single(hits);
             Assert.Equal((inside, 7f, DamageSource.Secondary), (hit.victimBody, Coefficient(hit), hit.damageInfo.damageType.damageSource));
             Assert.Equal(0f, Player.transform.position.y);
             Assert.Equal(new[] { 0f, 1f }, Effects("ElementalistInscriptionEffect").Select(e => e.effectData.genericFloat).OrderBy(f => f).ToArray());
             Assert.Equal(0, (int)(Player.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage));
-            Assert.InRange(Player.skillLocator.secondary.cooldownRemaining, 5.4f, 5.5f);
+            Assert.InRange(Player.skillLocator.secondary.cooldownRemaining, 5.35f, 5.45f);
         }
 
         // J26: Thermal Vent, cast while sprinting, blasts 300% in 15 m with a stun and one Burn stack on each enemy hit.
