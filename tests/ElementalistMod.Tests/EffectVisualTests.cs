@@ -1,6 +1,7 @@
 using System.Linq;
 using ElementalistMod.Survivors.Elementalist;
 using ElementalistMod.Survivors.Elementalist.Components;
+using ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe;
 using ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword;
 using RoR2;
 using UnityEngine;
@@ -246,6 +247,97 @@ namespace ElementalistMod.Tests
             Step(2f);
             Assert.False(aura);
             Assert.All(spikes, t => Assert.False(t));
+        }
+
+        // V20: Magma Cleft's 6 m crack: a burst, flames 180/s, spouts (a burst, then 100/s) falling back, the seeded rock
+        // (275 vertices, 480 triangles) rising to (1.4, 0.8, 6) in 0.15 s and sinking at the end, a fading light.
+        [Fact]
+        public void V20_MagmaCleft_CrackSpoutsRockLight()
+        {
+            Respawn("ConflagrantAxe", ("ElementalistConflagrantAxeSecondary", "ElementalistMagmaCleft"));
+            GameHost.Press("secondary");
+            while (Live("ElementalistMagmaCleftEffect").Length == 0)
+            {
+                Step(1f / 60f);
+            }
+            GameHost.Release("secondary");
+            Transform cleft = Live("ElementalistMagmaCleftEffect").Single().transform;
+            ParticleSystem Part(string name) => cleft.Find(name).GetComponent<ParticleSystem>();
+            Assert.Equal(1, Part("Crack").emission.burstCount);
+            Assert.Equal(180f, Part("CrackFlames").emission.rateOverTime.curveMultiplier);
+            ParticleSystem spouts = Part("MagmaSpouts");
+            Assert.Equal((1, 100f, 1.6f), (spouts.emission.burstCount, spouts.emission.rateOverTime.curveMultiplier, spouts.main.gravityModifier.constant));
+            Assert.Equal((4.5f, 9f), (spouts.main.startSpeed.constantMin, spouts.main.startSpeed.constantMax));
+            Assert.Equal((180f, 0.15f), (Part("RockFlames").emission.rateOverTime.constant, Part("RockFlames").main.startDelay.constant));
+            Transform rock = cleft.Find("CleftRock");
+            Mesh mesh = rock.GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal((275, 1440), (mesh.vertexCount, mesh.triangles.Length));
+            Light light = cleft.GetComponentInChildren<Light>();
+            Assert.Equal(6f, light.range);
+            Assert.InRange(light.intensity, 6.7f, 8f);
+            Step(0.2f);
+            Assert.Equal(new Vector3(1.4f, 0.8f, 6f), rock.localScale);
+            Step(2.2f);
+            Assert.InRange(rock.localScale.y, 0.001f, 0.5f);
+            Assert.InRange(light.intensity, 0f, 0.5f);
+            Step(1.7f);
+            Assert.False(cleft);
+        }
+
+        // V21: while a body is Deflagrated its Weak effect is the orange clone with flames rising at 30/s and its Weak
+        // overlay the game's heat material; the game's prefab and material stay its own.
+        [Fact]
+        public void V21_DeflagratingStrike_FieryWeak()
+        {
+            GameObject weakEffect = CharacterBody.AssetReferences.weakTempEffectPrefab;
+            Material weakMaterial = CharacterModel.weakMaterial;
+            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 2.5f);
+            Respawn("ConflagrantAxe", ("ElementalistConflagrantAxeSecondary", "ElementalistDeflagratingStrike"));
+            GameHost.SetAim(new Vector3(0f, 1f, 2.5f));
+            Tap("secondary", 1.5f);
+            Assert.True(golem.HasBuff(RoR2Content.Buffs.Weak));
+            TemporaryVisualEffect fiery = golem.weakTempEffectInstance;
+            Assert.StartsWith("ElementalistDeflagratedEffect", fiery.name);
+            Assert.NotNull(fiery.GetComponent<FireAxeVisuals.FieryWeakTag>());
+            ParticleSystem flames = fiery.GetComponentsInChildren<ParticleSystem>().Single(p => p.name == "DeflagratedFlames");
+            Assert.Equal(30f, flames.emission.rateOverTime.constant);
+            Assert.Equal(new Color(1f, 0.45f, 0.08f), fiery.GetComponentsInChildren<ParticleSystem>().First().main.startColor.colorMax);
+            Assert.Contains(CharacterModel.yesChefHeatMaterial, golem.modelLocator.modelTransform.GetComponent<CharacterModel>().currentOverlays);
+            Assert.Same(weakEffect, CharacterBody.AssetReferences.weakTempEffectPrefab);
+            Assert.Same(weakMaterial, CharacterModel.weakMaterial);
+        }
+
+        // V22: the skull of the 16×16 placeholder icon's 122 opaque pixels, 1.6 m over the head and rising, turned to the
+        // camera, growing from 0.6 of 1.6 m, spewing 5 flames a point a second and 45 licks; gone at 1.8 s.
+        [Fact]
+        public void V22_ExecutionerSkull_FromTheIconsPixels()
+        {
+            Transform camera = Camera.main.transform;
+            camera.position = new Vector3(10f, 0f, 0f);
+            try
+            {
+                CharacterBody body = Respawn("ConflagrantAxe", ("ElementalistConflagrantAxeUtility", "ElementalistSuperheatedExecutioner"));
+                Assert.Equal(122, FireAxeVisuals.SkullPoints().Length);
+                Tap("utility", 0f);
+                Transform skull = Live("ElementalistExecutionerSkull").Single().transform;
+                float over = body.corePosition.y + body.characterMotor.capsuleHeight * 0.5f + 1.6f;
+                Assert.InRange(skull.position.y, over, over + 0.05f);
+                Assert.InRange(skull.localScale.x, 0.96f, 1.1f);
+                Assert.Equal(-1f, skull.forward.x, 3);
+                Step(0.5f);
+                Assert.InRange(skull.Find("SkullFlames").GetComponent<ParticleSystem>().particleCount, 300, 340);
+                Assert.InRange(skull.Find("SkullLicks").GetComponent<ParticleSystem>().particleCount, 22, 26);
+                Assert.NotNull(body.GetComponent<SolarFlareAura>());
+                Step(0.7f);
+                Assert.InRange(skull.position.y, over + 0.75f, over + 0.8f);
+                Assert.Equal(1.36f, skull.localScale.x, 2);
+                Step(0.7f);
+                Assert.False(skull);
+            }
+            finally
+            {
+                camera.position = Vector3.zero;
+            }
         }
     }
 }
