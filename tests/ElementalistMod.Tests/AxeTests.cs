@@ -59,6 +59,18 @@ namespace ElementalistMod.Tests
             return (Spawn("GolemMaster", 0f, 0f, near), Spawn("GolemMaster", 0f, 0f, far));
         }
 
+        // One hit of damage straight through the victim's TakeDamage, as the game's attacks deal it, tagged with the
+        // modded type when given; no proc, so the Burn passive stays out of it. The report it made.
+        private static DamageReport Deal(CharacterBody victim, GameObject attacker, float damage, bool crit, DamageAPI.ModdedDamageType? type)
+        {
+            var info = new DamageInfo { attacker = attacker, damage = damage, crit = crit, procCoefficient = 0f, position = victim.corePosition };
+            if (type.HasValue)
+            {
+                info.AddModdedDamageType(type.Value);
+            }
+            return Assert.Single(Hits(() => victim.healthComponent.TakeDamage(info)));
+        }
+
         // The damage reports dealt while act runs.
         private static List<DamageReport> Hits(Action act)
         {
@@ -294,6 +306,109 @@ namespace ElementalistMod.Tests
             Step(3f);
             Assert.False(Player.HasBuff(FireAxeSkills.executionerBuff));
             Assert.Equal(7f, Player.moveSpeed, 3);
+        }
+
+        // J30/J31 rules: the Chop's bonus stops at six stacks and needs an attacker body; the Cleave falls from 4/3 at
+        // 2 m to 1 at 6 m, and a non-crit gives no barrier.
+        [Fact]
+        public void J30_J31_ChopCapAndAttackerCleaveFalloffAndNoCritBarrier()
+        {
+            Axe();
+            (CharacterBody near, CharacterBody far) = GolemsAt(4f, 8f);
+            ElementalistBurn.Apply(near, null, 8);
+            Assert.Equal(30f * 1.6f * GolemArmor, Deal(near, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+            Assert.Equal(30f * GolemArmor, Deal(near, null, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+            Assert.Equal(30f * GolemArmor, Deal(far, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+
+            Assert.Equal(36f * 3.5f / 3f * GolemArmor, Deal(near, Player.gameObject, 36f, false, FireAxeSkills.blisteringCleaveDamageType).damageDealt, 3);
+            Assert.Equal(36f * GolemArmor, Deal(far, Player.gameObject, 36f, false, FireAxeSkills.blisteringCleaveDamageType).damageDealt, 3);
+            Assert.Equal(0f, Player.healthComponent.barrier);
+        }
+
+        // J38 rules: strictly below 25% only; on top of the Chop's factor; any hit the buffed attacker deals, Burn
+        // ticks included; none once the buff is gone.
+        [Fact]
+        public void J38_Executioner_StrictThresholdStacksWithChopAndBurnTicks()
+        {
+            Axe(("ElementalistConflagrantAxeUtility", "ElementalistSuperheatedExecutioner"));
+            (CharacterBody low, CharacterBody quarter) = GolemsAt(4f, 8f);
+            Tap("utility");
+            quarter.healthComponent.health = 120f;
+            low.healthComponent.health = 119f;
+            Assert.Equal(30f * GolemArmor, Deal(quarter, Player.gameObject, 30f, false, null).damageDealt, 3);
+            DamageReport plain = Deal(low, Player.gameObject, 30f, false, null);
+            Assert.Equal(60f * GolemArmor, plain.damageDealt, 3);
+            Assert.Equal(DamageColorIndex.WeakPoint, plain.damageInfo.damageColorIndex);
+            ElementalistBurn.Apply(low, Player, 4);
+            Assert.Equal(30f * 1.4f * 2f * GolemArmor, Deal(low, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+
+            low.healthComponent.health = 119f;
+            List<DamageReport> ticks = Hits(() => Step(1f)).Where(hit => hit.victimBody == low).ToList();
+            Assert.NotEmpty(ticks);
+            Assert.All(ticks, tick => Assert.Equal(DamageColorIndex.WeakPoint, tick.damageInfo.damageColorIndex));
+            ElementalistBurn.ConsumeAll(low);
+            Step(3.2f);
+            Assert.False(Player.HasBuff(FireAxeSkills.executionerBuff));
+            low.healthComponent.health = 100f;
+            Assert.Equal(30f * GolemArmor, Deal(low, Player.gameObject, 30f, false, null).damageDealt, 3);
+        }
+
+        // J32 rule: a crit never rolls the Rend's own Burn; it gets just the one stack every crit gives (J19).
+        [Fact]
+        public void J32_FlaringRend_CritsBurnOnlyThroughThePassive()
+        {
+            Axe(("ElementalistConflagrantAxePrimary", "ElementalistFlaringRend"));
+            var golems = new[] { GolemAhead(), Spawn("GolemMaster", 2f, 0f, 1.5f), Spawn("GolemMaster", -2f, 0f, 1.5f) };
+            ElementalistDebug.alwaysCrit = true;
+            Player.RecalculateStats();
+            try
+            {
+                Assert.Equal(3, TapHits("primary", 0.5f).Count(hit => hit.damageInfo.crit));
+            }
+            finally
+            {
+                ElementalistDebug.alwaysCrit = false;
+                Player.RecalculateStats();
+            }
+            Assert.All(golems, golem => Assert.Equal(1, ElementalistBurn.GetStacks(golem)));
+        }
+
+        // J36 rules: a primary press ends the charge early; a mass right at the threshold counts as heavy.
+        [Fact]
+        public void J36_FieryCharge_PrimaryEndsItAndTheThresholdIsHeavy()
+        {
+            Axe();
+            GameHost.SetAim(new Vector3(0f, 1f, 1000f));
+            Tap("utility");
+            Step(0.3f);
+            Tap("primary");
+            Step(0.05f);
+            Assert.IsNotType<FieryCharge>(EntityStateMachine.FindByCustomName(Player.gameObject, "Body").state);
+            Assert.False(Player.HasBuff(FireAxeSkills.fieryChargeArmorBuff));
+
+            CharacterBody commando = Spawn("CommandoMonsterMaster", 0f, 0f, Player.transform.position.z + 4f);
+            commando.characterMotor.mass = FireAxeSkills.HeavyMassThreshold;
+            Step(6f);
+            Assert.Single(On(TapHits("utility", 0.2f), commando));
+            Assert.True(Player.characterMotor.velocity.z < 0f);
+        }
+
+        // J35/J36: aiming straight down puts the Cleft's blast at the feet; aiming straight up charges along the
+        // body's facing.
+        [Fact]
+        public void J35_J36_StraightDownOrUpAim()
+        {
+            Axe(("ElementalistConflagrantAxeSecondary", "ElementalistMagmaCleft"));
+            CharacterBody behind = Spawn("GolemMaster", 0f, 0f, -4f);
+            GameHost.SetAim(new Vector3(0f, -10f, 0f));
+            Assert.Single(On(TapHits("secondary", 0.5f), behind));
+
+            Axe();
+            GameHost.SetAim(new Vector3(0f, 100f, 0f));
+            Tap("utility");
+            Step(0.3f);
+            Assert.Equal(21f, Vector3.Dot(Player.characterMotor.velocity, Player.characterDirection.forward), 3);
+            Assert.Equal(0f, Player.characterMotor.velocity.y);
         }
     }
 }
