@@ -112,7 +112,11 @@ public static class AkSoundEngine
 
 public static class AkBankManager
 {
+    // Stand-in only: each bank asked for, in order, so the host can see what was loaded (sounds do nothing here).
+    public static readonly System.Collections.Generic.List<string> requestedBanks = new System.Collections.Generic.List<string>();
+
     public static void LoadBankAsync(string name, AkCallbackManager.BankCallback callback = null)
     {
+        requestedBanks.Add(name);
     }
 }
