@@ -21,27 +21,7 @@ namespace ElementalistMod.Tests
         // The player with the axe and these variants, its crit chance at 0 so no hit rolls a crit.
         private static CharacterBody Axe(params (string row, string skill)[] choices)
         {
-            CharacterBody body = Respawn("ConflagrantAxe", choices);
-            body.baseCrit = 0f;
-            body.RecalculateStats();
-            return body;
-        }
-
-        private static void Tap(string button)
-        {
-            GameHost.Press(button);
-            Step(1f / 30f);
-            GameHost.Release(button);
-        }
-
-        // The damage reports dealt while the button is tapped and the seconds pass.
-        private static List<DamageReport> TapHits(string button, float seconds)
-        {
-            return Hits(() =>
-            {
-                Tap(button);
-                Step(seconds);
-            });
+            return RespawnNoCrit("ConflagrantAxe", choices);
         }
 
         // A Golem 2 m ahead, aimed at.
@@ -57,23 +37,6 @@ namespace ElementalistMod.Tests
         {
             GameHost.SetAim(new Vector3(0f, 1f, 5f));
             return (Spawn("GolemMaster", 0f, 0f, near), Spawn("GolemMaster", 0f, 0f, far));
-        }
-
-        // The damage reports dealt while act runs.
-        private static List<DamageReport> Hits(Action act)
-        {
-            var hits = new List<DamageReport>();
-            Action<DamageReport> record = hits.Add;
-            GlobalEventManager.onServerDamageDealt += record;
-            try
-            {
-                act();
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= record;
-            }
-            return hits;
         }
 
         private static List<DamageReport> On(List<DamageReport> hits, CharacterBody victim)

@@ -16,36 +16,19 @@ namespace ElementalistMod.Tests
 {
     public class CrossbowTests : GameTest
     {
-        private const string Crossbow = "SmolderingCrossbow";
-
-        // The direct hits (no DoT ticks) dealt while act runs.
-        private static List<DamageReport> Hits(Action act)
+        // The player with the crossbow and these variants, its crit chance at 0 so no hit rolls a crit (and adds
+        // Burn through the passive).
+        private static CharacterBody Crossbow(params (string row, string skill)[] choices)
         {
-            var hits = new List<DamageReport>();
-            Action<DamageReport> record = report =>
-            {
-                if ((report.damageInfo.damageType.damageType & DamageType.DoT) == 0)
-                {
-                    hits.Add(report);
-                }
-            };
-            GlobalEventManager.onServerDamageDealt += record;
-            try
-            {
-                act();
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= record;
-            }
-            return hits;
+            return RespawnNoCrit("SmolderingCrossbow", choices);
         }
 
-        private static void Tap(string button)
+        // A Golem 10 m ahead, aimed at.
+        private CharacterBody GolemAhead()
         {
-            GameHost.Press(button);
-            Step(1f / 30f);
-            GameHost.Release(button);
+            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
+            GameHost.SetAim(golem.corePosition);
+            return golem;
         }
 
         private static GameObject[] Live(string name)
@@ -58,9 +41,8 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J39_CrossbowShot_BoltFliesWithModelGhostAndEmbedsInGround()
         {
-            CharacterBody player = Respawn(Crossbow);
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
-            GameHost.SetAim(golem.corePosition);
+            CharacterBody player = Crossbow();
+            CharacterBody golem = GolemAhead();
             List<DamageReport> hits = Hits(() =>
             {
                 Tap("primary");
@@ -93,7 +75,7 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J39_EmbedOnlyOnTerrainScaledByBolt()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"),
+            Crossbow(("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"),
                 ("ElementalistSmolderingCrossbowSecondary", "ElementalistPyrobolt"));
             GameHost.SetAim(new Vector3(0f, 0f, 6f));
             GameHost.Press("primary");
@@ -112,9 +94,8 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J40_BlisteringBolts_HitsStackAttackSpeedThenClearTogether()
         {
-            CharacterBody player = Respawn(Crossbow);
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
-            GameHost.SetAim(golem.corePosition);
+            CharacterBody player = Crossbow();
+            CharacterBody golem = GolemAhead();
             List<DamageReport> hits = Hits(() =>
             {
                 GameHost.Press("primary");
@@ -140,7 +121,7 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J41_FlaringBolt_FullChargePiercesFor500()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"));
+            Crossbow(("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"));
             CharacterBody near = Spawn("GolemMaster", 0f, 0f, 10f);
             CharacterBody far = Spawn("GolemMaster", 0f, 0f, 20f);
             GameHost.SetAim(new Vector3(0f, near.corePosition.y, 30f));
@@ -163,7 +144,7 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J41_TapFiresAtOnceAndDamageFollowsCharge()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"));
+            Crossbow(("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"));
             CharacterBody near = Spawn("GolemMaster", 0f, 0f, 10f);
             Spawn("GolemMaster", 0f, 0f, 20f);
             GameHost.SetAim(new Vector3(0f, near.corePosition.y, 30f));
@@ -191,16 +172,11 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J42_VolatileBolt_SticksThenExplodes()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowPrimary", "ElementalistVolatileBolt"));
-            CharacterBody struck = Spawn("GolemMaster", 0f, 0f, 10f);
+            Crossbow(("ElementalistSmolderingCrossbowPrimary", "ElementalistVolatileBolt"));
+            CharacterBody struck = GolemAhead();
             CharacterBody beside = Spawn("GolemMaster", 2f, 0f, 10f);
             Spawn("GolemMaster", 8f, 0f, 10f);
-            GameHost.SetAim(struck.corePosition);
-            List<DamageReport> impact = Hits(() =>
-            {
-                Tap("primary");
-                Step(0.4f);
-            });
+            List<DamageReport> impact = TapHits("primary", 0.4f);
             Assert.Same(struck, Assert.Single(impact).victimBody);
             Assert.Equal(6f, impact[0].damageInfo.damage);
             GameObject bolt = Assert.Single(Live("ElementalistVolatileBolt"));
@@ -217,9 +193,8 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J43_SizzlingVolley_FiveBoltsThenCooldown()
         {
-            CharacterBody player = Respawn(Crossbow);
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
-            GameHost.SetAim(golem.corePosition);
+            CharacterBody player = Crossbow();
+            CharacterBody golem = GolemAhead();
             List<DamageReport> hits = Hits(() =>
             {
                 Tap("secondary");
@@ -240,17 +215,12 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J43_MoreBoltsWithAttackSpeed()
         {
-            CharacterBody player = Respawn(Crossbow);
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
-            GameHost.SetAim(golem.corePosition);
+            CharacterBody player = Crossbow();
+            CharacterBody golem = GolemAhead();
             player.AddTimedBuff(FireCrossbowSkills.overheatedBuff, 3f);
             Step(0.05f);
             Assert.Equal(1.3f, player.attackSpeed, 4);
-            Assert.Equal(6, Hits(() =>
-            {
-                Tap("secondary");
-                Step(1f);
-            }).Count);
+            Assert.Equal(6, TapHits("secondary", 1f).Count);
         }
 
         // J44: the bola does nothing on impact; 0.5 s after sticking it pulls the non-boss enemies within 15 m to it,
@@ -258,13 +228,12 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J44_BlazingBola_PullsNonBossEnemiesThenStunningBlast()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowSecondary", "ElementalistBlazingBola"));
-            CharacterBody struck = Spawn("GolemMaster", 0f, 0f, 10f);
+            Crossbow(("ElementalistSmolderingCrossbowSecondary", "ElementalistBlazingBola"));
+            CharacterBody struck = GolemAhead();
             CharacterBody side = Spawn("GolemMaster", 10f, 0f, 12f);
             CharacterBody boss = Spawn("GolemMaster", -8f, 0f, 10f);
             boss.isChampion = true;
             CharacterBody away = Spawn("GolemMaster", 0f, 0f, 30f);
-            GameHost.SetAim(struck.corePosition);
             string[] log = null;
             List<DamageReport> hits = Hits(() =>
             {
@@ -290,7 +259,7 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J44_BolaStuckInMapOrNeverStuck()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowSecondary", "ElementalistBlazingBola"));
+            Crossbow(("ElementalistSmolderingCrossbowSecondary", "ElementalistBlazingBola"));
             CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
             GameHost.SetAim(new Vector3(0f, 0f, 4f));
             string[] log = null;
@@ -315,37 +284,28 @@ namespace ElementalistMod.Tests
             Assert.Empty(Live("ElementalistBlazingBola"));
         }
 
-        // J45: a 150% bolt that gives the target 3 Burn stacks (one more when the hit crits, from the passive).
+        // J45: a 150% bolt that gives the target 3 Burn stacks.
         [Fact]
         public void J45_Pyrobolt_Inflicts3BurnStacks()
         {
-            Respawn(Crossbow, ("ElementalistSmolderingCrossbowSecondary", "ElementalistPyrobolt"));
-            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 10f);
-            GameHost.SetAim(golem.corePosition);
-            DamageReport hit = Assert.Single(Hits(() =>
-            {
-                Tap("secondary");
-                Step(0.5f);
-            }));
+            Crossbow(("ElementalistSmolderingCrossbowSecondary", "ElementalistPyrobolt"));
+            CharacterBody golem = GolemAhead();
+            DamageReport hit = Assert.Single(TapHits("secondary", 0.5f), hit => hit.damageInfo.procCoefficient > 0f);
             Assert.Equal(18f, hit.damageInfo.damage);
             Assert.Equal(DamageSource.Secondary, hit.damageInfo.damageType.damageSource);
-            Assert.Equal(hit.damageInfo.crit ? 4 : 3, ElementalistBurn.GetStacks(golem));
+            Assert.Equal(3, ElementalistBurn.GetStacks(golem));
         }
 
         // J46: a 10 m blast at the feet for 150%, the body launched up 26 and back 32 m/s, facing held on the aim.
         [Fact]
         public void J46_ExplosiveBlast_BlastsAtFeetAndLaunchesUpAndBack()
         {
-            CharacterBody player = Respawn(Crossbow);
+            CharacterBody player = Crossbow();
             CharacterBody near = Spawn("GolemMaster", 0f, 0f, 6f);
             Spawn("GolemMaster", 0f, 0f, 15f);
             GameHost.SetAim(new Vector3(0f, 1.5f, 10f));
             GameHost.SetMove(1f, 0f);
-            DamageReport hit = Assert.Single(Hits(() =>
-            {
-                Tap("utility");
-                Step(0.05f);
-            }));
+            DamageReport hit = Assert.Single(TapHits("utility", 0.05f));
             Assert.Same(near, hit.victimBody);
             Assert.Equal(18f, hit.damageInfo.damage);
             Assert.Equal(DamageSource.Utility, hit.damageInfo.damageType.damageSource);
@@ -365,16 +325,12 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J47_SmokeBomb_CloaksAndDropsEnemyTarget()
         {
-            CharacterBody player = Respawn(Crossbow, ("ElementalistSmolderingCrossbowUtility", "ElementalistSmokeBomb"));
+            CharacterBody player = Crossbow(("ElementalistSmolderingCrossbowUtility", "ElementalistSmokeBomb"));
             CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 6f);
             BaseAI ai = golem.master.GetComponent<BaseAI>();
             Step(0.1f);
             Assert.Same(player, ai.currentEnemy.characterBody);
-            DamageReport hit = Assert.Single(Hits(() =>
-            {
-                Tap("utility");
-                Step(0.5f);
-            }));
+            DamageReport hit = Assert.Single(TapHits("utility", 0.5f));
             Assert.Same(golem, hit.victimBody);
             Assert.Equal(12f, hit.damageInfo.damage);
             Assert.True(player.HasBuff(RoR2Content.Buffs.Cloak));
@@ -392,7 +348,7 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J47_CloakOnlyInsideZone()
         {
-            CharacterBody player = Respawn(Crossbow, ("ElementalistSmolderingCrossbowUtility", "ElementalistSmokeBomb"));
+            CharacterBody player = Crossbow(("ElementalistSmolderingCrossbowUtility", "ElementalistSmokeBomb"));
             Tap("utility");
             GameHost.SetMove(0f, -1f);
             Step(1f);
@@ -406,7 +362,7 @@ namespace ElementalistMod.Tests
         [Fact]
         public void J48_OverheatedSystems_SpeedsUpFor4Seconds()
         {
-            CharacterBody player = Respawn(Crossbow, ("ElementalistSmolderingCrossbowUtility", "ElementalistOverheatedSystems"));
+            CharacterBody player = Crossbow(("ElementalistSmolderingCrossbowUtility", "ElementalistOverheatedSystems"));
             Tap("utility");
             Step(0.1f);
             Assert.True(player.HasBuff(FireCrossbowSkills.overheatedBuff));

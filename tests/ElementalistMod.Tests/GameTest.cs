@@ -50,9 +50,53 @@ namespace ElementalistMod.Tests
             return body;
         }
 
+        // As Respawn, with the body's crit chance at 0 so no hit rolls a crit.
+        protected static CharacterBody RespawnNoCrit(string weapon, params (string row, string skill)[] choices)
+        {
+            CharacterBody body = Respawn(weapon, choices);
+            body.baseCrit = 0f;
+            body.RecalculateStats();
+            return body;
+        }
+
         protected static void Step(float seconds)
         {
             GameHost.Step(seconds);
+        }
+
+        // Holds the button over two frames, so at least one fixed step reads it.
+        protected static void Tap(string button)
+        {
+            GameHost.Press(button);
+            Step(1f / 30f);
+            GameHost.Release(button);
+        }
+
+        // The damage reports dealt while act runs.
+        protected static List<DamageReport> Hits(Action act)
+        {
+            var hits = new List<DamageReport>();
+            Action<DamageReport> record = hits.Add;
+            GlobalEventManager.onServerDamageDealt += record;
+            try
+            {
+                act();
+            }
+            finally
+            {
+                GlobalEventManager.onServerDamageDealt -= record;
+            }
+            return hits;
+        }
+
+        // The damage reports dealt while the button is tapped and the seconds pass.
+        protected static List<DamageReport> TapHits(string button, float seconds)
+        {
+            return Hits(() =>
+            {
+                Tap(button);
+                Step(seconds);
+            });
         }
 
         // The lines printed while act runs: the mod's log lines and chat messages.

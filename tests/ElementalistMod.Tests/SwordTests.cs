@@ -15,39 +15,15 @@ namespace ElementalistMod.Tests
     public class SwordTests : GameTest
     {
         // The player's hits while act runs, Burn ticks left out.
-        private static List<DamageReport> Hits(Action act)
+        private static new List<DamageReport> Hits(Action act)
         {
-            var hits = new List<DamageReport>();
-            Action<DamageReport> record = report =>
-            {
-                if (report.attackerBody == Player && report.damageInfo.damageType.damageType != DamageType.DoT)
-                {
-                    hits.Add(report);
-                }
-            };
-            GlobalEventManager.onServerDamageDealt += record;
-            try
-            {
-                act();
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= record;
-            }
-            return hits;
+            return GameTest.Hits(act).Where(report => report.attackerBody == Player && report.damageInfo.damageType.damageType != DamageType.DoT).ToList();
         }
 
         // A hit's damage as a coefficient of the player's damage (before crit and armour).
         private static float Coefficient(DamageReport hit)
         {
             return (float)Math.Round(hit.damageInfo.damage / Player.damage, 3);
-        }
-
-        private static void Tap(string button)
-        {
-            GameHost.Press(button);
-            Step(1f / 30f);
-            GameHost.Release(button);
         }
 
         private static ComboSkillDef.ComboInstanceData Combo => (ComboSkillDef.ComboInstanceData)Player.skillLocator.primary.skillInstanceData;
