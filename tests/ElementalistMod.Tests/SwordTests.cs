@@ -240,5 +240,106 @@ namespace ElementalistMod.Tests
             Assert.True(Player.isSprinting);
             Assert.InRange(Player.skillLocator.secondary.cooldownRemaining, 5.9f, 6f);
         }
+
+        private static Vector3 Flat(Vector3 v)
+        {
+            return new Vector3(v.x, 0f, v.z);
+        }
+
+        // J27: Ember Trail slides along the aim at 5 times move speed, hits 150% once, and leaves the game's fire
+        // trail: 75% of damage per second within 2 m for 3 s, detached at the end and gone 3.5 s later.
+        [Fact]
+        public void J27_EmberTrailSlideAndBurningGround()
+        {
+            Respawn("InfernalSword");
+            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 4f);
+            CharacterBody aside = Spawn("GolemMaster", 6f, 0f, 6f);
+            GameHost.SetAim(new Vector3(0f, 1.5f, 30f));
+            Assert.Equal("ElementalistEmberTrail", Player.skillLocator.utility.skillDef.skillName);
+            DamageTrail trail = null;
+            Vector3 velocity = Vector3.zero;
+            List<DamageReport> hits = Hits(() =>
+            {
+                Tap("utility");
+                Step(0.05f);
+                velocity = Player.characterMotor.velocity;
+                trail = Assert.Single(UnityEngine.Object.FindObjectsOfType<DamageTrail>());
+                Assert.Equal(("FireTrail(Clone)", Player.transform, Player.gameObject), (trail.name, trail.transform.parent, trail.owner));
+                Assert.Equal((0.75f * Player.damage, 3f, 2f, true), (trail.damagePerSecond, trail.pointLifetime, trail.radius, trail.active));
+                Step(1f);
+                Assert.Equal((null, false), (trail.transform.parent, trail.active));
+                Step(3f);
+            });
+            Assert.InRange(velocity.z, 4.8f * 7f, 5f * 7f);
+            Assert.Equal(0f, Flat(velocity).normalized.x);
+            DamageReport slide = Assert.Single(hits, hit => hit.damageInfo.inflictor == Player.gameObject);
+            Assert.Equal((golem, 1.5f, DamageSource.Utility), (slide.victimBody, Coefficient(slide), slide.damageInfo.damageType.damageSource));
+            DamageReport[] burning = hits.Where(hit => hit.damageInfo.inflictor == trail.gameObject).ToArray();
+            Assert.All(burning, hit => Assert.Equal((golem, 0.15f), (hit.victimBody, Coefficient(hit))));
+            // Every 0.2 s while the point the slide laid by the golem lasts (3 s).
+            Assert.InRange(burning.Length, 14, 17);
+            Assert.DoesNotContain(hits, hit => hit.victimBody == aside);
+            Step(0.6f);
+            Assert.True(trail == null);
+        }
+
+        // J28: Combusting Dash holds three charges, one back every 3 s; each dashes 0.2 s at 8 times move speed for
+        // 100%, then the speed is clamped to move speed.
+        [Fact]
+        public void J28_CombustingDashCharges()
+        {
+            Respawn("InfernalSword", ("ElementalistInfernalSwordUtility", "ElementalistCombustingDash"));
+            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 5f);
+            GameHost.SetAim(new Vector3(0f, 1.5f, 60f));
+            GenericSkill utility = Player.skillLocator.utility;
+            var speeds = new List<float>();
+            List<DamageReport> hits = Hits(() => Taps("utility", new[] { 0.05f, 0.3f, 0.3f, 0.3f, 0.3f }, i => speeds.Add(Player.characterMotor.velocity.magnitude)));
+            Assert.Equal(8f * 7f, speeds[0], 0.01f);
+            Assert.All(speeds.Skip(1), speed => Assert.True(speed <= 7.01f, speed.ToString()));
+            DamageReport hit = Assert.Single(hits);
+            Assert.Equal((golem, 1f, 0.5f, DamageSource.Utility), (hit.victimBody, Coefficient(hit), hit.damageInfo.procCoefficient, hit.damageInfo.damageType.damageSource));
+            // Three dashes in: the fourth press found no charge and left the body where it stood.
+            Assert.Equal(0, utility.stock);
+            float z = Player.transform.position.z;
+            Assert.InRange(z, 3f * 11.2f, 3f * 11.2f + 4f);
+            Step(3.1f - 4 * 0.3f - 0.05f + 0.3f);
+            Assert.Equal(1, utility.stock);
+            Assert.Equal(z, Player.transform.position.z);
+        }
+
+        // J29: Solar Flare: for 1 s untargetable, flying, +100% move speed, debuffs cleansed, no skills; then +1.0 on
+        // primary coefficients for 2 s, and the aura.
+        [Fact]
+        public void J29_SolarFlareOrbThenEmpower()
+        {
+            Respawn("InfernalSword", ("ElementalistInfernalSwordUtility", "ElementalistSolarFlare"));
+            CharacterBody golem = Spawn("GolemMaster", 0f, 0f, 3f);
+            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            ElementalistBurn.Apply(Player, golem, 2);
+            Tap("utility");
+            Step(0.1f);
+            Assert.True(Player.HasBuff(FireSwordSkills.solarFlareBuff));
+            Assert.Equal(0, Burn(Player));
+            Assert.Equal(7f * 2f * 1.45f, Player.moveSpeed, 0.01f);
+            Assert.True(Player.characterMotor.isFlying);
+            List<DamageReport> during = GameTest.Hits(() =>
+            {
+                new BlastAttack { attacker = golem.gameObject, teamIndex = TeamIndex.Monster, position = Player.corePosition, radius = 5f, baseDamage = 50f }.Fire();
+                Tap("primary");
+                Tap("secondary");
+                Step(0.3f);
+            });
+            Assert.Empty(during);
+            Assert.Equal(1, Player.skillLocator.secondary.stock);
+            Step(0.6f);
+            Assert.False(Player.HasBuff(FireSwordSkills.solarFlareBuff));
+            Assert.True(Player.HasBuff(FireSwordSkills.solarFlareEmpowerBuff));
+            Assert.False(Player.characterMotor.isFlying);
+            Assert.NotNull(Player.GetComponent<SolarFlareAura>());
+            List<DamageReport> empowered = Hits(() => Taps("primary", new[] { 0.7f }));
+            Assert.Equal(new[] { 2.2f }, empowered.Select(Coefficient).ToArray());
+            Step(1.4f);
+            Assert.False(Player.HasBuff(FireSwordSkills.solarFlareEmpowerBuff));
+        }
     }
 }
