@@ -34,14 +34,6 @@ namespace ElementalistMod.Tests
 
         private static Transform Model(CharacterBody body) => body.modelLocator.modelTransform;
 
-        // Pressed for one frame's worth of fixed steps, then let go.
-        private static void Tap(string button)
-        {
-            GameHost.Press(button);
-            Step(1f / 30f);
-            GameHost.Release(button);
-        }
-
         // J2: each token answers its text from the game's language, the numbers and armour figure baked in.
         [Fact]
         public void J2_TokensAnswerTheirTexts()
