@@ -250,7 +250,7 @@ namespace ElementalistMod.Tests
         }
 
         // J11: the SwordGroup's box hangs under the aim pivot, which pitches up 30° with a 30° aim; AxeWideGroup's box
-        // sits where the sword's does, twice as wide.
+        // sits where the sword's does, twice as wide; without a sword box there is no wide group.
         [Fact]
         public void J11_SwordPivotFollowsAimAndAxeGroupIsWide()
         {
@@ -273,6 +273,13 @@ namespace ElementalistMod.Tests
             GameHost.SetAim(body.inputBank.aimOrigin + Vector3.forward * 10f);
             Step(0.05f);
             Assert.True(Vector3.Distance(Vector3.forward, pivot.localRotation * Vector3.forward) < 0.001f);
+
+            // A model without a SwordHitbox gets no wide group, and says why.
+            var bare = new GameObject("BareModel");
+            bare.AddComponent<ChildLocator>();
+            Assert.Contains(Capture(() => FireAxeSkills.CreateWideHitBox(bare)), line => line.EndsWith("Missing SwordHitbox, Flaring Rend won't hit anything"));
+            Assert.Empty(bare.GetComponents<HitBoxGroup>());
+            UnityEngine.Object.Destroy(bare);
         }
 
         // J12: the Elementalist's jump clears the air-control lock a sail set in the air; a Golem's jump keeps it, and
@@ -308,7 +315,6 @@ namespace ElementalistMod.Tests
             Assert.Equal(TextureWrapMode.Clamp, icon.texture.wrapMode);
             Assert.Equal(new Rect(0f, 0f, 4f, 4f), icon.rect);
             Assert.Equal(new Vector2(0.5f, 0.5f), icon.pivot);
-            Assert.Equal(4, Player.portraitIcon.width);
 
             Sprite fallback = icon;
             Sprite loaded = null;

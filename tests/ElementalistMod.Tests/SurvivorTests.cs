@@ -6,7 +6,7 @@ namespace ElementalistMod.Tests
 {
     public class SurvivorTests : GameTest
     {
-        // J1: the body's base stats at level 1, its name and subtitle, and IsElementalist.
+        // J1: the body's base stats at level 1, its name and subtitle, portrait, crosshair and pod, and IsElementalist.
         [Fact]
         public void J1_BodyStatsNameAndIdentity()
         {
@@ -20,6 +20,9 @@ namespace ElementalistMod.Tests
             Assert.Equal(2, body.maxJumpCount);
             Assert.Equal("Elementalist", Language.GetString(body.baseNameToken));
             Assert.Equal("Wielder of Elements", Language.GetString(body.subtitleNameToken));
+            Assert.Equal(4, body.portraitIcon.width);
+            Assert.Equal("StandardCrosshair", body.defaultCrosshairPrefab.name);
+            Assert.Equal("SurvivorPod", body.preferredPodPrefab.name);
             Assert.True(ElementalistSurvivor.IsElementalist(body));
             Assert.False(ElementalistSurvivor.IsElementalist(Spawn("GolemMaster", 0f, 0f, 10f)));
         }
