@@ -2,9 +2,12 @@ using System.Linq;
 using ElementalistMod.Survivors.Elementalist;
 using ElementalistMod.Survivors.Elementalist.Components;
 using ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe;
+using ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow;
 using ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword;
 using RoR2;
+using RoR2.Projectile;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ElementalistMod.Tests
@@ -338,6 +341,156 @@ namespace ElementalistMod.Tests
             {
                 camera.position = Vector3.zero;
             }
+        }
+
+        // V23: the bolt's ghost is the model's bolt (three meshes and a trail) following the bolt; on the ground it
+        // leaves the embedded bolt, sunk along its flight, for 5 s; the Flaring piercing ghost ×2, Pyrobolt's ×1.5,
+        // Volatile's meshes under "Shake".
+        [Fact]
+        public void V23_CrossbowBoltGhosts()
+        {
+            Respawn("SmolderingCrossbow");
+            GameHost.SetAim(new Vector3(0f, 0f, 8f));
+            Tap("primary", 0f);
+            ProjectileController bolt = null;
+            while (!bolt)
+            {
+                Step(1f / 60f);
+                bolt = Object.FindObjectsOfType<ProjectileController>().FirstOrDefault(p => p.ghost);
+            }
+            Transform ghost = bolt.ghost.transform;
+            Assert.StartsWith("ElementalistCrossbowBoltGhost", ghost.name);
+            string[] meshes = { "CrossbowBolt", "CrossbowBoltOrange", "CrossbowBoltGlow" };
+            Assert.Equal(meshes, ghost.GetComponentsInChildren<MeshFilter>().Select(m => m.name));
+            Assert.NotNull(ghost.Find("Trail"));
+            Step(1f / 60f);
+            Assert.Equal(bolt.transform.position, ghost.position);
+            while (Live("ElementalistEmbeddedBolt").Length == 0)
+            {
+                Step(1f / 60f);
+            }
+            Transform embedded = Live("ElementalistEmbeddedBolt").Single().transform;
+            Assert.Equal(meshes, embedded.GetComponentsInChildren<MeshFilter>().Select(m => m.name));
+            Assert.InRange(embedded.position.y, -0.1f, -0.01f);
+            Step(5.1f);
+            Assert.False(embedded);
+
+            float Scale(GameObject projectile) => projectile.GetComponent<ProjectileController>().ghostPrefab.transform.localScale.x;
+            float one = FireCrossbowSkills.boltGhost.transform.localScale.x;
+            Assert.Equal((2f * one, 1.5f * one), (Scale(FireCrossbowSkills.flaringBoltPiercingProjectile), Scale(FireCrossbowSkills.pyroboltProjectile)));
+            Transform shake = FireCrossbowSkills.volatileBoltProjectile.GetComponent<ProjectileController>().ghostPrefab.transform.Find("Shake");
+            Assert.Equal(meshes, shake.GetComponentsInChildren<MeshFilter>().Select(m => m.name));
+        }
+
+        // V24: the bola's three weights on 1.2 m cords; once it has snared, at progress k the spin quickens, the weights
+        // close to 1.2(1 − 0.7k(2 − k)), glow 3(1 + 2k), the knot light grows to 2(1 + 3k) over 3 + 6k m, and the
+        // ground ring closes from 15 m as 15(1 − k²) with its flames.
+        [Fact]
+        public void V24_BlazingBolaGhost_WeightsAndClosingRing()
+        {
+            Spawn("GolemMaster", 0f, 0f, 8f);
+            Respawn("SmolderingCrossbow", ("ElementalistSmolderingCrossbowSecondary", "ElementalistBlazingBola"));
+            GameHost.SetAim(new Vector3(0f, 1f, 8f));
+            Tap("secondary", 0f);
+            BlazingBolaGhost bola = null;
+            while (!bola)
+            {
+                Step(1f / 60f);
+                bola = Object.FindObjectsOfType<BlazingBolaGhost>().FirstOrDefault();
+            }
+            Step(1f / 60f);
+            Assert.Equal(3, bola.weights.Length);
+            Assert.All(bola.weights, w => Assert.Equal(1.2f, w.localPosition.magnitude, 3));
+            Assert.NotNull(BlazingBolaGhost.TetherMaterial);
+            while (!bola.ring.enabled)
+            {
+                Step(1f / 60f);
+            }
+            Step(0.2f);
+            float k = (bola.knotLight.range - 3f) / 6f;
+            Assert.InRange(k, 0.3f, 0.6f);
+            Vector3 weight = bola.weights[0].localPosition;
+            Assert.Equal(1.2f * (1f - 0.7f * k * (2f - k)), new Vector2(weight.x, weight.z).magnitude, 3);
+            Assert.Equal(2f * (1f + 3f * k), bola.knotLight.intensity, 3);
+            var block = new MaterialPropertyBlock();
+            bola.weights[0].GetComponent<Renderer>().GetPropertyBlock(block);
+            Assert.Equal(3f * (1f + 2f * k), block.GetFloat(Shader.PropertyToID("_EmPower")), 3);
+            Vector3 edge = bola.ring.GetPosition(0);
+            Assert.Equal(0.15f, edge.y, 3);
+            Assert.Equal(15f * (1f - k * k), Vector2.Distance(new Vector2(edge.x, edge.z), new Vector2(bola.transform.position.x, bola.transform.position.z)), 2);
+            Assert.Equal(0.3f * (0.5f + k), bola.ring.widthMultiplier, 3);
+            Assert.True(bola.ringFlames.particleCount > 50);
+        }
+
+        // V25: Pyrobolt's ghost wheels three glowing orbs of 0.12 m, 0.3 m out and 120° apart, half a bolt back, once
+        // every 0.25 s.
+        [Fact]
+        public void V25_PyroboltOrbs()
+        {
+            Respawn("SmolderingCrossbow", ("ElementalistSmolderingCrossbowSecondary", "ElementalistPyrobolt"));
+            GameHost.SetAim(new Vector3(0f, 20f, 100f));
+            Tap("secondary", 0f);
+            BoltOrbs wheel = null;
+            while (!wheel)
+            {
+                Step(1f / 60f);
+                wheel = Object.FindObjectsOfType<BoltOrbs>().FirstOrDefault();
+            }
+            Step(1f / 60f);
+            Assert.Equal(3, wheel.orbs.Length);
+            Transform orb = wheel.orbs[0];
+            Assert.Equal(0.12f, orb.lossyScale.x, 4);
+            Vector3 spot = orb.position;
+            Assert.Equal(0.3f, Vector3.Distance(orb.position, wheel.transform.TransformPoint(new Vector3(0f, 0f, wheel.centerZ))), 3);
+            Assert.Equal(-FireCrossbowSkills.boltLength * 0.5f, wheel.orbs[2].localPosition.z, 4);
+            Assert.Equal(120f, Vector3.Angle(orb.localPosition - new Vector3(0f, 0f, wheel.centerZ), wheel.orbs[1].localPosition - new Vector3(0f, 0f, wheel.centerZ)), 1);
+            Material glow = orb.GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.Equal((new Color(1f, 0.5f, 0.1f), 4f), (glow.GetColor("_Color"), glow.GetFloat("_EmPower")));
+            Step(0.25f);
+            Assert.Equal(orb.localPosition.x, wheel.transform.InverseTransformPoint(spot).x, 1);
+        }
+
+        // V26: Flaring Bolt's orange orb grows at the muzzle with the charge, 0.2 m × charge across; gone on release.
+        [Fact]
+        public void V26_FlaringBoltChargeOrb()
+        {
+            Respawn("SmolderingCrossbow", ("ElementalistSmolderingCrossbowPrimary", "ElementalistFlaringBolt"));
+            GameHost.Press("primary");
+            Step(0.5f);
+            FlaringBoltChargeOrb orb = Object.FindObjectsOfType<FlaringBoltChargeOrb>().Single();
+            Assert.Equal("CrossbowMuzzle", orb.transform.parent.name);
+            Assert.InRange(orb.charge, 0.4f, 0.55f);
+            // The bomb is 0.3 across as made.
+            Assert.Equal(0.2f * orb.charge / 0.3f, orb.transform.lossyScale.x, 3);
+            GameHost.Release("primary");
+            Step(0.1f);
+            Assert.False(orb);
+        }
+
+        // V27: the smoke cloud's see-through material, its 55-puff opening and 22 puffs/s; the local player's vignette
+        // fading in to 0.75 while inside and out when the cloud thins at 4 s; the cloud gone at 4.5 s.
+        [Fact]
+        public void V27_SmokeCloudAndVignette()
+        {
+            Respawn("SmolderingCrossbow", ("ElementalistSmolderingCrossbowUtility", "ElementalistSmokeBomb"));
+            Tap("utility", 0f);
+            ParticleSystem cloud = Live("ElementalistSmokeCloud").Single().GetComponent<ParticleSystem>();
+            Assert.InRange(cloud.particleCount, 55, 57);
+            Material smoke = cloud.GetComponent<ParticleSystemRenderer>().sharedMaterial;
+            Assert.Equal(("Hopoo Games/FX/Cloud Remap", 3000, 0.85f), (smoke.shader.name, smoke.renderQueue, smoke.GetColor("_TintColor").a));
+            Assert.Equal((128, 256, 1), (smoke.GetTexture("_MainTex").width, smoke.GetTexture("_RemapTex").width, smoke.GetTexture("_RemapTex").height));
+            Step(1f);
+            Assert.InRange(cloud.particleCount, 75, 79);
+            GameObject screen = Live("ElementalistSmokeVignette").Single();
+            RawImage image = screen.GetComponentInChildren<RawImage>();
+            Assert.True(screen.GetComponent<Canvas>().enabled);
+            Assert.Equal(0.75f, image.color.a, 3);
+            Texture2D vignette = (Texture2D)image.texture;
+            Assert.Equal((0f, 0.04f), (vignette.GetPixel(128, 128).a, vignette.GetPixel(0, 0).r));
+            Step(3.4f);
+            Assert.False(screen.GetComponent<Canvas>().enabled);
+            Step(0.2f);
+            Assert.False(cloud);
         }
     }
 }
