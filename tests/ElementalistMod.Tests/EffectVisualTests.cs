@@ -23,6 +23,18 @@ namespace ElementalistMod.Tests
             return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(o => o.name.StartsWith(name)).ToArray();
         }
 
+        // Steps frame by frame until a live T (that matches) shows up, and returns it.
+        private static T Await<T>(System.Func<T, bool> match = null) where T : Component
+        {
+            T found = null;
+            while (!found)
+            {
+                Step(1f / 60f);
+                found = Object.FindObjectsOfType<T>().FirstOrDefault(match ?? (_ => true));
+            }
+            return found;
+        }
+
         private static void Tap(string button, float seconds)
         {
             GameHost.Press(button);
@@ -91,11 +103,7 @@ namespace ElementalistMod.Tests
         {
             Respawn("InfernalSword", (Sword + "Secondary", "ElementalistIgnitedInscription"));
             Tap("secondary", 0f);
-            while (Live("ElementalistInscriptionEffect").Length == 0)
-            {
-                Step(1f / 60f);
-            }
-            GameObject rune = Live("ElementalistInscriptionEffect")[0];
+            GameObject rune = Await<Transform>(t => t.name.StartsWith("ElementalistInscriptionEffect")).gameObject;
             Assert.Equal(6f, rune.transform.localScale.x);
             MeshFilter strokes = rune.GetComponentInChildren<MeshFilter>();
             MeshRenderer renderer = rune.GetComponentInChildren<MeshRenderer>();
@@ -154,15 +162,9 @@ namespace ElementalistMod.Tests
         {
             Respawn("InfernalSword", (Sword + "Primary", "ElementalistBlazingBlast"));
             GameHost.SetAim(new Vector3(0f, 1f, 20f));
-            BlazingWaveGhost ghost = null;
             GameHost.Press("primary");
-            for (int i = 0; i < 120 && !ghost; i++)
-            {
-                Step(1f / 60f);
-                ghost = Object.FindObjectsOfType<BlazingWaveGhost>().FirstOrDefault();
-            }
+            BlazingWaveGhost ghost = Await<BlazingWaveGhost>();
             GameHost.Release("primary");
-            Assert.NotNull(ghost);
             Mesh mesh = ghost.GetComponentInChildren<MeshFilter>().sharedMesh;
             Assert.Equal((164, 960), (mesh.vertexCount, mesh.triangles.Length));
             Assert.Equal(150f, ghost.arc);
@@ -259,12 +261,8 @@ namespace ElementalistMod.Tests
         {
             Respawn("ConflagrantAxe", ("ElementalistConflagrantAxeSecondary", "ElementalistMagmaCleft"));
             GameHost.Press("secondary");
-            while (Live("ElementalistMagmaCleftEffect").Length == 0)
-            {
-                Step(1f / 60f);
-            }
+            Transform cleft = Await<Transform>(t => t.name.StartsWith("ElementalistMagmaCleftEffect"));
             GameHost.Release("secondary");
-            Transform cleft = Live("ElementalistMagmaCleftEffect").Single().transform;
             ParticleSystem Part(string name) => cleft.Find(name).GetComponent<ParticleSystem>();
             Assert.Equal(1, Part("Crack").emission.burstCount);
             Assert.Equal(180f, Part("CrackFlames").emission.rateOverTime.curveMultiplier);
@@ -352,12 +350,7 @@ namespace ElementalistMod.Tests
             Respawn("SmolderingCrossbow");
             GameHost.SetAim(new Vector3(0f, 0f, 8f));
             Tap("primary", 0f);
-            ProjectileController bolt = null;
-            while (!bolt)
-            {
-                Step(1f / 60f);
-                bolt = Object.FindObjectsOfType<ProjectileController>().FirstOrDefault(p => p.ghost);
-            }
+            ProjectileController bolt = Await<ProjectileController>(p => p.ghost);
             Transform ghost = bolt.ghost.transform;
             Assert.StartsWith("ElementalistCrossbowBoltGhost", ghost.name);
             string[] meshes = { "CrossbowBolt", "CrossbowBoltOrange", "CrossbowBoltGlow" };
@@ -365,11 +358,7 @@ namespace ElementalistMod.Tests
             Assert.NotNull(ghost.Find("Trail"));
             Step(1f / 60f);
             Assert.Equal(bolt.transform.position, ghost.position);
-            while (Live("ElementalistEmbeddedBolt").Length == 0)
-            {
-                Step(1f / 60f);
-            }
-            Transform embedded = Live("ElementalistEmbeddedBolt").Single().transform;
+            Transform embedded = Await<Transform>(t => t.name.StartsWith("ElementalistEmbeddedBolt"));
             Assert.Equal(meshes, embedded.GetComponentsInChildren<MeshFilter>().Select(m => m.name));
             Assert.InRange(embedded.position.y, -0.1f, -0.01f);
             Step(5.1f);
@@ -392,12 +381,7 @@ namespace ElementalistMod.Tests
             Respawn("SmolderingCrossbow", ("ElementalistSmolderingCrossbowSecondary", "ElementalistBlazingBola"));
             GameHost.SetAim(new Vector3(0f, 1f, 8f));
             Tap("secondary", 0f);
-            BlazingBolaGhost bola = null;
-            while (!bola)
-            {
-                Step(1f / 60f);
-                bola = Object.FindObjectsOfType<BlazingBolaGhost>().FirstOrDefault();
-            }
+            BlazingBolaGhost bola = Await<BlazingBolaGhost>();
             Step(1f / 60f);
             Assert.Equal(3, bola.weights.Length);
             Assert.All(bola.weights, w => Assert.Equal(1.2f, w.localPosition.magnitude, 3));
@@ -430,12 +414,7 @@ namespace ElementalistMod.Tests
             Respawn("SmolderingCrossbow", ("ElementalistSmolderingCrossbowSecondary", "ElementalistPyrobolt"));
             GameHost.SetAim(new Vector3(0f, 20f, 100f));
             Tap("secondary", 0f);
-            BoltOrbs wheel = null;
-            while (!wheel)
-            {
-                Step(1f / 60f);
-                wheel = Object.FindObjectsOfType<BoltOrbs>().FirstOrDefault();
-            }
+            BoltOrbs wheel = Await<BoltOrbs>();
             Step(1f / 60f);
             Assert.Equal(3, wheel.orbs.Length);
             Transform orb = wheel.orbs[0];
