@@ -17,9 +17,11 @@ namespace ElementalistMod.Tests
     public class CrossbowTests : GameTest
     {
         // The player with the crossbow and these variants, its crit chance at 0 so no hit rolls a crit (and adds
-        // Burn through the passive).
+        // Burn through the passive), after 10 s in which earlier tests' bolts (10 s at most), embedded bolts and
+        // smoke have gone.
         private static CharacterBody Crossbow(params (string row, string skill)[] choices)
         {
+            Step(10f);
             return RespawnNoCrit("SmolderingCrossbow", choices);
         }
 
