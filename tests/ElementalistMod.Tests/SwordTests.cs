@@ -341,5 +341,152 @@ namespace ElementalistMod.Tests
             Step(1.4f);
             Assert.False(Player.HasBuff(FireSwordSkills.solarFlareEmpowerBuff));
         }
+
+        // Steps 0.02 s at a time for the seconds and gives the time (from now) of each step in which the player hit.
+        private static List<float> HitTimes(float seconds)
+        {
+            var times = new List<float>();
+            for (float t = 0.02f; t <= seconds + 0.001f; t += 0.02f)
+            {
+                if (Hits(() => Step(0.02f)).Count > 0)
+                {
+                    times.Add(t);
+                }
+            }
+            return times;
+        }
+
+        private static (string state, float time, float rate) Gesture()
+        {
+            Animator animator = PlayerAnimator;
+            AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(animator.GetLayerIndex("Gesture, Override"));
+            string name = new[] { "Slash1", "Slash2", "BufferEmpty" }.FirstOrDefault(info.IsName);
+            return (name, (float)Math.Round(info.normalizedTime, 2), animator.GetFloat("Slash.playbackRate"));
+        }
+
+        // J20: chained with no pause, the finisher first holds Slash2 at 0.6 for its 0.45 s wait; after time outside
+        // the swing it skips the wait and hits at once.
+        [Fact]
+        public void J20_FinisherWaitsUnlessResumedAfterPause()
+        {
+            RespawnNoCrit("InfernalSword");
+            Spawn("GolemMaster", 0f, 0f, 3f);
+            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            GameHost.Press("primary");
+            List<float> held = HitTimes(1f);
+            Assert.Equal((0, 0f), (Combo.step, Combo.sinceSwing));
+            Assert.Equal(("Slash2", 0.6f, 0f), Gesture());
+            held.AddRange(HitTimes(0.4f).Select(t => t + 1f));
+            GameHost.Release("primary");
+            Assert.Equal(3, held.Count);
+            // Swing 1 leaves at 60% of 0.65 s; the finisher hits 0.45 s + 20% of 0.65 s after it enters.
+            Assert.InRange(held[2] - held[1], 0.8f, 0.9f);
+
+            Step(1.5f);
+            Taps("primary", new[] { 0.7f, 0.7f });
+            Tap("primary");
+            List<float> resumed = HitTimes(0.3f);
+            Assert.InRange(Assert.Single(resumed), 0.05f, 0.2f);
+        }
+
+        // J20: between swings the end pose holds (Slash1 at 0.72, rate 0); when the combo breaks (0.5 s) or the body
+        // sprints, it fades to BufferEmpty and the rate goes back to 1.
+        [Fact]
+        public void J20_EndPoseHeldThenReleasedOnBreakOrSprint()
+        {
+            Respawn("InfernalSword");
+            Taps("primary", new[] { 0.85f });
+            Assert.Equal(("Slash1", 0.72f, 0f), Gesture());
+            Step(0.7f);
+            Assert.Equal(("BufferEmpty", 1f), (Gesture().state, Gesture().rate));
+
+            Taps("primary", new[] { 0.85f });
+            Assert.Equal(("Slash1", 0.72f, 0f), Gesture());
+            GameHost.Press("sprint");
+            GameHost.SetMove(0f, 1f);
+            Step(0.3f);
+            Assert.True(Player.isSprinting);
+            Assert.Equal(("BufferEmpty", 1f), (Gesture().state, Gesture().rate));
+        }
+
+        // Respawns with the utility, sets aim and movement, taps Utility and gives the velocity's direction 0.05 s in.
+        private static Vector3 Dash(string utility, Vector3 aim, float moveX, float moveZ)
+        {
+            Respawn("InfernalSword", ("ElementalistInfernalSwordUtility", utility));
+            GameHost.SetAim(aim);
+            GameHost.SetMove(moveX, moveZ);
+            Tap("utility");
+            Step(0.05f);
+            return Player.characterMotor.velocity.normalized;
+        }
+
+        private static void AssertNear(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).magnitude < 0.02f, $"{expected} != {actual}");
+        }
+
+        // J27, J28: the heading each dash takes from aim and movement, and what a Primary press does mid-dash.
+        [Fact]
+        public void J27_J28_DashHeadingAndPrimaryPress()
+        {
+            Vector3 up45 = new Vector3(0f, 11.5f, 10f);
+            Vector3 aim45 = new Vector3(0f, 1f, 1f).normalized;
+            // Ember Trail: no movement takes the full aim and leaves the ground; movement within 45° of the aim takes
+            // the aim too; movement further off is followed level.
+            AssertNear(aim45, Dash("ElementalistEmberTrail", up45, 0f, 0f));
+            Assert.False(Player.characterMotor.isGrounded);
+            AssertNear(aim45, Dash("ElementalistEmberTrail", up45, 0.5f, 1f));
+            AssertNear(Vector3.right, Dash("ElementalistEmberTrail", up45, 1f, 0f));
+            // Combusting Dash follows the movement, pitched by the aim as far as the movement goes along it.
+            AssertNear(Vector3.right, Dash("ElementalistCombustingDash", up45, 1f, 0f));
+            AssertNear(aim45, Dash("ElementalistCombustingDash", up45, 0f, 1f));
+
+            // A Primary press stops Ember Trail dead and fades its dive out.
+            Dash("ElementalistEmberTrail", new Vector3(0f, 1.5f, 60f), 0f, 0f);
+            Tap("primary");
+            Step(0.02f);
+            Assert.Equal(0f, Player.characterMotor.velocity.magnitude, 0.5f);
+            Step(0.15f);
+            Animator animator = PlayerAnimator;
+            Assert.True(animator.GetCurrentAnimatorStateInfo(animator.GetLayerIndex("FullBody, Override")).IsName("BufferEmpty"));
+            // It ends Combusting Dash early, at move speed.
+            Dash("ElementalistCombustingDash", new Vector3(0f, 1.5f, 60f), 0f, 0f);
+            Tap("primary");
+            Assert.IsNotType<CombustingDash>(Machine(Player, "Body").state);
+            Assert.InRange(Player.characterMotor.velocity.magnitude, 4f, 7.01f);
+        }
+
+        private static bool FallImmune => (Player.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
+
+        // J25, J29: Solar Flare cuts a swing short, only death interrupts it, and on exit it leaves a fall immunity it
+        // did not add; Ignited Inscription clears the immunity on exit whatever set it.
+        [Fact]
+        public void J25_J29_FlareInterruptsAndFallImmunityOnExit()
+        {
+            (string, string)[] loadout = { ("ElementalistInfernalSwordSecondary", "ElementalistIgnitedInscription"), ("ElementalistInfernalSwordUtility", "ElementalistSolarFlare") };
+            Respawn("InfernalSword", loadout);
+            GameHost.Press("primary");
+            Step(0.1f);
+            Assert.IsType<BurningBlade>(Machine(Player, "Weapon").state);
+            GameHost.Release("primary");
+            Tap("utility");
+            Step(0.04f);
+            Assert.IsType<SolarFlare>(Machine(Player, "Body").state);
+            Assert.IsNotType<BurningBlade>(Machine(Player, "Weapon").state);
+            EntityStateMachine body = Machine(Player, "Body");
+            Assert.False(body.SetInterruptState(new EntityStates.StunState(), EntityStates.InterruptPriority.Frozen));
+            Assert.True(body.SetInterruptState(new EntityStates.Idle(), EntityStates.InterruptPriority.Death));
+            Step(0.05f);
+            Assert.False(FallImmune);
+
+            Respawn("InfernalSword", loadout);
+            Player.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
+            Tap("utility");
+            Step(1.1f);
+            Assert.True(FallImmune);
+            Tap("secondary");
+            Step(1.5f);
+            Assert.False(FallImmune);
+        }
     }
 }
