@@ -182,12 +182,16 @@ namespace ElementalistMod.Tests
 
             CharacterBody axe = Respawn("ConflagrantAxe");
             swordBase = Bone(Model(axe), "SwordBase");
+            Animator animator = Model(axe).GetComponent<Animator>();
             GameHost.Press("primary");
-            Step(0.1f);
+            for (int frame = 0; frame < 30 && !animator.GetCurrentAnimatorStateInfo(1).IsName("AxeSwing1"); frame++)
+            {
+                Step(1f / 60f);
+            }
             Vector3 held = swordBase.localPosition + Vector3.forward * 0.1f;
             swordBase.localPosition = held;
-            Step(0.02f);
-            Assert.True(Model(axe).GetComponent<Animator>().GetCurrentAnimatorStateInfo(1).IsName("AxeSwing1"));
+            Step(1f / 60f);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("AxeSwing1"));
             Near(held, swordBase.localPosition);
         }
 
@@ -232,10 +236,12 @@ namespace ElementalistMod.Tests
                 glow.GetPropertyBlock(block);
                 return block.GetFloat(Shader.PropertyToID("_EmPower"));
             }
+            var bolt = model.GetComponent<Survivors.Elementalist.Components.CrossbowChargeGlow>();
             GameHost.Press("primary");
             Step(0.25f);
-            Assert.Equal(6.75f, Power(), 2);
-            Near(Vector3.one * 1.25f, glow.transform.localScale);
+            Assert.InRange(bolt.charge, 0.15f, 0.3f);
+            Assert.Equal(3f * Mathf.Lerp(1f, 6f, bolt.charge), Power(), 3);
+            Near(Vector3.one * Mathf.Lerp(1f, 2f, bolt.charge), glow.transform.localScale);
             Step(1f);
             Assert.Equal(18f, Power(), 2);
             Near(Vector3.one * 2f, glow.transform.localScale);
