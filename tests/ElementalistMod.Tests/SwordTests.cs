@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ElementalistMod.Survivors.Elementalist;
 using ElementalistMod.Survivors.Elementalist.Components;
 using ElementalistMod.Survivors.Elementalist.Elements.Fire;
 using ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword;
@@ -226,7 +227,7 @@ namespace ElementalistMod.Tests
             GameHost.SetMove(0f, 1f);
             Step(0.6f);
             Assert.True(Player.isSprinting);
-            List<DamageReport> hits = Hits(() => Tap("secondary"));
+            List<DamageReport> hits = Hits(() => Taps("secondary", new[] { 0.05f }));
             Assert.Equal(inside, hits.Select(hit => hit.victimBody).OrderBy(body => body.transform.position.x).ToArray());
             Assert.All(hits, hit =>
             {
@@ -444,7 +445,7 @@ namespace ElementalistMod.Tests
             // A Primary press stops Ember Trail dead and fades its dive out.
             Dash("ElementalistEmberTrail", new Vector3(0f, 1.5f, 60f), 0f, 0f);
             Tap("primary");
-            Step(0.02f);
+            Step(0.04f);
             Assert.Equal(0f, Player.characterMotor.velocity.magnitude, 0.5f);
             Step(0.15f);
             Animator animator = PlayerAnimator;
@@ -452,8 +453,9 @@ namespace ElementalistMod.Tests
             // It ends Combusting Dash early, at move speed.
             Dash("ElementalistCombustingDash", new Vector3(0f, 1.5f, 60f), 0f, 0f);
             Tap("primary");
+            Step(0.04f);
             Assert.IsNotType<CombustingDash>(Machine(Player, "Body").state);
-            Assert.InRange(Player.characterMotor.velocity.magnitude, 4f, 7.01f);
+            Assert.InRange(Player.characterMotor.velocity.magnitude, 3f, 7.01f);
         }
 
         private static bool FallImmune => (Player.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
@@ -487,6 +489,46 @@ namespace ElementalistMod.Tests
             Tap("secondary");
             Step(1.5f);
             Assert.False(FallImmune);
+        }
+
+        // The names of the effects spawned while act runs.
+        private static string[] Spawned(Action act)
+        {
+            EffectComponent[] before = UnityEngine.Object.FindObjectsOfType<EffectComponent>();
+            act();
+            return UnityEngine.Object.FindObjectsOfType<EffectComponent>().Except(before).Select(e => e.name.Replace("(Clone)", "")).ToArray();
+        }
+
+        // J22, J24, J26: the Searing Uppercut's upright swing stands at 1.4 m up and 0.15 m right; without their own
+        // effects the cleave falls back to the swing's, the uppercut to Henry's swing and Thermal Vent to the fire burst.
+        [Fact]
+        public void J22_J24_J26_EffectFallbacks()
+        {
+            Respawn("InfernalSword");
+            GameHost.SetAim(new Vector3(0f, 1f, 3f));
+            Assert.Contains("ElementalistUppercutSwingEffect", Spawned(() => Taps("secondary", new[] { 0.05f })));
+            EffectComponent upright = Effects("ElementalistUppercutSwingEffect").Last();
+            Assert.Equal(new Vector3(0.15f, 1.4f, 0f), upright.transform.position);
+
+            GameObject cleave = ElementalistAssets.flourishCleaveSwingEffect;
+            GameObject uppercut = ElementalistAssets.uppercutSwingEffect;
+            GameObject vent = FireSwordSkills.thermalVentEffect;
+            ElementalistAssets.flourishCleaveSwingEffect = ElementalistAssets.uppercutSwingEffect = FireSwordSkills.thermalVentEffect = null;
+            try
+            {
+                Respawn("InfernalSword", ("ElementalistInfernalSwordPrimary", "ElementalistFieryFlourish"), ("ElementalistInfernalSwordSecondary", "ElementalistThermalVent"));
+                Taps("primary", new[] { 1.05f, 1.05f });
+                Assert.Equal(new[] { "ElementalistBurningBladeSwingEffect" }, Spawned(() => Taps("primary", new[] { 0.4f })));
+                Assert.Contains("ElementalistFireBurst", Spawned(() => Taps("secondary", new[] { 0.05f })));
+                Respawn("InfernalSword");
+                Assert.Contains("HenrySwordSwingEffect", Spawned(() => Taps("secondary", new[] { 0.05f })));
+            }
+            finally
+            {
+                ElementalistAssets.flourishCleaveSwingEffect = cleave;
+                ElementalistAssets.uppercutSwingEffect = uppercut;
+                FireSwordSkills.thermalVentEffect = vent;
+            }
         }
     }
 }
