@@ -194,18 +194,24 @@ namespace ElementalistMod.Tests
             CharacterBody inside = Spawn("GolemMaster", 0f, 0f, 3f);
             Spawn("GolemMaster", 0f, 0f, 9f);
             GameHost.SetAim(new Vector3(0f, 1f, 3f));
-            var rise = new List<float>();
+            // The vertical speed and height at each step.
+            var path = new List<(float speed, float height)>();
             bool noFallDamage = false;
             List<DamageReport> hits = Hits(() =>
             {
                 Tap("secondary");
-                Step(0.05f);
-                rise.Add(Player.characterMotor.velocity.y);
+                Step(0.03f);
                 noFallDamage = (Player.bodyFlags & CharacterBody.BodyFlags.IgnoreFallDamage) != 0;
-                Step(1.5f);
+                for (int i = 0; i < 75; i++)
+                {
+                    Step(0.02f);
+                    path.Add((Player.characterMotor.velocity.y, Player.transform.position.y));
+                }
             });
-            // jumpPower 15 × √2, less the first steps of gravity.
-            Assert.InRange(rise[0], 15f * Mathf.Sqrt(2f) - 2.5f, 15f * Mathf.Sqrt(2f));
+            // jumpPower 15 × √2, less the first steps of gravity; a 0.1 s hover in the air; the slam at 60 m/s.
+            Assert.InRange(path[0].speed, 15f * Mathf.Sqrt(2f) - 2.5f, 15f * Mathf.Sqrt(2f));
+            Assert.InRange(path.Count(p => p.speed == 0f && p.height > 1f), 4, 6);
+            Assert.Equal(-60f, path.Min(p => p.speed));
             Assert.True(noFallDamage);
             DamageReport hit = Assert.Single(hits);
             Assert.Equal((inside, 7f, DamageSource.Secondary), (hit.victimBody, Coefficient(hit), hit.damageInfo.damageType.damageSource));
@@ -267,7 +273,10 @@ namespace ElementalistMod.Tests
                 trail = Assert.Single(UnityEngine.Object.FindObjectsOfType<DamageTrail>());
                 Assert.Equal(("FireTrail(Clone)", Player.transform, Player.gameObject), (trail.name, trail.transform.parent, trail.owner));
                 Assert.Equal((0.75f * Player.damage, 3f, 2f, true), (trail.damagePerSecond, trail.pointLifetime, trail.radius, trail.active));
-                Step(1f);
+                Step(0.66f);
+                // Near the end of the 0.8 s, down to about 3 times move speed.
+                Assert.InRange(Player.characterMotor.velocity.z, 3f * 7f, 3.3f * 7f);
+                Step(0.34f);
                 Assert.Equal((null, false), (trail.transform.parent, trail.active));
                 Step(3f);
             });
