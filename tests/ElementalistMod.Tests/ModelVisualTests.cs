@@ -126,6 +126,7 @@ namespace ElementalistMod.Tests
             Bone(display, "base").localRotation = Quaternion.AngleAxis(90f, Vector3.up);
             Step(0.02f);
             Assert.True(Child(display, "BootL").parent.forward.x > 0.99f && Child(display, "FootR").parent.forward.x > 0.99f);
+            Object.Destroy(display.parent.gameObject);
         }
 
         // V4: with the left thigh swung 60 deg forward, the front panel tilts 64 deg and is pushed out at most 0.10;
@@ -303,6 +304,7 @@ namespace ElementalistMod.Tests
             Assert.Equal(body.baseRendererInfos.Select(info => info.renderer.name), shown.Select(info => info.renderer.name));
             Assert.Equal(body.baseRendererInfos.Select(info => info.defaultMaterial.name), shown.Select(info => info.defaultMaterial.name));
             Assert.All(shown, info => Assert.Contains(info.renderer, display.GetComponentsInChildren<Renderer>(true)));
+            Object.Destroy(display.transform.parent.gameObject);
         }
 
         // V11: the logbook's model, on its own: no gun, no orb, no weapon model (its pieces whole), arm layers at 0.
