@@ -78,6 +78,12 @@ namespace ElementalistMod.Tests
             lobby.LobbyCue("Click1");
             Assert.Equal(new[] { true, false, false }, ElementalistModel.swordPieceNames.Select(piece => Child(model, piece).gameObject.activeSelf));
             Assert.True(Child(model, "SwordModel").gameObject.activeSelf);
+            for (int frame = 0; frame < 5; frame++)
+            {
+                Step(1f / 60f);
+            }
+            // Two thirds into the 0.125 s snap the stepped curve is at 1.06: past the target, then it settles.
+            Assert.Equal(1f + (2f / 3f - 1f) * 1.06f, orb.Size, 3);
             Step(0.2f);
             Assert.Equal(2f / 3f, orb.Size, 4);
             orb.transform.parent.localScale = Vector3.one * 2f;
