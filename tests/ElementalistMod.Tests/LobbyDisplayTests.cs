@@ -60,6 +60,13 @@ namespace ElementalistMod.Tests
             Step(0.05f);
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > playing);
             Object.Destroy(model.parent.gameObject);
+
+            // A display on no user's slot shows the sword, whatever the loadout.
+            SurvivorDef survivor = SurvivorCatalog.allSurvivorDefs.First(def => def.bodyPrefab == BodyCatalog.GetBodyPrefab(Player.bodyIndex));
+            GameObject loose = Object.Instantiate(survivor.displayPrefab);
+            Step(0.05f);
+            Assert.True(loose.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("LobbyDescend"));
+            Object.Destroy(loose);
         }
 
         // V12: the lobby's animation events (LobbyCue), raised as the Animator would: the clicks show the pieces and
