@@ -37,9 +37,7 @@ namespace ElementalistMod.Tests
 
         private static void Tap(string button, float seconds)
         {
-            GameHost.Press(button);
-            Step(1f / 30f);
-            GameHost.Release(button);
+            Tap(button);
             Step(seconds);
         }
 
