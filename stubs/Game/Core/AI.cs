@@ -1,7 +1,6 @@
 // Stand-in for the game's AI (RoR2.CharacterAI.BaseAI, AISkillDriver): each fixed step the AI takes the nearest
 // visible enemy, picks the first skill driver whose conditions hold, and presses, aims and moves its master's
 // body's inputs as the driver says; plainly, on a flat open world (every target in sight); not the game.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace RoR2.CharacterAI
@@ -19,9 +18,7 @@ namespace RoR2.CharacterAI
         public enum MovementType
         {
             Stop,
-            ChaseMoveTarget,
-            StrafeMovetarget,
-            FleeMoveTarget
+            ChaseMoveTarget
         }
 
         public enum AimType
@@ -29,15 +26,13 @@ namespace RoR2.CharacterAI
             None,
             AtMoveTarget,
             AtCurrentEnemy,
-            AtCurrentLeader,
-            MoveDirection
+            AtCurrentLeader
         }
 
         public enum ButtonPressType
         {
             Hold,
-            Abstain,
-            TapContinuous
+            Abstain
         }
 
         public string customName;
@@ -45,25 +40,12 @@ namespace RoR2.CharacterAI
         public bool requireSkillReady;
         public float minDistance;
         public float maxDistance = float.PositiveInfinity;
-        public float minUserHealthFraction = float.NegativeInfinity;
-        public float maxUserHealthFraction = float.PositiveInfinity;
-        public float minTargetHealthFraction = float.NegativeInfinity;
-        public float maxTargetHealthFraction = float.PositiveInfinity;
         public bool selectionRequiresTargetLoS;
-        public bool selectionRequiresOnGround;
-        public bool activationRequiresTargetLoS;
         public bool activationRequiresAimConfirmation;
         public TargetType moveTargetType;
         public MovementType movementType;
         public AimType aimType = AimType.AtMoveTarget;
         public ButtonPressType buttonPressType;
-        public float moveInputScale = 1f;
-        public bool shouldSprint;
-        public bool ignoreNodeGraph;
-        public bool noRepeat;
-        public float driverUpdateTimerOverride = -1f;
-        public int maxTimesSelected = -1;
-        public bool resetCurrentEnemyOnNextDriverSelection;
     }
 
     [DefaultExecutionOrder(-200)]
@@ -85,15 +67,11 @@ namespace RoR2.CharacterAI
         public AISkillDriver[] skillDrivers = new AISkillDriver[0];
 
         private CharacterMaster master;
-        private AISkillDriver lastDriver;
-        private bool tapDown;
-        private Dictionary<AISkillDriver, int> timesSelected = new Dictionary<AISkillDriver, int>();
 
         private void Awake()
         {
             master = GetComponent<CharacterMaster>();
             currentEnemy = new Target();
-            timesSelected = new Dictionary<AISkillDriver, int>();
         }
 
         private void FixedUpdate()
@@ -118,42 +96,20 @@ namespace RoR2.CharacterAI
             bank.moveVector = Vector3.zero;
             if (!driver)
             {
-                lastDriver = null;
                 return;
             }
-            if (driver != lastDriver)
+            if (driver.movementType == AISkillDriver.MovementType.ChaseMoveTarget)
             {
-                timesSelected[driver] = timesSelected.TryGetValue(driver, out int times) ? times + 1 : 1;
+                Vector3 toEnemy = enemy.corePosition - body.corePosition;
+                bank.moveVector = new Vector3(toEnemy.x, 0f, toEnemy.z).normalized;
             }
-            lastDriver = driver;
-            Vector3 toEnemy = enemy.corePosition - body.corePosition;
-            Vector3 flat = new Vector3(toEnemy.x, 0f, toEnemy.z).normalized;
-            switch (driver.movementType)
-            {
-                case AISkillDriver.MovementType.ChaseMoveTarget:
-                    bank.moveVector = flat * driver.moveInputScale;
-                    break;
-                case AISkillDriver.MovementType.FleeMoveTarget:
-                    bank.moveVector = -flat * driver.moveInputScale;
-                    break;
-                case AISkillDriver.MovementType.StrafeMovetarget:
-                    bank.moveVector = Vector3.Cross(Vector3.up, flat) * driver.moveInputScale;
-                    break;
-            }
-            if (driver.aimType == AISkillDriver.AimType.MoveDirection && bank.moveVector != Vector3.zero)
-            {
-                bank.aimPoint = bank.aimOrigin + bank.moveVector;
-            }
-            else if (driver.aimType != AISkillDriver.AimType.None)
+            if (driver.aimType != AISkillDriver.AimType.None)
             {
                 bank.aimPoint = enemy.corePosition;
             }
-            bank.held[(int)InputBankTest.Button.Sprint] = driver.shouldSprint;
             if (driver.skillSlot != SkillSlot.None)
             {
-                bool press = driver.buttonPressType == AISkillDriver.ButtonPressType.Hold
-                    || (driver.buttonPressType == AISkillDriver.ButtonPressType.TapContinuous && (tapDown = !tapDown));
-                bank.held[(int)driver.skillSlot] = press;
+                bank.held[(int)driver.skillSlot] = driver.buttonPressType == AISkillDriver.ButtonPressType.Hold;
             }
         }
 
@@ -177,32 +133,9 @@ namespace RoR2.CharacterAI
                 {
                     continue;
                 }
-                if (!InRange(HealthFraction(body), driver.minUserHealthFraction, driver.maxUserHealthFraction)
-                    || !InRange(HealthFraction(enemy), driver.minTargetHealthFraction, driver.maxTargetHealthFraction))
-                {
-                    continue;
-                }
-                if (driver.selectionRequiresOnGround && (!body.characterMotor || !body.characterMotor.isGrounded))
-                {
-                    continue;
-                }
-                if (driver != lastDriver && driver.maxTimesSelected >= 0 && timesSelected.TryGetValue(driver, out int times) && times >= driver.maxTimesSelected)
-                {
-                    continue;
-                }
                 return driver;
             }
             return null;
-        }
-
-        private static bool InRange(float value, float min, float max)
-        {
-            return value >= min && value <= max;
-        }
-
-        private static float HealthFraction(CharacterBody body)
-        {
-            return body.healthComponent ? body.healthComponent.combinedHealthFraction : 1f;
         }
 
         // A living body of another team that is not cloaked.
