@@ -68,17 +68,22 @@ namespace RoR2
 
         internal Vector3 ClosestAxisPoint(Vector3 point)
         {
-            Capsule(out Vector3 a, out Vector3 b, out float r);
-            Vector3 ab = b - a;
-            float f = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(point - a, ab) / ab.sqrMagnitude) : 0f;
-            return a + ab * f;
+            Capsule(out Vector3 a, out Vector3 b, out _);
+            return ClosestOnSegment(a, b, point);
         }
 
         // How far the point is from the hurtbox's surface (0 inside).
         internal float DistanceTo(Vector3 point)
         {
-            Capsule(out _, out _, out float r);
-            return Mathf.Max(0f, Vector3.Distance(point, ClosestAxisPoint(point)) - r);
+            Capsule(out Vector3 a, out Vector3 b, out float r);
+            return Mathf.Max(0f, Vector3.Distance(point, ClosestOnSegment(a, b, point)) - r);
+        }
+
+        private static Vector3 ClosestOnSegment(Vector3 a, Vector3 b, Vector3 point)
+        {
+            Vector3 ab = b - a;
+            float f = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(point - a, ab) / ab.sqrMagnitude) : 0f;
+            return a + ab * f;
         }
 
         // Whether the hurtbox reaches into the hit box's oriented unit box (tested along the capsule's axis).
