@@ -31,6 +31,12 @@ namespace ElementalistMod.Modules.Characters
         public abstract CharacterModel prefabCharacterModel { get; protected set; }
 
         /// <summary>
+        /// bodyInfo as InitializeCharacter read it, for subclasses that need it too: each read of
+        /// bodyInfo may build it anew and load its assets again.
+        /// </summary>
+        protected BodyInfo initializedBodyInfo;
+
+        /// <summary>
         /// The bundle is loaded first: bodyInfo and customRendererInfos read it.
         /// </summary>
         public virtual void Initialize()
@@ -44,7 +50,7 @@ namespace ElementalistMod.Modules.Characters
         {
             // bodyInfo may build a new object and reload its assets on every read, so it is read
             // once.
-            BodyInfo info = bodyInfo;
+            BodyInfo info = initializedBodyInfo = bodyInfo;
             bodyPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody"), bodyName);
             prefabCharacterBody = bodyPrefab.GetComponent<CharacterBody>();
             SetStats(prefabCharacterBody, info);

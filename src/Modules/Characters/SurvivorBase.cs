@@ -24,7 +24,7 @@ namespace ElementalistMod.Modules.Characters
             displayPrefab = PrefabAPI.InstantiateClone(assetBundle.LoadAsset<GameObject>(displayPrefabName), bodyName.Replace("Body", "Display"), false);
             AddCharacterModel(displayPrefab);
 
-            BodyInfo info = bodyInfo;
+            BodyInfo info = initializedBodyInfo;
             SurvivorDef survivorDef = ScriptableObject.CreateInstance<SurvivorDef>();
             // Named like the game's survivors: "Commando" for CommandoBody.
             survivorDef.name = survivorDef.cachedName = bodyName.Replace("Body", "");
