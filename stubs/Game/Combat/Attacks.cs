@@ -132,12 +132,11 @@ namespace RoR2
             var nearest = new Dictionary<HealthComponent, (HurtBox box, float distance)>();
             foreach (HurtBox hurtBox in HurtBox.instances)
             {
-                HealthComponent victim = hurtBox.healthComponent;
-                Collider collider = hurtBox.collider;
-                if (!victim || !victim.alive || collider && !collider.enabled)
+                if (!hurtBox.hittable)
                 {
                     continue;
                 }
+                HealthComponent victim = hurtBox.healthComponent;
                 bool self = victim.gameObject == attacker;
                 bool enemy = hurtBox.teamIndex != teamIndex || teamIndex == TeamIndex.None;
                 if (self ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : !enemy && attackerFiltering != AttackerFiltering.AlwaysHit)

@@ -18,19 +18,20 @@ namespace RoR2
 
         internal TeamIndex teamIndex => healthComponent ? TeamComponent.GetObjectTeam(healthComponent.gameObject) : TeamIndex.None;
 
-        // The hurtboxes an attack of this team can hit now: enabled colliders of living enemies.
+        // Whether any attack can hit it now: an enabled collider (or none) on a living body.
+        internal bool hittable
+        {
+            get
+            {
+                Collider c = collider;
+                return healthComponent && healthComponent.alive && (!c || c.enabled);
+            }
+        }
+
+        // The hurtboxes an attack of this team can hit now: the hittable ones of its enemies.
         internal static List<HurtBox> Targets(TeamIndex attackerTeam)
         {
-            var found = new List<HurtBox>();
-            foreach (HurtBox box in instances)
-            {
-                Collider c = box.collider;
-                if (box.healthComponent && box.healthComponent.alive && (!c || c.enabled) && box.teamIndex != attackerTeam)
-                {
-                    found.Add(box);
-                }
-            }
-            return found;
+            return instances.FindAll(box => box.hittable && box.teamIndex != attackerTeam);
         }
 
         // The capsule's axis ends and radius in world space.
