@@ -9,9 +9,7 @@ namespace RoR2
     public enum AttackerFiltering
     {
         Default,
-        AlwaysHit,
         NeverHitSelf,
-        AlwaysHitSelf,
     }
 
     // Hits every enemy hurtbox inside one of its group's hit boxes, each body once per attack instance.
@@ -103,7 +101,6 @@ namespace RoR2
         {
             None,
             Linear,
-            SweetSpot,
         }
 
         public struct Result
@@ -114,6 +111,7 @@ namespace RoR2
         public GameObject attacker;
         public GameObject inflictor;
         public TeamIndex teamIndex = TeamIndex.None;
+        // Default and NeverHitSelf alike: the attacker is never hit.
         public AttackerFiltering attackerFiltering;
         public Vector3 position;
         public float radius;
@@ -137,9 +135,8 @@ namespace RoR2
                     continue;
                 }
                 HealthComponent victim = hurtBox.healthComponent;
-                bool self = victim.gameObject == attacker;
                 bool enemy = hurtBox.teamIndex != teamIndex || teamIndex == TeamIndex.None;
-                if (self ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : !enemy && attackerFiltering != AttackerFiltering.AlwaysHit)
+                if (victim.gameObject == attacker || !enemy)
                 {
                     continue;
                 }
@@ -177,8 +174,6 @@ namespace RoR2
             {
                 case FalloffModel.Linear:
                     return 1f - Mathf.Clamp01(fraction);
-                case FalloffModel.SweetSpot:
-                    return fraction > 0.5f ? 0.25f : 1f;
                 default:
                     return 1f;
             }
