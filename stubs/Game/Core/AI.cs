@@ -72,6 +72,7 @@ namespace RoR2.CharacterAI
         {
             master = GetComponent<CharacterMaster>();
             currentEnemy = new Target();
+            skillDrivers = GetComponents<AISkillDriver>();
         }
 
         private void FixedUpdate()
@@ -82,7 +83,6 @@ namespace RoR2.CharacterAI
             {
                 return;
             }
-            skillDrivers = GetComponents<AISkillDriver>();
             if (!IsValidEnemy(body, currentEnemy.characterBody))
             {
                 currentEnemy.gameObject = FindNearestEnemy(body);
