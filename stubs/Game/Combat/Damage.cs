@@ -99,7 +99,6 @@ namespace RoR2
         public Vector3 force;
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo damageType;
-        public bool rejected;
     }
 
     // One applied hit: who dealt it, to whom, and how much was dealt.
@@ -111,7 +110,6 @@ namespace RoR2
         public CharacterMaster attackerMaster;
         public HealthComponent victim;
         public CharacterBody victimBody;
-        public CharacterMaster victimMaster;
         public float damageDealt;
 
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
@@ -123,7 +121,6 @@ namespace RoR2
             attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
             attackerMaster = attackerBody ? attackerBody.master : null;
             victimBody = victim ? victim.body : null;
-            victimMaster = victimBody ? victimBody.master : null;
         }
     }
 }

@@ -139,7 +139,7 @@ namespace RoR2
             }
             victim.TakeDamage(damageInfo);
             CharacterBody body = victim.body;
-            if (!damageInfo.rejected && damageInfo.procCoefficient > 0f && body
+            if (damageInfo.procCoefficient > 0f && body
                 && (damageInfo.damageType.damageType & DamageType.CrippleOnHit) != 0)
             {
                 body.AddTimedBuff(RoR2Content.Buffs.Cripple, 3f);
@@ -152,11 +152,10 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public bool canBeStunned = true;
 
         public void SetStun(float duration)
         {
-            if (!canBeStunned || !targetStateMachine)
+            if (!targetStateMachine)
             {
                 return;
             }
