@@ -153,11 +153,6 @@ namespace RoR2
                 rechargeStopwatch = 0f;
                 return;
             }
-            if (skillDef.beginSkillCooldownOnSkillEnd && stateMachine && stateMachine.state != null
-                && stateMachine.state.GetType() == skillDef.activationState.stateType)
-            {
-                return;
-            }
             rechargeStopwatch += dt;
             if (rechargeStopwatch >= finalRechargeInterval)
             {
@@ -204,20 +199,6 @@ namespace RoR2
         public GenericSkill utility;
         public GenericSkill special;
         public PassiveSkill passiveSkill;
-
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
-
-        public GenericSkill FindSkill(string skillName)
-        {
-            foreach (GenericSkill skill in allSkills)
-            {
-                if (skill.skillName == skillName)
-                {
-                    return skill;
-                }
-            }
-            return null;
-        }
 
         public GenericSkill GetSkill(SkillSlot skillSlot)
         {

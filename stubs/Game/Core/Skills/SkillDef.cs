@@ -1,4 +1,4 @@
-// Stand-in for the game (RoR2.Skills.SkillDef, SteppedSkillDef, SkillFamily, SkillCatalog, RoR2.ViewablesCatalog):
+// Stand-in for the game (RoR2.Skills.SkillDef, SteppedSkillDef, SkillFamily, SkillCatalog):
 // a skill's stock, recharge and the state it starts, the stepped combo, the loadout variants; not the game.
 using System.Collections.Generic;
 using EntityStates;
@@ -25,10 +25,7 @@ namespace RoR2.Skills
         public int rechargeStock = 1;
         public int requiredStock = 1;
         public int stockToConsume = 1;
-        public bool resetCooldownTimerOnUse;
         public bool fullRestockOnAssign = true;
-        public bool dontAllowPastMaxStocks;
-        public bool beginSkillCooldownOnSkillEnd;
         public bool cancelSprintingOnActivation = true;
         public bool forceSprintDuringState;
         public bool canceledFromSprinting;
@@ -95,10 +92,6 @@ namespace RoR2.Skills
                 skillSlot.characterBody.isSprinting = false;
             }
             skillSlot.stock -= stockToConsume;
-            if (resetCooldownTimerOnUse)
-            {
-                skillSlot.rechargeStopwatch = 0f;
-            }
         }
     }
 
@@ -169,8 +162,6 @@ namespace RoR2.Skills
         public struct Variant
         {
             public SkillDef skillDef;
-            public UnlockableDef unlockableDef;
-            public ViewablesCatalog.Node viewableNode;
         }
 
         public Variant[] variants = new Variant[0];
@@ -186,8 +177,6 @@ namespace RoR2.Skills
     {
         private static readonly List<SkillDef> skillDefs = new List<SkillDef>();
         private static readonly List<SkillFamily> skillFamilies = new List<SkillFamily>();
-
-        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
 
         internal static void Add(SkillDef skillDef)
         {
@@ -215,23 +204,6 @@ namespace RoR2.Skills
         public static int FindSkillIndexByName(string skillName)
         {
             return skillDefs.FindIndex(def => def.skillName == skillName);
-        }
-    }
-}
-
-namespace RoR2
-{
-    // Only its Node, the loadout's "seen it" entry of a variant.
-    public static class ViewablesCatalog
-    {
-        public class Node
-        {
-            public readonly string name;
-
-            public Node(string name, bool isFolder, Node parent = null)
-            {
-                this.name = name;
-            }
         }
     }
 }
