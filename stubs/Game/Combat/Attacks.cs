@@ -39,10 +39,10 @@ namespace RoR2
                 return false;
             }
             bool hit = false;
-            foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex))
+            foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex, attacker))
             {
                 HealthComponent victim = hurtBox.healthComponent;
-                if (victim.gameObject == attacker || ignoredHealthComponentList.Contains(victim) || !Inside(hurtBox))
+                if (ignoredHealthComponentList.Contains(victim) || !Inside(hurtBox))
                 {
                     continue;
                 }
@@ -249,10 +249,10 @@ namespace RoR2
             damageTimer += damageUpdateInterval;
             TeamIndex team = TeamComponent.GetObjectTeam(owner);
             var hit = new HashSet<HealthComponent>();
-            foreach (HurtBox hurtBox in HurtBox.Targets(team))
+            foreach (HurtBox hurtBox in HurtBox.Targets(team, owner))
             {
                 HealthComponent victim = hurtBox.healthComponent;
-                if (victim.gameObject == owner || hit.Contains(victim) || !points.Exists(p => hurtBox.DistanceTo(p.position) <= radius))
+                if (hit.Contains(victim) || !points.Exists(p => hurtBox.DistanceTo(p.position) <= radius))
                 {
                     continue;
                 }

@@ -28,10 +28,10 @@ namespace RoR2
             }
         }
 
-        // The hurtboxes an attack of this team can hit now: the hittable ones of its enemies.
-        internal static List<HurtBox> Targets(TeamIndex attackerTeam)
+        // The hurtboxes an attack of this team can hit now: the hittable ones of its enemies, not the attacker's.
+        internal static List<HurtBox> Targets(TeamIndex attackerTeam, GameObject attacker)
         {
-            return instances.FindAll(box => box.hittable && box.teamIndex != attackerTeam);
+            return instances.FindAll(box => box.hittable && box.teamIndex != attackerTeam && box.healthComponent.gameObject != attacker);
         }
 
         // The capsule's axis ends and radius in world space.

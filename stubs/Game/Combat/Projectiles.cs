@@ -107,10 +107,10 @@ namespace RoR2.Projectile
                 SphereCollider sphere = GetComponent<SphereCollider>();
                 float reach = sphere ? sphere.radius * transform.lossyScale.x : 0.1f;
                 int steps = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(from, to) / 0.25f));
-                foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex))
+                foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex, owner))
                 {
                     Collider collider = hurtBox.collider;
-                    if (hurtBox.healthComponent.gameObject == owner || met.Contains(collider))
+                    if (met.Contains(collider))
                     {
                         continue;
                     }
