@@ -92,11 +92,6 @@ namespace RoR2
             return nextState != null;
         }
 
-        public bool IsInMainState()
-        {
-            return state != null && state.GetType() == mainStateType.stateType;
-        }
-
         public static EntityStateMachine FindByCustomName(GameObject gameObject, string customName)
         {
             foreach (EntityStateMachine machine in gameObject.GetComponents<EntityStateMachine>())

@@ -1,6 +1,6 @@
 // Stand-in for the game (RoR2.InputBankTest): a body's input buttons and aim. Whoever drives the body (the host's
 // player input or the AI) says what it holds; each fixed step, before the states run, that becomes the buttons'
-// down / justPressed / justReleased; not the game.
+// down / justPressed; not the game.
 using System;
 using UnityEngine;
 
@@ -15,7 +15,6 @@ namespace RoR2
             public bool wasDown;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {

@@ -106,16 +106,6 @@ namespace EntityStates
             return team ? team.teamIndex : TeamIndex.None;
         }
 
-        protected void PlayAnimation(string layerName, string animationStateName)
-        {
-            Animator animator = GetModelAnimator();
-            int layer = animator ? animator.GetLayerIndex(layerName) : -1;
-            if (layer >= 0)
-            {
-                animator.Play(animationStateName, layer, 0f);
-            }
-        }
-
         // Plays the state from its start and sets the rate parameter so the clip fits duration.
         protected void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration = 0f)
         {
@@ -230,17 +220,6 @@ namespace EntityStates
         protected bool RollCrit()
         {
             return characterBody && Util.CheckRoll(critStat, characterBody.master);
-        }
-
-        protected void SmallHop(CharacterMotor characterMotor, float smallHopVelocity)
-        {
-            if (!characterMotor)
-            {
-                return;
-            }
-            characterMotor.Motor.ForceUnground();
-            Vector3 velocity = characterMotor.velocity;
-            characterMotor.velocity = new Vector3(velocity.x, Mathf.Max(velocity.y, smallHopVelocity), velocity.z);
         }
 
         // Camera kick only; there is no camera.
