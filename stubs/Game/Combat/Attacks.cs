@@ -9,9 +9,7 @@ namespace RoR2
     public enum AttackerFiltering
     {
         Default,
-        AlwaysHit,
         NeverHitSelf,
-        AlwaysHitSelf,
     }
 
     // Hits every enemy hurtbox inside one of its group's hit boxes, each body once per attack instance.
@@ -41,10 +39,10 @@ namespace RoR2
                 return false;
             }
             bool hit = false;
-            foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex))
+            foreach (HurtBox hurtBox in HurtBox.Targets(teamIndex, attacker))
             {
                 HealthComponent victim = hurtBox.healthComponent;
-                if (victim.gameObject == attacker || ignoredHealthComponentList.Contains(victim) || !Inside(hurtBox))
+                if (ignoredHealthComponentList.Contains(victim) || !Inside(hurtBox))
                 {
                     continue;
                 }
@@ -103,7 +101,6 @@ namespace RoR2
         {
             None,
             Linear,
-            SweetSpot,
         }
 
         public struct Result
@@ -114,6 +111,7 @@ namespace RoR2
         public GameObject attacker;
         public GameObject inflictor;
         public TeamIndex teamIndex = TeamIndex.None;
+        // Default and NeverHitSelf alike: the attacker is never hit.
         public AttackerFiltering attackerFiltering;
         public Vector3 position;
         public float radius;
@@ -132,15 +130,13 @@ namespace RoR2
             var nearest = new Dictionary<HealthComponent, (HurtBox box, float distance)>();
             foreach (HurtBox hurtBox in HurtBox.instances)
             {
-                HealthComponent victim = hurtBox.healthComponent;
-                Collider collider = hurtBox.collider;
-                if (!victim || !victim.alive || collider && !collider.enabled)
+                if (!hurtBox.hittable)
                 {
                     continue;
                 }
-                bool self = victim.gameObject == attacker;
+                HealthComponent victim = hurtBox.healthComponent;
                 bool enemy = hurtBox.teamIndex != teamIndex || teamIndex == TeamIndex.None;
-                if (self ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : !enemy && attackerFiltering != AttackerFiltering.AlwaysHit)
+                if (victim.gameObject == attacker || !enemy)
                 {
                     continue;
                 }
@@ -178,8 +174,6 @@ namespace RoR2
             {
                 case FalloffModel.Linear:
                     return 1f - Mathf.Clamp01(fraction);
-                case FalloffModel.SweetSpot:
-                    return fraction > 0.5f ? 0.25f : 1f;
                 default:
                     return 1f;
             }
@@ -255,10 +249,10 @@ namespace RoR2
             damageTimer += damageUpdateInterval;
             TeamIndex team = TeamComponent.GetObjectTeam(owner);
             var hit = new HashSet<HealthComponent>();
-            foreach (HurtBox hurtBox in HurtBox.Targets(team))
+            foreach (HurtBox hurtBox in HurtBox.Targets(team, owner))
             {
                 HealthComponent victim = hurtBox.healthComponent;
-                if (victim.gameObject == owner || hit.Contains(victim) || !points.Exists(p => hurtBox.DistanceTo(p.position) <= radius))
+                if (hit.Contains(victim) || !points.Exists(p => hurtBox.DistanceTo(p.position) <= radius))
                 {
                     continue;
                 }
