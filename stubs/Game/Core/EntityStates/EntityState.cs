@@ -106,23 +106,21 @@ namespace EntityStates
             return team ? team.teamIndex : TeamIndex.None;
         }
 
-        // Plays the state from its start and sets the rate parameter so the clip fits duration.
+        // Plays the state from its start (or fades into it) and sets the rate parameter so the clip fits duration.
         protected void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration = 0f)
         {
+            if (crossfadeDuration > 0f)
+            {
+                PlayCrossfade(layerName, animationStateName, playbackRateParam, duration, crossfadeDuration);
+                return;
+            }
             Animator animator = GetModelAnimator();
             int layer = animator ? animator.GetLayerIndex(layerName) : -1;
             if (layer < 0 || duration <= 0f)
             {
                 return;
             }
-            if (crossfadeDuration > 0f)
-            {
-                animator.CrossFadeInFixedTime(animationStateName, crossfadeDuration, layer);
-            }
-            else
-            {
-                animator.Play(animationStateName, layer, 0f);
-            }
+            animator.Play(animationStateName, layer, 0f);
             SetPlaybackRate(animator, layer, playbackRateParam, duration);
         }
 
