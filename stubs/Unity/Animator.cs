@@ -6,8 +6,8 @@
 // weights (default 1 for layer 0, 0 for the rest), states ("Layer name.State name"; a layer's first
 // listed state is where it starts, else it starts in no state), stateSpeeds ("State=parameter": the
 // float parameter that scales that state's speed, as the game's playbackRate parameters do).
-// Every state is 1 s long; its normalizedTime advances with Time.time times speed (and its speed
-// parameter). HasState is true for a listed state of the layer or one played on it. A cross-fade is a
+// Every state is 1 s long; its normalizedTime advances with Time.time times its speed parameter, if
+// any. HasState is true for a listed state of the layer or one played on it. A cross-fade is a
 // transition of the given duration (normalized durations are of the 1 s state) after which the next
 // state is current.
 using System;
@@ -23,7 +23,6 @@ namespace UnityEngine
         public float normalizedTime { get; internal set; }
         public float length => 1f;
         public int shortNameHash => Animator.StringToHash(stateName ?? "");
-        public int fullPathHash => Animator.StringToHash(layerName + "." + stateName);
         public bool IsName(string name) => stateName != null && (name == stateName || name == layerName + "." + stateName);
     }
 
@@ -38,7 +37,6 @@ namespace UnityEngine
         public float[] weights;
         public string[] states = new string[0];
         public string[] stateSpeeds = new string[0];
-        float m_Speed = 1f;
 
         [NonSerialized] Layer[] run;
         [NonSerialized] Dictionary<int, float> parameters;
@@ -98,7 +96,7 @@ namespace UnityEngine
         float Rate(string state)
         {
             string entry = stateSpeeds.FirstOrDefault(s => s.StartsWith(state + "="));
-            return m_Speed * (entry == null ? 1f : GetFloat(entry.Substring(state.Length + 1)));
+            return entry == null ? 1f : GetFloat(entry.Substring(state.Length + 1));
         }
 
         float Norm(string state, float norm, double since) => norm + (float)(Time.time - since) * Rate(state);
@@ -115,19 +113,7 @@ namespace UnityEngine
             }
         }
 
-        public float speed
-        {
-            get => m_Speed;
-            set
-            {
-                Rebase();
-                m_Speed = value;
-            }
-        }
-
-        public int layerCount => layers.Length;
         public int GetLayerIndex(string layerName) => Array.IndexOf(layers, layerName);
-        public string GetLayerName(int layerIndex) => layers[layerIndex];
         public float GetLayerWeight(int layerIndex) => Layers()[layerIndex].weight;
         public void SetLayerWeight(int layerIndex, float weight) => Layers()[layerIndex].weight = weight;
 
@@ -146,12 +132,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
-        public bool GetBool(string name) => GetFloat(name) != 0f;
-        public void SetBool(string name, bool value) => SetFloat(name, value ? 1f : 0f);
-        public int GetInteger(string name) => (int)GetFloat(name);
-        public void SetInteger(string name, int value) => SetFloat(name, value);
-        public void SetTrigger(string name) => SetFloat(name, 1f);
-        public void ResetTrigger(string name) => SetFloat(name, 0f);
 
         public bool HasState(int layerIndex, int stateID) => Layers()[layerIndex].known.Contains(stateID);
 
