@@ -40,13 +40,10 @@ namespace UnityEngine
         public static GameObject CreatePrefab(string name) => new GameObject(name) { prefab = true };
 
         public Transform transform => t;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfField;
         public bool activeInHierarchy => activeSelfField && (t.parentTransform is null || t.parentTransform.gameObject.activeInHierarchy);
-        // Stand-in only: whether the root is a prefab, out of the scene.
-        public bool isPrefab => t.root.gameObject.prefab;
         internal bool running => !dying && activeSelfField && (t.parentTransform is null ? !prefab : t.parentTransform.gameObject.running);
 
         public void SetActive(bool value)
@@ -122,8 +119,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform at = t; at; at = at.parent)
@@ -181,7 +176,6 @@ namespace UnityEngine
 
         public GameObject gameObject => owner;
         public Transform transform => owner.transform;
-        public string tag { get => owner.tag; set => owner.tag = value; }
 
         internal override string GetName() => owner is null ? base.GetName() : owner.name;
 
@@ -200,7 +194,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
 
         // Brings the component's messages in line with whether it runs now.
         internal virtual void Sync() { }

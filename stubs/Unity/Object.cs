@@ -49,7 +49,6 @@ namespace UnityEngine
         internal virtual string GetName() => objectName;
         internal virtual void SetName(string value) => objectName = value;
 
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         static bool IsNull(Object o) => o is null || o.destroyed;
@@ -90,8 +89,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => Copy(original, null, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             Copy(original, t => t.SetParent(parent, worldPositionStays), false, null);
