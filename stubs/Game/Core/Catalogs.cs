@@ -20,8 +20,6 @@ namespace RoR2
     {
         private static readonly List<GameObject> bodyPrefabs = new List<GameObject>();
 
-        public static int bodyCount => bodyPrefabs.Count;
-
         internal static void Register(GameObject prefab)
         {
             CharacterBody body = prefab.GetComponent<CharacterBody>();
@@ -92,12 +90,6 @@ namespace RoR2
                 survivorDef.survivorIndex = (SurvivorIndex)survivorDefs.Count;
                 survivorDefs.Add(survivorDef);
             }
-        }
-
-        public static SurvivorDef GetSurvivorDef(SurvivorIndex survivorIndex)
-        {
-            int index = (int)survivorIndex;
-            return index >= 0 && index < survivorDefs.Count ? survivorDefs[index] : null;
         }
 
         public static SurvivorDef FindSurvivorDefFromBody(GameObject bodyPrefab)
@@ -188,11 +180,6 @@ namespace RoR2
             {
                 projectilePrefabs.Add(prefab);
             }
-        }
-
-        public static int GetProjectileIndex(GameObject projectileObject)
-        {
-            return projectilePrefabs.IndexOf(projectileObject);
         }
 
         public static GameObject GetProjectilePrefab(int projectileIndex)

@@ -135,7 +135,6 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = Array.Empty<SkinDef>();
-        public int currentSkinIndex = -1;
     }
 
     public class SkinDef : ScriptableObject

@@ -3,7 +3,6 @@
 // row's variant, the run start, the next-update queue and the chat (printed); not the game.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using RoR2.Skills;
 using UnityEngine;
 
@@ -68,7 +67,6 @@ namespace RoR2
     {
         public static event Action<UserProfile> onLoadoutChangedGlobal;
 
-        public string name = "Player";
         public readonly Loadout loadout = new Loadout();
         // Stand-in only: the survivors (bodies) this profile has met, for the logbook. A new profile has met none.
         public readonly HashSet<BodyIndex> encounteredBodies = new HashSet<BodyIndex>();
@@ -111,8 +109,6 @@ namespace RoR2
         public readonly NetworkLoadout networkLoadout = new NetworkLoadout();
         public LocalUser localUser;
 
-        public static ReadOnlyCollection<NetworkUser> readOnlyInstancesList => instances.AsReadOnly();
-
         private void OnEnable()
         {
             instances.Add(this);
@@ -149,8 +145,6 @@ namespace RoR2
     public static class LocalUserManager
     {
         private static readonly List<LocalUser> localUsers = new List<LocalUser>();
-
-        public static ReadOnlyCollection<LocalUser> readOnlyLocalUsersList => localUsers.AsReadOnly();
 
         public static LocalUser GetFirstLocalUser()
         {

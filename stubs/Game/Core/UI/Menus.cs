@@ -81,9 +81,7 @@ namespace RoR2.UI
 
         public struct StripDisplayData
         {
-            public bool enabled;
             public string titleString;
-            public string descriptionString;
             public string actionName;
         }
 
@@ -106,9 +104,7 @@ namespace RoR2.UI
             {
                 dest.Add(new StripDisplayData
                 {
-                    enabled = true,
                     titleString = Language.GetString(passive.skillNameToken),
-                    descriptionString = Language.GetString(passive.skillDescriptionToken),
                     actionName = ""
                 });
             }
@@ -124,9 +120,7 @@ namespace RoR2.UI
                 SkillDef def = family && variant < family.variants.Length ? family.variants[variant].skillDef : null;
                 dest.Add(new StripDisplayData
                 {
-                    enabled = true,
                     titleString = def ? Language.GetString(def.skillNameToken) : "",
-                    descriptionString = def ? Language.GetString(def.skillDescriptionToken) : "",
                     actionName = ActionName(bodyInfo.skillLocator.FindSkillSlot(skill))
                 });
             }
