@@ -56,7 +56,7 @@ namespace ElementalistMod.Tests
             return hits.Where(hit => hit.victimBody == victim && hit.damageInfo.procCoefficient > 0f).ToList();
         }
 
-        private static EntityState WeaponState => EntityStateMachine.FindByCustomName(Player.gameObject, "Weapon").state;
+        private static EntityState WeaponState => Machine(Player, "Weapon").state;
 
         [Fact]
         public void J30_IgnitingChop_GrowsWithTheTargetsBurn()
@@ -228,7 +228,7 @@ namespace ElementalistMod.Tests
             Player.skillLocator.utility.stock = 1;
             hits = TapHits("utility", 0.2f);
             Assert.Single(On(hits, golem));
-            Assert.IsNotType<FieryCharge>(EntityStateMachine.FindByCustomName(Player.gameObject, "Body").state);
+            Assert.IsNotType<FieryCharge>(Machine(Player, "Body").state);
             Assert.True(Player.characterMotor.velocity.z < 0f);
             Assert.True(Player.characterMotor.velocity.y > 0f);
         }
@@ -346,7 +346,7 @@ namespace ElementalistMod.Tests
             Step(0.3f);
             Tap("primary");
             Step(0.05f);
-            Assert.IsNotType<FieryCharge>(EntityStateMachine.FindByCustomName(Player.gameObject, "Body").state);
+            Assert.IsNotType<FieryCharge>(Machine(Player, "Body").state);
             Assert.False(Player.HasBuff(FireAxeSkills.fieryChargeArmorBuff));
 
             CharacterBody commando = Spawn("CommandoMonsterMaster", 0f, 0f, Player.transform.position.z + 4f);

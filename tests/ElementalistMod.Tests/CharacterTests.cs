@@ -30,8 +30,6 @@ namespace ElementalistMod.Tests
             _ => new[] { FireCrossbowSkills.primaries, FireCrossbowSkills.secondaries, FireCrossbowSkills.utilities },
         };
 
-        private static EntityStates.EntityState StateOf(CharacterBody body, string machine) => EntityStateMachine.FindByCustomName(body.gameObject, machine).state;
-
         private static Transform Model(CharacterBody body) => body.modelLocator.modelTransform;
 
         // J2: each token answers its text from the game's language, the numbers and armour figure baked in.
@@ -82,9 +80,9 @@ namespace ElementalistMod.Tests
             GameHost.Press("primary");
             GameHost.Press("special");
             Step(0.05f);
-            Assert.Equal(body.skillLocator.primary.skillDef.activationState.stateType, StateOf(body, "Weapon").GetType());
-            Assert.IsType<ThrowBomb>(StateOf(body, "Weapon2"));
-            Assert.IsType<EntityStates.GenericCharacterMain>(StateOf(body, "Body"));
+            Assert.Equal(body.skillLocator.primary.skillDef.activationState.stateType, Machine(body, "Weapon").state.GetType());
+            Assert.IsType<ThrowBomb>(Machine(body, "Weapon2").state);
+            Assert.IsType<EntityStates.GenericCharacterMain>(Machine(body, "Body").state);
         }
 
         // J4: 14 rows in order: 3 hidden base slots seeded with the sword's first skills, the weapon row, the nine
@@ -136,7 +134,7 @@ namespace ElementalistMod.Tests
             Assert.Equal(new[] { 0f, 0f, 1f }, new[] { Weight("SwordArm"), Weight("AxeArms"), Weight("CrossbowArm") });
             GameHost.Press("primary");
             Step(0.05f);
-            Assert.Equal(body.skillLocator.primary.skillDef.activationState.stateType, StateOf(body, "Weapon").GetType());
+            Assert.Equal(body.skillLocator.primary.skillDef.activationState.stateType, Machine(body, "Weapon").state.GetType());
             GameHost.Release("primary");
 
             body = Respawn("ConflagrantAxe");

@@ -252,7 +252,7 @@ namespace ElementalistMod.Tests
             Assert.Equal(3, hits.Count);
             Assert.All(hits, hit => Assert.Equal(24f, hit.damageInfo.damage));
             Assert.All(hits, hit => Assert.Equal(DamageType.Stun1s, hit.damageInfo.damageType.damageType));
-            Assert.IsType<EntityStates.StunState>(EntityStateMachine.FindByCustomName(side.gameObject, "Body").state);
+            Assert.IsType<EntityStates.StunState>(Machine(side, "Body").state);
             Assert.Equal(480f, away.healthComponent.health);
             Assert.Empty(Live("ElementalistBlazingBola"));
         }

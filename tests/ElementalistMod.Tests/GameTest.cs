@@ -59,6 +59,12 @@ namespace ElementalistMod.Tests
             return body;
         }
 
+        // The body's state machine of this name (Body, Weapon, Weapon2).
+        protected static EntityStateMachine Machine(CharacterBody body, string name)
+        {
+            return EntityStateMachine.FindByCustomName(body.gameObject, name);
+        }
+
         protected static void Step(float seconds)
         {
             GameHost.Step(seconds);

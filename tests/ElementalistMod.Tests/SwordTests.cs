@@ -48,11 +48,6 @@ namespace ElementalistMod.Tests
             return ElementalistBurn.GetStacks(body);
         }
 
-        private static EntityStateMachine Machine(CharacterBody body, string name)
-        {
-            return EntityStateMachine.FindByCustomName(body.gameObject, name);
-        }
-
         // J20: each press advances the step 0, 1, 2 and wraps; more than 0.5 s outside the swing resets it.
         [Fact]
         public void J20_ComboStepsWrapAndResetAfterGrace()
