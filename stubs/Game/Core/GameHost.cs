@@ -207,7 +207,7 @@ namespace RoR2
             }
             var slot = new GameObject("SurvivorMannequinSlot");
             slot.AddComponent<SurvivorMannequins.SurvivorMannequinSlotController>().networkUser = localUser.currentNetworkUser;
-            SurvivorDef survivor = SurvivorCatalog.allSurvivorDefs.First(def => def.bodyPrefab == playerMaster.bodyPrefab);
+            SurvivorDef survivor = SurvivorCatalog.FindSurvivorDefFromBody(playerMaster.bodyPrefab);
             lobbyDisplay = UnityEngine.Object.Instantiate(survivor.displayPrefab, slot.transform.position, slot.transform.rotation, slot.transform);
             return lobbyDisplay;
         }
