@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Input, KeyCode): answers the keys the host pressed, for the
-// mod's calls; not the engine. Stand-in only: Input.PressKey(key) makes the key down (and held) for the
-// next frame only.
+// mod's calls; not the engine. Stand-in only: Input.PressKey(key) makes the key down for the next frame
+// only.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,7 +20,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
 
         public static void PressKey(KeyCode key) => pressed.Add(key);
 

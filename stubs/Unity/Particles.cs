@@ -64,7 +64,6 @@ namespace UnityEngine
 
         public bool isPlaying => playing;
         public bool isEmitting => emitting;
-        public bool isStopped => !playing;
         public int particleCount => count;
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) =>
@@ -77,9 +76,6 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Systems(withChildren)) ps.playing = ps.emitting = true;
         }
 
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
@@ -88,8 +84,6 @@ namespace UnityEngine
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.count = 0;
             }
         }
-
-        public void Clear() => Clear(true);
 
         public void Clear(bool withChildren)
         {
@@ -127,20 +121,12 @@ namespace UnityEngine
                 curveMax = curve;
             }
 
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this(multiplier, max)
-            {
-                mode = ParticleSystemCurveMode.TwoCurves;
-                curveMin = min;
-            }
-
             public ParticleSystemCurveMode mode { get; set; }
             public float constantMin { get; set; }
             public float constantMax { get; set; }
             public float constant { get => constantMax; set => constantMax = value; }
             public float curveMultiplier { get; set; }
-            public AnimationCurve curveMin { get; set; }
             public AnimationCurve curveMax { get; set; }
-            public AnimationCurve curve { get => curveMax; set => curveMax = value; }
 
             // What a module's ...Multiplier reads and writes: the curve's multiplier, or the constant
             // (both constants scaled together).
@@ -188,22 +174,14 @@ namespace UnityEngine
                 gradientMax = gradient;
             }
 
-            public MinMaxGradient(Gradient min, Gradient max) : this(max)
-            {
-                mode = ParticleSystemGradientMode.TwoGradients;
-                gradientMin = min;
-            }
-
             public ParticleSystemGradientMode mode { get; set; }
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
             public Color color { get => colorMax; set => colorMax = value; }
-            public Gradient gradientMin { get; set; }
             public Gradient gradientMax { get; set; }
             public Gradient gradient { get => gradientMax; set => gradientMax = value; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         public struct Burst
@@ -225,8 +203,6 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float startSize { get; set; }
-            public float startLifetime { get; set; }
-            public Color32 startColor { get; set; }
             public bool applyShapeToPosition { get; set; }
         }
 
@@ -268,7 +244,6 @@ namespace UnityEngine
 
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
 
-            public bool enabled { get => ps.Get(M, true); set => ps.Set(M, value); }
             public MinMaxCurve rateOverTime { get => ps.Get(M, new MinMaxCurve(10f)); set => ps.Set(M, value); }
             public MinMaxCurve rateOverDistance { get => ps.Get(M, new MinMaxCurve(0f)); set => ps.Set(M, value); }
             public int burstCount => ps.Get(M, new Burst[0], "bursts").Length;

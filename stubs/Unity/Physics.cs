@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public class Physics
@@ -69,8 +68,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         // The world-space box around the collider's local box.
         public Bounds bounds => LocalBounds().Transformed(transform.localToWorldMatrix);
@@ -116,11 +113,8 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
     }
 }

@@ -59,7 +59,6 @@ namespace UnityEngine
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        readonly HashSet<string> keywords = new HashSet<string>();
         Shader m_Shader;
 
         public Material(Shader shader)
@@ -75,7 +74,6 @@ namespace UnityEngine
             foreach (var p in source.colors) colors[p.Key] = p.Value;
             foreach (var p in source.floats) floats[p.Key] = p.Value;
             foreach (var p in source.textures) textures[p.Key] = p.Value;
-            keywords.UnionWith(source.keywords);
         }
 
         // The material Unity gives a new primitive.
@@ -84,9 +82,6 @@ namespace UnityEngine
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public int renderQueue { get; set; } = (int)RenderQueue.Geometry;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public string[] shaderKeywords => keywords.ToArray();
 
         public bool HasProperty(string name) =>
             colors.ContainsKey(name) || floats.ContainsKey(name) || textures.ContainsKey(name) || (m_Shader && m_Shader.properties.Contains(name));
@@ -96,12 +91,8 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => floats[Known(name)] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0f;
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetTexture(string name, Texture value) => textures[Known(name)] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public bool SetPass(int pass) => true;
 
         string Known(string name)
@@ -118,24 +109,18 @@ namespace UnityEngine
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
         public void SetColor(int nameID, Color value) => values[nameID] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => values[nameID] = value;
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public Color GetColor(int nameID) => values.TryGetValue(nameID, out object v) && v is Color c ? c : default;
         public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
-        public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
     }
 
     public class Renderer : Component
     {
         Material[] m_Materials = new Material[0];
         Dictionary<int, object> block = new Dictionary<int, object>();
-        [System.NonSerialized] bool ownMaterial;
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -148,23 +133,6 @@ namespace UnityEngine
         }
 
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
-
-        // As in Unity, reading material gives this renderer its own copy of the shared one.
-        public Material material
-        {
-            get
-            {
-                Material shared = sharedMaterial;
-                if (!ownMaterial && shared) sharedMaterial = new Material(shared) { name = shared.name + " (Instance)" };
-                ownMaterial = true;
-                return sharedMaterial;
-            }
-            set
-            {
-                sharedMaterial = value;
-                ownMaterial = true;
-            }
-        }
 
         // The world box of the mesh drawn, or a point at the renderer when there is none.
         public Bounds bounds
@@ -192,7 +160,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         public Mesh sharedMesh { get; set; }
 
         internal override Mesh DrawnMesh() => sharedMesh;
@@ -348,16 +315,12 @@ namespace UnityEngine
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
 
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float fieldOfView { get; set; } = 60f;
     }
 
     // Immediate-mode drawing draws nothing here.
     public sealed class GL
     {
         public const int LINES = 1;
-        public const int TRIANGLES = 4;
-        public const int QUADS = 7;
 
         // Nothing is drawn; the vertices of the last batch begun are kept with their colours, so the host can see
         // what would be.

@@ -54,7 +54,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
 
         public Color32[] GetPixels32()
@@ -83,8 +82,6 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot };
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
     }
 
     public static class ImageConversion
@@ -114,7 +111,5 @@ namespace UnityEngine
             tex.SetPixels32(colors);
             return true;
         }
-
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => LoadImage(tex, data);
     }
 }
