@@ -11,7 +11,7 @@ namespace ElementalistMod.Tests
     {
         // The hits other than Burn ticks (a crit bomb also burns, J19).
         private static List<DamageInfo> Blasts(CharacterBody victim, Action act) =>
-            BurnTests.HitsOn(victim, act).FindAll(hit => hit.damageType.damageType != DamageType.DoT);
+            HitsOn(victim, act).FindAll(hit => hit.damageType.damageType != DamageType.DoT);
 
         // J49: the special key throws the bomb; on impact it deals 2.5 x 12 to every enemy within 16 m alike, none
         // beyond; the one charge recharges for 10 s; the description shows the coefficient.

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ElementalistMod.Survivors.Elementalist.Elements.Fire;
@@ -20,29 +19,6 @@ namespace ElementalistMod.Tests
                 info.AddModdedDamageType(ElementalistBurn.applyBurnDamageType);
             }
             victim.healthComponent.TakeDamage(info);
-        }
-
-        // The damage events on this victim while act runs.
-        internal static List<DamageInfo> HitsOn(CharacterBody victim, Action act)
-        {
-            var hits = new List<DamageInfo>();
-            Action<DamageReport> add = report =>
-            {
-                if (report.victimBody == victim)
-                {
-                    hits.Add(report.damageInfo);
-                }
-            };
-            GlobalEventManager.onServerDamageDealt += add;
-            try
-            {
-                act();
-            }
-            finally
-            {
-                GlobalEventManager.onServerDamageDealt -= add;
-            }
-            return hits;
         }
 
         private static bool Burning(CharacterBody body) => body.GetComponent<ElementalistBurnController>();

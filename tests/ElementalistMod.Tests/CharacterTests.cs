@@ -218,17 +218,8 @@ namespace ElementalistMod.Tests
             {
                 CharacterBody body = ally.GetBody();
                 Assert.Equal("ElementalistBody", BodyCatalog.GetBodyPrefab(body.bodyIndex).name);
-                var sources = new HashSet<DamageSource>();
-                Action<DamageReport> add = report =>
-                {
-                    if (report.attackerBody == body && report.victimBody == golem)
-                    {
-                        sources.Add(report.damageInfo.damageType.damageSource);
-                    }
-                };
-                GlobalEventManager.onServerDamageDealt += add;
-                Step(2f);
-                GlobalEventManager.onServerDamageDealt -= add;
+                HashSet<DamageSource> sources = Hits(() => Step(2f)).Where(report => report.attackerBody == body && report.victimBody == golem)
+                    .Select(report => report.damageInfo.damageType.damageSource).ToHashSet();
                 Assert.Subset(sources, new HashSet<DamageSource> { DamageSource.Primary, DamageSource.Secondary, DamageSource.Utility });
                 Assert.True(body.skillLocator.special.stock < body.skillLocator.special.maxStock);
             }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BepInEx.Bootstrap;
 using RoR2;
 using UnityEngine;
@@ -93,6 +94,12 @@ namespace ElementalistMod.Tests
                 GlobalEventManager.onServerDamageDealt -= record;
             }
             return hits;
+        }
+
+        // The damage dealt to this victim while act runs.
+        protected static List<DamageInfo> HitsOn(CharacterBody victim, Action act)
+        {
+            return Hits(act).Where(report => report.victimBody == victim).Select(report => report.damageInfo).ToList();
         }
 
         // The damage reports dealt while the button is tapped and the seconds pass.
