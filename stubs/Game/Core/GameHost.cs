@@ -39,9 +39,9 @@ namespace RoR2
             VanillaAssets.ApplyStaticFields();
         }
 
-        // Starts a run on the flat stage with the local player as the named survivor's body (default: the first
-        // modded survivor), built from the profile's loadout.
-        public static void StartRun(string survivorBodyName = null)
+        // Starts a run on the flat stage with the local player as the first modded survivor's body (else the first
+        // survivor's), built from the profile's loadout.
+        public static void StartRun()
         {
             LoadContent();
             if (localUser == null)
@@ -58,12 +58,10 @@ namespace RoR2
                 LocalUserManager.AddUser(localUser);
             }
             SurvivorDef[] survivors = SurvivorCatalog.allSurvivorDefs.ToArray();
-            SurvivorDef survivor = survivorBodyName != null
-                ? survivors.FirstOrDefault(def => def.bodyPrefab && def.bodyPrefab.name == survivorBodyName)
-                : survivors.Skip(VanillaAssets.survivorCount).FirstOrDefault() ?? survivors.FirstOrDefault();
+            SurvivorDef survivor = survivors.Skip(VanillaAssets.survivorCount).FirstOrDefault() ?? survivors.FirstOrDefault();
             if (!survivor)
             {
-                throw new ArgumentException("No survivor " + (survivorBodyName ?? "loaded"));
+                throw new ArgumentException("No survivor loaded");
             }
             if (playerMaster)
             {
