@@ -30,8 +30,6 @@ namespace ElementalistMod.Tests
             _ => new[] { FireCrossbowSkills.primaries, FireCrossbowSkills.secondaries, FireCrossbowSkills.utilities },
         };
 
-        private static Transform Model(CharacterBody body) => body.modelLocator.modelTransform;
-
         // J2: each token answers its text from the game's language, the numbers and armour figure baked in.
         [Fact]
         public void J2_TokensAnswerTheirTexts()

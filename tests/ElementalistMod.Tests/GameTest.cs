@@ -60,6 +60,11 @@ namespace ElementalistMod.Tests
             return body;
         }
 
+        protected static Transform Model(CharacterBody body)
+        {
+            return body.modelLocator.modelTransform;
+        }
+
         // The body's state machine of this name (Body, Weapon, Weapon2).
         protected static EntityStateMachine Machine(CharacterBody body, string name)
         {

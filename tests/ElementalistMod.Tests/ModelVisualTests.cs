@@ -19,11 +19,6 @@ namespace ElementalistMod.Tests
             return model.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
         }
 
-        private static Transform Model(CharacterBody body)
-        {
-            return body.modelLocator.modelTransform;
-        }
-
         // The angle between two rotations, as far as their forward and up axes part.
         internal static float Turn(Quaternion a, Quaternion b)
         {
