@@ -179,19 +179,7 @@ namespace RoR2
     // The application's next-update queue: each action runs once, on the next Update, then is dropped.
     public class RoR2Application : MonoBehaviour
     {
-        private static Action queued;
-
-        public static event Action onNextUpdate
-        {
-            add
-            {
-                queued += value;
-            }
-            remove
-            {
-                queued -= value;
-            }
-        }
+        public static event Action onNextUpdate;
 
         static RoR2Application()
         {
@@ -200,8 +188,8 @@ namespace RoR2
 
         private static void RunQueued()
         {
-            Action run = queued;
-            queued = null;
+            Action run = onNextUpdate;
+            onNextUpdate = null;
             run?.Invoke();
         }
     }
