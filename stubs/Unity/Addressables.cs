@@ -32,33 +32,16 @@ namespace UnityEngine.AddressableAssets
 
     public class AssetReference
     {
-        public AssetReference() { }
-
-        public AssetReference(string guid)
-        {
-            AssetGUID = guid;
-        }
-
         public string AssetGUID { get; set; }
         public virtual object RuntimeKey => AssetGUID;
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(AssetGUID);
     }
 
-    public class AssetReferenceT<TObject> : AssetReference where TObject : Object
-    {
-        public AssetReferenceT(string guid) : base(guid) { }
-    }
-
-    public class AssetReferenceGameObject : AssetReferenceT<GameObject>
-    {
-        public AssetReferenceGameObject(string guid) : base(guid) { }
-    }
+    public class AssetReferenceT<TObject> : AssetReference where TObject : Object { }
 }
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     public struct AsyncOperationHandle<TObject>
     {
         readonly Exception failure;
@@ -70,9 +53,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public TObject Result { get; }
-        public bool IsDone => true;
-        public AsyncOperationStatus Status => failure == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
-        public Exception OperationException => failure;
 
         public TObject WaitForCompletion() => failure == null ? Result : throw failure;
     }
