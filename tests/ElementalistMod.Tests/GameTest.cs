@@ -134,6 +134,12 @@ namespace ElementalistMod.Tests
             return captured.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
         }
 
+        // Fails unless actual is within this distance of expected.
+        protected static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f)
+        {
+            Assert.True((expected - actual).magnitude < within, $"expected {expected}, got {actual}");
+        }
+
         // Removes what the test spawned, lets go of the buttons, and fails the test on an error the frames caught.
         public void Dispose()
         {

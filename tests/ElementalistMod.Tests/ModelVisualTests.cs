@@ -34,11 +34,6 @@ namespace ElementalistMod.Tests
             }
         }
 
-        internal static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f)
-        {
-            Assert.True((expected - actual).magnitude < within, $"expected {expected}, got {actual}");
-        }
-
         // V1: only the chosen weapon's model shows in play, the gun and orb hidden; the orb sits at the weapon's seat
         // (sword at rest, axe 0.565 along the axe, crossbow on the gun bone at local y 0.28 of the limbs); a piece
         // grows in from its seat (ease-out cubic over 0.29 s).

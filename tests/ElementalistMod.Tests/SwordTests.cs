@@ -425,11 +425,6 @@ namespace ElementalistMod.Tests
             return Player.characterMotor.velocity.normalized;
         }
 
-        private static void AssertNear(Vector3 expected, Vector3 actual)
-        {
-            Assert.True((expected - actual).magnitude < 0.02f, $"{expected} != {actual}");
-        }
-
         // J27, J28: the heading each dash takes from aim and movement, and what a Primary press does mid-dash.
         [Fact]
         public void J27_J28_DashHeadingAndPrimaryPress()
@@ -438,13 +433,13 @@ namespace ElementalistMod.Tests
             Vector3 aim45 = new Vector3(0f, 1f, 1f).normalized;
             // Ember Trail: no movement takes the full aim and leaves the ground; movement within 45° of the aim takes
             // the aim too; movement further off is followed level.
-            AssertNear(aim45, Dash("ElementalistEmberTrail", up45, 0f, 0f));
+            Near(aim45, Dash("ElementalistEmberTrail", up45, 0f, 0f), 0.02f);
             Assert.False(Player.characterMotor.isGrounded);
-            AssertNear(aim45, Dash("ElementalistEmberTrail", up45, 0.5f, 1f));
-            AssertNear(Vector3.right, Dash("ElementalistEmberTrail", up45, 1f, 0f));
+            Near(aim45, Dash("ElementalistEmberTrail", up45, 0.5f, 1f), 0.02f);
+            Near(Vector3.right, Dash("ElementalistEmberTrail", up45, 1f, 0f), 0.02f);
             // Combusting Dash follows the movement, pitched by the aim as far as the movement goes along it.
-            AssertNear(Vector3.right, Dash("ElementalistCombustingDash", up45, 1f, 0f));
-            AssertNear(aim45, Dash("ElementalistCombustingDash", up45, 0f, 1f));
+            Near(Vector3.right, Dash("ElementalistCombustingDash", up45, 1f, 0f), 0.02f);
+            Near(aim45, Dash("ElementalistCombustingDash", up45, 0f, 1f), 0.02f);
 
             // A Primary press stops Ember Trail dead and fades its dive out.
             Dash("ElementalistEmberTrail", new Vector3(0f, 1.5f, 60f), 0f, 0f);
