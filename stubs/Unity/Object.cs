@@ -123,9 +123,11 @@ namespace UnityEngine
             try
             {
                 copy = CopyTree(source, null, map);
+                // A component's fields up to Component; a transform's up to Transform, whose pose and
+                // children the tree copy has set.
                 foreach (KeyValuePair<Object, Object> pair in map)
                 {
-                    if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
+                    if (pair.Key is Component from) CopyFields(from, pair.Value, from is Transform ? typeof(Transform) : typeof(Component), map);
                 }
                 copy.prefab = prefab;
                 copy.name = name ?? source.name + "(Clone)";
@@ -144,13 +146,7 @@ namespace UnityEngine
         {
             var copy = (Object)MemberwiseClone();
             copy.Register();
-            for (Type t = GetType(); t != typeof(Object); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(Declared))
-                {
-                    if (Copied(f)) f.SetValue(copy, CopyValue(f.GetValue(this), null));
-                }
-            }
+            CopyFields(this, copy, typeof(Object), null);
             return copy;
         }
 
@@ -178,11 +174,9 @@ namespace UnityEngine
             return copy;
         }
 
-        // The component's fields, from its own type up to (not including) Component, or Transform for
-        // transforms, whose pose and children the tree copy has set.
-        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        // The object's fields, from its own type up to (not including) stop.
+        static void CopyFields(Object from, Object to, Type stop, Dictionary<Object, Object> map)
         {
-            Type stop = from is Transform ? typeof(Transform) : typeof(Component);
             for (Type t = from.GetType(); t != stop; t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(Declared))
