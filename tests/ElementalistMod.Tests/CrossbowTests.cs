@@ -33,11 +33,6 @@ namespace ElementalistMod.Tests
             return golem;
         }
 
-        private static GameObject[] Live(string name)
-        {
-            return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(o => o.name == name || o.name == name + "(Clone)").ToArray();
-        }
-
         // J39: a bolt flies as its projectile with the model's bolt as ghost, hits for coefficient x damage with force
         // 200 and its source and modded type; a bolt that meets the ground embeds there for 5 s.
         [Fact]

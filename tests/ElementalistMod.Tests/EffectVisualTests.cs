@@ -17,12 +17,6 @@ namespace ElementalistMod.Tests
     {
         private const string Sword = "ElementalistInfernalSword";
 
-        // The live (running) objects whose names start with name, oldest first.
-        private static GameObject[] Live(string name)
-        {
-            return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(o => o.name.StartsWith(name)).ToArray();
-        }
-
         // Steps frame by frame until a live T (that matches) shows up, and returns it.
         private static T Await<T>(System.Func<T, bool> match = null) where T : Component
         {

@@ -134,6 +134,12 @@ namespace ElementalistMod.Tests
             return captured.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
         }
 
+        // The live (running) objects of this name or its prefab's clones, oldest first.
+        protected static GameObject[] Live(string name)
+        {
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(o => o.name == name || o.name == name + "(Clone)").ToArray();
+        }
+
         // Fails unless actual is within this distance of expected.
         protected static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f)
         {
