@@ -78,15 +78,8 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) { }
 
         // The live components of type T on active GameObjects in the scene (not prefabs).
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var found = new List<T>();
-            foreach (Object o in all)
-            {
-                if (o is T t && !o.destroyed && o is Component c && c.gameObject.running) found.Add(t);
-            }
-            return found.ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            Array.FindAll(Resources.FindObjectsOfTypeAll<T>(), o => o is Component c && c.gameObject.running);
 
         public static T Instantiate<T>(T original) where T : Object => Copy(original, null, false, null);
 
