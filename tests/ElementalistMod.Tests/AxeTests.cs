@@ -56,6 +56,22 @@ namespace ElementalistMod.Tests
             return hits.Where(hit => hit.victimBody == victim && hit.damageInfo.procCoefficient > 0f).ToList();
         }
 
+        // The hits act gives with the player's every hit a crit (the debug toggle), the toggle put back after.
+        private static List<DamageReport> Critting(Func<List<DamageReport>> act)
+        {
+            ElementalistDebug.alwaysCrit = true;
+            Player.RecalculateStats();
+            try
+            {
+                return act();
+            }
+            finally
+            {
+                ElementalistDebug.alwaysCrit = false;
+                Player.RecalculateStats();
+            }
+        }
+
         private static EntityState WeaponState => Machine(Player, "Weapon").state;
 
         [Fact]
@@ -77,25 +93,14 @@ namespace ElementalistMod.Tests
         {
             Axe(("ElementalistConflagrantAxePrimary", "ElementalistBlisteringCleave"));
             CharacterBody golem = GolemAhead();
-            ElementalistDebug.alwaysCrit = true;
-            Player.RecalculateStats();
             float barrier = -1f;
-            List<DamageReport> hits;
-            try
+            List<DamageReport> hits = On(Critting(() => Hits(() =>
             {
-                hits = On(Hits(() =>
-                {
-                    GlobalEventManager.onServerDamageDealt += ReadBarrier;
-                    Tap("primary");
-                    Step(1.2f);
-                    GlobalEventManager.onServerDamageDealt -= ReadBarrier;
-                }), golem);
-            }
-            finally
-            {
-                ElementalistDebug.alwaysCrit = false;
-                Player.RecalculateStats();
-            }
+                GlobalEventManager.onServerDamageDealt += ReadBarrier;
+                Tap("primary");
+                Step(1.2f);
+                GlobalEventManager.onServerDamageDealt -= ReadBarrier;
+            })), golem);
             DamageReport hit = Assert.Single(hits);
             // 300% × 4/3 at 2 m, doubled by the crit.
             Assert.True(hit.damageInfo.crit);
@@ -322,17 +327,7 @@ namespace ElementalistMod.Tests
         {
             Axe(("ElementalistConflagrantAxePrimary", "ElementalistFlaringRend"));
             var golems = new[] { GolemAhead(), Spawn("GolemMaster", 2f, 0f, 1.5f), Spawn("GolemMaster", -2f, 0f, 1.5f) };
-            ElementalistDebug.alwaysCrit = true;
-            Player.RecalculateStats();
-            try
-            {
-                Assert.Equal(3, TapHits("primary", 0.5f).Count(hit => hit.damageInfo.crit));
-            }
-            finally
-            {
-                ElementalistDebug.alwaysCrit = false;
-                Player.RecalculateStats();
-            }
+            Assert.Equal(3, Critting(() => TapHits("primary", 0.5f)).Count(hit => hit.damageInfo.crit));
             Assert.All(golems, golem => Assert.Equal(1, ElementalistBurn.GetStacks(golem)));
         }
 
