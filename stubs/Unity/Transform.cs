@@ -86,15 +86,13 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
         public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) m_LocalRotation *= Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo) => Rotate(Quaternion.AngleAxis(angle, axis), relativeTo);
 
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) =>
+            Rotate(Quaternion.Euler(xAngle, yAngle, zAngle), relativeTo);
+
+        void Rotate(Quaternion q, Space relativeTo)
         {
-            Quaternion q = Quaternion.Euler(xAngle, yAngle, zAngle);
             if (relativeTo == Space.Self) m_LocalRotation *= q;
             else rotation = q * rotation;
         }
