@@ -135,7 +135,7 @@ static void Status()
         Vector3 velocity = body.characterMotor ? body.characterMotor.velocity : Vector3.zero;
         Console.WriteLine($"  {Name(body)}: health {body.healthComponent.health:0.#}/{body.maxHealth:0.#}{(body.healthComponent.barrier > 0f ? $" barrier {body.healthComponent.barrier:0.#}" : "")} at {body.transform.position} velocity {velocity} buffs [{buffs}]");
     }
-    CharacterBody player = LocalUserManager.GetFirstLocalUser().cachedBody;
+    CharacterBody player = GameHost.localUser.cachedBody;
     Console.WriteLine("  model shows: " + Shown(player.modelLocator.modelTransform));
     if (GameHost.lobbyDisplay)
     {
