@@ -99,9 +99,8 @@ namespace ElementalistMod.Tests
             string clip = null;
             List<DamageReport> hits = Hits(() => Taps("primary", new[] { 1.05f, 1.05f, 0.4f }, i =>
             {
-                cleaves = UnityEngine.Object.FindObjectsOfType<EffectComponent>().Where(e => e.name.StartsWith("ElementalistFlourishCleaveSwingEffect")).ToArray();
-                var gesture = PlayerAnimator.GetCurrentAnimatorStateInfo(PlayerAnimator.GetLayerIndex("Gesture, Override"));
-                clip = gesture.IsName("FlourishCleave") ? "FlourishCleave" : gesture.IsName("Slash1") ? "Slash1" : "other";
+                cleaves = Effects("ElementalistFlourishCleaveSwingEffect");
+                clip = Gesture().state;
             }));
             Assert.Equal(new[] { 1.5f, 1.5f, 2.5f }, hits.Select(Coefficient).ToArray());
             Assert.Equal(new[] { 1f, 1f, 1.3f }, hits.Select(hit => hit.damageInfo.procCoefficient).ToArray());
@@ -365,7 +364,7 @@ namespace ElementalistMod.Tests
         {
             Animator animator = PlayerAnimator;
             AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(animator.GetLayerIndex("Gesture, Override"));
-            string name = new[] { "Slash1", "Slash2", "BufferEmpty" }.FirstOrDefault(info.IsName);
+            string name = new[] { "Slash1", "Slash2", "BufferEmpty", "FlourishCleave" }.FirstOrDefault(info.IsName);
             return (name, (float)Math.Round(info.normalizedTime, 2), animator.GetFloat("Slash.playbackRate"));
         }
 
