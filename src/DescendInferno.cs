@@ -68,10 +68,10 @@ namespace ElementalistMod.Survivors.Elementalist
                 // World-space velocity makes the flames rise along world up however the chest is
                 // tilted.
                 velocity.space = ParticleSystemSimulationSpace.World;
-                velocity.x = new ParticleSystem.MinMaxCurve(0f);
+                velocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
                 velocity.y = new ParticleSystem.MinMaxCurve(
                     ElementalistModel.descendFireRise * 0.6f, ElementalistModel.descendFireRise * 1.3f);
-                velocity.z = new ParticleSystem.MinMaxCurve(0f);
+                velocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
                 var size = fire.sizeOverLifetime;
                 size.enabled = true;
                 size.size = new ParticleSystem.MinMaxCurve(1f, new AnimationCurve(

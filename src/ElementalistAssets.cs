@@ -156,9 +156,9 @@ namespace ElementalistMod.Survivors.Elementalist
                 var flameVelocity = flames.velocityOverLifetime;
                 flameVelocity.enabled = true;
                 flameVelocity.space = ParticleSystemSimulationSpace.World;
-                flameVelocity.x = new ParticleSystem.MinMaxCurve(0f);
+                flameVelocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
                 flameVelocity.y = new ParticleSystem.MinMaxCurve(FireSwordSkills.burningBladeSwingFlameRise * 0.6f, FireSwordSkills.burningBladeSwingFlameRise);
-                flameVelocity.z = new ParticleSystem.MinMaxCurve(0f);
+                flameVelocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
                 var flameSize = flames.sizeOverLifetime;
                 flameSize.enabled = true;

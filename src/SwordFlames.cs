@@ -77,10 +77,10 @@ namespace ElementalistMod.Survivors.Elementalist
             velocity.enabled = true;
             // In world space, the rise is along world up at any sword angle.
             velocity.space = ParticleSystemSimulationSpace.World;
-            velocity.x = 0f;
+            velocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
             velocity.y = new ParticleSystem.MinMaxCurve(
                 ElementalistModel.swordFlameRise * 0.6f, ElementalistModel.swordFlameRise * 1.2f);
-            velocity.z = 0f;
+            velocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
             ParticleSystem.SizeOverLifetimeModule size = ps.sizeOverLifetime;
             size.enabled = true;

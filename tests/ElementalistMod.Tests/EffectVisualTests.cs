@@ -54,6 +54,8 @@ namespace ElementalistMod.Tests
             Assert.Equal(0.21f, flames.main.startSize.constantMin, 4);
             Assert.Equal(0.49f, flames.main.startSize.constantMax, 4);
             Assert.Equal(1.2f, flames.velocityOverLifetime.y.constantMax, 4);
+            // The engine rejects velocity axes in mixed modes, and the flames would not rise.
+            Assert.Equal((ParticleSystemCurveMode.TwoConstants, ParticleSystemCurveMode.TwoConstants), (flames.velocityOverLifetime.x.mode, flames.velocityOverLifetime.z.mode));
             Step(1f);
 
             Tap("secondary", 0.1f);

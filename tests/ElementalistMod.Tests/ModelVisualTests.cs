@@ -260,6 +260,7 @@ namespace ElementalistMod.Tests
                     main.startLifetime.constantMin, main.startLifetime.constantMax, main.startSize.constantMin, main.startSize.constantMax,
                     flames.velocityOverLifetime.y.constantMin, flames.velocityOverLifetime.y.constantMax);
                 Assert.Equal((ParticleSystemSimulationSpace.World, 300), (main.simulationSpace, main.maxParticles));
+                Assert.Equal((ParticleSystemCurveMode.TwoConstants, ParticleSystemCurveMode.TwoConstants), (flames.velocityOverLifetime.x.mode, flames.velocityOverLifetime.z.mode));
                 Assert.Equal(burning.GetComponent<MeshRenderer>(), flames.shape.meshRenderer);
                 Light light = burning.Find("SwordFlamesLight").GetComponent<Light>();
                 Assert.Equal((LightType.Point, 2.5f, 1.5f), (light.type, light.range, light.intensity));

@@ -315,9 +315,9 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
             var velocity = flames.velocityOverLifetime;
             velocity.enabled = true;
             velocity.space = ParticleSystemSimulationSpace.World;
-            velocity.x = new ParticleSystem.MinMaxCurve(0f);
+            velocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
             velocity.y = new ParticleSystem.MinMaxCurve(1.5f, 3f);
-            velocity.z = new ParticleSystem.MinMaxCurve(0f);
+            velocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
         }
 
         // the displaced strip as a mesh: rows along the cleft, each a half-ring cross-section
@@ -626,9 +626,9 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
                 var velocity = flames.velocityOverLifetime;
                 velocity.enabled = true;
                 velocity.space = ParticleSystemSimulationSpace.World;
-                velocity.x = new ParticleSystem.MinMaxCurve(0f);
+                velocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
                 velocity.y = new ParticleSystem.MinMaxCurve(1f, 2f);
-                velocity.z = new ParticleSystem.MinMaxCurve(0f);
+                velocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
                 // Flames() left the system stopped, so it is started here to loop on the clone.
                 flames.Play();
             }
@@ -727,9 +727,9 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
                 var v0 = skull.flames.velocityOverLifetime;
                 v0.enabled = true;
                 v0.space = ParticleSystemSimulationSpace.Local;
-                v0.x = new ParticleSystem.MinMaxCurve(0f);
+                v0.x = new ParticleSystem.MinMaxCurve(0f, 0f);
                 v0.y = new ParticleSystem.MinMaxCurve(0.05f, 0.15f);           // licking upward
-                v0.z = new ParticleSystem.MinMaxCurve(0f);
+                v0.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
                 skull.licks = FireAxeVisuals.Flames(obj.transform, "SkullLicks", 0.5f, 0.3f, 0f, 400);
                 var m1 = skull.licks.main;
@@ -740,9 +740,9 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
                 var v1 = skull.licks.velocityOverLifetime;
                 v1.enabled = true;
                 v1.space = ParticleSystemSimulationSpace.World;               // straight up
-                v1.x = new ParticleSystem.MinMaxCurve(0f);
+                v1.x = new ParticleSystem.MinMaxCurve(0f, 0f);
                 v1.y = new ParticleSystem.MinMaxCurve(1f, 2f);
-                v1.z = new ParticleSystem.MinMaxCurve(0f);
+                v1.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
                 var lit = new GameObject("SkullLight");
                 lit.transform.SetParent(obj.transform, false);
