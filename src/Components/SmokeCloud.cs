@@ -9,15 +9,14 @@ using UnityEngine.Rendering;
 namespace ElementalistMod.Survivors.Elementalist.Components
 {
     // The Smoke Bomb's lingering cloud: a particle system built at runtime on the
-    // smoke effect's dust material, redrawn see-through, replaying that effect's
-    // sprite sheet.
+    // smoke effect's dust material, redrawn see-through with one generated puff.
     public class SmokeCloud : MonoBehaviour
     {
         // The cloud's material, looked up once and cached.
         private static Material smokeMaterial;
         /// <summary>
         /// The particle system the chosen material came from; its sprite sheet is copied onto every
-        /// cloud.
+        /// cloud that draws with that material as it stands.
         /// </summary>
         private static ParticleSystem smokeSource;
         /// <summary>
@@ -82,7 +81,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             }
 
             // The particle system the material came from also carries the sprite
-            // sheet the cloud's own particles replay.
+            // sheet the cloud's own particles replay when the material stays solid.
             string tiling = "";
             if (smokeSource)
             {
@@ -334,8 +333,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             glowing.enabled = true;
             glowing.color = new ParticleSystem.MinMaxGradient(fade);
 
-            // The source effect's sprite sheet animation, copied property by property.
-            if (smokeSource && smokeSource.textureSheetAnimation.enabled)
+            // The source effect's sprite sheet animation, copied property by property. Only onto
+            // the effect's own material: the see-through copy draws one whole puff, not tiles.
+            if (smokeSource && smokeSource.textureSheetAnimation.enabled && material == smokeSource.GetComponent<ParticleSystemRenderer>().sharedMaterial)
             {
                 ParticleSystem.TextureSheetAnimationModule sheet = smokeSource.textureSheetAnimation;
                 ParticleSystem.TextureSheetAnimationModule layer = system.textureSheetAnimation;

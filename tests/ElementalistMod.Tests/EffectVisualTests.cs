@@ -452,6 +452,8 @@ namespace ElementalistMod.Tests
             Material smoke = cloud.GetComponent<ParticleSystemRenderer>().sharedMaterial;
             Assert.Equal(("Hopoo Games/FX/Cloud Remap", 3000, 0.85f), (smoke.shader.name, smoke.renderQueue, smoke.GetColor("_TintColor").a));
             Assert.Equal((128, 256, 1), (smoke.GetTexture("_MainTex").width, smoke.GetTexture("_RemapTex").width, smoke.GetTexture("_RemapTex").height));
+            // One whole puff: the smoke's 2x2 sprite sheet is not replayed on it.
+            Assert.False(cloud.textureSheetAnimation.enabled);
             Step(1f);
             Assert.InRange(cloud.particleCount, 75, 79);
             GameObject screen = Live("ElementalistSmokeVignette").Single();

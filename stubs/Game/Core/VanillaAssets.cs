@@ -62,6 +62,10 @@ namespace RoR2
                 Effect("OmniExplosionVFXLemurianBruiserFireballImpact", "matFireImpact", cloudRemap));
             FirePistol2MuzzleFlash = Effect("MuzzleflashFirePistol", "matMuzzleflash", cloudRemap);
             SmokeBomb = Effect("Bandit2SmokeBomb", "matOpaqueDustLarge", cloudRemap);
+            // The smoke's dust is drawn from a sheet of 2x2 tiles.
+            ParticleSystem.TextureSheetAnimationModule smokeSheet = SmokeBomb.GetComponentInChildren<ParticleSystem>().textureSheetAnimation;
+            smokeSheet.enabled = true;
+            smokeSheet.numTilesX = smokeSheet.numTilesY = 2;
 
             assets["Prefabs/NetworkedObjects/SurvivorPod"] = GameObject.CreatePrefab("SurvivorPod");
             assets["Prefabs/Crosshair/StandardCrosshair"] = GameObject.CreatePrefab("StandardCrosshair");
