@@ -54,6 +54,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
         private MeshFilter filter;
         private MeshRenderer render;
+        // this instance's own mesh, which the engine does not free with the object
+        private Mesh copy;
         private int[] allTriangles;
         private int shownTriangles;
         private float age;
@@ -76,7 +78,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             {
                 // The copy is this instance's own. Editing the shared mesh would change every
                 // wheel that uses it.
-                filter.mesh = UnityEngine.Object.Instantiate(filter.sharedMesh);
+                filter.mesh = copy = UnityEngine.Object.Instantiate(filter.sharedMesh);
                 allTriangles = filter.mesh.triangles;
                 // Read from the shared mesh, not the copy, so the ground projection always starts
                 // from the flat layout.
@@ -97,6 +99,11 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 // is never drawn.
                 render.enabled = false;
             }
+        }
+
+        private void OnDestroy()
+        {
+            Destroy(copy);
         }
 
         // nothing advances until LateUpdate has set the effect up
