@@ -19,7 +19,7 @@ namespace ElementalistMod.Survivors.Elementalist
             {
                 return fallback;
             }
-            return Sprite.Create(texture, new Rect(0f, 0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f));
+            return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
 
         public static Texture LoadTexture(string relativePath, Texture fallback)

@@ -104,7 +104,7 @@ namespace ElementalistMod.Survivors.Elementalist
                     uint variant = loadout.bodyLoadoutManager.GetSkillVariant(bodyIndex, i);
                     RoR2.Skills.SkillFamily.Variant[] variants = skills[i].skillFamily.variants;
                     // variant is unsigned, so one widening comparison covers the range check.
-                    if (variant < (long)((ulong)variants.Length))
+                    if (variant < variants.Length)
                     {
                         return ElementalistWeapons.FromSkillDef(variants[(int)variant].skillDef);
                     }

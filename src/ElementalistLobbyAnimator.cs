@@ -162,7 +162,7 @@ namespace ElementalistMod.Survivors.Elementalist
             string state = ((weapon == ElementalistWeapon.SmolderingCrossbow) ? descendCrossbowState : ((weapon == ElementalistWeapon.ConflagrantAxe) ? descendAxeState : descendState));
             // The axe descend places the orb as it does for the sword.
             WaitToPlaceOrb(state, (weapon == ElementalistWeapon.ConflagrantAxe) ? ElementalistWeapon.InfernalSword : weapon);
-            if ((bool)orbSize)
+            if (orbSize)
             {
                 orbSize.SetSize(1f);
             }
@@ -185,7 +185,7 @@ namespace ElementalistMod.Survivors.Elementalist
             // enum: sword 0, axe 1, crossbow 2.
             WaitToPlaceOrb(weaponStates[shownWeapon], weapon);
             SeatSword(false);
-            if ((bool)orbSize)
+            if (orbSize)
             {
                 orbSize.SetSize(1f);
             }
@@ -245,7 +245,7 @@ namespace ElementalistMod.Survivors.Elementalist
                 return;
             }
             orbState = null;
-            if ((bool)orbSize)
+            if (orbSize)
             {
                 orbSize.PlaceFor(orbWeapon);
             }
@@ -292,7 +292,7 @@ namespace ElementalistMod.Survivors.Elementalist
                     ElementalistModel.ShowWeaponPieces(base.transform, weapon, stage + 1);
                     float[] sizes = ElementalistModel.ClickSizes(weapon);
                     // Clicks beyond the listed sizes leave the orb size unchanged.
-                    if ((bool)orbSize && stage < sizes.Length)
+                    if (orbSize && stage < sizes.Length)
                     {
                         orbSize.SnapTo(sizes[stage]);
                     }
