@@ -118,7 +118,7 @@ namespace ElementalistMod.Survivors.Elementalist
             if (!muzzle)
             {
                 ChildLocator locator = GetComponent<ChildLocator>();
-                muzzle = locator ? locator.FindChild("CrossbowMuzzle") : null;
+                muzzle = locator ? locator.FindChild(ElementalistModel.crossbowMuzzleChildName) : null;
                 if (!muzzle)
                 {
                     return;
@@ -160,9 +160,9 @@ namespace ElementalistMod.Survivors.Elementalist
                 angle = Mathf.Clamp(angle, -remaining, remaining);
                 remaining -= Mathf.Abs(angle);
 
-                // Same fraction as ShoulderJoints.shoulderAt. Turning about that point leaves the
-                // shoulder joint where ShoulderJoints pinned it.
-                Vector3 pivot = Vector3.Lerp(upperArm.position, lowerArm.position, 0.28f);
+                // Turning about ShoulderJoints' own point leaves the shoulder joint where
+                // ShoulderJoints pinned it.
+                Vector3 pivot = Vector3.Lerp(upperArm.position, lowerArm.position, ShoulderJoints.shoulderAt);
                 // remaining is cut by the unweighted angle, so at partial weight the arm turns
                 // less than the budget allows.
                 upperArm.RotateAround(pivot, axis, angle * weight);

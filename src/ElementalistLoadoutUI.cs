@@ -47,7 +47,7 @@ namespace ElementalistMod.Survivors.Elementalist
                 {
                     break;
                 }
-                if (skill.skillName == "ElementalistWeapon")
+                if (skill.skillName == ElementalistWeapons.weaponRowName)
                 {
                     // Removing shifts the next row into rowIndex, so the index is not advanced.
                     dest.RemoveAt(rowIndex);
@@ -99,7 +99,7 @@ namespace ElementalistMod.Survivors.Elementalist
         {
             for (int i = 0; i < skills.Length; i++)
             {
-                if (skills[i].skillName == "ElementalistWeapon")
+                if (skills[i].skillName == ElementalistWeapons.weaponRowName)
                 {
                     uint variant = loadout.bodyLoadoutManager.GetSkillVariant(bodyIndex, i);
                     RoR2.Skills.SkillFamily.Variant[] variants = skills[i].skillFamily.variants;

@@ -261,8 +261,8 @@ namespace ElementalistMod.Survivors.Elementalist
                     ElementalistModel.ShowOrbOnly(base.transform, false);
                     break;
                 case "Catch":
-                    // Every weapon but the crossbow (value 2) is seated in the right hand.
-                    SeatSword(shownWeapon != 2);
+                    // Every weapon but the crossbow is seated in the right hand.
+                    SeatSword(shownWeapon != (int)ElementalistWeapon.SmolderingCrossbow);
                     break;
                 case "Shoot":
                     CrossbowShot.Spawn(base.transform);

@@ -51,7 +51,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             }
 
             // Without this row, Apply returns at once and no override is set.
-            rows.TryGetValue("ElementalistWeapon", out weaponRow);
+            rows.TryGetValue(ElementalistWeapons.weaponRowName, out weaponRow);
         }
 
         private void Start()

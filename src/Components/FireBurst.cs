@@ -93,8 +93,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             }
 
             // Start speed is chosen so the fastest flame covers 0.8 of the radius in `time` under
-            // drag 4. Radius 3.5, time 0.45: 2.8 / 0.2087 ≈ 13.4 m/s. flameDrag and emberDrag must
-            // match the drag set in Create, or the reach is off.
+            // drag 4. Radius 3.5, time 0.45: 2.8 / 0.2087 ≈ 13.4 m/s. flameDrag and emberDrag are
+            // the drag set in Create.
             Throw(flames, Mathf.RoundToInt(flameCount * scale), radius * flameReach / Travel(flameDrag, time), 0.15f * radius, 0.85f);
             Throw(embers, Mathf.RoundToInt(emberCount * scale), radius * emberReach / Travel(emberDrag, time * 2f), 0.1f * radius, 0.6f);
             // Static, so only the first eight bursts of the session are logged.
@@ -186,13 +186,13 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             });
 
             ParticleSystem flames = ThermalVentSphere.Particles(burst, "BurstFlames", fire, time, baseRadius * 0.45f, palette, maxFlames);
-            Drag(flames, 4f);
+            Drag(flames, flameDrag);
             ParticleSystem.SizeOverLifetimeModule size = flames.sizeOverLifetime;
             size.size = new ParticleSystem.MinMaxCurve(1f, new AnimationCurve(
             new Keyframe(0f, 0.5f), new Keyframe(0.3f, 1f), new Keyframe(1f, 0.6f)));
 
             ParticleSystem embers = ThermalVentSphere.Particles(burst, "BurstEmbers", fire, time * 2f, 0.25f, palette, maxEmbers);
-            Drag(embers, 2f);
+            Drag(embers, emberDrag);
             ParticleSystem.MainModule gravity = embers.main;
             gravity.gravityModifier = 0.6f;
 

@@ -134,7 +134,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
         public static FlaringBoltChargeOrb Spawn(Transform modelTransform)
         {
             ChildLocator locator = modelTransform ? modelTransform.GetComponent<ChildLocator>() : null;
-            Transform muzzle = locator ? locator.FindChild("CrossbowMuzzle") : null;
+            Transform muzzle = locator ? locator.FindChild(ElementalistModel.crossbowMuzzleChildName) : null;
             // Null when the prefab could not be built or the model has no muzzle; callers must
             // allow for that.
             if (!prefab || !muzzle) return null;

@@ -64,7 +64,7 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
             characterBody.SetAimTimer(2f);
             characterBody.AddSpreadBloom(bloom);
             PlayAnimation("CrossbowShoot, Override", "CrossbowShoot", "CrossbowShoot.playbackRate", FireCrossbowSkills.crossbowShootAnimDuration);
-            EffectManager.SimpleMuzzleFlash(FirePistol2.muzzleEffectPrefab, gameObject, "CrossbowMuzzle", false);
+            EffectManager.SimpleMuzzleFlash(FirePistol2.muzzleEffectPrefab, gameObject, ElementalistModel.crossbowMuzzleChildName, false);
             // Banks are loaded before the shot sounds, and every sound in the list plays together.
             ElementalistLobbyAnimator.LoadExtraSoundBanks();
             foreach (string shotSound in FireCrossbowSkills.shotSounds)
@@ -200,7 +200,7 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
             if (!fullyCharged && charge >= 1f)
             {
                 fullyCharged = true;
-                EffectManager.SimpleMuzzleFlash(FirePistol2.muzzleEffectPrefab, gameObject, "CrossbowMuzzle", false); // charge-ready pop
+                EffectManager.SimpleMuzzleFlash(FirePistol2.muzzleEffectPrefab, gameObject, ElementalistModel.crossbowMuzzleChildName, false); // charge-ready pop
                 StopChargeSound(); // stop the charge loop once full
             }
 

@@ -250,15 +250,15 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
 		private static void CreateProjectiles()
 		{
 			// Blistering Bolts: a syringe bolt carrying the stacking damage type
-			blisteringBoltProjectile = CreateBolt("SyringeProjectile", "ElementalistBlisteringBolt", 1f, DamageTypeCombo.GenericPrimary);
+			blisteringBoltProjectile = CreateBolt(ElementalistProjectiles.syringeName, "ElementalistBlisteringBolt", 1f, DamageTypeCombo.GenericPrimary);
             ElementalistProjectiles.AddModdedDamageType(blisteringBoltProjectile, blisteringBoltsDamageType);
 			MakePrimaryBolt(blisteringBoltProjectile, 1f);
 
 			// Flaring Bolt: a fire bolt that embeds itself in what it hits
-			flaringBoltProjectile = CreateBolt("MageFireboltBasic", "ElementalistFlaringBolt", 1f, DamageTypeCombo.GenericPrimary);
+			flaringBoltProjectile = CreateBolt(ElementalistProjectiles.fireboltName, "ElementalistFlaringBolt", 1f, DamageTypeCombo.GenericPrimary);
             MakePrimaryBolt(flaringBoltProjectile, 1f);
             // same bolt but oversized and piercing - fully charged only
-            flaringBoltPiercingProjectile = CreateBolt("MageFireboltBasic", "ElementalistFlaringBoltPiercing", 1f, DamageTypeCombo.GenericPrimary);
+            flaringBoltPiercingProjectile = CreateBolt(ElementalistProjectiles.fireboltName, "ElementalistFlaringBoltPiercing", 1f, DamageTypeCombo.GenericPrimary);
             ElementalistProjectiles.MakePiercing(flaringBoltPiercingProjectile, flaringBoltPierceSize);
             ElementalistProjectiles.ScaleGhost(flaringBoltPiercingProjectile, flaringBoltPierceGhostScale, "ElementalistFlaringBoltPiercingGhost");
             // The stuck bolt is scaled by the same 2× as the oversized ghost so it matches what
@@ -268,13 +268,13 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
             CreateVolatileBolt();
 
             // Sizzling Volley: a burst of small bolts
-            sizzlingVolleyProjectile = CreateBolt("SyringeProjectile", "ElementalistSizzlingVolleyBolt", sizzlingVolleyProc, DamageTypeCombo.GenericSecondary);
+            sizzlingVolleyProjectile = CreateBolt(ElementalistProjectiles.syringeName, "ElementalistSizzlingVolleyBolt", sizzlingVolleyProc, DamageTypeCombo.GenericSecondary);
             MakePrimaryBolt(sizzlingVolleyProjectile, 1f);
 
             CreateBlazingBola();
 
             // Pyrobolt: a stronger fire bolt that inflicts the burn
-            pyroboltProjectile = CreateBolt("MageFireboltBasic", "ElementalistPyrobolt", 1f, DamageTypeCombo.GenericSecondary);
+            pyroboltProjectile = CreateBolt(ElementalistProjectiles.fireboltName, "ElementalistPyrobolt", 1f, DamageTypeCombo.GenericSecondary);
             ElementalistProjectiles.AddModdedDamageType(pyroboltProjectile, pyroboltDamageType);
 			ElementalistProjectiles.ScaleGhost(pyroboltProjectile, pyroboltGhostScale, "ElementalistPyroboltGhost");
 			// ... and a ring of little orbs circling its ghost
@@ -484,7 +484,7 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
 		/// </summary>
 		private static void CreateVolatileBolt()
 		{
-			volatileBoltProjectile = CreateBolt("SyringeProjectile", "ElementalistVolatileBolt", 1f, DamageTypeCombo.GenericPrimary);
+			volatileBoltProjectile = CreateBolt(ElementalistProjectiles.syringeName, "ElementalistVolatileBolt", 1f, DamageTypeCombo.GenericPrimary);
 
 			// Without this component the stick and fuse settings below still apply, but nothing is
 			// changed on the impact itself.
@@ -562,7 +562,7 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
 		/// </summary>
 		private static void CreateBlazingBola()
 		{
-			blazingBolaProjectile = ElementalistProjectiles.Clone("SyringeProjectile", "ElementalistBlazingBola");
+			blazingBolaProjectile = ElementalistProjectiles.Clone(ElementalistProjectiles.syringeName, "ElementalistBlazingBola");
 			blazingBolaProjectile.GetComponent<ProjectileController>().procCoefficient = 1f;
 			// Stun1s stuns whatever the bola hits, and the Secondary source tags its damage as
 			// coming from a secondary skill.

@@ -363,7 +363,7 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
 
         private static void CreateBlazingBlastProjectile()
         {
-            blazingBlastProjectile = Modules.Asset.CloneProjectilePrefab("MageFireboltBasic", "ElementalistBlazingBlastProjectile");
+            blazingBlastProjectile = Modules.Asset.CloneProjectilePrefab(ElementalistProjectiles.fireboltName, "ElementalistBlazingBlastProjectile");
             ProjectileController controller = blazingBlastProjectile.GetComponent<ProjectileController>();
             controller.procCoefficient = blazingBlastProjectileProc;
             // The GenericPrimary damage type marks the wave's hits as primary-skill damage.
@@ -433,8 +433,8 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
                 main.startLifetime = new ParticleSystem.MinMaxCurve(life * 0.7f, life * 1.3f);
                 main.startSpeed = 0f;
                 main.startSize = new ParticleSystem.MinMaxCurve(size * 0.6f, size);
-                // 6.2831855 is 2π, so each particle starts at a random rotation over a full turn.
-                main.startRotation = new ParticleSystem.MinMaxCurve(0f, 6.2831855f);
+                // Each particle starts at a random rotation over a full turn.
+                main.startRotation = new ParticleSystem.MinMaxCurve(0f, Mathf.PI * 2f);
                 main.startColor = Color.white;
                 // Flames simulate in local space and travel with the wave. Embers are in world
                 // space and stay behind as the wave moves.
