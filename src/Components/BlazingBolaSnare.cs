@@ -153,10 +153,10 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             }
             // Pull progress from 0 to 1: with a pull time of 0.5 s and 0.2 s left, 1 - 0.2 / 0.5 =
             // 0.6.
-            float done0 = Mathf.Clamp01(1f - (pullEnd - Time.fixedTime) / pullTime);
-            if (done0 < 1f)
+            float progress = Mathf.Clamp01(1f - (pullEnd - Time.fixedTime) / pullTime);
+            if (progress < 1f)
             {
-                foreach (Pulled p in pulling) Place(p.body, Vector3.Lerp(p.start, p.foot, done0), false);
+                foreach (Pulled p in pulling) Place(p.body, Vector3.Lerp(p.start, p.foot, progress), false);
                 return;
             }
             done = true;

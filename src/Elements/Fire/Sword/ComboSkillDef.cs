@@ -75,11 +75,11 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
                 }
             }
 
-            var body2 = skillSlot.characterBody;
+            var characterBody = skillSlot.characterBody;
             // Releases only once. The released flag stops further calls until the next swing
             // clears it.
             if (instanceData.sinceSwing > comboGraceDuration ||
-                (body2 && body2.isSprinting))
+                (characterBody && characterBody.isSprinting))
             {
                 instanceData.released = true;
                 FireSwordCombo.ReleaseEndPose(instanceData.animator, instanceData.swingRate);
@@ -174,13 +174,13 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
 
             if (holding)
             {
-                float legacySwing = Durations[swingIndex];
-                baseDuration = wait + legacySwing;
+                float swingDuration = Durations[swingIndex];
+                baseDuration = wait + swingDuration;
 
                 // With a 0.3-second wait and a 0.6-second swing, baseDuration is 0.9. The hit
                 // window is then (0.3+0.12)/0.9 ≈ 0.47 to (0.3+0.24)/0.9 = 0.6.
-                attackStartPercentTime = (wait + 0.2f * legacySwing) / baseDuration;
-                attackEndPercentTime = (wait + 0.4f * legacySwing) / baseDuration;
+                attackStartPercentTime = (wait + 0.2f * swingDuration) / baseDuration;
+                attackEndPercentTime = (wait + 0.4f * swingDuration) / baseDuration;
             }
 
             hitStopDuration = IsFinalSwing ? 0.06f : 0.012f;

@@ -334,12 +334,12 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
 
             // Colour follows the current element, not a fixed fire colour. The array needs an
             // entry for every CurrentElement value.
-            Color element = ElementalistModel.elementGlowColors[(int)ElementalistModel.CurrentElement];
+            Color elementColor = ElementalistModel.elementGlowColors[(int)ElementalistModel.CurrentElement];
             // Three stacked trails, each narrower and whiter, giving a bright core inside a wider
             // coloured edge.
-            AddStreak(ElementalistModel.FireMaterial, 1f, element, element);
-            AddStreak(ElementalistModel.FireMaterial, 0.6f, Color.Lerp(element, Color.white, 0.3f), element);
-            AddStreak(ElementalistModel.FireMaterial, 0.25f, Color.Lerp(element, Color.white, 0.75f), Color.Lerp(element, Color.white, 0.4f));
+            AddStreak(ElementalistModel.FireMaterial, 1f, elementColor, elementColor);
+            AddStreak(ElementalistModel.FireMaterial, 0.6f, Color.Lerp(elementColor, Color.white, 0.3f), elementColor);
+            AddStreak(ElementalistModel.FireMaterial, 0.25f, Color.Lerp(elementColor, Color.white, 0.75f), Color.Lerp(elementColor, Color.white, 0.4f));
         }
 
         private void AddStreak(Material fire, float width, Color near, Color far)

@@ -152,24 +152,24 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Sword
 
             // Aborts with no ground in range.
             const float lift = 0.5f;
-            const float fallback = 1000f;
+            const float maxDistance = 1000f;
 
             // The ray starts 0.5 above the feet so it still hits ground the body is standing on.
             if (!Physics.Raycast(characterBody.footPosition + Vector3.up * lift, Vector3.down, out RaycastHit ground,
-                                 fallback, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                                 maxDistance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 return;
             }
 
             // Facing projected onto the surface so the rotation is tangent to the ground.
-            Vector3 aim = characterDirection ? characterDirection.forward : transform.forward;
-            aim = Vector3.ProjectOnPlane(aim, ground.normal);
+            Vector3 facing = characterDirection ? characterDirection.forward : transform.forward;
+            facing = Vector3.ProjectOnPlane(facing, ground.normal);
 
             // A facing nearly parallel to the normal projects to almost nothing, since 1e-4
             // squared is a length of 0.01. LookRotation would then be degenerate, so the fallback
             // only tilts up onto the normal.
-            Quaternion rotation = aim.sqrMagnitude > 1e-4f
-                ? Quaternion.LookRotation(aim.normalized, ground.normal)
+            Quaternion rotation = facing.sqrMagnitude > 1e-4f
+                ? Quaternion.LookRotation(facing.normalized, ground.normal)
                 : Quaternion.FromToRotation(Vector3.up, ground.normal);
 
             EffectManager.SpawnEffect(FireSwordSkills.inscriptionEffect, new EffectData
