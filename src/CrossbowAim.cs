@@ -82,11 +82,11 @@ namespace ElementalistMod.Survivors.Elementalist
             if (animator.IsInTransition(layer))
             {
                 AnimatorStateInfo next = animator.GetNextAnimatorStateInfo(layer);
-                // f is the transition's progress from 0 to 1. For example, halfway out of the shot
+                // The transition's progress runs from 0 to 1. For example, halfway out of the shot
                 // state the weight is Lerp(1, 0, 0.5) = 0.5.
-                float f = animator.GetAnimatorTransitionInfo(layer).normalizedTime;
+                float progress = animator.GetAnimatorTransitionInfo(layer).normalizedTime;
                 float nextWeight = next.shortNameHash == shotState ? WeightAt(next.normalizedTime) : 0f;
-                weight = Mathf.Lerp(weight, nextWeight, f);
+                weight = Mathf.Lerp(weight, nextWeight, progress);
             }
             return weight;
         }

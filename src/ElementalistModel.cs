@@ -218,7 +218,7 @@ namespace ElementalistMod.Survivors.Elementalist
                 Renderer renderer = piece ? piece.GetComponent<Renderer>() : null;
                 // A part whose renderer isn't in baseRendererInfos, or has no default material, is
                 // skipped and keeps its own material.
-                int rendererIndex = renderer ? System.Array.FindIndex(renderers, i => i.renderer == renderer) : -1;
+                int rendererIndex = renderer ? System.Array.FindIndex(renderers, info => info.renderer == renderer) : -1;
                 if (rendererIndex < 0 || !renderers[rendererIndex].defaultMaterial)
                 { Log.Error("No " + name + " renderer in the model; it won't glow"); continue; }
                 if (!bodyGlow)
@@ -394,10 +394,10 @@ namespace ElementalistMod.Survivors.Elementalist
             }
             foreach (string name in new[] { swordChildName, axeChildName, crossbowChildName })
             {
-                Transform another = locator.FindChild(name);
+                Transform weaponModel = locator.FindChild(name);
                 // Only the model named for this weapon can stay active; shown false hides all
                 // three.
-                if (another) another.gameObject.SetActive(shown && name == childName);
+                if (weaponModel) weaponModel.gameObject.SetActive(shown && name == childName);
             }
         }
 
@@ -516,8 +516,8 @@ namespace ElementalistMod.Survivors.Elementalist
                 // burst spawn.
                 try
                 {
-                    EffectComponent it = GameObject.Instantiate(prefab, at, Quaternion.identity).GetComponent<EffectComponent>();
-                    if (it) it.effectData = new EffectData { origin = at, scale = scale, rotation = Quaternion.identity };
+                    EffectComponent effectComponent = GameObject.Instantiate(prefab, at, Quaternion.identity).GetComponent<EffectComponent>();
+                    if (effectComponent) effectComponent.effectData = new EffectData { origin = at, scale = scale, rotation = Quaternion.identity };
                 }
                 catch (System.Exception e) { Log.Error("Couldn't spawn the axe's impact (" + prefab.name + "): " + e.Message); }
             }
@@ -581,12 +581,12 @@ namespace ElementalistMod.Survivors.Elementalist
         {
             ChildLocator locator = modelRoot ? modelRoot.GetComponentInChildren<ChildLocator>() : null;
             Transform panel = locator ? locator.FindChild(childName) : null;
-            Transform backParent = panel ? panel.parent : null;
-            if (!backParent) { Log.Error("No " + childName + " in the model; it will pass through the legs"); return; }
+            Transform panelParent = panel ? panel.parent : null;
+            if (!panelParent) { Log.Error("No " + childName + " in the model; it will pass through the legs"); return; }
             // If Pteruge and Tabard share a parent they share one component, and the tabard's
             // later call leaves back set to true.
-            Pteruge pteruge = backParent.GetComponent<Pteruge>();
-            if (!pteruge) pteruge = backParent.gameObject.AddComponent<Pteruge>();
+            Pteruge pteruge = panelParent.GetComponent<Pteruge>();
+            if (!pteruge) pteruge = panelParent.gameObject.AddComponent<Pteruge>();
             pteruge.back = back;
         }
 

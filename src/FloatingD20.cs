@@ -63,10 +63,10 @@ namespace ElementalistMod.Survivors.Elementalist
             float t = Time.time;
             // One full bob every d20BobPeriod seconds. For example, with period 2 it peaks at 0.5
             // s and passes the rest point again at 1 s.
-            float compensation = Mathf.Sin(t * 2f * Mathf.PI / ElementalistModel.d20BobPeriod)
+            float bob = Mathf.Sin(t * 2f * Mathf.PI / ElementalistModel.d20BobPeriod)
                 * bobHeight * transform.lossyScale.y;
             transform.position = anchor.TransformPoint(baseLocalPosition)
-                + dir * (compensation + extraLiftRadii * WorldRadius);
+                + dir * (bob + extraLiftRadii * WorldRadius);
             // The spin is applied in world space about dir, after the parent's rotation, so it
             // turns about the model's up even when the parent tilts.
             transform.rotation = Quaternion.AngleAxis(t * ElementalistModel.d20SpinDegreesPerSecond, dir)

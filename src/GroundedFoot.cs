@@ -70,13 +70,13 @@ namespace ElementalistMod.Survivors.Elementalist
             bool airborne = motor && !motor.isGrounded;
 
             // The rig's scale, from the thigh's current length.
-            float betweenBones = (calf.position - thigh.position).magnitude / restThighLength;
+            float rigScale = (calf.position - thigh.position).magnitude / restThighLength;
             Vector3 up = modelTransform.up;
             Vector3 footPos = foot.position;
             // Foot height above the model origin, in rest units. For example, a thigh measuring
-            // 1.112 gives betweenBones 2, and a foot 0.26 up gives offGround 0.13 and blend (0.13
+            // 1.112 gives rigScale 2, and a foot 0.26 up gives offGround 0.13 and blend (0.13
             // - 0.045) / 0.17 = 0.5.
-            float offGround = Vector3.Dot(footPos - modelTransform.position, up) / betweenBones;
+            float offGround = Vector3.Dot(footPos - modelTransform.position, up) / rigScale;
             // 0 with the foot near the ground, 1 once it is raised or airborne.
             float blend = airborne ? 1f
                         : Mathf.Clamp01((offGround - restAnkle - flatBelow) / (tipAbove - flatBelow));
@@ -96,19 +96,19 @@ namespace ElementalistMod.Survivors.Elementalist
             var headingForRoll = hips && flat.sqrMagnitude > 1e-8f ? flat.normalized : Vector3.forward;
 
             // Direction from the foot to the calf in model space.
-            var shinToFoot = Quaternion.Inverse(modelTransform.rotation) * (calf.position - foot.position);
+            var footToCalf = Quaternion.Inverse(modelTransform.rotation) * (calf.position - foot.position);
 
             // The shin's pitch about the heading, measured from the ShinRest
             // roll, with the sideways lean added along the rest direction.
-            var fit = shinRest * Vector3.up;
+            var restUp = shinRest * Vector3.up;
             // Angle of the ShinRest up axis in the model's YZ plane; 0 with no ShinRest.
-            float twist = Mathf.Atan2(fit.z, fit.y);
+            float twist = Mathf.Atan2(restUp.z, restUp.y);
             // The unit shin's components along the heading and along up.
-            var shinPlane = new Vector2(Vector3.Dot(shinToFoot, headingForRoll), shinToFoot.y)
-                          / Mathf.Max(shinToFoot.magnitude, 1e-6f);
+            var shinPlane = new Vector2(Vector3.Dot(footToCalf, headingForRoll), footToCalf.y)
+                          / Mathf.Max(footToCalf.magnitude, 1e-6f);
             // Lean across the heading; being squared, a lean to either side pushes the same way.
-            float transverse = Vector3.Dot(shinToFoot, Vector3.Cross(Vector3.up, headingForRoll))
-                             / Mathf.Max(shinToFoot.magnitude, 1e-6f);
+            float transverse = Vector3.Dot(footToCalf, Vector3.Cross(Vector3.up, headingForRoll))
+                             / Mathf.Max(footToCalf.magnitude, 1e-6f);
             shinPlane += new Vector2(Mathf.Sin(twist), Mathf.Cos(twist)) * (2f * transverse * transverse);
             // Wraps the pitch into [-135, 225) degrees, so -150 becomes 210.
             float angle = Mathf.Repeat(
@@ -124,18 +124,18 @@ namespace ElementalistMod.Survivors.Elementalist
             var worldRotation = modelTransform.rotation * rotation;
 
             // Height of the lowest sole corner above the model's ground.
-            float depth = float.MaxValue;
+            float soleHeight = float.MaxValue;
             // Lowest sole corner relative to the ankle, along up, in world units.
             foreach (var corner in sole)
-                depth = Mathf.Min(depth, Vector3.Dot(worldRotation * corner, up) * betweenBones);
-            // Adding the foot's own height makes depth the lowest corner's height above the model
-            // origin.
-            depth += offGround * betweenBones;
+                soleHeight = Mathf.Min(soleHeight, Vector3.Dot(worldRotation * corner, up) * rigScale);
+            // Adding the foot's own height makes soleHeight the lowest corner's height above the
+            // model origin.
+            soleHeight += offGround * rigScale;
 
-            // A sole below the ground is always raised fully; one above it is lowered by depth *
-            // (1 - blend). For example, depth 0.02 at blend 0.5 lowers it 0.01.
+            // A sole below the ground is always raised fully; one above it is lowered by
+            // soleHeight * (1 - blend). For example, soleHeight 0.02 at blend 0.5 lowers it 0.01.
             if (!airborne)
-                footPos -= up * (depth < 0f ? depth : depth * (1f - blend));
+                footPos -= up * (soleHeight < 0f ? soleHeight : soleHeight * (1f - blend));
 
             transform.SetPositionAndRotation(footPos, worldRotation);
         }

@@ -75,7 +75,7 @@ namespace ElementalistMod.Survivors.Elementalist
                                ElementalistModel.pterugeMaxTiltDegrees);
             float radians = tilt * Mathf.Deg2Rad;
             // The tilted outward direction: forward at tilt 0, up at tilt 90.
-            var toInside = forward * Mathf.Cos(radians) + Vector3.up * Mathf.Sin(radians);
+            var outward = forward * Mathf.Cos(radians) + Vector3.up * Mathf.Sin(radians);
 
             float farthest = 0f;
             for (int s = 0; s < 2; s++)
@@ -83,14 +83,14 @@ namespace ElementalistMod.Survivors.Elementalist
                 {
                     var sample = Vector3.Lerp(hipPoints[s], kneePoints[s], t);
                     // The deepest thigh sample along the tilt, plus clearance scaled with the rig.
-                    farthest = Mathf.Max(farthest, Vector3.Dot(sample, toInside) + ElementalistModel.pterugeClearance * scale);
+                    farthest = Mathf.Max(farthest, Vector3.Dot(sample, outward) + ElementalistModel.pterugeClearance * scale);
                 }
             // Starting farthest at 0 means the flap is never pulled inward past its pivot.
             farthest = Mathf.Min(farthest, ElementalistModel.pterugeMaxPush * scale);
 
             // The push is applied along the tilt, and a back flap turns the opposite way about x.
             transform.SetPositionAndRotation(
-                pivot + rotation * (toInside * farthest),
+                pivot + rotation * (outward * farthest),
                 rotation * Quaternion.AngleAxis(back ? tilt : -tilt, Vector3.right));
         }
 

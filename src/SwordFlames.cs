@@ -22,9 +22,9 @@ namespace ElementalistMod.Survivors.Elementalist
                 // each later enable.
                 return;
             }
-            MeshRenderer mesh = GetComponent<MeshRenderer>();
+            MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
             Material material = ElementalistModel.FireMaterial;
-            if (!mesh || !material)
+            if (!meshRenderer || !material)
             {
                 // flames stays unset here too, so this is retried and logged again on every
                 // enable.
@@ -68,7 +68,7 @@ namespace ElementalistMod.Survivors.Elementalist
             // The surface of the sword's own mesh, so the flame hugs the blade.
             ParticleSystem.ShapeModule shape = ps.shape;
             shape.shapeType = ParticleSystemShapeType.MeshRenderer;
-            shape.meshRenderer = mesh;
+            shape.meshRenderer = meshRenderer;
             // Triangle spreads spawn points over the mesh faces rather than only its vertices or
             // edges.
             shape.meshShapeType = ParticleSystemMeshShapeType.Triangle;

@@ -191,11 +191,11 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
                     float angle = Random.Range(0f, Mathf.PI * 2f);
                     // The spawn point works out to the ring at this angle. This vector points from
                     // there toward the centre, so flames move inward as they rise.
-                    var outward = -new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
+                    var inward = -new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
                     ringFlames.Emit(new ParticleSystem.EmitParams {
                         applyShapeToPosition = false,
-                        position = at - outward * radius,
-                        velocity = outward * Random.Range(1f, 3f) + Vector3.up * Random.Range(0.5f, 2f)
+                        position = at - inward * radius,
+                        velocity = inward * Random.Range(1f, 3f) + Vector3.up * Random.Range(0.5f, 2f)
                     }, 1);
                 }
             }
@@ -246,19 +246,19 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             spin.transform.SetParent(ghost.transform, false);
             // the ball the weights are on cords to, made a bit smaller than one of the weights
             Ball(spin.transform, "Knot", ball, knot, FireCrossbowSkills.blazingBolaWeightSize * 0.6f);
-            float k = FireCrossbowSkills.blazingBolaWeightSize;
+            float weightSize = FireCrossbowSkills.blazingBolaWeightSize;
             var weights = new Transform[3];
             var cords = new LineRenderer[3];
             var fires = new ParticleSystem[3];
             for (int i = 0; i < 3; i++) {
-                weights[i] = Ball(spin.transform, "Weight" + i, ball, weight, k);
+                weights[i] = Ball(spin.transform, "Weight" + i, ball, weight, weightSize);
                 // a wisp of flame on each weight is what the bola is ablaze with
                 var weightFire = new GameObject("Fire");
                 weightFire.transform.SetParent(weights[i], false);
-                // Undoes the weight's scale of k, so the trail sizes below are in metres under
+                // Undoes the weight's scale, so the trail sizes below are in metres under
                 // Hierarchy scaling.
-                weightFire.transform.localScale = Vector3.one / k;
-                CrossbowShot.AddFireTrail(weightFire, k * 0.5f, 0f);
+                weightFire.transform.localScale = Vector3.one / weightSize;
+                CrossbowShot.AddFireTrail(weightFire, weightSize * 0.5f, 0f);
                 fires[i] = weightFire.GetComponent<ParticleSystem>();
                 if (fires[i]) {
                     var emission = fires[i].emission;
@@ -267,7 +267,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
                     emission.rateOverDistance = 1.5f;
                     var main = fires[i].main;
                     main.startLifetime = new ParticleSystem.MinMaxCurve(0.08f, 0.15f);
-                    main.startSize = new ParticleSystem.MinMaxCurve(k * 0.8f, k * 1.4f);
+                    main.startSize = new ParticleSystem.MinMaxCurve(weightSize * 0.8f, weightSize * 1.4f);
                     // scaled with the whole hierarchy
                     main.scalingMode = ParticleSystemScalingMode.Hierarchy;
                 }
@@ -324,7 +324,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             component.knotLight = lightSource;
             // Replaces the field's default.
             component.cord = FireCrossbowSkills.blazingBolaCord;
-            Log.Info($"Blazing Bola ghost: 3 weights {k:0.##} m on {FireCrossbowSkills.blazingBolaCord:0.##} m cords, ring flames {(ringFlames ? "on" : "off")}");
+            Log.Info($"Blazing Bola ghost: 3 weights {weightSize:0.##} m on {FireCrossbowSkills.blazingBolaCord:0.##} m cords, ring flames {(ringFlames ? "on" : "off")}");
             return ghost;
         }
 

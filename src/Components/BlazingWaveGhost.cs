@@ -84,17 +84,17 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
             var taper = Mathf.Pow(Mathf.Max(0f, 1f - across * across), 0.6f);
             // The circle is centred at z = −radius, so the arc's middle sits at the origin. With
             // the numbers above, the ends are about 1.17 m back.
-            var wide = new Vector3(radius * Mathf.Sin(angle), 0f, radius * (Mathf.Cos(angle) - 1f));
+            var onArc = new Vector3(radius * Mathf.Sin(angle), 0f, radius * (Mathf.Cos(angle) - 1f));
             // Points from the arc toward its centre, and the thickness grows that way.
-            var forward = -new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
+            var inward = -new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
             var t = thickness * taper;
             var h = 0.5f * height * taper;
             // Corners 0 and 2 bound the thickness and 1 and 3 are the top and bottom, so each
             // section is a diamond.
-            var middle = wide + forward * (0.35f * t);
-            section[0] = wide;
+            var middle = onArc + inward * (0.35f * t);
+            section[0] = onArc;
             section[1] = middle + Vector3.up * h;
-            section[2] = wide + forward * t;
+            section[2] = onArc + inward * t;
             section[3] = middle - Vector3.up * h;
         }
 
@@ -146,14 +146,14 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
                 glowLight = GetComponentInChildren<Light>(true);
             }
             // Hidden while the hitbox view is on.
-            bool hide = !ElementalistHitboxView.Active;
+            bool show = !ElementalistHitboxView.Active;
             foreach (var r in renderers) {
                 if (r) {
-                    r.enabled = hide;
+                    r.enabled = show;
                 }
             }
             if (glowLight) {
-                glowLight.enabled = hide;
+                glowLight.enabled = show;
             }
             var dt = Time.deltaTime;
             // Fractions carry over: 500 a second at 60 frames a second emits 8 per frame and

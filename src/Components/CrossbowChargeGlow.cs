@@ -36,8 +36,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components {
         }
 
         private void Awake() {
-            var crossbow = GetComponent<ChildLocator>();
-            var bolt = crossbow ? crossbow.FindChild("CrossbowBoltGlow") : null;
+            var locator = GetComponent<ChildLocator>();
+            var bolt = locator ? locator.FindChild("CrossbowBoltGlow") : null;
             glow = bolt ? bolt.GetComponent<Renderer>() : null;
             if (!glow) {
                 // Without this the charge shows nowhere, so it should be loud rather than fail in silence.

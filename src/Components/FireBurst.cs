@@ -193,8 +193,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
             ParticleSystem embers = ThermalVentSphere.Particles(burst, "BurstEmbers", fire, time * 2f, 0.25f, palette, maxEmbers);
             Drag(embers, emberDrag);
-            ParticleSystem.MainModule gravity = embers.main;
-            gravity.gravityModifier = 0.6f;
+            ParticleSystem.MainModule emberMain = embers.main;
+            emberMain.gravityModifier = 0.6f;
 
             Gradient white = new Gradient();
             white.SetKeys(new GradientColorKey[]
@@ -248,14 +248,14 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
         private static void Drag(ParticleSystem system, float drag)
         {
-            ParticleSystem.LimitVelocityOverLifetimeModule force = system.limitVelocityOverLifetime;
-            force.enabled = true;
+            ParticleSystem.LimitVelocityOverLifetimeModule limitVelocity = system.limitVelocityOverLifetime;
+            limitVelocity.enabled = true;
             // A limit this high never binds, so only the drag acts.
-            force.limit = new ParticleSystem.MinMaxCurve(1000f);
-            force.drag = new ParticleSystem.MinMaxCurve(drag);
+            limitVelocity.limit = new ParticleSystem.MinMaxCurve(1000f);
+            limitVelocity.drag = new ParticleSystem.MinMaxCurve(drag);
             // Drag not scaled by size or speed keeps the slowdown exponential, as Travel assumes.
-            force.multiplyDragByParticleSize = false;
-            force.multiplyDragByParticleVelocity = false;
+            limitVelocity.multiplyDragByParticleSize = false;
+            limitVelocity.multiplyDragByParticleVelocity = false;
         }
     }
 }

@@ -78,21 +78,21 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             // projectile untouched in play
             foreach (Renderer renderer in source.GetComponentsInChildren<Renderer>(true))
             {
-                Material[] materials_ = renderer.sharedMaterials;
-                for (int i = 0; i < materials_.Length; i++)
+                Material[] shared = renderer.sharedMaterials;
+                for (int i = 0; i < shared.Length; i++)
                 {
-                    if (!materials_[i]) continue;
-                    Material copy = new Material(materials_[i]);
+                    if (!shared[i]) continue;
+                    Material copy = new Material(shared[i]);
                     foreach (string property in new[] { "_TintColor", "_Color", "_EmColor" })
                     {
                         // Only the hue changes; each color keeps its own alpha.
                         if (copy.HasProperty(property)) copy.SetColor(property, new Color(orange.r, orange.g, orange.b, copy.GetColor(property).a));
                     }
                     if (remap && copy.HasProperty("_RemapTex")) copy.SetTexture("_RemapTex", remap);
-                    materials_[i] = copy;
+                    shared[i] = copy;
                     materials++;
                 }
-                renderer.sharedMaterials = materials_;
+                renderer.sharedMaterials = shared;
             }
             foreach (Light light in source.GetComponentsInChildren<Light>(true))
             {
@@ -102,11 +102,11 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             float measured = 0f;
             foreach (MeshFilter filter in source.GetComponentsInChildren<MeshFilter>(true).Where(m => m.sharedMesh))
             {
-                Vector3 scale = Vector3.Scale(filter.sharedMesh.bounds.size, filter.transform.lossyScale);
-                Vector3 parent = source.transform.lossyScale;
+                Vector3 size = Vector3.Scale(filter.sharedMesh.bounds.size, filter.transform.lossyScale);
+                Vector3 rootScale = source.transform.lossyScale;
                 // Taken relative to the clone's root scale, so the measure is in the orb's own
                 // units.
-                measured = Mathf.Max(measured, Mathf.Max(scale.x / parent.x, scale.y / parent.y, scale.z / parent.z));
+                measured = Mathf.Max(measured, Mathf.Max(size.x / rootScale.x, size.y / rootScale.y, size.z / rootScale.z));
             }
             // Makes the orb one unit across at size 1. A measure of 2.5 gives 0.4; with no mesh,
             // or one under 0.01, the factor stays 1.
@@ -149,9 +149,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
         {
             Transform parent = transform.parent;
             // Only the muzzle's x scale is divided out, floored so it is never zero.
-            float muzzle = parent ? Mathf.Max(0.0001f, parent.lossyScale.x) : 1f;
+            float muzzleScale = parent ? Mathf.Max(0.0001f, parent.lossyScale.x) : 1f;
             float size = ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow.FireCrossbowSkills.flaringBoltChargeOrbSize
-                    * Mathf.Clamp01(charge) * unitScale / muzzle;
+                    * Mathf.Clamp01(charge) * unitScale / muzzleScale;
             transform.localScale = Vector3.one * size;
         }
     }

@@ -34,15 +34,15 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
             looked = true;
             // With no smoke effect, nothing is found and the log reports no cloud.
-            GameObject death = FireCrossbowSkills.smokeEffect;
+            GameObject smokeEffect = FireCrossbowSkills.smokeEffect;
             // Prefers a billboard material named OpaqueDust, falling back to the
             // first billboard material found on the effect.
             Material fallback = null;
-            string named = "";
-            if (death)
+            string materialNames = "";
+            if (smokeEffect)
             {
                 // Inactive children are searched too.
-                foreach (ParticleSystemRenderer found in death.GetComponentsInChildren<ParticleSystemRenderer>(true))
+                foreach (ParticleSystemRenderer found in smokeEffect.GetComponentsInChildren<ParticleSystemRenderer>(true))
                 {
                     Material option = found.sharedMaterial;
                     if (!option)
@@ -50,7 +50,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                         continue;
                     }
 
-                    named += option.name + " ";
+                    materialNames += option.name + " ";
                     if (found.renderMode != ParticleSystemRenderMode.Billboard)
                     {
                         continue;
@@ -91,7 +91,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                     : ", no sprite sheet";
             }
 
-            Log.Info("Smoke Bomb cloud: Bandit's smoke has " + named + "; using " +
+            Log.Info("Smoke Bomb cloud: Bandit's smoke has " + materialNames + "; using " +
                      (smokeMaterial ? smokeMaterial.name : "nothing (no cloud)") + tiling);
             return smokeMaterial;
         }
@@ -329,9 +329,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                     new GradientAlphaKey(FireCrossbowSkills.smokeBombOpacity, 0.7f),
                     new GradientAlphaKey(0f, 1f)
                 });
-            ParticleSystem.ColorOverLifetimeModule glowing = system.colorOverLifetime;
-            glowing.enabled = true;
-            glowing.color = new ParticleSystem.MinMaxGradient(fade);
+            ParticleSystem.ColorOverLifetimeModule fading = system.colorOverLifetime;
+            fading.enabled = true;
+            fading.color = new ParticleSystem.MinMaxGradient(fade);
 
             // The source effect's sprite sheet animation, copied property by property. Only onto
             // the effect's own material: the see-through copy draws one whole puff, not tiles.

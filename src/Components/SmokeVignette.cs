@@ -49,9 +49,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             canvas = gameObject.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceCamera;
 
-            GameObject imaged = new GameObject("Vignette");
-            imaged.transform.SetParent(transform, false);
-            image = imaged.AddComponent<RawImage>();
+            GameObject imageObject = new GameObject("Vignette");
+            imageObject.transform.SetParent(transform, false);
+            image = imageObject.AddComponent<RawImage>();
             image.texture = VignetteTexture();
             image.raycastTarget = false;
 
@@ -65,7 +65,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             canvas.enabled = false;
 
             gameObject.layer = 0;
-            imaged.layer = 0;
+            imageObject.layer = 0;
         }
 
         private void Update()
@@ -141,12 +141,12 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
                     // Distance from the centre, 1 at the corners; clear inside the
                     // clear radius, then rising and eased by a smoothstep.
-                    float roundness = FireCrossbowSkills.smokeBombVignetteClear;
+                    float clearRadius = FireCrossbowSkills.smokeBombVignetteClear;
                     // Edge midpoints sit at about 0.707. With a clear radius of 0.5, one gets
                     // InverseLerp 0.414, then 0.69 after the power and 1.4 scale, then about 0.77
                     // after the smoothstep.
-                    float corner = Mathf.Sqrt(u * u + v * v) / Mathf.Sqrt(2f);
-                    float edge = Mathf.InverseLerp(roundness, 1f, corner);
+                    float distance = Mathf.Sqrt(u * u + v * v) / Mathf.Sqrt(2f);
+                    float edge = Mathf.InverseLerp(clearRadius, 1f, distance);
                     // The 1.4 scale reaches full opacity about 66% of the way from the clear
                     // radius to the corner. Pixels beyond that are solid.
                     edge = Mathf.Clamp01(Mathf.Pow(edge, 0.8f) * 1.4f);

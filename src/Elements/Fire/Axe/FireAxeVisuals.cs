@@ -92,15 +92,15 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
             // Hierarchy scaling makes particles follow their parents' scale. The skull's
             // localScale sizes its flames this way.
             main.scalingMode = ParticleSystemScalingMode.Hierarchy;
-            var size0 = ps.sizeOverLifetime;
-            size0.enabled = true;
+            var sizeOverLifetime = ps.sizeOverLifetime;
+            sizeOverLifetime.enabled = true;
             // the shape rides the lifetime: it swells a little, then fades to nothing
-            size0.size = new ParticleSystem.MinMaxCurve(1f, new AnimationCurve(
+            sizeOverLifetime.size = new ParticleSystem.MinMaxCurve(1f, new AnimationCurve(
                 new Keyframe(0f, 0.7f), new Keyframe(0.25f, 1f), new Keyframe(1f, 0f)));
-            var color0 = ps.colorOverLifetime;
-            color0.enabled = true;
+            var colorOverLifetime = ps.colorOverLifetime;
+            colorOverLifetime.enabled = true;
             // fades in, runs from pale yellow through orange to dark red, fades out
-            color0.color = new ParticleSystem.MinMaxGradient(FireColors());
+            colorOverLifetime.color = new ParticleSystem.MinMaxGradient(FireColors());
             var renderer = obj.GetComponent<ParticleSystemRenderer>();
             // The material is shared, not copied, so every system drawn with it shows any change
             // made to it.
@@ -719,30 +719,30 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
                 // Speed 0 and a rate of 0 leave all placement to Emit(). 6000 allows for a high
                 // point rate.
                 skull.flames = FireAxeVisuals.Flames(obj.transform, "SkullFlames", 0.3f, 0.07f, 0f, 6000);
-                var m0 = skull.flames.main;
-                m0.loop = true;
-                m0.simulationSpace = ParticleSystemSimulationSpace.Local;     // they stay on the skull
-                var e0 = skull.flames.emission;
-                e0.rateOverTime = 0f;                                          // Emit() drives it
-                var v0 = skull.flames.velocityOverLifetime;
-                v0.enabled = true;
-                v0.space = ParticleSystemSimulationSpace.Local;
-                v0.x = new ParticleSystem.MinMaxCurve(0f, 0f);
-                v0.y = new ParticleSystem.MinMaxCurve(0.05f, 0.15f);           // licking upward
-                v0.z = new ParticleSystem.MinMaxCurve(0f, 0f);
+                var flamesMain = skull.flames.main;
+                flamesMain.loop = true;
+                flamesMain.simulationSpace = ParticleSystemSimulationSpace.Local; // they stay on the skull
+                var flamesEmission = skull.flames.emission;
+                flamesEmission.rateOverTime = 0f;                              // Emit() drives it
+                var flamesVelocity = skull.flames.velocityOverLifetime;
+                flamesVelocity.enabled = true;
+                flamesVelocity.space = ParticleSystemSimulationSpace.Local;
+                flamesVelocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
+                flamesVelocity.y = new ParticleSystem.MinMaxCurve(0.05f, 0.15f); // licking upward
+                flamesVelocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
                 skull.licks = FireAxeVisuals.Flames(obj.transform, "SkullLicks", 0.5f, 0.3f, 0f, 400);
-                var m1 = skull.licks.main;
-                m1.loop = true;
-                m1.simulationSpace = ParticleSystemSimulationSpace.World;     // left behind as it moves
-                var e1 = skull.licks.emission;
-                e1.rateOverTime = 0f;
-                var v1 = skull.licks.velocityOverLifetime;
-                v1.enabled = true;
-                v1.space = ParticleSystemSimulationSpace.World;               // straight up
-                v1.x = new ParticleSystem.MinMaxCurve(0f, 0f);
-                v1.y = new ParticleSystem.MinMaxCurve(1f, 2f);
-                v1.z = new ParticleSystem.MinMaxCurve(0f, 0f);
+                var licksMain = skull.licks.main;
+                licksMain.loop = true;
+                licksMain.simulationSpace = ParticleSystemSimulationSpace.World; // left behind as it moves
+                var licksEmission = skull.licks.emission;
+                licksEmission.rateOverTime = 0f;
+                var licksVelocity = skull.licks.velocityOverLifetime;
+                licksVelocity.enabled = true;
+                licksVelocity.space = ParticleSystemSimulationSpace.World;    // straight up
+                licksVelocity.x = new ParticleSystem.MinMaxCurve(0f, 0f);
+                licksVelocity.y = new ParticleSystem.MinMaxCurve(1f, 2f);
+                licksVelocity.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 
                 var lit = new GameObject("SkullLight");
                 lit.transform.SetParent(obj.transform, false);
@@ -767,24 +767,24 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Axe
                 // that is 1000/s, or about 16.7 per frame at 60 fps, with the remainder owed to
                 // the next frame.
                 owed += points.Length * FireAxeSkills.executionerSkullPointRate * Time.deltaTime;
-                var params0 = new ParticleSystem.EmitParams { applyShapeToPosition = false };
+                var flameParams = new ParticleSystem.EmitParams { applyShapeToPosition = false };
                 while (owed >= 1f)
                 {
                     // The flames simulate in local space, so the icon's own coordinates place them
                     // on the skull. Since applyShapeToPosition is false, the emitter shape adds no
                     // offset.
-                    params0.position = points[UnityEngine.Random.Range(0, points.Length)];
-                    flames.Emit(params0, 1);
+                    flameParams.position = points[UnityEngine.Random.Range(0, points.Length)];
+                    flames.Emit(flameParams, 1);
                     owed--;
                 }
                 owedLicks += FireAxeSkills.executionerSkullFlames * Time.deltaTime;
-                var params1 = new ParticleSystem.EmitParams { applyShapeToPosition = false };
+                var lickParams = new ParticleSystem.EmitParams { applyShapeToPosition = false };
                 while (owedLicks >= 1f)
                 {
                     // The licks simulate in world space, so each point is moved into world space
                     // first.
-                    params1.position = transform.TransformPoint(points[UnityEngine.Random.Range(0, points.Length)]);
-                    licks.Emit(params1, 1);
+                    lickParams.position = transform.TransformPoint(points[UnityEngine.Random.Range(0, points.Length)]);
+                    licks.Emit(lickParams, 1);
                     owedLicks--;
                 }
             }
