@@ -67,31 +67,31 @@ namespace ElementalistMod.Survivors.Elementalist
                 {
                     // A side missing any of its three bones rejects this mesh and moves on to the
                     // next.
-                    int up = System.Array.FindIndex(bones, b => b && b.name == "upper_arm." + sides[i]);
-                    int lo = System.Array.FindIndex(bones, b => b && b.name == "lower_arm." + sides[i]);
-                    int ha = System.Array.FindIndex(bones, b => b && b.name == "hand." + sides[i]);
-                    if (up < 0 || lo < 0 || ha < 0)
+                    int upperIdx = System.Array.FindIndex(bones, b => b && b.name == "upper_arm." + sides[i]);
+                    int lowerIdx = System.Array.FindIndex(bones, b => b && b.name == "lower_arm." + sides[i]);
+                    int handIdx = System.Array.FindIndex(bones, b => b && b.name == "hand." + sides[i]);
+                    if (upperIdx < 0 || lowerIdx < 0 || handIdx < 0)
                     {
                         found = false;
                         break;
                     }
-                    // binds[up] maps mesh space into the upper arm's frame, and upBind maps back
+                    // binds[upperIdx] maps mesh space into the upper arm's frame, and upBind maps back
                     // out to mesh space.
-                    Matrix4x4 upBind = binds[up].inverse;
+                    Matrix4x4 upBind = binds[upperIdx].inverse;
                     Matrix4x4 bindToUp = upBind.inverse;
                     // The lower arm's origin (the elbow) in the upper arm's
                     // frame; the joint sits shoulderAt of the way toward it
-                    Vector3 pivotInArmBind = bindToUp.MultiplyPoint3x4(
-                        binds[lo].inverse.MultiplyPoint3x4(Vector3.zero));
+                    Vector3 elbowInUpperArm = bindToUp.MultiplyPoint3x4(
+                        binds[lowerIdx].inverse.MultiplyPoint3x4(Vector3.zero));
                     // For example, an elbow at (0, 0.3, 0) in the arm's frame puts the joint at
                     // (0, 0.084, 0).
-                    jointInUpperArm[i] = pivotInArmBind * shoulderAt;
+                    jointInUpperArm[i] = elbowInUpperArm * shoulderAt;
                     // The same point in the chest's frame: from the arm's frame to mesh space,
                     // then from mesh space into the chest's frame.
                     jointInChest[i] = chestBind.inverse.MultiplyPoint3x4(upBind.MultiplyPoint3x4(jointInUpperArm[i]));
-                    upperArms[i] = bones[up];
-                    lowerArms[i] = bones[lo];
-                    hands[i] = bones[ha];
+                    upperArms[i] = bones[upperIdx];
+                    lowerArms[i] = bones[lowerIdx];
+                    hands[i] = bones[handIdx];
                 }
                 if (found)
                 {

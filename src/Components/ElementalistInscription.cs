@@ -146,7 +146,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 return;
             }
             var tr = filter.transform;
-            var up = landing ? landingLift : lift;
+            var liftNow = landing ? landingLift : lift;
             var placed = new Vector3[flatVertices.Length];
             for (var i = 0; i < flatVertices.Length; i++)
             {
@@ -156,8 +156,8 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 // Triggers are ignored.
                 placed[i] = Physics.Raycast(world + Vector3.up * reach, Vector3.down, out var hit,
                         2 * reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
-                        ? tr.InverseTransformPoint(hit.point + hit.normal * up)
-                        : flatVertices[i] + tr.InverseTransformVector(transform.up * up);
+                        ? tr.InverseTransformPoint(hit.point + hit.normal * liftNow)
+                        : flatVertices[i] + tr.InverseTransformVector(transform.up * liftNow);
             }
             // Bounds are recalculated for the projected shape, so culling uses the lifted
             // vertices.
@@ -182,9 +182,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             if (count != shownTriangles)
             {
                 shownTriangles = count;
-                var shed = new int[count];
-                Array.Copy(allTriangles, shed, count);
-                filter.mesh.triangles = shed;
+                var shownIndices = new int[count];
+                Array.Copy(allTriangles, shownIndices, count);
+                filter.mesh.triangles = shownIndices;
             }
 
             // the steady glow (or the landing flare settling into it), then the burn out
@@ -253,12 +253,12 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             }
 
             // the outer ring: an outside circle and an inside circle
-            const float t1Small = 0.8f;
+            const float ringInnerRadius = 0.8f;
             Circle(1, 72);
-            Circle(t1Small, 60);
+            Circle(ringInnerRadius, 60);
 
             // the runes, 16 around the ring between its two circles, each upright across the strip
-            const float t1Width = 0.9f;
+            const float runeRadius = 0.9f;
             const float halfHeight = 0.065f;
             const float halfWidth = 0.05f;
             for (var i = 0; i < 16; i++)
@@ -268,7 +268,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 var a = (float)(2 * Math.PI * (i + 0.5f) / 16);
                 var outward = new Vector2(Mathf.Sin(a), Mathf.Cos(a));
                 var along = new Vector2(outward.y, -outward.x);
-                var centre = outward * t1Width;
+                var centre = outward * runeRadius;
                 // the rune's points, mapped onto the strip (halfWidth along the strip, halfHeight radial)
                 Vector2 Place(Vector2 p) => centre + along * (p.x * halfWidth) + outward * (p.y * halfHeight);
                 // With the eight runes, 5 is coprime to 8, so each rune is used exactly twice over
@@ -282,23 +282,23 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             }
 
             // the triangle inside the ring
-            const float t2Radius = 0.72f;
-            var t2Verticies = new Vector2[3];
+            const float triangleRadius = 0.72f;
+            var triangleCorners = new Vector2[3];
             for (var i = 0; i < 3; i++)
             {
                 var a = (float)(2 * Math.PI * i / 3);
-                t2Verticies[i] = new Vector2(Mathf.Sin(a), Mathf.Cos(a)) * t2Radius;
+                triangleCorners[i] = new Vector2(Mathf.Sin(a), Mathf.Cos(a)) * triangleRadius;
             }
 
             // its sides and the spokes from its corners out to the ring
             for (var i = 0; i < 3; i++)
             {
-                segments.Add((t2Verticies[i], t2Verticies[(i + 1) % 3]));
+                segments.Add((triangleCorners[i], triangleCorners[(i + 1) % 3]));
             }
             for (var i = 0; i < 3; i++)
             {
                 // Spokes run from the corners at radius 0.72 to the ring's inside circle at 0.8.
-                segments.Add((t2Verticies[i], t2Verticies[i].normalized * 0.8f));
+                segments.Add((triangleCorners[i], triangleCorners[i].normalized * ringInnerRadius));
             }
 
             // the element's sigil: a flame at the wheel's centre
@@ -340,9 +340,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 var side = new Vector2(-d.y, d.x).normalized * half;
                 // Each end is pushed out by half the width, so neighbouring pieces overlap and
                 // joins show no gaps.
-                var tWorld = d.normalized * half;
-                var a0 = a - tWorld;
-                var b0 = b + tWorld;
+                var endExtension = d.normalized * half;
+                var a0 = a - endExtension;
+                var b0 = b + endExtension;
                 var i = vertices.Count;
                 vertices.Add(new Vector3(a0.x - side.x, 0, a0.y - side.y));
                 vertices.Add(new Vector3(a0.x + side.x, 0, a0.y + side.y));

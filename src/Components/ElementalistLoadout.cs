@@ -89,7 +89,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 }
             }
 
-            SwordArm();
+            ApplyArmLayers();
             ApplySlot(0, skillLocator.primary, SkillSlot.Primary);
             ApplySlot(1, skillLocator.secondary, SkillSlot.Secondary);
             ApplySlot(2, skillLocator.utility, SkillSlot.Utility);
@@ -97,7 +97,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
 
         // The weapon's arm layers: the sword arm for the sword and the axe, the crossbow arm for the
         // crossbow; the axe arms layer is kept at no weight
-        private void SwordArm()
+        private void ApplyArmLayers()
         {
             if (!animator)
             {

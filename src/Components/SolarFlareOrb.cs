@@ -68,12 +68,12 @@ namespace ElementalistMod.Survivors.Elementalist.Components
             orb.transform.SetParent(body.transform, false);
             orb.transform.position = body.corePosition;
 
-            float planet = FireSwordSkills.solarFlareOrbRadius;
-            Sphere(orb.transform, planet);
-            Flames(orb.transform, planet,
+            float orbRadius = FireSwordSkills.solarFlareOrbRadius;
+            Sphere(orb.transform, orbRadius);
+            Flames(orb.transform, orbRadius,
                 FireSwordSkills.solarFlareOrbFlames, FireSwordSkills.solarFlareOrbFlameSize);
 
-            float moon = FireSwordSkills.solarFlareMoonRadius;
+            float moonRadius = FireSwordSkills.solarFlareMoonRadius;
             float orbit = FireSwordSkills.solarFlareMoonOrbit;
             for (int i = 0; i < 2; i++)
             {
@@ -89,9 +89,9 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 // The moon sits at the orbit distance along its plane's x axis. Turning the plane
                 // about its own up carries it round.
                 satellite.transform.localPosition = new Vector3(orbit, 0f, 0f);
-                Sphere(satellite.transform, moon);
+                Sphere(satellite.transform, moonRadius);
                 // Moons use 35% of the orb's flame rate and 45% of its flame size.
-                Flames(satellite.transform, moon,
+                Flames(satellite.transform, moonRadius,
                     FireSwordSkills.solarFlareOrbFlames * 0.35f, FireSwordSkills.solarFlareOrbFlameSize * 0.45f);
 
                 orbits.Add(plane.transform);
@@ -128,17 +128,17 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 return;
             }
 
-            GameObject body = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             // The primitive comes with a collider, which the orb does not keep.
-            Destroy(body.GetComponent<Collider>());
-            body.name = "Glow";
-            body.transform.SetParent(parent, false);
+            Destroy(sphere.GetComponent<Collider>());
+            sphere.name = "Glow";
+            sphere.transform.SetParent(parent, false);
             // The primitive is 1 unit across, so scaling by twice the radius gives that radius.
-            body.transform.localScale = Vector3.one * (2f * radius);
+            sphere.transform.localScale = Vector3.one * (2f * radius);
 
-            MeshRenderer mesh = body.GetComponent<MeshRenderer>();
-            mesh.sharedMaterial = glow;
-            mesh.shadowCastingMode = ShadowCastingMode.Off;
+            MeshRenderer meshRenderer = sphere.GetComponent<MeshRenderer>();
+            meshRenderer.sharedMaterial = glow;
+            meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
         }
 
         private void Flames(Transform parent, float radius, float rate, float size)

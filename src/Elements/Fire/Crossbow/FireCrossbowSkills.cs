@@ -309,12 +309,12 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
 		{
 			// With no fire effect, each component keeps the effect it had on the cloned prefab.
 			if (!fireImpactEffect) return;
-			var target = projectile.GetComponent<ProjectileSingleTargetImpact>();
-			if (target) target.impactEffect = fireImpactEffect;
+			var singleTarget = projectile.GetComponent<ProjectileSingleTargetImpact>();
+			if (singleTarget) singleTarget.impactEffect = fireImpactEffect;
 			var overlap = projectile.GetComponent<ProjectileOverlapAttack>();
 			if (overlap) overlap.impactEffect = fireImpactEffect;
-			var flash = projectile.GetComponent<ProjectileDestroyOnWorld>();
-			if (flash) flash.impactEffect = fireImpactEffect;
+			var destroyOnWorld = projectile.GetComponent<ProjectileDestroyOnWorld>();
+			if (destroyOnWorld) destroyOnWorld.impactEffect = fireImpactEffect;
 		}
 
 		/// <summary>
@@ -359,9 +359,9 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
 			return effect;
 		}
 
-		private static GameObject CreateBolt(string address, string name, float procCoefficient, DamageTypeCombo damageType)
+		private static GameObject CreateBolt(string prefabName, string name, float procCoefficient, DamageTypeCombo damageType)
         {
-            var proj = ElementalistProjectiles.Clone(address, name);
+            var proj = ElementalistProjectiles.Clone(prefabName, name);
 
             var controller = proj.GetComponent<ProjectileController>();
             // Sets the projectile's proc coefficient. Sizzling Volley passes 0.7 and the others
@@ -552,8 +552,8 @@ namespace ElementalistMod.Survivors.Elementalist.Elements.Fire.Crossbow
 
 			Log.Info($"Volatile Bolt: explodes with {(explosion.explosionEffect ? explosion.explosionEffect.name : "nothing")}, sticks with {(single && single.impactEffect ? single.impactEffect.name : "nothing")}");
 
-			var dumb = volatileBoltProjectile.GetComponent<ProjectileSimple>();
-			if (dumb) dumb.lifetime = 10f;
+			var simple = volatileBoltProjectile.GetComponent<ProjectileSimple>();
+			if (simple) simple.lifetime = 10f;
 		}
 
 		/// <summary>
