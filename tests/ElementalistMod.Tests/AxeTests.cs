@@ -16,7 +16,7 @@ namespace ElementalistMod.Tests
     public class AxeTests : GameTest
     {
         // Golem: armour 20, so a hit lands at 100/120 of its damage. The player's damage is 12.
-        private const float GolemArmor = 100f / 120f;
+        private const float GolemArmorFactor = 100f / 120f;
 
         // The player with the axe and these variants, its crit chance at 0 so no hit rolls a crit.
         private static CharacterBody Axe(params (string row, string skill)[] choices)
@@ -83,7 +83,7 @@ namespace ElementalistMod.Tests
             List<DamageReport> hits = On(TapHits("primary", 1.1f), golem);
             DamageReport hit = Assert.Single(hits);
             // 250% plus 4 × 25% = 350% of 12.
-            Assert.Equal(42f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(42f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.True(hit.damageInfo.HasModdedDamageType(FireAxeSkills.ignitingChopDamageType));
             Assert.Equal(DamageSource.Primary, hit.damageInfo.damageType.damageSource);
         }
@@ -104,7 +104,7 @@ namespace ElementalistMod.Tests
             DamageReport hit = Assert.Single(hits);
             // 300% × 4/3 at 2 m, doubled by the crit.
             Assert.True(hit.damageInfo.crit);
-            Assert.Equal(36f * 4f / 3f * 2f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(36f * 4f / 3f * 2f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.Equal(1.2f, hit.damageInfo.procCoefficient);
             // 3% of 110, given as the crit landed.
             Assert.Equal(3.3f, barrier, 3);
@@ -135,7 +135,7 @@ namespace ElementalistMod.Tests
             // Held, each swing is cut at 75% by the next: 7 swings in 5 s, each hitting both.
             List<DamageReport> swings = On(hits, ahead).Concat(On(hits, beside)).ToList();
             Assert.Equal(14, swings.Count);
-            Assert.All(swings, hit => Assert.Equal(21f * GolemArmor, hit.damageDealt, 3));
+            Assert.All(swings, hit => Assert.Equal(21f * GolemArmorFactor, hit.damageDealt, 3));
             // Fourteen non-crit hits at 50% each, one stack per success; each swing refreshes the Burn.
             int stacks = ElementalistBurn.GetStacks(ahead) + ElementalistBurn.GetStacks(beside);
             Assert.InRange(stacks, 1, 13);
@@ -155,7 +155,7 @@ namespace ElementalistMod.Tests
                 Assert.IsType<BlazingGuillotine>(WeaponState);
             }), golem);
             DamageReport hit = Assert.Single(hits);
-            Assert.Equal(60f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(60f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.Equal(1.2f, hit.damageInfo.procCoefficient);
             Assert.Equal(DamageType.CrippleOnHit, hit.damageInfo.damageType.damageType);
             Assert.Equal(DamageSource.Secondary, hit.damageInfo.damageType.damageSource);
@@ -175,7 +175,7 @@ namespace ElementalistMod.Tests
             CharacterBody golem = GolemAhead();
             List<DamageReport> hits = On(TapHits("secondary", 0.5f), golem);
             DamageReport hit = Assert.Single(hits);
-            Assert.Equal(48f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(48f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.Equal(DamageSource.Secondary, hit.damageInfo.damageType.damageSource);
             Assert.True(golem.HasBuff(RoR2Content.Buffs.Weak));
             Assert.True(golem.HasBuff(FireAxeSkills.deflagratedBuff));
@@ -197,7 +197,7 @@ namespace ElementalistMod.Tests
             int cracks = UnityEngine.Object.FindObjectsOfType<FireAxeVisuals.CleftRock>().Length;
             List<DamageReport> hits = TapHits("secondary", 0.5f);
             DamageReport hit = Assert.Single(On(hits, near));
-            Assert.Equal(72f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(72f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.Equal(DamageSource.Secondary, hit.damageInfo.damageType.damageSource);
             Assert.Empty(On(hits, far));
             Assert.True(UnityEngine.Object.FindObjectsOfType<FireAxeVisuals.CleftRock>().Length > cracks);
@@ -245,7 +245,7 @@ namespace ElementalistMod.Tests
             (CharacterBody near, CharacterBody far) = GolemsAt(4f, 12f);
             List<DamageReport> hits = TapHits("utility", 0.1f);
             DamageReport hit = Assert.Single(On(hits, near));
-            Assert.Equal(24f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(24f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.Equal(DamageSource.Utility, hit.damageInfo.damageType.damageSource);
             Assert.NotEqual(Vector3.zero, hit.damageInfo.force);
             Assert.Empty(On(hits, far));
@@ -269,7 +269,7 @@ namespace ElementalistMod.Tests
             List<DamageReport> hits = On(TapHits("primary", 1f), golem);
             DamageReport hit = Assert.Single(hits);
             // Below 25% (120 of 480): 250% doubled.
-            Assert.Equal(60f * GolemArmor, hit.damageDealt, 3);
+            Assert.Equal(60f * GolemArmorFactor, hit.damageDealt, 3);
             Assert.Equal(DamageColorIndex.WeakPoint, hit.damageInfo.damageColorIndex);
             Step(3f);
             Assert.False(Player.HasBuff(FireAxeSkills.executionerBuff));
@@ -284,12 +284,12 @@ namespace ElementalistMod.Tests
             Axe();
             (CharacterBody near, CharacterBody far) = GolemsAt(4f, 8f);
             ElementalistBurn.Apply(near, null, 8);
-            Assert.Equal(30f * 1.6f * GolemArmor, Deal(near, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
-            Assert.Equal(30f * GolemArmor, Deal(near, null, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
-            Assert.Equal(30f * GolemArmor, Deal(far, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+            Assert.Equal(30f * 1.6f * GolemArmorFactor, Deal(near, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+            Assert.Equal(30f * GolemArmorFactor, Deal(near, null, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+            Assert.Equal(30f * GolemArmorFactor, Deal(far, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
 
-            Assert.Equal(36f * 3.5f / 3f * GolemArmor, Deal(near, Player.gameObject, 36f, false, FireAxeSkills.blisteringCleaveDamageType).damageDealt, 3);
-            Assert.Equal(36f * GolemArmor, Deal(far, Player.gameObject, 36f, false, FireAxeSkills.blisteringCleaveDamageType).damageDealt, 3);
+            Assert.Equal(36f * 3.5f / 3f * GolemArmorFactor, Deal(near, Player.gameObject, 36f, false, FireAxeSkills.blisteringCleaveDamageType).damageDealt, 3);
+            Assert.Equal(36f * GolemArmorFactor, Deal(far, Player.gameObject, 36f, false, FireAxeSkills.blisteringCleaveDamageType).damageDealt, 3);
             Assert.Equal(0f, Player.healthComponent.barrier);
         }
 
@@ -303,12 +303,12 @@ namespace ElementalistMod.Tests
             Tap("utility");
             quarter.healthComponent.health = 120f;
             low.healthComponent.health = 119f;
-            Assert.Equal(30f * GolemArmor, Deal(quarter, Player.gameObject, 30f, false, null).damageDealt, 3);
+            Assert.Equal(30f * GolemArmorFactor, Deal(quarter, Player.gameObject, 30f, false, null).damageDealt, 3);
             DamageReport plain = Deal(low, Player.gameObject, 30f, false, null);
-            Assert.Equal(60f * GolemArmor, plain.damageDealt, 3);
+            Assert.Equal(60f * GolemArmorFactor, plain.damageDealt, 3);
             Assert.Equal(DamageColorIndex.WeakPoint, plain.damageInfo.damageColorIndex);
             ElementalistBurn.Apply(low, Player, 4);
-            Assert.Equal(30f * 1.4f * 2f * GolemArmor, Deal(low, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
+            Assert.Equal(30f * 1.4f * 2f * GolemArmorFactor, Deal(low, Player.gameObject, 30f, false, FireAxeSkills.ignitingChopDamageType).damageDealt, 3);
 
             low.healthComponent.health = 119f;
             List<DamageReport> ticks = Hits(() => Step(1f)).Where(hit => hit.victimBody == low).ToList();
@@ -318,7 +318,7 @@ namespace ElementalistMod.Tests
             Step(3.2f);
             Assert.False(Player.HasBuff(FireAxeSkills.executionerBuff));
             low.healthComponent.health = 100f;
-            Assert.Equal(30f * GolemArmor, Deal(low, Player.gameObject, 30f, false, null).damageDealt, 3);
+            Assert.Equal(30f * GolemArmorFactor, Deal(low, Player.gameObject, 30f, false, null).damageDealt, 3);
         }
 
         // J32 rule: a crit never rolls the Rend's own Burn; it gets just the one stack every crit gives (J19).

@@ -19,7 +19,7 @@ namespace ElementalistMod.Tests
     // The character, its loadout and its screens: J2–J12, J15–J17 (J1 is in SurvivorTests).
     public class CharacterTests : GameTest
     {
-        private const string P = "CALLAVO_ELEMENTALIST_";
+        private const string TokenPrefix = "CALLAVO_ELEMENTALIST_";
 
         private static readonly string[] weapons = { "InfernalSword", "ConflagrantAxe", "SmolderingCrossbow" };
 
@@ -35,24 +35,24 @@ namespace ElementalistMod.Tests
         public void J2_TokensAnswerTheirTexts()
         {
             Respawn("InfernalSword");
-            Assert.Equal("Elementalist", Language.GetString(P + "NAME"));
-            Assert.Equal("Wielder of Elements", Language.GetString(P + "SUBTITLE"));
-            Assert.Equal(3, Language.GetString(P + "DESCRIPTION").Split("< ! >").Length - 1);
-            Assert.Equal(2, Language.GetString(P + "LORE").Split("Date: [Redacted]").Length - 1);
-            Assert.Equal("...and so he left, bound to a power he no longer understood.", Language.GetString(P + "OUTRO_FLAVOR"));
-            Assert.Equal("...and so he vanished, scattered like ash, rain, dust, and wind.", Language.GetString(P + "OUTRO_FAILURE"));
-            Assert.Equal("Stoke the Flames", Language.GetString(P + "PASSIVE_NAME"));
-            Assert.Contains("Critical hits", Language.GetString(P + "PASSIVE_DESCRIPTION"));
-            Assert.Contains("50% damage</style> per second per stack", Language.GetString(P + "KEYWORD_BURN"));
-            Assert.Contains("Heavy", Language.GetString(P + "KEYWORD_HEAVY"));
-            Assert.Equal("Bomb", Language.GetString(P + "SPECIAL_BOMB_NAME"));
-            Assert.Contains($"{100f * ThrowBomb.DamageCoefficient}% damage", Language.GetString(P + "SPECIAL_BOMB_DESCRIPTION"));
-            Assert.Equal("Weapon", Language.GetString(P + "WEAPON_ROW"));
+            Assert.Equal("Elementalist", Language.GetString(TokenPrefix + "NAME"));
+            Assert.Equal("Wielder of Elements", Language.GetString(TokenPrefix + "SUBTITLE"));
+            Assert.Equal(3, Language.GetString(TokenPrefix + "DESCRIPTION").Split("< ! >").Length - 1);
+            Assert.Equal(2, Language.GetString(TokenPrefix + "LORE").Split("Date: [Redacted]").Length - 1);
+            Assert.Equal("...and so he left, bound to a power he no longer understood.", Language.GetString(TokenPrefix + "OUTRO_FLAVOR"));
+            Assert.Equal("...and so he vanished, scattered like ash, rain, dust, and wind.", Language.GetString(TokenPrefix + "OUTRO_FAILURE"));
+            Assert.Equal("Stoke the Flames", Language.GetString(TokenPrefix + "PASSIVE_NAME"));
+            Assert.Contains("Critical hits", Language.GetString(TokenPrefix + "PASSIVE_DESCRIPTION"));
+            Assert.Contains("50% damage</style> per second per stack", Language.GetString(TokenPrefix + "KEYWORD_BURN"));
+            Assert.Contains("Heavy", Language.GetString(TokenPrefix + "KEYWORD_HEAVY"));
+            Assert.Equal("Bomb", Language.GetString(TokenPrefix + "SPECIAL_BOMB_NAME"));
+            Assert.Contains($"{100f * ThrowBomb.DamageCoefficient}% damage", Language.GetString(TokenPrefix + "SPECIAL_BOMB_DESCRIPTION"));
+            Assert.Equal("Weapon", Language.GetString(TokenPrefix + "WEAPON_ROW"));
             Assert.Equal(new[] { "Infernal Sword", "Conflagrant Axe", "Smoldering Crossbow" },
-                weapons.Select(w => Language.GetString(P + "WEAPON_" + w.ToUpperInvariant() + "_NAME")));
+                weapons.Select(w => Language.GetString(TokenPrefix + "WEAPON_" + w.ToUpperInvariant() + "_NAME")));
             Assert.Equal(new[] { true, true, false },
-                weapons.Select(w => Language.GetString(P + "WEAPON_" + w.ToUpperInvariant() + "_DESCRIPTION").Contains("+20 armor")));
-            Assert.Equal("Crossbow Utility", Language.GetString(P + "WEAPON_SMOLDERINGCROSSBOW_ROW_UTILITY"));
+                weapons.Select(w => Language.GetString(TokenPrefix + "WEAPON_" + w.ToUpperInvariant() + "_DESCRIPTION").Contains("+20 armor")));
+            Assert.Equal("Crossbow Utility", Language.GetString(TokenPrefix + "WEAPON_SMOLDERINGCROSSBOW_ROW_UTILITY"));
             // Every row's title and every skill's name and description have a text of their own.
             foreach (GenericSkill row in Player.GetComponents<GenericSkill>().Where(row => row.skillName.StartsWith("Elementalist")))
             {
@@ -114,7 +114,7 @@ namespace ElementalistMod.Tests
             Assert.Equal("ElementalistBomb", rows[13].skillDef.skillName);
             SkillLocator.PassiveSkill passive = body.skillLocator.passiveSkill;
             Assert.True(passive.enabled);
-            Assert.Equal(P + "KEYWORD_BURN", passive.keywordToken);
+            Assert.Equal(TokenPrefix + "KEYWORD_BURN", passive.keywordToken);
             Assert.Equal("Stoke the Flames", Language.GetString(passive.skillNameToken));
         }
 

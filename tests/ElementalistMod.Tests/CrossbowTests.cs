@@ -92,7 +92,7 @@ namespace ElementalistMod.Tests
         public void J40_BlisteringBolts_HitsStackAttackSpeedThenClearTogether()
         {
             CharacterBody player = Crossbow();
-            CharacterBody golem = GolemAhead();
+            GolemAhead();
             List<DamageReport> hits = Hits(() =>
             {
                 GameHost.Press("primary");
@@ -191,7 +191,7 @@ namespace ElementalistMod.Tests
         public void J43_SizzlingVolley_FiveBoltsThenCooldown()
         {
             CharacterBody player = Crossbow();
-            CharacterBody golem = GolemAhead();
+            GolemAhead();
             List<DamageReport> hits = Hits(() =>
             {
                 Tap("secondary");
@@ -213,7 +213,7 @@ namespace ElementalistMod.Tests
         public void J43_MoreBoltsWithAttackSpeed()
         {
             CharacterBody player = Crossbow();
-            CharacterBody golem = GolemAhead();
+            GolemAhead();
             player.AddTimedBuff(FireCrossbowSkills.overheatedBuff, 3f);
             Step(0.05f);
             Assert.Equal(1.3f, player.attackSpeed, 4);

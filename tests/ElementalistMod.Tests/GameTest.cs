@@ -1,4 +1,4 @@
-// The tests' shared start: the game started once, as the example starts it, and the few helpers the job tests use.
+// The tests' shared start: the game started once, as the example starts it, and the few helpers the tests use.
 using System;
 using System.Collections.Generic;
 using System.IO;

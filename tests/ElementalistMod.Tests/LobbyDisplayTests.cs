@@ -55,10 +55,10 @@ namespace ElementalistMod.Tests
             Step(0.05f);
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("LobbyDescendCrossbow"));
             Assert.Equal((true, "gun"), (orb.gameObject.activeSelf, orb.parent.name));
-            float playing = animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+            float timeBefore = animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
             GameHost.SetSkillVariant("ElementalistWeapon", "ElementalistSmolderingCrossbow");
             Step(0.05f);
-            Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > playing);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > timeBefore);
             Object.Destroy(model.parent.gameObject);
 
             // A display on no user's slot shows the sword, whatever the loadout.

@@ -302,10 +302,10 @@ namespace ElementalistMod.Tests
         [Fact]
         public void V11_LogbookModelAtRest()
         {
-            Animator prefab = BodyCatalog.GetBodyPrefab(Player.bodyIndex).GetComponent<ModelLocator>().modelTransform.GetComponent<Animator>();
-            float[] weights = prefab.weights;
+            Animator prefabAnimator = BodyCatalog.GetBodyPrefab(Player.bodyIndex).GetComponent<ModelLocator>().modelTransform.GetComponent<Animator>();
+            float[] weights = prefabAnimator.weights;
             // Arm layers that the controller starts at full weight, so the test sees them zeroed.
-            prefab.weights = new[] { 1f, 1f, 1f, 1f, 1f, 1f, 1f };
+            prefabAnimator.weights = new[] { 1f, 1f, 1f, 1f, 1f, 1f, 1f };
             GameObject logbook;
             try
             {
@@ -313,7 +313,7 @@ namespace ElementalistMod.Tests
             }
             finally
             {
-                prefab.weights = weights;
+                prefabAnimator.weights = weights;
             }
             Step(0.02f);
             Transform model = logbook.transform;
