@@ -38,7 +38,7 @@ namespace UnityEngine
         public string[] states = new string[0];
         public string[] stateSpeeds = new string[0];
 
-        [NonSerialized] Layer[] run;
+        [NonSerialized] Layer[] layerStates;
         [NonSerialized] Dictionary<int, float> parameters;
 
         sealed class Layer
@@ -63,12 +63,12 @@ namespace UnityEngine
 
         Layer[] Layers()
         {
-            if (run != null) return run;
+            if (layerStates != null) return layerStates;
             parameters = new Dictionary<int, float>();
-            run = new Layer[layers.Length];
+            layerStates = new Layer[layers.Length];
             for (int i = 0; i < layers.Length; i++)
             {
-                var layer = run[i] = new Layer { weight = weights != null && i < weights.Length ? weights[i] : i == 0 ? 1f : 0f };
+                var layer = layerStates[i] = new Layer { weight = weights != null && i < weights.Length ? weights[i] : i == 0 ? 1f : 0f };
                 foreach (string s in states.Where(s => s.StartsWith(layers[i] + ".")))
                 {
                     string state = s.Substring(layers[i].Length + 1);
@@ -77,7 +77,7 @@ namespace UnityEngine
                 }
                 layer.since = Time.time;
             }
-            return run;
+            return layerStates;
         }
 
         Layer At(int layerIndex)

@@ -21,7 +21,7 @@ namespace UnityEngine
         internal bool activeSelfField = true;
         internal bool prefab;
         bool dying;
-        Transform t;
+        Transform transformField;
 
         public GameObject() : this("New Game Object") { }
 
@@ -39,12 +39,12 @@ namespace UnityEngine
         // Stand-in only: a new, empty prefab root (out of the scene).
         public static GameObject CreatePrefab(string name) => new GameObject(name) { prefab = true };
 
-        public Transform transform => t;
+        public Transform transform => transformField;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfField;
-        public bool activeInHierarchy => activeSelfField && (t.parentTransform is null || t.parentTransform.gameObject.activeInHierarchy);
-        internal bool running => !dying && activeSelfField && (t.parentTransform is null ? !prefab : t.parentTransform.gameObject.running);
+        public bool activeInHierarchy => activeSelfField && (transformField.parentTransform is null || transformField.parentTransform.gameObject.activeInHierarchy);
+        internal bool running => !dying && activeSelfField && (transformField.parentTransform is null ? !prefab : transformField.parentTransform.gameObject.running);
 
         public void SetActive(bool value)
         {
@@ -57,25 +57,25 @@ namespace UnityEngine
         {
             if (suspended > 0 || destroyed) return;
             foreach (Component c in components.ToArray()) c.Sync();
-            foreach (Transform child in t.children.ToArray()) child.gameObject.Sync();
+            foreach (Transform child in transformField.children.ToArray()) child.gameObject.Sync();
         }
 
         internal void Attach(Component c)
         {
             c.owner = this;
-            if (c is Transform transform) t = transform;
+            if (c is Transform transform) transformField = transform;
             components.Add(c);
         }
 
         // The transform becomes a RectTransform (as UI components make it), keeping pose and children.
         internal RectTransform UseRectTransform()
         {
-            if (t is RectTransform rect) return rect;
-            var old = t;
+            if (transformField is RectTransform rect) return rect;
+            var old = transformField;
             rect = new RectTransform { owner = this };
             rect.TakeOver(old);
             components[components.IndexOf(old)] = rect;
-            t = rect;
+            transformField = rect;
             old.destroyed = true;
             return rect;
         }
@@ -121,7 +121,7 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>(bool includeInactive)
         {
-            for (Transform at = t; at; at = at.parent)
+            for (Transform at = transformField; at; at = at.parent)
             {
                 if (!includeInactive && !at.gameObject.activeInHierarchy) continue;
                 T found = at.gameObject.GetComponent<T>();
@@ -135,7 +135,7 @@ namespace UnityEngine
         {
             if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
-            foreach (Transform child in t.children.ToArray())
+            foreach (Transform child in transformField.children.ToArray())
             {
                 foreach (GameObject g in child.gameObject.Tree(includeInactive)) yield return g;
             }
@@ -156,14 +156,14 @@ namespace UnityEngine
             dying = true;
             Sync();
             Finish();
-            t.parentTransform?.children.Remove(t);
-            t.parentTransform = null;
+            transformField.parentTransform?.children.Remove(transformField);
+            transformField.parentTransform = null;
         }
 
         void Finish()
         {
             foreach (Component c in components.ToArray()) c.Finish();
-            foreach (Transform child in t.children.ToArray()) child.gameObject.Finish();
+            foreach (Transform child in transformField.children.ToArray()) child.gameObject.Finish();
             destroyed = true;
         }
     }
