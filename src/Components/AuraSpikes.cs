@@ -10,8 +10,6 @@ namespace ElementalistMod.Survivors.Elementalist.Components
     // and back.
     public static class AuraSpikes
     {
-        private const float shoulderAt = 0.28f;
-
         public static GameObject[] Create(Transform model)
         {
             Material fire = ElementalistModel.FireMaterial;
@@ -37,7 +35,7 @@ namespace ElementalistMod.Survivors.Elementalist.Components
                 if (!upper || !lower) continue;
                 // The shoulder point sits 28% of the way from the upper arm bone toward the lower
                 // arm bone.
-                Vector3 shoulder = Vector3.Lerp(upper.position, lower.position, shoulderAt);
+                Vector3 shoulder = Vector3.Lerp(upper.position, lower.position, ShoulderJoints.shoulderAt);
                 // Horizontal in the model's frame, so the side direction ignores how high the
                 // shoulder sits above the chest.
                 Vector3 outward = Vector3.ProjectOnPlane(shoulder - chest.position, up).normalized;
